@@ -1,0 +1,30 @@
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// Stores ppsValue under the key ppsString through PPS when triggered.
+/// </summary>
+public class Interact_SetPPS : InteractionScript
+{
+    public string ppsString = "";
+    public int ppsValue = -1;
+
+	public override void Do(InteractableElement i)
+    {
+        StartCoroutine(DoDo());
+    }
+
+	public override IEnumerator RunYield (InteractableElement i)
+	{
+		yield return StartCoroutine(DoDo ());
+	}
+
+    IEnumerator DoDo()
+    {
+        PPS.SaveValue(ppsString, ppsValue);
+        // Waits one frame before signaling completion, so the action never finishes in the same
+        // frame it started.
+        yield return null;
+        ActionFinished();
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Declares no members of its own beyond what MonoBehaviour provides.
+/// </summary>
+public class StaticCoroutineCaller : MonoBehaviour
+{
+
+}
