@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using fastJSON;
-using Band;
 using System.Collections.Generic;
 
 public class FriendRequest : MonoBehaviour {

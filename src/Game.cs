@@ -70,6 +70,10 @@ public class Game : MonoBehaviour
 		public uint uid; // ist die eindeutige position des tripel in der DB
 	}
 
+	// The numbers Localisation.LanguageToInt sends to the server; 5 is unused, 13 and 14 are the
+	// South-American variants (the CSV columns of saSpanish and saPortuguese).
+	public enum LANGUAGE { ENGLISH = 0, GERMAN = 1, SPANISH = 2, ITALIAN = 3, FRANCE = 4, RUSSIAN = 6, PORTUGUESE = 7, TURKISH = 8, CHINESE = 9, CHINESE_SIMPLIFIED = 10, JAPANESE = 11, KOREAN = 12, SPANISHSA = 13, PORTUGUESESA = 14 }
+
 	public static int ROUNDS = 8;
 	public static int teamCount = 1;
 	public static int teamsTurnX = -1;

@@ -194,7 +194,7 @@ public class Interact_ScriptThing : InteractionScript {
 				MusicObserver obs = GameObject.FindObjectOfType<MusicObserver>();
 				foreach(MeshRenderer mr in GetComponentsInChildren<MeshRenderer>(true)){
 					if (mr.material.mainTexture == obs.musicOffOn[0] || mr.material.mainTexture == obs.musicOffOn[1]){
-						mr.material.mainTexture = obs.GetAudioTextures(addOne:true);
+						mr.material.mainTexture = obs.GetAudioTextures(isMusic:true);
 						break;
 					}
 				}
@@ -223,11 +223,11 @@ public class Interact_ScriptThing : InteractionScript {
 				}
 				if (defaultValue){
 					inputWrong.SetActive(false);
-					GetComponentInChildren<LocalizeThis>().ScriptLocalisation(252, addOne:-1);
+					GetComponentInChildren<LocalizeThis>().ScriptLocalisation(252, replaceWith:-1);
 				}
 				else{
 					inputWrong.SetActive(true);
-					GetComponentInChildren<LocalizeThis>().ScriptLocalisation(251, addOne:-1);
+					GetComponentInChildren<LocalizeThis>().ScriptLocalisation(251, replaceWith:-1);
 				}
 				break;
 			case InteractScriptThing.lookForFacebookFriends:
@@ -528,7 +528,7 @@ public class Interact_ScriptThing : InteractionScript {
 				Destroy(cam, 0.1f);
 				isPaused = false;
 				InteractableElement.EmptyRemoveExceptions();
-				InteractableElement.SetInteraction(enable:false);
+				InteractableElement.SetInteraction(deny:false);
 				hub = GameObject.FindObjectOfType<OnlineHub>();
 				if (hub){
 					hub.scrollableGames.GetComponent<ScrollableElement>().RemoveOutOfScreenStuff();
@@ -573,7 +573,7 @@ public class Interact_ScriptThing : InteractionScript {
 				isPaused = false;
 				GameObject.FindObjectOfType<OnlineModi>().HidePauseFromReport(false);
 				InteractableElement.EmptyRemoveExceptions();
-				InteractableElement.SetInteraction(enable:false);
+				InteractableElement.SetInteraction(deny:false);
 				break;
 
 			case InteractScriptThing.randomizeShareScreen:
@@ -641,7 +641,7 @@ public class Interact_ScriptThing : InteractionScript {
 				break;
 			case InteractScriptThing.deleteIngamePhotos:
 				od.ShowLoadingOverlay();
-				InteractableElement.SetInteraction(enable:true);
+				InteractableElement.SetInteraction(deny:true);
 				TextMesh buttonTextOfDelete  = GetComponent<Transform>().parent.GetComponentInChildren<TextMesh>();
 				buttonTextBefore = buttonTextOfDelete.text;
 				savedPicsOverall_Android = PicFunctions.GetSavedPicturesCount();
@@ -664,7 +664,7 @@ public class Interact_ScriptThing : InteractionScript {
 					yield return new WaitForSeconds(0.25f);
 				}
 				od.DismissLoadingOverlay();
-				InteractableElement.SetInteraction(enable:false);
+				InteractableElement.SetInteraction(deny:false);
 				// Every handler re-runs OnEnable so counters and toggles reflect the emptied
 				// storage.
 				foreach(Interact_ScriptThing ist in GameObject.FindObjectsOfType<Interact_ScriptThing>()){
@@ -676,7 +676,7 @@ public class Interact_ScriptThing : InteractionScript {
 				yield return StartCoroutine(od.CheckExistingUser());
 				if (od.ReadyToPlay()){
 					Debug.Log("Clicked onlineModiBeta and 'ReadyToPlay'. LoadHub");
-					InteractableElement.SetInteraction(enable:false);
+					InteractableElement.SetInteraction(deny:false);
 					// The device login is tried first, then the Facebook login. With neither key
 					// present, a popup is shown and the hub isn't loaded.
 					if (PPS.HasKey("dvdv86sdgudv")){
@@ -684,7 +684,7 @@ public class Interact_ScriptThing : InteractionScript {
 						if (!od.DeviceLoginAccessGained()){
 							yield return StartCoroutine(od.ShowLocalizedPopup(330, 331, 227));
 							StartCoroutine(OpenUserProfilePopup(od));
-							InteractableElement.SetInteraction(enable:true);
+							InteractableElement.SetInteraction(deny:true);
 							// A failed login leaves interaction enabled for the profile popup and
 							// skips ActionFinished.
 							yield break;
@@ -695,7 +695,7 @@ public class Interact_ScriptThing : InteractionScript {
 						if (!od.FacebookAccessGained()){
 							yield return StartCoroutine(od.ShowLocalizedPopup(330, 331, 227));
 							StartCoroutine(OpenUserProfilePopup(od));
-							InteractableElement.SetInteraction(enable:true);
+							InteractableElement.SetInteraction(deny:true);
 							yield break;
 						}
 					}
@@ -718,7 +718,7 @@ public class Interact_ScriptThing : InteractionScript {
 					}
 					yield return StartCoroutine(GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>().ShowGenericCurtainHor(true));
 					InteractableElement.EmptyRemoveExceptions();
-					InteractableElement.SetInteraction(enable:false);
+					InteractableElement.SetInteraction(deny:false);
 					hub = GameObject.FindObjectOfType<OnlineHub>();
 					if (hub){
 						hub.scrollableGames.GetComponent<ScrollableElement>().RemoveOutOfScreenStuff();
@@ -766,7 +766,7 @@ public class Interact_ScriptThing : InteractionScript {
 					if (se != null){
 						se.DisableScroll();
 					}
-					InteractableElement.SetInteraction(enable:false);
+					InteractableElement.SetInteraction(deny:false);
 				}
 				else{
 					disableAfterwards.SetActive(true);
@@ -784,7 +784,7 @@ public class Interact_ScriptThing : InteractionScript {
 						yield return null;
 					}
 					InteractableElement.EmptyRemoveExceptions();
-					InteractableElement.SetInteraction(enable:false);
+					InteractableElement.SetInteraction(deny:false);
 					ScrollableElement se = GameObject.FindObjectOfType<ScrollableElement>();
 					if (se != null){
 						se.EnableScroll();
@@ -807,12 +807,12 @@ public class Interact_ScriptThing : InteractionScript {
 				}
 				if (wasOn){ 
 					inputWrong.SetActive(true);
-					GetComponentInChildren<LocalizeThis>().ScriptLocalisation(251, addOne:-1);
+					GetComponentInChildren<LocalizeThis>().ScriptLocalisation(251, replaceWith:-1);
 					od.DenyPush();
 				}
 				else{
 					inputWrong.SetActive(false);
-					GetComponentInChildren<LocalizeThis>().ScriptLocalisation(252, addOne:-1);
+					GetComponentInChildren<LocalizeThis>().ScriptLocalisation(252, replaceWith:-1);
                     od.AllowPush();
 				}
 				break;
@@ -924,7 +924,7 @@ public class Interact_ScriptThing : InteractionScript {
 			Destroy(openedRegPopup);
 		}
 		Debug.Log("OpenUserProfilePopup");
-		InteractableElement.SetInteraction(enable:true);
+		InteractableElement.SetInteraction(deny:true);
 		openedRegPopup = (GameObject)Instantiate(userProfilePopupPrefab);
 		if (!openedRegPopup.activeSelf){
 			openedRegPopup.SetActive(true);
@@ -934,7 +934,7 @@ public class Interact_ScriptThing : InteractionScript {
 		while (a.isPlaying){
 			yield return null;
 		}
-		InteractableElement.SetInteraction(enable:false);
+		InteractableElement.SetInteraction(deny:false);
 		// All buttons of the popup, inactive ones included, stay interactive and everything else
 		// is blocked.
 		InteractableElement[] loginButtons = openedRegPopup.transform.root.GetComponentsInChildren<InteractableElement>(true);

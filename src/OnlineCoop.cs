@@ -62,13 +62,13 @@ public class OnlineCoop : Game {
 		if (setClosed) {
 			SetCurtainClosed();
 		}
-		yield return StartCoroutine(DoAnimations(initialCurtainDown_AnimationOrders[1]));
+		yield return StartCoroutine(DoAnimations(new AnimationOrderClass[] { initialCurtainDown_AnimationOrders[1] }));
 	}
 	IEnumerator DoCurtainClose(bool setOpen) {
 		if (setOpen) {
 			SetCurtainOpen();
 		}
-		yield return StartCoroutine(DoAnimations(initialCurtainDown_AnimationOrders[0]));
+		yield return StartCoroutine(DoAnimations(new AnimationOrderClass[] { initialCurtainDown_AnimationOrders[0] }));
 	}
 	/// <summary>
 	/// Samples the last frame of the open clip and then disables it, so the curtain shows as closed
@@ -124,7 +124,7 @@ public class OnlineCoop : Game {
 		guessedPicIndex = -1;
 
 		// Waits until any pending coop triple download has finished before the game goes on.
-		while (od.GetCoopTripleUploadState() == OnlineData.UploadState.downloading) {
+		while (od.GetCoopTripleUploadState() == OnlineData.UploadState.uploading) {
 			yield return null;
 		}
 
@@ -261,7 +261,7 @@ public class OnlineCoop : Game {
             sendEmotionPrefab.SetActive(true);
             foreach (Interact_Emotion emo in sendEmotionPrefab.GetComponentsInChildren<Interact_Emotion>())
             {
-                emo.SetEmoticon(2);
+                emo.SetEmoticon(2, string.Empty);
             }
             Animation incomingAnim = sendEmotionPrefab.GetComponent<Animation>();
             incomingAnim.Play("SendEmotionIncoming");
@@ -308,7 +308,7 @@ public class OnlineCoop : Game {
             sendEmotionPrefab.SetActive(true);
             foreach (Interact_Emotion emo in sendEmotionPrefab.GetComponentsInChildren<Interact_Emotion>())
             {
-                emo.SetEmoticon(2);
+                emo.SetEmoticon(2, string.Empty);
             }
             Animation incomingAnim = sendEmotionPrefab.GetComponent<Animation>();
             incomingAnim.Play("SendEmotionIncoming");
@@ -348,7 +348,7 @@ public class OnlineCoop : Game {
 
             StartCoroutine(ShowLoadingAnim(uploadingGameObject));
 
-            while (od.GetCoopTripleUploadState() == OnlineData.UploadState.downloading)
+            while (od.GetCoopTripleUploadState() == OnlineData.UploadState.uploading)
             {
                 yield return null;
             }
@@ -528,11 +528,11 @@ public class OnlineCoop : Game {
 
                 yield return StartCoroutine(DoAnimations(teamTurnOUT_AnimationOrders));
 
-				if (od.GetCoopTripleUploadState() == OnlineData.UploadState.downloading) {
+				if (od.GetCoopTripleUploadState() == OnlineData.UploadState.uploading) {
 					StartCoroutine(ShowLoadingAnim(downloadingGameObject));
 				}
 
-				while (od.GetCoopTripleUploadState() == OnlineData.UploadState.downloading) {
+				while (od.GetCoopTripleUploadState() == OnlineData.UploadState.uploading) {
 					yield return null;
 				}
 
@@ -733,7 +733,7 @@ public class OnlineCoop : Game {
                 PPS.DeleteKey("asg897" + od.GetCurrentCoopUID());
 
                 StartCoroutine(ShowLoadingAnim(uploadingGameObject));
-				while (od.GetCoopTripleUploadState() == OnlineData.UploadState.downloading) {
+				while (od.GetCoopTripleUploadState() == OnlineData.UploadState.uploading) {
 					yield return null;
 				}
                 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Facebook;
 using Facebook.Unity;
-using ConnectivityAndroid;
 
 public partial class OnlineData : MonoBehaviour
 {
@@ -123,7 +122,7 @@ public partial class OnlineData : MonoBehaviour
   {
     if (Purchy.GetValidationOnline())
     {
-      yield return StartCoroutine(UpdatePremium());
+      yield return StartCoroutine(UpdatePremium(null, null));
     }
     else
     {
@@ -379,7 +378,7 @@ public partial class OnlineData : MonoBehaviour
         }
         break;
 
-      case HttpStatusCode.SwitchProxy: //306 no internet
+      case HttpStatusCode.Unused: //306 no internet
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
           yield return StartCoroutine(ShowLocalizedPopup(334, 335, 271));

@@ -273,7 +273,7 @@ public partial class OnlineData : MonoBehaviour
 			pingState = OnlineHandler.ReturnPingState ();
 			yield return null;
 		}
-		if (pingState == OnlineHandler.OnlineStateEnum.offline)//Network down
+		if (pingState == OnlineHandler.OnlineStateEnum.none)//Network down
 		{
 			OnlineHandler.GetRequest().state = OnlineHandler.OnlineStateEnum.finished;
 			yield break;

@@ -484,7 +484,7 @@ public class OnlineModi : Game
     override public void PlayCorrect(int _guessedPicIndex)
     {
         StartCoroutine(CorrectIN(_guessedPicIndex));
-        OnlineData.LogTripleEvent(isOnlineStrangerMode: true, tripleUid: triple.uid, correctPicNr: triple.correctTexture, guessedRight: true, guessedPicNr: _guessedPicIndex);
+        OnlineData.LogTripleEvent(online: true, tripleId: triple.uid, correctPic: triple.correctTexture, correct: true, guessed: _guessedPicIndex);
     }
     public override IEnumerator CorrectIN(int _guessedPicIndex)
     {
@@ -546,7 +546,7 @@ public class OnlineModi : Game
     override public void PlayWrong(int _guessedPicIndex)
     {
         StartCoroutine(WrongIN(_guessedPicIndex));
-        OnlineData.LogTripleEvent(isOnlineStrangerMode: true, tripleUid: triple.uid, correctPicNr: triple.correctTexture, guessedRight: false, guessedPicNr: _guessedPicIndex);
+        OnlineData.LogTripleEvent(online: true, tripleId: triple.uid, correctPic: triple.correctTexture, correct: false, guessed: _guessedPicIndex);
     }
     public override IEnumerator WrongIN(int _guessedPicIndex)
     {
@@ -873,14 +873,14 @@ public class OnlineModi : Game
                 yield return StartCoroutine(DoAnimations(mimicOUT_AnimationOrders));
 
                 // The loading animation only appears when the upload is still running after the
-                // out-animation. The wait below then blocks until the upload leaves the inProgress
+                // out-animation. The wait below then blocks until the upload leaves the uploading
                 // state.
-                if (od.GetGlobalTripleUploadState() == OnlineData.UploadState.inProgress)
+                if (od.GetGlobalTripleUploadState() == OnlineData.UploadState.uploading)
                 {
                     yield return StartCoroutine(ShowLoadingAnim(downloadingGameObject));
                 }
 
-                while (od.GetGlobalTripleUploadState() == OnlineData.UploadState.inProgress)
+                while (od.GetGlobalTripleUploadState() == OnlineData.UploadState.uploading)
                 {
                     yield return null;
                 }

@@ -611,8 +611,8 @@ public class ShareScreen : MonoBehaviour
         if (PPS.GetInt("crop022") == 1) // IS PLAYER ONE - 1v1
         {
             od.AskForCoopRevenge();
-            // Polls every frame until the upload state leaves nothing.
-            while(od.GetCoopTripleUploadState() == OnlineData.UploadState.nothing)
+            // Polls every frame until the upload state leaves uploading.
+            while(od.GetCoopTripleUploadState() == OnlineData.UploadState.uploading)
             {
                 yield return null;
             }
@@ -642,7 +642,7 @@ public class ShareScreen : MonoBehaviour
         {
             od.StartCoopRevenge();
 
-            while(od.GetCoopTripleUploadState() == OnlineData.UploadState.nothing)
+            while(od.GetCoopTripleUploadState() == OnlineData.UploadState.uploading)
             {
                 yield return null;
             }
@@ -676,7 +676,7 @@ public class ShareScreen : MonoBehaviour
         {
             OnlineData od = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
             od.UpdateGuessedCoopTriple_GameFinishedAndDelete();
-            while(od.GetCoopTripleUploadState() == OnlineData.UploadState.nothing)
+            while(od.GetCoopTripleUploadState() == OnlineData.UploadState.uploading)
             {
                 yield return null;
             }

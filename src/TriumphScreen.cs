@@ -1,11 +1,10 @@
 using UnityEngine;
-using Game;
+using static Game;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
-using ASAPCUI;
 using System.IO;
-using Localisation;
+using static Localisation;
 
 public class TriumphScreen : MonoBehaviour {
 

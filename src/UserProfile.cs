@@ -180,6 +180,8 @@ public class UserProfile : MonoBehaviour {
         seenResult
     }
 
+    public enum FriendRequestStateEnum { PENDING = 0, REQUESTED = 1, DENIED = 2, BLOCKED = 3, ACCEPTED = 4 }
+
     private static Dictionary<string, int> abv;
 
     private static Dictionary<string, int> abw;

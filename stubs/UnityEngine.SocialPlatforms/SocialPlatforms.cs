@@ -1,0 +1,9 @@
+// Stand-in for Unity's UnityEngine.SocialPlatforms: the scripts only import the namespace and use
+// none of its types. A namespace without types is not written to the assembly, so one internal
+// placeholder type keeps it there.
+namespace UnityEngine.SocialPlatforms
+{
+	static class NamespacePlaceholder
+	{
+	}
+}
