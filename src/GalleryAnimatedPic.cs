@@ -60,12 +60,12 @@ public class GalleryAnimatedPic : MonoBehaviour {
 		loaded = true;
 		byte[] bytes = new byte[0];
 		int nr = Random.Range (0, 9);
-		string path = PPS.GetString ("adfbio_nr");
+		string path = PPS.GetStringWithOutPrefix (PPS.IngameGalleryPicPath + nr);
 		int doMax = 0;
 		// At most 11 tries, 0.1 s apart (about 1.1 s), before giving up.
 		while (!File.Exists (path) && doMax<11) {
 			nr = (nr+1)%9;
-			path = PPS.GetString ("adfbio_nr");
+			path = PPS.GetStringWithOutPrefix (PPS.IngameGalleryPicPath + nr);
 			Debug.Log ("try loading at " + path);
 			yield return new WaitForSeconds(0.1f);
 			doMax++;

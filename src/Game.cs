@@ -288,8 +288,6 @@ public class Game : MonoBehaviour
 		int count = sessions.Count;
 		uint allProbabilitySum = 0;
 
-		// Removing an entry while i still advances skips the element that slides into slot i. So a
-		// zero-probability session directly after a removed one stays in the list.
 		for (int i = 0; i < count; i++)
 		{
 			if (
@@ -299,6 +297,7 @@ public class Game : MonoBehaviour
 			{
 				sessions.RemoveAt(i);
 				count--;
+				i--;
 			}
 			else
 			{
@@ -980,10 +979,9 @@ public class Game : MonoBehaviour
 			while (!extracted) { yield return null; }
 			yield return null;
 			wrong = false;
-			// Length is read before the null check here, so a null allTextures would throw.
 			if (
-			triple.allTextures.Length == 0 ||
 			triple.allTextures == null ||
+			triple.allTextures.Length == 0 ||
 			triple.allTextures[0] == null ||
 			triple.allTextures[1] == null ||
 			triple.allTextures[2] == null ||
@@ -1108,7 +1106,7 @@ public class Game : MonoBehaviour
 		else
 		{
 			pauseObject.GetComponent<Transform>().position -= (Vector3.up * 10);
-			pauseObject.GetComponent<InteractableElement>().Disable();
+			pauseObject.GetComponent<InteractableElement>().Enable();
 		}
 	}
 
@@ -1127,7 +1125,7 @@ public class Game : MonoBehaviour
 		}
 
 		// Normalises the angle into 0 to 359. Example: -90 becomes 270, and 450 becomes 90.
-		if (rotationAngle < 0) { rotationAngle += 360 * Mathf.Abs(Mathf.CeilToInt(rotationAngle / 360f)); }
+		if (rotationAngle < 0) { rotationAngle += 360 * Mathf.Abs(Mathf.FloorToInt(rotationAngle / 360f)); }
 		else if (rotationAngle >= 360) { rotationAngle -= 360 * Mathf.Abs(Mathf.FloorToInt(rotationAngle / 360f)); }
 
 		// A stored rotation index other than -1 overrides the camera's reported angle. It is
@@ -1743,15 +1741,14 @@ public class Game : MonoBehaviour
 						);
 				}
 				eString = string.Empty;
-				// The correct index is clamped to 0 to 3, while triple slots run only from 0 to 2.
-				correct = Mathf.Clamp(PPS.GetInt(localPlayerPrefCorrect), 0, 3);
+				correct = Mathf.Clamp(PPS.GetInt(localPlayerPrefCorrect), 0, 2);
 				tripleToLoad = PPS.GetInt(localPlayerPrefTripleId);
 			}
 			else
 			{
 				ourPic = picIfAvailable;
 				ourMimicedPicForResult.material.mainTexture = ourPic;
-				correct = Mathf.Clamp(correctPic, 0, 3);
+				correct = Mathf.Clamp(correctPic, 0, 2);
 				tripleToLoad = tripleId;
 			}
 
@@ -2164,7 +2161,7 @@ public class Game : MonoBehaviour
 				yield return null;
 			}
 		}
-		if (disable) { mr.enabled = true; }
+		if (disable) { mr.enabled = false; }
 	}
 
 	/// <summary>

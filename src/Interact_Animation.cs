@@ -14,8 +14,10 @@ public class Interact_Animation : InteractionScript {
 
 	public override IEnumerator RunYield (InteractableElement i) {
     // The score screen out animation is skipped in the last two rounds.
-    if(clipToPlay.name == "score_screen_out" && Game.recentRound > Game.ROUNDS-2)
+    if(clipToPlay != null && clipToPlay.name == "score_screen_out" && Game.recentRound > Game.ROUNDS-2) {
+      ActionFinished();
       yield break;
+    }
 
     yield return StartCoroutine(PlayAnimation());
 	}

@@ -656,7 +656,7 @@ public class Interact_ScriptThing : InteractionScript {
 					}
 					yield return null;
 				}
-				PPS.SaveValueWithoutPrefix("ascvihadj64kgfs", 0);
+				PPS.SaveValueWithoutPrefix("ascvihadj64kgfs", -1);
 				buttonTextOfDelete.text = buttonTextBefore;
 				// With nothing to delete, the loading overlay stays up for a short moment instead
 				// of flashing.

@@ -217,10 +217,9 @@ public class Localisation : MonoBehaviour
 
 		for(int i = 1; i < count; i++)
 		{
-			// Rows with an empty id cell are skipped, and so is a trailing empty line. Each
-			// skipped row shifts every later id's list position away from its row number in
-			// allTexts.
-			if(csvGrid[0, i] == string.Empty || csvGrid[0, i] == null)continue;
+			// Rows with an empty id cell, and a trailing empty line, get a -1 placeholder, so every
+			// id's list position stays its row number in allTexts.
+			if(csvGrid[0, i] == string.Empty || csvGrid[0, i] == null){ allTextIdToStructNr.Add(-1); continue; }
 			// int.Parse throws on an id cell that is not an integer, which stops loading of all
 			// rows after it.
 			allTextIdToStructNr.Add(int.Parse(csvGrid[0,i]));

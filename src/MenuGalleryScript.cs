@@ -185,7 +185,7 @@ public class MenuGalleryScript : MonoBehaviour
 
     //asdg8azjk2_ //saved paths
     //asfasfxx //random UID of pic, at the same index. -1 if no such pic has been found
-    //ascvihadj64kgfs //how many have been saved
+    //ascvihadj64kgfs //index of the last saved pic, -1 if none
     void RemoveEmptyPicReferences()
     {
         // The path list is built only once. Later opens reuse it as long as it holds at least one
@@ -202,6 +202,7 @@ public class MenuGalleryScript : MonoBehaviour
         // Saved entries are indexed from zero up to the stored count.
         int all = PicFunctions.GetSavedPicturesCount();
         int added = 0;
+        List<int> addedFrom = new List<int>();
         for (int i = 0; i < all; i++)
         {
             string path = PPS.GetStringWithOutPrefix("asdg8azjk2_" + i);
@@ -210,6 +211,7 @@ public class MenuGalleryScript : MonoBehaviour
             if (path != string.Empty && File.Exists(path) == true)
             {
                 allPicPaths.Add(path);
+                addedFrom.Add(i);
 
                 int uid = PPS.GetIntWithoutPrefix("asfasfxx" + i);
                 // -1 marks an entry without a UID. mimicPath still gets null at that index so it
@@ -241,15 +243,18 @@ public class MenuGalleryScript : MonoBehaviour
         }
 
         // When entries were dropped, the survivors are written back packed at indices 0..added-1
-        // and the stored count is lowered. For example, if 2 of 10 files are missing, indices 0..7
-        // are rewritten and the count becomes 8.
+        // with their picture ids, and the stored last index is lowered. For example, if 2 of 10
+        // files are missing, indices 0..7 are rewritten and the last index becomes 7.
         if (added != all)
         {
             for (int i = 0; i < added; i++)
             {
                 PPS.SaveValueWithoutPrefix("asdg8azjk2_" + i, allPicPaths[i]);
+                PPS.SaveValueWithoutPrefix("asfasfxx" + i, PPS.GetIntWithoutPrefix("asfasfxx" + addedFrom[i]));
+                PPS.SaveValueWithoutPrefix("asfa232534sfxx" + i, PPS.GetIntWithoutPrefix("asfa232534sfxx" + addedFrom[i]));
+                PPS.SaveValueWithoutPrefix("309ds908089" + i, PPS.GetStringWithOutPrefix("309ds908089" + addedFrom[i]));
             }
-            PPS.SaveValueWithoutPrefix("ascvihadj64kgfs", added);
+            PPS.SaveValueWithoutPrefix("ascvihadj64kgfs", added - 1);
 
             Debug.Log("Deleted "+(all-added)+" not found gallery pics from "+all);
         }
@@ -294,6 +299,7 @@ public class MenuGalleryScript : MonoBehaviour
                         {
                             galleryPics.RemoveAt(i);
                             length--;
+                            i--;
                         }
                     }
                 }
@@ -547,6 +553,7 @@ public class MenuGalleryScript : MonoBehaviour
                 {
                     galleryNextPics.RemoveAt(i);
                     length--;
+                    i--;
                 }
             }
         }
@@ -619,6 +626,7 @@ public class MenuGalleryScript : MonoBehaviour
                 {
                     galleryPrevPics.RemoveAt(i);
                     length--;
+                    i--;
                 }
             }
         }
@@ -703,19 +711,19 @@ public class MenuGalleryScript : MonoBehaviour
     {
         bool usedMimic = false;
         byte[] bytes = PicFunctions.GetGalleryPic(allPicPaths[nr]);
+        mr.GetComponent<Interact_ScriptThing>().EnableMimicSwitch(mimicPath[nr], nr);
 
         // One frame passes between reading the file and decoding it, so several loads do not stack
         // in one frame.
         yield return null;
 
-        // Fewer than 16 bytes is treated as an unreadable picture. The slot still gets a blank
+        // Fewer than 16 bytes is treated as an unreadable picture. The slot gets the not-available
         // texture and still receives GalleryPicLoaded.
         if (bytes.Length < 16)
         {
             Debug.Log("Gallery-Pic not found!");
 
-            //something went wrong, show an empty texture
-            mr.material.mainTexture = new Texture2D(2, 2, TextureFormat.RGB24, false);
+            mr.GetComponent<Interact_ScriptThing>().GalleryPicNotFound();
 
             mr.GetComponent<Interact_ScriptThing>().GalleryPicLoaded();
 
@@ -734,10 +742,10 @@ public class MenuGalleryScript : MonoBehaviour
     //without extending script, the only way to sort childObjects = meshrenderers through a name syntax
     void SortMrsThroughName(ref List<MeshRenderer> mrs)
     {
-        // original is the same list as mrs, not a copy. The goal is that the slot named with
-        // marker plus N ends at index N. A name without exactly one marker keeps the index of the
-        // slot before it.
-        List<MeshRenderer> original = mrs;
+        // original is a copy of mrs, so the slots are read before they are rewritten. The goal is
+        // that the slot named with marker plus N ends at index N. A name without exactly one marker
+        // keeps the index of the slot before it.
+        List<MeshRenderer> original = new List<MeshRenderer>(mrs);
         int currentIndex = 0; //Should {nothing} go wrong = be similar to i in the for loop
         int length = mrs.Count;
         string[] temp = new string[] { mrToChangePic };

@@ -80,7 +80,7 @@ public class SecretOptions : MonoBehaviour
 		}
 		else
 		{
-			cameraExtraRotation = 0;
+			cameraExtraRotation = -1;
 			PPS.SaveValueWithoutPrefix("ccda7568",cameraExtraRotation);
 		}
 	}
@@ -600,7 +600,7 @@ public class SecretOptions : MonoBehaviour
 		}
 		
 		// Reset after all pictures are deleted.
-		PPS.SaveValueWithoutPrefix("ascvihadj64kgfs",0);
+		PPS.SaveValueWithoutPrefix("ascvihadj64kgfs",-1);
 		
 		otherSettings[arrayNr] = wasInThisArray;
 		savingAndDeletingReady = true;

@@ -954,7 +954,7 @@ public class SessionClass : MonoBehaviour
 			if(to.tripleUdid == udid) 
 			{
 				to.occurence++;
-				PlayerPrefs.SetInt(TripleOccurencPrefix+to.tripleUdid, to.occurence+1);
+				PlayerPrefs.SetInt(TripleOccurencPrefix+to.tripleUdid, to.occurence);
 				PlayerPrefs.Save();
 				break;
 			} else if(doYield > yieldEvery)

@@ -754,7 +754,8 @@ public class ShareScreen : MonoBehaviour
         DontDestroyOnLoad(this.gameObject);
 
         PicFunctions instance = this.gameObject.AddComponent<PicFunctions>();
-        // Path numbers are set up before saving and written back once all pictures are done.
+        // Path numbers are set up before saving and written back after each picture, so its ids
+        // below land on its own index.
         instance.SetupCurrentPathNrs();
 
         for (int teamIndex = 0; teamIndex < 2; ++teamIndex)
@@ -787,6 +788,7 @@ public class ShareScreen : MonoBehaviour
                                     );
 
                                 // adding the same pathname to the save state triples for the mode in-depth
+                                instance.SaveCurrentPathNrs();
                                 int latestPicNr = PPS.GetIntWithoutPrefix("ascvihadj64kgfs");
 
                                 PPS.SaveValueWithoutPrefix("asfasfxx" + latestPicNr, (int)triumphScript.GetAllTriples()[teamIndex][i].uid);

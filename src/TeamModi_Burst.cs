@@ -205,6 +205,7 @@ public class TeamModi_Burst : Game
 	{
 		InitTriple(triple_burst[burstNr]);
 		SetPictureToMimic(teamTriples[teamsTurnX][teamTriples[teamsTurnX].Count - 1].allTextures[teamTriples[teamsTurnX][teamTriples[teamsTurnX].Count - 1].correctTexture] as UnityEngine.Texture2D);
+		picToFaceItMr.sharedMaterial.renderQueue = 3030;
 		if (wTex != null && !wTex.isPlaying)
 		{
 			wTex.Play();

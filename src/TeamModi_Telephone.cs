@@ -116,6 +116,9 @@ public class TeamModi_Telephone : Game
 		if(recentRound == -1)
 		{
 			yield return StartCoroutine(GetTriple());
+			CheckExtraction();
+			while(!extracted) { yield return null; }
+			yield return StartCoroutine(CheckCorrectExtracted());
 		}
 		else
 		{
@@ -387,6 +390,20 @@ public class TeamModi_Telephone : Game
 		Destroy(triumphChangeCurtain, 0.1f);
 		Destroy(gameObject, 0.1f);
 		interactable = true;
+	}
+
+	public override void AssignTextToTextureTriple(Object textureObj, int picNr)
+	{
+		// A text picture that arrives before the triple has its slots waits for them.
+		if(triple == null || picNr >= triple.allTextures.Length)
+		{
+			StartCoroutine(WaitForTripleToInitialise(textureObj, picNr));
+		}
+		else
+		{
+			triple.allTextures[picNr] = textureObj;
+			TextExtractedAndAssigned();
+		}
 	}
 
 	public void LastPlayerAtTelephoneGame()

@@ -560,9 +560,8 @@ public class TeamModi_Versus : Game
                             Debug.Log("one team has " + pointToPlay + " or more points " + teamPoints[0] + " to " + teamPoints[1]);
                             if (teamPoints[0] > teamPoints[1] && teamPoints[0] >= pointToPlay && teamPoints[1] != teamPoints[0] - 1)
                             {
-                                // This path does not yield break, so cleanup and the next DoNext
-                                // below still run after EndIN.
                                 yield return StartCoroutine(EndIN());
+                                yield break;
                             }
                             else
                             {

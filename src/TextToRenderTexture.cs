@@ -56,6 +56,7 @@ public class TextToRenderTexture : MonoBehaviour
         camRT.antiAliasing = 1;
         cam.targetTexture = camRT;
         rect = new Rect(0, 0, textureSize.x, textureSize.y);
+        textMeshFile.tm = GetComponentInChildren<TextMesh>(true);
         textMeshFile.tm.text = t;
         textMeshFile.tryWithoutLineBreaks = false;
         PerformTextAdjustments();

@@ -118,6 +118,7 @@ namespace UnityEngine
 				foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
 					if (req != null && GetComponent(req) == null) AddComponent(req);
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Serializer.InitDefaults(c);
 			c.go = this;
 			components.Add(c);
 			Engine.ComponentAdded(c);

@@ -25,6 +25,31 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Unity's serializer never leaves a serialized field null: strings are empty, arrays and lists
+		/// empty, [Serializable] classes made. A new component starts that way.</summary>
+		internal static void InitDefaults(object o, int depth = 0)
+		{
+			if (depth > 6) return;
+			for (Type t = o.GetType(); t != null && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized || f.GetValue(o) != null) continue;
+					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string)) f.SetValue(o, "");
+					else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
+					else if (ft.IsClass && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.Assembly != typeof(object).Assembly && !ft.IsAbstract)
+					{
+						object n = Activator.CreateInstance(ft, true);
+						InitDefaults(n, depth + 1);
+						f.SetValue(o, n);
+					}
+				}
+			}
+		}
+
 		static object Copy(object v, Dictionary<Object, Object> map)
 		{
 			if (v == null) return null;

@@ -1,0 +1,128 @@
+// The host's part of Unity: runs the frame loop and hands in the player's input, read as typed commands.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+namespace Example
+{
+	public class Host
+	{
+		readonly TextWriter output;
+		/// <summary>Real milliseconds between frames.</summary>
+		public int FrameMs = 16;
+
+		public Host(TextWriter output) { this.output = output; }
+
+		/// <summary>Runs frames for this many seconds of game time.</summary>
+		public void Wait(float seconds) { Engine.RunFor(seconds, FrameMs); }
+
+		/// <summary>Runs one command; false for quit.</summary>
+		public bool Command(string line)
+		{
+			string[] parts = line.Trim().Split(new[] { ' ' }, 2);
+			string arg = parts.Length > 1 ? parts[1].Trim() : "";
+			switch (parts[0])
+			{
+				case "": return true;
+				case "quit": return false;
+				case "tap": Tap(arg); break;
+				case "touch":
+					string[] xy = arg.Split(' ');
+					Touch(new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
+					break;
+				case "key":
+					KeyCode k;
+					if (Enum.TryParse(arg, true, out k)) { Input.QueueKeys(k); Settle(); }
+					else output.WriteLine("no key " + arg);
+					break;
+				case "type":
+					if (!TouchScreenKeyboard.HostType(arg)) output.WriteLine("no keyboard is open");
+					else Settle();
+					break;
+				case "wait": Wait(float.Parse(arg, CultureInfo.InvariantCulture)); break;
+				case "show": Show(); break;
+				default: output.WriteLine("unknown command: " + parts[0]); break;
+			}
+			return true;
+		}
+
+		/// <summary>Touches and releases the screen point of the active object with this name (or path).</summary>
+		public bool Tap(string name)
+		{
+			GameObject g = FindTarget(name);
+			if (g == null) { output.WriteLine("nothing named " + name); return false; }
+			Camera cam = Camera.main;
+			Transform t = g.transform;
+			BoxCollider bc = g.GetComponent<BoxCollider>();
+			Vector3 world = t.position + (bc != null ? Vector3.Scale(bc.center, t.lossyScale) : Vector3.zero);
+			Vector3 p = cam != null ? cam.WorldToScreenPoint(world) : new Vector3(Screen.width / 2f, Screen.height / 2f);
+			Touch(new Vector2(p.x, p.y));
+			return true;
+		}
+
+		public void Touch(Vector2 p)
+		{
+			Input.QueueTouches(new Touch { fingerId = 0, position = p, phase = TouchPhase.Began });
+			Input.QueueTouches(new Touch { fingerId = 0, position = p, phase = TouchPhase.Ended });
+			Settle();
+		}
+
+		void Settle()
+		{
+			while (Input.HasQueuedInput) { Engine.Step(); System.Threading.Thread.Sleep(FrameMs); }
+			Wait(0.5f);
+		}
+
+		static GameObject FindTarget(string name)
+		{
+			IList<GameObject> all = Engine.AllObjects();
+			GameObject g = GameObject.Find(name);
+			if (g != null && g.GetComponent<InteractableElement>() != null) return g;
+			return all.FirstOrDefault(o => o.activeInHierarchy && o.name == name && o.GetComponent<InteractableElement>() != null) ?? g;
+		}
+
+		/// <summary>The scene, the active texts, open popups (objects made from prefabs) and the files written.</summary>
+		public void Show()
+		{
+			output.WriteLine("scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+			foreach (GameObject g in Engine.AllObjects().Where(o => o.activeInHierarchy))
+			{
+				TextMesh tm = g.GetComponent<TextMesh>();
+				if (tm != null && !string.IsNullOrEmpty(tm.text)) output.WriteLine("  text " + g.name + ": " + tm.text.Replace("\n", " / "));
+			}
+			foreach (GameObject g in Engine.AllObjects().Where(o => o.activeInHierarchy && (o.name.EndsWith("(Clone)") || o.name.Contains("Popup"))
+				&& (o.transform.parent == null || !o.transform.parent.name.EndsWith("(Clone)"))))
+				output.WriteLine("  popup " + g.name);
+			foreach (GUI.Drawn d in GUI.LastDrawn) output.WriteLine("  gui " + d.kind + ": " + d.text);
+			string data = Application.persistentDataPath;
+			foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories).OrderBy(f => f))
+				if (Path.GetFileName(f) != "playerprefs.json") output.WriteLine("  file " + Path.GetRelativePath(data, f));
+		}
+
+		/// <summary>Reads commands, one a line, until the input ends or `quit`.</summary>
+		public void Run(TextReader input)
+		{
+			string line;
+			while ((line = input.ReadLine()) != null)
+			{
+				output.WriteLine("> " + line);
+				if (!Command(line)) break;
+			}
+		}
+	}
+
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			Scenes.Start();
+			Host host = new Host(Console.Out);
+			host.Wait(0.5f);
+			host.Run(Console.In);
+			return 0;
+		}
+	}
+}
