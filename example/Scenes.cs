@@ -9,7 +9,7 @@ using static Example.Build;
 
 namespace Example
 {
-	public static class Scenes
+	public static partial class Scenes
 	{
 		/// <summary>Builds scene <c>index</c>; set as Engine.SceneBuilder.</summary>
 		public static void Build(int index)
@@ -18,8 +18,29 @@ namespace Example
 			{
 				case 0: Boot(); break;
 				case 1: Menu(); break;
-				default: Console.Error.WriteLine("[host] scene " + index + " is not built by the host"); MainCamera(); break;
+				default:
+					Action b;
+					if (sceneBuilders != null && sceneBuilders.TryGetValue(index, out b)) b();
+					else { Console.Error.WriteLine("[host] scene " + index + " is not built by the host"); MainCamera(); }
+					break;
 			}
+		}
+
+		// The later scenes (modes, triumph, online) and what they add to the menu, each job in a file of its own that
+		// registers here from a static field (no initializer on these two: the files' initializers run in any order).
+		static Dictionary<int, Action> sceneBuilders;
+		static List<Action<Transform>> menuExtras;
+		static bool RegisterScene(int index, Action build)
+		{
+			if (sceneBuilders == null) sceneBuilders = new Dictionary<int, Action>();
+			sceneBuilders[index] = build;
+			return true;
+		}
+		static bool RegisterMenuExtra(Action<Transform> add)
+		{
+			if (menuExtras == null) menuExtras = new List<Action<Transform>>();
+			menuExtras.Add(add);
+			return true;
 		}
 
 		/// <summary>Starts the game as Unity does: scene 0 before the first frame.</summary>
@@ -121,6 +142,8 @@ namespace Example
 			snd.ac = new AudioClip { name = "Click", length = 0.3f };
 			snd.vol = 1f;
 			snd.switchInteractionAllowed = true;
+
+			if (menuExtras != null) foreach (Action<Transform> add in menuExtras) add(root.transform);
 		}
 
 		static Interact_LoadLevel MenuButton(Transform parent, string name, uint locaId, float x, float y)

@@ -329,8 +329,6 @@ public class MusicObserver : MonoBehaviour
     }
     IEnumerator FadeInMusic(AudioSource a, PlayMusicClass referenceMusicClass)
     {
-        // With a nonzero fade time, Play is never called here. The source only becomes audible if
-        // something else starts it.
         if (referenceMusicClass.fadeInTime == 0)
         {
             a.volume = referenceMusicClass.fadeInToVolume;
@@ -338,6 +336,7 @@ public class MusicObserver : MonoBehaviour
         }
         else
         {
+            a.Play();
             float t = 0;
             float speed = referenceMusicClass.fadeInTime;
             // The fade stops early once a newer source becomes the last in the list. For example,

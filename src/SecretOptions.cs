@@ -136,6 +136,44 @@ public class SecretOptions : MonoBehaviour
 		}
 	}
 	
+	void OnGUI()
+	{
+		if(!showSecretOptions)
+			return;
+		
+		// One button a section along the top, then the close button; the chosen section is drawn
+		// below them.
+		string[] sections = new string[]{"Ads","Webcam","Social","Push","Other"};
+		int buttonWidth = Screen.width/(sections.Length+1);
+		for(int i=0;i<sections.Length;i++)
+		{
+			if(GUI.Button(new Rect(10+buttonWidth*i,10,buttonWidth-5,40),sections[i]))
+				showOptionsType = i;
+		}
+		if(GUI.Button(new Rect(10+buttonWidth*sections.Length,10,buttonWidth-5,40),"Close"))
+			showSecretOptions = false;
+		
+		int startY = 60;
+		switch(showOptionsType)
+		{
+		case 0:
+			ShowAdSettings(startY);
+			break;
+		case 1:
+			ShowWebcamSettings(startY);
+			break;
+		case 2:
+			ShowSocialSettings(startY);
+			break;
+		case 3:
+			ShowPushSettings(startY);
+			break;
+		case 4:
+			ShowOtherSettings(startY);
+			break;
+		}
+	}
+	
 	string deleteStatus = string.Empty;
 	void ShowAdSettings(int startY)
 	{

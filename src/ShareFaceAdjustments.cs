@@ -366,8 +366,9 @@ public class ShareFaceAdjustments : MonoBehaviour
 		newOffset = oldPos + new Vector2(0.5f,0.5f)*distForZoom*0.01f;
 		newScale = oldScale - new Vector2(1f,1f)*distForZoom*0.01f;
 		
-		// A zoom out beyond full texture or before its start is rejected entirely.
-		if(newOffset.x<0f || newScale.x>zoomLimitMaxX)
+		// A zoom out beyond full texture or before its start, or a zoom in below the minimum scale,
+		// is rejected entirely.
+		if(newOffset.x<0f || newScale.x>zoomLimitMaxX || newScale.x<zoomLimitMinX)
 		{
 			newOffset = oldPos;
 			newScale = oldScale;
@@ -377,7 +378,7 @@ public class ShareFaceAdjustments : MonoBehaviour
 			newOffset.x = zoomLimitMaxX - newScale.x;
 		}
 		
-		if(newOffset.y<0f || newScale.y>zoomLimitMaxY)
+		if(newOffset.y<0f || newScale.y>zoomLimitMaxY || newScale.y<zoomLimitMinY)
 		{
 			newOffset = oldPos;
 			newScale = oldScale;
