@@ -771,9 +771,6 @@ public class Purchy : MonoBehaviour, IStoreListener
 
                     purchaseOutcome = Interact_IAP.PurchaseEnum.succeeded;
 
-                    if (!purchasedCalled && callingBuyer != null)
-                        StartCoroutine(callingBuyer.ProcessRestoreOutcome());
-
                     // Only a profile with a nickname receives the product, and the transaction
                     // stays Pending for OnlineData to settle.
                     if (UserProfile.GetCurrentNickname() != string.Empty && GetValidationOnline())

@@ -75,7 +75,7 @@ public class SecretOptions : MonoBehaviour
 		
 		if(PPS.HasKeyPlain("ccda7568"))
 		{
-			// Rotation is kept in quarter turns, 0 to 3.
+			// Rotation is kept in quarter turns, 0 to 3; -1 means the camera's own angle is used.
 			cameraExtraRotation = PPS.GetIntWithoutPrefix("ccda7568");
 		}
 		else
