@@ -1,6 +1,7 @@
 // Stand-in for Unity IAP's receipt validation (UnityEngine.Purchasing.Security). The validator has
 // no store key (see Tangles.cs), so it can verify no receipt: Validate always throws
-// IAPSecurityException, as the real validator does for a receipt it cannot verify.
+// IAPSecurityException, as the real validator does for a receipt it cannot verify, except for a receipt
+// that a test's own call (StandInStore.TestReportPurchase with validatorAccepts) made.
 using System;
 
 namespace UnityEngine.Purchasing.Security
@@ -13,6 +14,11 @@ namespace UnityEngine.Purchasing.Security
 	public interface IPurchaseReceipt
 	{
 		string productID { get; }
+	}
+
+	class TestReceipt : IPurchaseReceipt
+	{
+		public string productID { get; set; }
 	}
 
 	public class CrossPlatformValidator
@@ -30,6 +36,8 @@ namespace UnityEngine.Purchasing.Security
 		{
 			if (string.IsNullOrEmpty(unityIAPReceipt))
 				throw new IAPSecurityException("Receipt is empty");
+			foreach (Product p in StandInStore.TestSignedProducts(unityIAPReceipt))
+				return new IPurchaseReceipt[] { new TestReceipt { productID = p.definition.id } };
 			throw new IAPSecurityException("No store key to verify the receipt with (Google key " + (googlePublicKey == null ? 0 : googlePublicKey.Length)
 				+ " bytes, Apple certificate " + (appleRootCert == null ? 0 : appleRootCert.Length) + " bytes)");
 		}

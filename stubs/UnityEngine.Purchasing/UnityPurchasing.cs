@@ -195,16 +195,29 @@ namespace UnityEngine.Purchasing
 		/// <summary>
 		/// Test hook, called by nothing but a test: the store reports a purchase of this product
 		/// (it gets a receipt, then the listener's ProcessPurchase runs on the next frame). The receipt
-		/// is unsigned, so CrossPlatformValidator still refuses it. False when the store is not
+		/// is unsigned, so CrossPlatformValidator still refuses it (unless the overload below says otherwise). False when the store is not
 		/// initialized or does not list the product.
 		/// </summary>
-		public static bool TestReportPurchase(string productId)
+		public static bool TestReportPurchase(string productId) { return TestReportPurchase(productId, false); }
+
+		/// <summary>Receipts that a test's own call had the validator accept (none otherwise).</summary>
+		internal static readonly HashSet<string> testSignedReceipts = new HashSet<string>();
+		internal static IEnumerable<Product> TestSignedProducts(string receipt)
+		{
+			if (current == null || !testSignedReceipts.Contains(receipt)) return new Product[0];
+			return current.products.all.Where(p => p.receipt == receipt);
+		}
+
+		/// <summary>As above; with <c>validatorAccepts</c> the test's receipt also passes CrossPlatformValidator,
+		/// so the game's own check decides. Only a test calls this.</summary>
+		public static bool TestReportPurchase(string productId, bool validatorAccepts)
 		{
 			StandInStore store = current;
 			Product product = store == null ? null : store.products.WithID(productId);
 			if (product == null)
 				return false;
 			product.receipt = JsonSerializer.Serialize(new Dictionary<string, string> { { "Store", "StandInStore" }, { "TransactionID", Guid.NewGuid().ToString("N") }, { "Payload", string.Empty } });
+			if (validatorAccepts) testSignedReceipts.Add(product.receipt);
 			Engine.Post(() => store.listener.ProcessPurchase(new PurchaseEventArgs(product)));
 			return true;
 		}
