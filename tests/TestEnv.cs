@@ -34,6 +34,9 @@ public abstract class TestEnv : IDisposable
 
 	public virtual void Dispose()
 	{
+		// The game's statics live as long as the app; the next test starts a fresh app (the menu plays its intro
+		// only while recentRound is -1).
+		Game.recentRound = -1; Game.teamsTurnX = -1; Game.teamCount = 1; Game.teamPoints = new int[2]; Game.ROUNDS = 8;
 		Engine.Reset();
 		try { Directory.Delete(dataPath, true); } catch (IOException) { }
 	}

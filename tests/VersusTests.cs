@@ -1,0 +1,182 @@
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Versus mode through the host's scenes (4, co-op 7, triumph 2) and SessionClass's triple choice.</summary>
+public class VersusTests : TestEnv
+{
+	static readonly FieldInfo interactableField = typeof(Game).GetField("interactable", BindingFlags.Instance | BindingFlags.NonPublic);
+	static readonly FieldInfo photoField = typeof(Game).GetField("waitForPhotoInput", BindingFlags.Instance | BindingFlags.NonPublic);
+	static readonly FieldInfo stepField = typeof(Game).GetField("currentStep", BindingFlags.Instance | BindingFlags.NonPublic);
+
+	static TeamModi_Versus Mode() { return Object.FindObjectOfType<TeamModi_Versus>(); }
+
+	/// <summary>Waits until the mode takes a tap (the next step or the photo), then taps the screen beside the pictures.</summary>
+	static void Next(Example.Host host)
+	{
+		Assert.True(Engine.RunUntil(() => Mode() != null && ((bool)interactableField.GetValue(Mode()) || (bool)photoField.GetValue(Mode())), 30f, 2), "the mode never took a tap");
+		host.Tap("Continue");
+	}
+
+	/// <summary>One turn: look at the picture, imitate it (photo), the team guesses right or wrong, the result.</summary>
+	static void Turn(Example.Host host, bool right)
+	{
+		for (int i = 0; i < 4; i++) Next(host);
+		Assert.True(Engine.RunUntil(() => (int)stepField.GetValue(Mode()) == 5, 30f, 2), "the pictures to guess never came");
+		GameObject pick = Mode().picturesToChoose.First(p => p.GetComponent<GuessPics>().IsCorrect() == right);
+		host.Tap(pick.name);
+		Next(host);
+	}
+
+	Example.Host StartMatch(string button, int scene)
+	{
+		Example.Host host = Boot();
+		host.Tap(button);
+		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == scene && Mode() != null, 10f, 2), "scene " + SceneManagerIndex() + " " + string.Join("; ", Engine.Errors));
+		Next(host);	// the teams are built
+		return host;
+	}
+
+	[Fact]
+	public void AMatchIsPlayedToTheTriumphScreenWhichShowsTheWinnersScore()
+	{
+		Example.Host host = StartMatch("Versus", 4);
+		bool[] guesses = { true, false, false, true, true };
+		int[][] points = { new[] { 1, 0 }, new[] { 1, 0 }, new[] { 1, 0 }, new[] { 1, 1 }, new[] { 2, 1 } };
+		for (int i = 0; i < guesses.Length; i++)
+		{
+			Turn(host, guesses[i]);
+			Assert.Equal(points[i], Game.teamPoints);
+			Assert.Equal(4, SceneManagerIndex());	// 2 - 1 after the red team's turn: blue still has its turn
+		}
+		Turn(host, false);
+		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 2 && GameObject.Find("Score") != null, 10f, 2), "no triumph screen");
+		Engine.RunFor(1f, 2);
+		Assert.Equal("2 - 1", TextOf("Score"));
+		Assert.Equal("Team Red", TextOf("WinnerTeam"));
+		TriumphScreen tri = Object.FindObjectOfType<TriumphScreen>();
+		Assert.Equal(6, tri.GetPicCountTaken());
+		Assert.All(tri.GetAllTriples().SelectMany(t => t), t => Assert.True(t.mimicedPic.width > 2));
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void AOnePointLeadAfterTheFirstTeamsTurnGoesOnAndAnyLeadAfterBothTurnsWins()
+	{
+		Example.Host host = StartMatch("Versus", 4);
+		Game.teamPoints[0] = 1; Game.teamPoints[1] = 1; Game.recentRound = 1;	// red's turn after three turns
+		Turn(host, true);
+		Engine.RunFor(2f, 2);
+		Assert.Equal(4, SceneManagerIndex());
+		Assert.Equal(1, Game.teamsTurnX);
+		Turn(host, false);	// 2 - 1 after both turns: red wins
+		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 2 && GameObject.Find("Score") != null, 10f, 2), "no triumph screen");
+		Engine.RunFor(1f, 2);
+		Assert.Equal("2 - 1", TextOf("Score"));
+	}
+
+	[Fact]
+	public void TheCoopVariantEndsOnTheFirstWrongGuessWithTheGameOverScreen()
+	{
+		Example.Host host = StartMatch("VersusCoop", Example.Scenes.VersusCoopScene);
+		Assert.True(Mode().isTwoPlayer);
+		Turn(host, true);
+		Engine.RunFor(2f, 2);
+		Assert.Equal(Example.Scenes.VersusCoopScene, SceneManagerIndex());
+		Turn(host, false);
+		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 2 && GameObject.Find("GameOver") != null, 10f, 2), "no game over screen");
+		Engine.RunFor(1f, 2);
+		Assert.Equal("1", TextOf("ScoreTwoPlayer"));
+		Assert.Null(GameObject.Find("Triumph"));
+		Assert.Empty(Engine.Errors);
+	}
+
+	// ---------------- SessionClass: the triple choice ----------------
+	class Caller : Game { public TripleClass Triple { get { return triple; } } }
+
+	Caller caller;
+	SessionClass NewSession(params SessionClass.Session[] rounds)
+	{
+		Boot();
+		GameObject g = new GameObject("Caller");
+		caller = g.AddComponent<Caller>();
+		caller.enabled = false;
+		SessionClass s = new GameObject("Session").AddComponent<SessionClass>();
+		s.allRounds = rounds;
+		return s;
+	}
+	static SessionClass.Session Round(CategoryClass.Difficulty[] d = null, CategoryClass.ThemeEnum[] t = null, CategoryClass.ChanceModifier[] c = null, CategoryClass.TriplePack[] p = null)
+	{
+		return new SessionClass.Session { possibleDifficultiesThisRound = d ?? new CategoryClass.Difficulty[0], themesAllowed = t ?? new CategoryClass.ThemeEnum[0], possibleChances = c ?? new CategoryClass.ChanceModifier[0], chooseOnlyFromThisUpdates = p ?? new CategoryClass.TriplePack[0] };
+	}
+	CategoryClass Pick(SessionClass s, List<CategoryClass> cats, int round)
+	{
+		List<CategoryClass> all = new List<CategoryClass>(cats);
+		caller.SetTriple(null);
+		s.StartCoroutine(s.GetTriple(cats, round, caller, false));
+		Assert.True(Engine.RunUntil(() => caller.Triple != null, 5f, 0));
+		Engine.Step(); Engine.Step();
+		return all.First(c => c.udid == caller.Triple.uid);
+	}
+	List<CategoryClass> Fresh(SessionClass s)
+	{
+		List<CategoryClass> cats = Example.Scenes.LoadCategories();
+		s.LoadProbabilites(ref cats);
+		return cats;
+	}
+
+	[Fact]
+	public void ARoundsRulesFilterTheSetsByDifficultyThemeChanceAndPack()
+	{
+		SessionClass s = NewSession(
+			Round(new[] { CategoryClass.Difficulty.hard }),
+			Round(null, new[] { CategoryClass.ThemeEnum.verySpecial }),
+			Round(null, null, new[] { CategoryClass.ChanceModifier.rare }),
+			Round(null, null, null, new[] { CategoryClass.TriplePack.version14_cats }),
+			Round(new[] { CategoryClass.Difficulty.easy }, new[] { CategoryClass.ThemeEnum.themed }));
+		int[][] allowed = { new[] { 2, 4, 5, 8 }, new[] { 5 }, new[] { 5 }, new[] { 6, 8 }, new[] { 6 } };
+		for (int round = 0; round < allowed.Length; round++)
+			for (int i = 0; i < 6; i++)
+			{
+				CategoryClass c = Pick(s, Fresh(s), round);
+				Assert.Contains(c.udid, allowed[round]);
+				if (round == 0) Assert.Equal(CategoryClass.Difficulty.hard, c.difficulty[caller.Triple.correctTexture]);
+			}
+	}
+
+	[Fact]
+	public void EachShowCountsOnceAndTheLeastShownSetsAreChosenMostOften()
+	{
+		SessionClass s = NewSession(Round());
+		CategoryClass first = Pick(s, Fresh(s), 0);
+		Assert.Equal(1, PlayerPrefs.GetInt(SessionClass.TripleOccurencPrefix + first.udid));
+		Assert.Equal(1, Example.Scenes.LoadCategories().Sum(c => PlayerPrefs.GetInt(SessionClass.TripleOccurencPrefix + c.udid)));
+
+		int least = 0, middle = 0, most = 0;
+		for (int i = 0; i < 200; i++)
+		{
+			foreach (CategoryClass c in Example.Scenes.LoadCategories())
+				PlayerPrefs.SetInt(SessionClass.TripleOccurencPrefix + c.udid, c.udid == 1 ? 0 : c.udid == 2 ? 3 : 7);
+			int udid = Pick(s, Fresh(s), 0).udid;
+			if (udid == 1) least++; else if (udid == 2) middle++; else most++;
+		}
+		Assert.InRange(least, 150, 200);
+		Assert.InRange(middle, 3, 40);
+		Assert.InRange(most, 0, 20);
+	}
+
+	[Fact]
+	public void NoSetIsChosenTwiceInAMatch()
+	{
+		SessionClass s = NewSession(Round(new[] { CategoryClass.Difficulty.easy }), Round());
+		List<CategoryClass> cats = Fresh(s);
+		List<int> chosen = new List<int>();
+		for (int round = 0; round < 8; round++) chosen.Add(Pick(s, cats, round).udid);
+		Assert.Equal(8, chosen.Distinct().Count());
+		Assert.Empty(cats);
+	}
+}
