@@ -48,7 +48,7 @@ public class Interact_Emotion : InteractionScript {
 				// Online games send the emotion to the opponent by uid; others record the choice
 				// locally.
 				if(gameType == 1)
-					GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>().SendEmotion(emotionNr, uid, globalArchive, 0);
+					StartCoroutine(GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>().SendEmotion(emotionNr, uid, globalArchive, 0));
 				else
 					FindObjectOfType<OnlineCoop>().SetEmotionChoosed(emotionNr);
 

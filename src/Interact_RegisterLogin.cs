@@ -83,7 +83,7 @@ public class Interact_RegisterLogin : InteractionScript
     private bool guiNickLongEnough = false;
 
     // result
-    private HttpStatusCode callOutcome = HttpStatusCode.Ambiguous;
+    private HttpStatusCode callOutcome = HttpStatusCode.Unused;
 
 
     public GameObject loadingViz;
@@ -394,9 +394,9 @@ public class Interact_RegisterLogin : InteractionScript
         StartCoroutine(ShowLoadingAnim(loadingViz));
         InteractableElement.SetInteraction(true);
         OnlineData od = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
-        // Reset before the call. If no outcome is reported back, the Ambiguous branch treats the
+        // Reset before the call. If no outcome is reported back, the Unused branch treats the
         // attempt as having received no answer.
-        callOutcome = HttpStatusCode.Ambiguous;
+        callOutcome = HttpStatusCode.Unused;
         if (!useFake)
         {
             yield return StartCoroutine(od.TryToRegister(nicknameToEdit, this));
@@ -415,6 +415,7 @@ public class Interact_RegisterLogin : InteractionScript
                 break;
 
             case HttpStatusCode.MethodNotAllowed://405:
+                StartCoroutine(DismissLoadingAnim(loadingViz, true));
                 yield return StartCoroutine(od.ShowLocalizedPopup(351, 350, 227, 0, string.Empty, string.Empty, "0R3"));
                 break;
 
@@ -451,7 +452,7 @@ public class Interact_RegisterLogin : InteractionScript
                 od.LoginExistingUserCallback(); // let the fb object login
                 break;
 
-            case HttpStatusCode.Ambiguous://306:
+            case HttpStatusCode.Unused://306:
                 StartCoroutine(DismissLoadingAnim(loadingViz, true));
                 // With no network, the popup only informs. Otherwise it also offers the PingLonger
                 // callback below, by name.
@@ -506,7 +507,7 @@ public class Interact_RegisterLogin : InteractionScript
         StartCoroutine(ShowLoadingAnim(loadingViz));
         OnlineData od = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
         
-        callOutcome = HttpStatusCode.Ambiguous;
+        callOutcome = HttpStatusCode.Unused;
         // if we pressed relogin on a popup
         bool foundAndCheckedViaPP = false;
         // A register button pressed earlier decides which login is retried. Without one, a stored
@@ -591,6 +592,7 @@ public class Interact_RegisterLogin : InteractionScript
                 break;
 
             case HttpStatusCode.MethodNotAllowed://405:
+                StartCoroutine(DismissLoadingAnim(loadingViz, true));
                 yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0L2"));
                 break;
 
@@ -607,7 +609,7 @@ public class Interact_RegisterLogin : InteractionScript
 
                 break;
 
-            case HttpStatusCode.Ambiguous://306:
+            case HttpStatusCode.Unused://306:
                 StartCoroutine(DismissLoadingAnim(loadingViz, true));
                 if (Application.internetReachability == NetworkReachability.NotReachable)
                 {

@@ -421,6 +421,8 @@ public class OnlineCoop : Game {
 		while (triple == null || picNr >= triple.allTextures.Length) {
 			yield return null;
 		}
+		triple.allTextures[picNr] = textureObj;
+		TextExtractedAndAssigned();
 		Debug.Log(Time.realtimeSinceStartup + " assigned triple in WaitForTripleToInitialise");
 	}
 
@@ -835,8 +837,8 @@ public class OnlineCoop : Game {
 
 	public override void AssignTextToTextureTriple(UnityEngine.Object textureObj, int picNr) {
         Debug.Log("AssignTextToTextureTriple " + picNr);
-		// A texture that arrives before its slot exists is not assigned. Only the wait coroutine
-		// starts.
+		// A texture that arrives before its slot exists is assigned by the wait coroutine once the
+		// slot exists.
 		if (triple == null || picNr >= triple.allTextures.Length) {
 			Debug.Log("Remove this since it cannot happen!? we check initialised always before! ");
 			StartCoroutine(WaitForTripleToInitialise(textureObj, picNr));

@@ -194,6 +194,7 @@ public partial class OnlineData : MonoBehaviour
     }
     if (OnlineHandler.ReturnOnlineRequestSuccess() == false)
     {
+      OnlineHandler.CleanRequest();
       yield break;
     }
 
@@ -405,7 +406,7 @@ public partial class OnlineData : MonoBehaviour
     var targetHub = GameObject.FindObjectOfType<OnlineHub>() as OnlineHub;
     if (targetHub == true)
     {
-      targetHub.RepositionFriendRequests();
+      StartCoroutine(targetHub.RepositionFriendRequests());
     }
   }
 
@@ -832,6 +833,7 @@ public partial class OnlineData : MonoBehaviour
     }
     if (OnlineHandler.ReturnOnlineRequestSuccess() == false)
     {
+      OnlineHandler.CleanRequest();
       yield break;
     }
 

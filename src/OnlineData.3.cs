@@ -861,6 +861,7 @@ public partial class OnlineData : MonoBehaviour
 
         user.globalGameGuessedPics++;
         user.globalGameState = UserProfile.GlobalStateEnum.guessedSome;
+		guessedStrangerNick = currentStrangerTriples[0].strangerNick;
 		currentStrangerTriples.RemoveAt (0);
 		// Non-archived guesses are sent at once; on an OK reply they are taken off the pending
 		// list so the batch upload doesn't send them again.

@@ -35,6 +35,7 @@ public partial class OnlineData : MonoBehaviour {
 
         if (!CheckServerMessages(OnlineHandler.ReturnOnlineRequestReturn().Split(';'))) {
             FindObjectOfType<OnlineHub>().SetCallOutcome(HttpStatusCode.BadRequest);
+            OnlineHandler.CleanRequest();
             yield break;
         }
 
@@ -48,10 +49,10 @@ public partial class OnlineData : MonoBehaviour {
                         yield return StartCoroutine(CreateNewCoopGame(friendUid, calls + 1));
                         yield break;
                     } else {
-                        yield return StartCoroutine(ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, string.Empty));
+                        FindObjectOfType<OnlineHub>().SetCallOutcome(HttpStatusCode.Unauthorized);
                     }
                 } else {
-                    yield return StartCoroutine(ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, string.Empty));
+                    FindObjectOfType<OnlineHub>().SetCallOutcome(HttpStatusCode.Unauthorized);
                 }
                 break;
 
@@ -77,6 +78,7 @@ public partial class OnlineData : MonoBehaviour {
 				}
 				else {
                     yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, "0C2"));
+                    FindObjectOfType<OnlineHub>().SetCallOutcome(HttpStatusCode.OK);
                 }
                 break;
 			case HttpStatusCode.Unused:
@@ -146,7 +148,7 @@ public partial class OnlineData : MonoBehaviour {
                 break;
             case HttpStatusCode.Unused:
                 coopTripleUpload = UploadState.failed;
-                yield break;
+                break;
             default: //Error
                 coopTripleUpload = UploadState.failed;
                 break;
@@ -497,6 +499,7 @@ public partial class OnlineData : MonoBehaviour {
 				break;
 			case HttpStatusCode.NotAcceptable: //Should already be finished OR is able to get finished
 				yield return StartCoroutine(ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0C9"));
+				coopTripleUpload = UploadState.failed;
                 break;
 			case HttpStatusCode.ExpectationFailed: //Can't find any coop-game to update
                 yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, "0C5"));
@@ -572,8 +575,8 @@ public partial class OnlineData : MonoBehaviour {
 			case HttpStatusCode.OK: //Success
                 string responseText = OnlineHandler.ReturnOnlineRequestReturn();
                 List<string> stringData = new List<string>(responseText.Split(';'));
-				int l = stringData.Count - 1;
 				RemoveServerMsg(ref stringData);
+				int l = stringData.Count - 1;
 				if (l < 2){
 					yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, "0CG2"));
 					coopTripleUpload = UploadState.failed;

@@ -398,7 +398,12 @@ public partial class OnlineData : MonoBehaviour
 
             if (abortPushAsk)
             {
-                // This early exit skips the activePopups decrement at the end of the method.
+                if (popupsDelayed.Count == 0)
+                {
+                    popupsIncoming = false;
+                    InteractableElement.SetInteraction(false);
+                }
+                activePopups -= 1;
                 yield break;
             }
 
@@ -619,7 +624,7 @@ public partial class OnlineData : MonoBehaviour
         bool tokenSent = false;
         string pushToken = string.Empty;
         // The user's token is polled once a second for up to 5 seconds. After that the value saved
-        // under "87676sf" is tried.
+        // under "pas7" is tried.
         float maxWaitingTime = 5f;
         float timer = 0f;
 
@@ -639,7 +644,7 @@ public partial class OnlineData : MonoBehaviour
 
         if (!tokenSent)
         {
-            pushToken = PPS.GetString("87676sf");
+            pushToken = PPS.GetString("pas7");
             if (pushToken != string.Empty)
             {
                 tokenSent = true;
@@ -790,10 +795,9 @@ public partial class OnlineData : MonoBehaviour
 
         string[] returnedMessages = OnlineHandler.ReturnOnlineRequestReturn().Split(';');
 
-        // This early exit skips OnlineHandler.CleanRequest, unlike the matching path in
-        // UploadPushToken.
         if (!CheckServerMessages(returnedMessages))
         {
+            OnlineHandler.CleanRequest();
             yield break;
         }
 

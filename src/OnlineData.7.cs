@@ -300,8 +300,8 @@ public partial class OnlineData : MonoBehaviour {
 	
 	#region Post Emotion Request
 	/// <summary>
-	/// Sends the nick of currentStrangerTriples[0], not a parameter; the list must hold at least
-	/// one entry or this throws.
+	/// Sends the nick of the stranger whose triple was guessed last (kept by
+	/// PushGlobalGuessedTriple), not a parameter.
 	/// </summary>
 	public IEnumerator SendEmotion (int emotionNr, string uid, bool globalArchive, int calls = 0) {
 		if (!OnlineHandler.NewRequestAllowed ()) {
@@ -316,7 +316,7 @@ public partial class OnlineData : MonoBehaviour {
 		JsonWebToken.AddJWTData(ref dataToSend);
 		//FriendNick
 		dataToSend.Add (postCoopFriendNick);
-		dataToSend.Add (currentStrangerTriples [0].strangerNick);
+		dataToSend.Add (guessedStrangerNick);
 		//EmotionNr
 		dataToSend.Add (postEmotion);
 		dataToSend.Add (emotionNr.ToString ());

@@ -157,7 +157,7 @@ public partial class OnlineData : MonoBehaviour {
 
 	//Data_Security:
 	public const int JPEG_Encode_Quali = 60;
-	public const string ServerAdress = "https://gameserver.example/";
+	public static string ServerAdress = "https://gameserver.example/";
 
 	const float nearest_fourth = 3f;
 	const float nearest_third = 2.5f;
@@ -222,6 +222,7 @@ public partial class OnlineData : MonoBehaviour {
 	bool deviceLoginCallbackSuccess = false;
 
 	List<StrangerTripleClass> currentStrangerTriples;
+	string guessedStrangerNick = string.Empty;
 	Game.TripleClass triple2upload = null;
 
 	public List<GlobalGuessesTripleClass> guessedGlobalTriple = null;
@@ -453,6 +454,7 @@ public partial class OnlineData : MonoBehaviour {
 					Debug.Log("UnityAd already initialized.");
 				}
 			} else {
+				adIsLoading = false;
 				LoadNextAd();
 			}
 			break;
@@ -667,7 +669,7 @@ public partial class OnlineData : MonoBehaviour {
 			case 1:
 			case 9:
 				if (FindObjectOfType<OnlineHub>()) {
-					FindObjectOfType<OnlineHub>().RefreshViaPush();
+					StartCoroutine(FindObjectOfType<OnlineHub>().RefreshViaPush());
 				}
 				break;
 			}

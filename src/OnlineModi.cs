@@ -228,8 +228,8 @@ public class OnlineModi : Game
     }
 
     /// <summary>
-    /// Only waits for the triple to be ready and assigns nothing. The texture passed in is not
-    /// stored by this coroutine.
+    /// Waits for the triple to be ready, then stores the texture in its slot and counts it as
+    /// extracted.
     /// </summary>
     IEnumerator WaitForTripleToInitialise(UnityEngine.Object textureObj, int picNr)
     {
@@ -237,17 +237,19 @@ public class OnlineModi : Game
         {
             yield return null;
         }
+        triple.allTextures[picNr] = textureObj;
+        TextExtractedAndAssigned();
         Debug.Log(Time.realtimeSinceStartup + " assigned triple in WaitForTripleToInitialise");
     }
 
     IEnumerator SetTripleDataByDB(OnlineData.StrangerTripleClass currentStrangerTriple)
     {
         Debug.Log("SetTripleDataByDB");
-        // A null triple resets the application, yet the code still goes on to read its fields on
-        // the next line.
+        // A null triple resets the application and stops here.
         if (currentStrangerTriple == null)
         {//error?
             od.ResetApplicationTo();
+            yield break;
         }
         yield return StartCoroutine(GetThisTriple(currentStrangerTriple.currentStrangerTripleNr, currentStrangerTriple.currentStrangerTripleCorrect, currentStrangerTriple.otherPeoplesPic));
         InitTriple(triple);
@@ -505,6 +507,7 @@ public class OnlineModi : Game
         // There is only ever one team, so the point always goes to index 0.
         teamPoints[teamsTurnX]++; //always one player so, ugh..add point(client side)
         teamStats[teamsTurnX].Add(true);//color summary screen red or green
+        OnlineData.StrangerTripleClass guessedTriple = od.GetGlobalStrangerTriple();
         od.PushGlobalGuessedTriple(true, guessedPicIndex);
 
         od.GetUserScript().SetFutureXpIncreasement(5);
@@ -528,7 +531,7 @@ public class OnlineModi : Game
             {
                 // The reaction buttons are bound to the triple just guessed, so any reaction sent
                 // goes to that triple's author.
-                emo.SetEmoticon(1, od.GetGlobalStrangerTriple().currentStrangerTripleUID, od.GetGlobalStrangerTriple().usedArchive);
+                emo.SetEmoticon(1, guessedTriple.currentStrangerTripleUID, guessedTriple.usedArchive);
             }
             Animation incomingAnim = sendEmotionPrefab.GetComponent<Animation>();
             incomingAnim.Play("SendEmotionIncoming");
@@ -555,6 +558,7 @@ public class OnlineModi : Game
         od.AdCount(7);//every time we get triple, count ads
         guessedPicIndex = _guessedPicIndex;
         teamStats[teamsTurnX].Add(false);//color summary screen red or green
+        OnlineData.StrangerTripleClass guessedTriple = od.GetGlobalStrangerTriple();
         od.PushGlobalGuessedTriple(false, guessedPicIndex);
 
         od.GetUserScript().SetFutureXpIncreasement(0);
@@ -571,7 +575,7 @@ public class OnlineModi : Game
             Interact_Emotion[] emos = sendEmotionPrefab.GetComponentsInChildren<Interact_Emotion>();
             foreach (Interact_Emotion emo in emos)
             {
-                emo.SetEmoticon(1, od.GetGlobalStrangerTriple().currentStrangerTripleUID, od.GetGlobalStrangerTriple().usedArchive);
+                emo.SetEmoticon(1, guessedTriple.currentStrangerTripleUID, guessedTriple.usedArchive);
             }
             Animation incomingAnim = sendEmotionPrefab.GetComponent<Animation>();
             incomingAnim.Play("SendEmotionIncoming");
@@ -1151,7 +1155,7 @@ public class OnlineModi : Game
                     yield return null;
                 }
 
-                this.shareScreen.GetComponent<ShareScreen>().RemoveLatestGlobal();
+                this.shareScreen.GetComponentInChildren<ShareScreen>().RemoveLatestGlobal();
                 Animation shareOut = this.shareScreen.GetComponent<Animation>();
                 shareOut.Play("triumph_screen_GlobalShare_out");
                 while (shareOut.isPlaying)
@@ -1182,8 +1186,8 @@ public class OnlineModi : Game
     public override void AssignTextToTextureTriple(UnityEngine.Object textureObj, int picNr)
     {
         Debug.Log("AssignTextToTextureTriple " + picNr);
-        // The triple may not exist yet, or may be too short for picNr. In that case the texture is
-        // not assigned here.
+        // The triple may not exist yet, or may be too short for picNr. In that case the wait
+        // coroutine assigns the texture.
         if (triple == null || picNr >= triple.allTextures.Length)
         {//yep, it can happen that this method is called before Triple O'Clock has initialised
             Debug.Log("Remove this since it cannot happen!? we check initialised always before! ");

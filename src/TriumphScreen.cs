@@ -718,6 +718,7 @@ public class TriumphScreen : MonoBehaviour {
             if (path != string.Empty)
             {
                 friendsPicks.Add(path);
+                PPS.DeleteKey(key);
             }
         }
 
@@ -730,10 +731,9 @@ public class TriumphScreen : MonoBehaviour {
                 Debug.Log("Friend PicLoaded");
 
                 bytes = System.IO.File.ReadAllBytes(path);
-                // The file and its stored key are removed right after reading, so each stored
-                // photo is loaded once.
+                // The file is removed right after reading and its key when its round was read,
+                // so each stored photo is loaded once.
                 System.IO.File.Delete(path);
-                PPS.DeleteKey("lklkjio90" + sID + fN + cnt);
 
                 t = new Texture2D(2, 2, TextureFormat.RGB24, false);
                 // LoadImage resizes the 2x2 placeholder to the image's real size. Compress(false)
@@ -768,6 +768,7 @@ public class TriumphScreen : MonoBehaviour {
             if (path != string.Empty)
             {
                 friendsPicks.Add(path);
+                PPS.DeleteKey(key);
             }
         }
 
@@ -783,7 +784,6 @@ public class TriumphScreen : MonoBehaviour {
 
                 bytes = System.IO.File.ReadAllBytes(path);
                 System.IO.File.Delete(path);
-                PPS.DeleteKey("lklkjio90" + sID + cnt);
 
                 t = new Texture2D(2, 2, TextureFormat.RGB24, false);
                 t.LoadImage(bytes);

@@ -1068,9 +1068,7 @@ public class UserProfile : MonoBehaviour {
             lastGuessedTriples.RemoveAt(0);
         }
         lastGuessedTriples.Add(tripleNr);
-        for (int x = 0; x < lastGuessedTriples.Count; x++) {
-            PPS.SaveValue("qwqw" + x, lastGuessedTriples[x]);
-        }
+        PPS.SaveValue("qwqw", string.Join(";", lastGuessedTriples) + ";");
     }
 
     //for logins only
@@ -1195,7 +1193,7 @@ public class UserProfile : MonoBehaviour {
             od.inRegistrationProcess = false;
             yield break;
         }
-        if (onlineCheckedSecondsAgo + 10 > (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds) {
+        if (calls == 0 && onlineCheckedSecondsAgo + 10 > (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds) {
             Debug.Log("Check UserOnline. Last Check was less then 10 seconds ago.");
             od.FacebookAccessCallbackDependenciesExecutes();
             yield break;
@@ -1418,10 +1416,10 @@ public class UserProfile : MonoBehaviour {
                 case mongoGamePushDeviceType:
                     break;
                 case mongoGameGotReport:
-                    userDidReportCount = int.Parse(stringData[i + 1]);
+                    userGotReportedCount = int.Parse(stringData[i + 1]);
                     break;
                 case mongoGameDidReport:
-                    userGotReportedCount = int.Parse(stringData[i + 1]);
+                    userDidReportCount = int.Parse(stringData[i + 1]);
                     break;
 
                 case mongoFriends:
@@ -1441,8 +1439,8 @@ public class UserProfile : MonoBehaviour {
                     break;
                 case mongoFriendRequest:
                     Debug.Log("Incoming mongoFriendRequest");
-                    setGlobalGame = true;
-                    setProfile = setGeneral = setCoopFriends = setNormalFriends = setFriendRequest = setEmotions = false;
+                    setFriendRequest = true;
+                    setProfile = setGeneral = setCoopFriends = setNormalFriends = setGlobalGame = setEmotions = false;
                     break;
 
                 //onlinecoopdetails
@@ -1610,7 +1608,7 @@ public class UserProfile : MonoBehaviour {
             userLevel++;
         }
 
-        PPS.SaveValue("l4grb3", (int)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalMinutes);
+        PPS.SaveValue("l4grb3", (int)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds);
 
         int totalFriends = coopFriends.Count + otherNormalFriends.Count + fbFriends.Count;
         if (totalFriends > 0 && totalFriends > PPS.GetInt("popiopoi")) {

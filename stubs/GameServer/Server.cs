@@ -203,7 +203,7 @@ namespace GameServer
 			r.AddRange(new object[] { "g", 1, "v", u.Version, "d", u.Device, "x", Xp(u), "r", u.Premium });
 			if (u.Push != null) // only once UpdatePush set it: an empty token means push was declined
 				r.AddRange(new object[] { "y", u.Push, "p", u.PushType });
-			r.AddRange(new object[] { "re", u.DidReport, "er", u.GotReported, "n", u.Friends.Count });
+			r.AddRange(new object[] { "re", u.GotReported, "er", u.DidReport, "n", u.Friends.Count });
 			for (int i = 0; i < u.Friends.Count; i++)
 				r.AddRange(new object[] { i, u.Friends[i] });
 			List<Coop> mine = coops.FindAll(c => Idx(c, u) >= 0);
