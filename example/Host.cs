@@ -31,7 +31,11 @@ namespace Example
 				case "tap": Tap(arg); break;
 				case "touch":
 					string[] xy = arg.Split(' ');
-					Touch(new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
+					Touch(new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)), xy.Length > 2 ? int.Parse(xy[2]) : 1);
+					break;
+				case "drag":
+					string[] d = arg.Split(' ');
+					Drag(new Vector2(float.Parse(d[0], CultureInfo.InvariantCulture), float.Parse(d[1], CultureInfo.InvariantCulture)), new Vector2(float.Parse(d[2], CultureInfo.InvariantCulture), float.Parse(d[3], CultureInfo.InvariantCulture)));
 					break;
 				case "key":
 					KeyCode k;
@@ -54,6 +58,10 @@ namespace Example
 		{
 			GameObject g = FindTarget(name);
 			if (g == null) { output.WriteLine("nothing named " + name); return false; }
+			// As a player does, wait (a little) until the button is ready to take the tap.
+			InteractableElement ie = g.GetComponent<InteractableElement>();
+			if (ie != null) Engine.RunUntil(() => ie == null || (ie.isActiveAndEnabled && ie.IsInteractable()), 3f, FrameMs);
+			if (g == null || !g.activeInHierarchy) { output.WriteLine(name + " is gone"); return false; }
 			Camera cam = Camera.main;
 			Transform t = g.transform;
 			BoxCollider bc = g.GetComponent<BoxCollider>();
@@ -63,10 +71,23 @@ namespace Example
 			return true;
 		}
 
-		public void Touch(Vector2 p)
+		/// <summary>Touches and releases a screen point, <c>times</c> times in quick succession (one frame each).</summary>
+		public void Touch(Vector2 p, int times = 1)
 		{
-			Input.QueueTouches(new Touch { fingerId = 0, position = p, phase = TouchPhase.Began });
-			Input.QueueTouches(new Touch { fingerId = 0, position = p, phase = TouchPhase.Ended });
+			for (int i = 0; i < times; i++)
+			{
+				Input.QueueTouches(new Touch { fingerId = 0, position = p, phase = TouchPhase.Began });
+				Input.QueueTouches(new Touch { fingerId = 0, position = p, phase = TouchPhase.Ended });
+			}
+			Settle();
+		}
+
+		/// <summary>Puts a finger down at a screen point, moves it by <c>by</c> over ten frames and lifts it.</summary>
+		public void Drag(Vector2 from, Vector2 by)
+		{
+			Input.QueueTouches(new Touch { fingerId = 0, position = from, phase = TouchPhase.Began });
+			for (int i = 1; i <= 10; i++) Input.QueueTouches(new Touch { fingerId = 0, position = from + by * (i / 10f), phase = TouchPhase.Moved });
+			Input.QueueTouches(new Touch { fingerId = 0, position = from + by, phase = TouchPhase.Ended });
 			Settle();
 		}
 

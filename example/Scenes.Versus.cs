@@ -32,7 +32,7 @@ namespace Example
 			Camera cam = MainCamera();
 			TextRenderer();
 
-			GameObject root = Obj(twoPlayer ? "VersusCoop" : "Versus");
+			GameObject root = cam.gameObject;	// the mode runs on the main camera: the pause menu reads Camera.main.GetComponent<Game>()
 			root.AddComponent<AudioListener>();
 			TeamModi_Versus game = root.AddComponent<TeamModi_Versus>();
 			game.isTwoPlayer = twoPlayer;
@@ -142,6 +142,7 @@ namespace Example
 			Renderer(change);
 			Anim(change, Clip("curtain_in", 0.4f), Clip("curtain_out", 0.4f));
 			game.triumphChangeCurtain = change;
+			VersusExtras(game);	// the pause button and menu, music by animation events (Scenes.Extras.cs)
 		}
 
 		static SessionClass Session(Transform parent, string name, uint probability, SessionClass.Session[] rounds)
@@ -224,7 +225,7 @@ namespace Example
 		// ---------------- scenes 2 and 3: the triumph screen (3: after a draw) and the game over screen ----------------
 		static void Triumph(int index)
 		{
-			MainCamera();
+			MainCamera().gameObject.AddComponent<AudioListener>();	// the share screen's revenge switches it off
 			GameObject root = Obj(index == 3 ? "DrawScreen" : "TriumphScreen");
 			TriumphScreen tri = root.AddComponent<TriumphScreen>();
 
@@ -248,11 +249,8 @@ namespace Example
 
 			tri.allMeshRenderer = new MeshRenderer[0];
 			tri.stopThoseForTriumph = new Animation[0];
-			// The share screen opens on a tap here (its own job); TriumphScreen reads whether it is shown.
-			GameObject share = Inactive(Obj("ShareScreen", null, 0, 0, -5));
-			tri.shareScreenIn = Clip("ShareIn", 0.4f);
-			Anim(share, tri.shareScreenIn);
-			tri.shareScreen = share;
+			// The share screen opens on a tap here (Scenes.Share.cs); TriumphScreen reads whether it is shown.
+			ShareScreenFor(tri);
 		}
 
 		static MeshRenderer TriumphPic(Transform parent, string name, float x, bool winner)
@@ -278,7 +276,8 @@ namespace Example
 			static readonly Dictionary<Texture, int> numbers = new Dictionary<Texture, int>(ReferenceEqualityComparer.Instance);
 			void LateUpdate()
 			{
-				Material m = transform.parent.GetComponent<MeshRenderer>().sharedMaterial;
+				MeshRenderer mr = transform.parent.GetComponent<MeshRenderer>();	// the gallery destroys a page's renderers first
+				Material m = mr != null ? mr.sharedMaterial : null;
 				Texture t = m != null ? m.mainTexture : null;
 				int n = 0;
 				if (t != null && !numbers.TryGetValue(t, out n)) numbers[t] = n = numbers.Count + 1;

@@ -332,6 +332,22 @@ public class Interact_ScriptThing : InteractionScript {
 			case InteractScriptThing.minimizeGalleryPic:
 				GameObject.FindObjectOfType<MenuGalleryScript>().MinimizePicture();
 				break;
+			case InteractScriptThing.menuChangeMimic:
+				// The switch on the enlarged photo: the page slot that shows the same photo got the picture it
+				// imitated (EnableMimicSwitch). A tap shows that picture, the next tap the photo again.
+				MeshRenderer bigPicMr = transform.parent.GetComponent<MeshRenderer>();
+				if (newTexture == null){
+					foreach(Interact_ScriptThing slot in GameObject.FindObjectsOfType<Interact_ScriptThing>()){
+						if (slot.mimicsGalleryPic != null && !slot.mimicsGalleryPic.isText && !slot.noGalleryPicAvailable && slot.GetComponent<MeshRenderer>().sharedMaterial.mainTexture == bigPicMr.sharedMaterial.mainTexture){
+							oldPic = bigPicMr.sharedMaterial.mainTexture as Texture2D;
+							newTexture = SessionClass.GetUnlockPic(System.IO.Path.GetFileNameWithoutExtension(slot.mimicsGalleryPic.path)) as Texture2D;
+						}
+					}
+				}
+				if (newTexture != null){
+					bigPicMr.material.mainTexture = bigPicMr.sharedMaterial.mainTexture == newTexture ? oldPic : newTexture;
+				}
+				break;
 
 			case InteractScriptThing.openTwitter:
 				Application.OpenURL("http://www.twitter.com/FenmeRa");

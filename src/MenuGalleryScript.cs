@@ -189,8 +189,8 @@ public class MenuGalleryScript : MonoBehaviour
     void RemoveEmptyPicReferences()
     {
         // The path list is built only once. Later opens reuse it as long as it holds at least one
-        // path.
-        if (allPicPaths != null && allPicPaths.Count != 0)
+        // path and the saved count still matches (deleteIngamePhotos empties the gallery meanwhile).
+        if (allPicPaths != null && allPicPaths.Count != 0 && allPicPaths.Count == PicFunctions.GetSavedPicturesCount())
         {
             return;
         }

@@ -791,9 +791,11 @@ public class ShareScreen : MonoBehaviour
                                 instance.SaveCurrentPathNrs();
                                 int latestPicNr = PPS.GetIntWithoutPrefix("ascvihadj64kgfs");
 
-                                PPS.SaveValueWithoutPrefix("asfasfxx" + latestPicNr, (int)triumphScript.GetAllTriples()[teamIndex][i].uid);
+                                // The ids go with an in-game file (0) only: a device-gallery save (1) adds no
+                                // path, so its ids would land on the last in-game photo.
+                                if (saveTo == 0) PPS.SaveValueWithoutPrefix("asfasfxx" + latestPicNr, (int)triumphScript.GetAllTriples()[teamIndex][i].uid);
 
-                                PPS.SaveValueWithoutPrefix("asfa232534sfxx" + latestPicNr, triumphScript.GetAllTriples()[teamIndex][i].correctTexture);
+                                if (saveTo == 0) PPS.SaveValueWithoutPrefix("asfa232534sfxx" + latestPicNr, triumphScript.GetAllTriples()[teamIndex][i].correctTexture);
                             }
                             else
                             {

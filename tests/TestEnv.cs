@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -16,8 +20,34 @@ public abstract class TestEnv : IDisposable
 		Directory.CreateDirectory(dataPath);
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
 		Environment.SetEnvironmentVariable("GAME_LANGUAGE", null);
+		Environment.SetEnvironmentVariable("GAME_NETWORK", null);
 		Environment.SetEnvironmentVariable("GAME_SPEED", "8");
 		Engine.Reset();
+		RestoreStatics();
+	}
+
+	// Each test is a fresh start of the app: the static fields of the game and the stand-ins go back to what they
+	// held before any test ran (Engine.Reset clears the engine's own).
+	static List<KeyValuePair<FieldInfo, object>> initialStatics;
+	static void RestoreStatics()
+	{
+		if (initialStatics == null)
+		{
+			initialStatics = new List<KeyValuePair<FieldInfo, object>>();
+			foreach (Type t in typeof(Game).Assembly.GetTypes().Concat(typeof(Engine).Assembly.GetTypes()))
+			{
+				if (t.IsGenericTypeDefinition || t == typeof(Engine)) continue;
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!f.IsLiteral && !f.IsInitOnly) initialStatics.Add(new KeyValuePair<FieldInfo, object>(f, Copy(f.GetValue(null))));
+			}
+		}
+		foreach (KeyValuePair<FieldInfo, object> kv in initialStatics) kv.Key.SetValue(null, Copy(kv.Value));
+	}
+	static object Copy(object v)
+	{
+		if (v is Array) return ((Array)v).Clone();
+		if (v is IList && v.GetType().IsGenericType) return Activator.CreateInstance(v.GetType(), (IEnumerable)v);
+		return v;
 	}
 
 	/// <summary>Boots the game as the program does and runs it until the menu takes taps.</summary>
@@ -34,10 +64,8 @@ public abstract class TestEnv : IDisposable
 
 	public virtual void Dispose()
 	{
-		// The game's statics live as long as the app; the next test starts a fresh app (the menu plays its intro
-		// only while recentRound is -1).
-		Game.recentRound = -1; Game.teamsTurnX = -1; Game.teamCount = 1; Game.teamPoints = new int[2]; Game.ROUNDS = 8;
 		Engine.Reset();
+		RestoreStatics();
 		try { Directory.Delete(dataPath, true); } catch (IOException) { }
 	}
 }

@@ -18,7 +18,7 @@ public class VersusTests : TestEnv
 	/// <summary>Waits until the mode takes a tap (the next step or the photo), then taps the screen beside the pictures.</summary>
 	static void Next(Example.Host host)
 	{
-		Assert.True(Engine.RunUntil(() => Mode() != null && ((bool)interactableField.GetValue(Mode()) || (bool)photoField.GetValue(Mode())), 30f, 2), "the mode never took a tap");
+		Assert.True(Engine.RunUntil(() => Mode() != null && ((bool)interactableField.GetValue(Mode()) || (bool)photoField.GetValue(Mode())), 30f, 2), "the mode never took a tap " + string.Join(",", Engine.AllObjects().Where(o => o.activeInHierarchy && o.name.Contains("Clone")).Select(o => o.name)) + string.Join(";", Engine.Errors));
 		host.Tap("Continue");
 	}
 
@@ -62,6 +62,39 @@ public class VersusTests : TestEnv
 		Assert.Equal(6, tri.GetPicCountTaken());
 		Assert.All(tri.GetAllTriples().SelectMany(t => t), t => Assert.True(t.mimicedPic.width > 2));
 		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void TheAdCountReachesAnAdBetweenRounds()
+	{
+		List<string> log = new List<string>();
+		System.Action<string, string, LogType> listen = (m, st, t) => log.Add(m);
+		Application.logMessageReceived += listen;
+		try
+		{
+			Example.Host host = StartMatch("Versus", 4);
+			Turn(host, true);
+			Assert.DoesNotContain("The ad was successfully shown.", log);
+			Turn(host, false);	// the second round brings the count to an ad
+			Assert.True(Engine.RunUntil(() => log.Contains("The ad was successfully shown."), 10f, 2), "no ad");
+			Assert.Null(GameObject.Find("PremiumPopup(Clone)"));
+		}
+		finally { Application.logMessageReceived -= listen; }
+	}
+
+	[Fact]
+	public void OfflineTheAdCountReachesThePremiumPopup()
+	{
+		System.Environment.SetEnvironmentVariable("GAME_NETWORK", "off");
+		Example.Host host = StartMatch("Versus", 4);
+		for (int i = 0; i < 4; i++) Next(host);
+		Assert.True(Engine.RunUntil(() => (int)stepField.GetValue(Mode()) == 5, 30f, 2), "the pictures to guess never came");
+		Assert.Null(GameObject.Find("PremiumPopup(Clone)"));
+		host.Tap(Mode().picturesToChoose[0].name);
+		Next(host);	// the result; then the round adds its ad points, and offline the count shows the premium offer
+		Assert.True(Engine.RunUntil(() => GameObject.Find("PremiumPopup(Clone)") != null, 10f, 2), "no premium popup");
+		host.Tap("NoThanks");	// the match goes on
+		Assert.True(Engine.RunUntil(() => (int)stepField.GetValue(Mode()) == 1 || (bool)interactableField.GetValue(Mode()), 20f, 2), "the match did not go on");
 	}
 
 	[Fact]
@@ -177,6 +210,6 @@ public class VersusTests : TestEnv
 		List<int> chosen = new List<int>();
 		for (int round = 0; round < 8; round++) chosen.Add(Pick(s, cats, round).udid);
 		Assert.Equal(8, chosen.Distinct().Count());
-		Assert.Empty(cats);
+		Assert.Equal(Example.Scenes.LoadCategories().Count - 8, cats.Count);
 	}
 }

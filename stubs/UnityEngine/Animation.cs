@@ -77,8 +77,9 @@ namespace UnityEngine
 		public AnimationState this[string n] { get { AnimationState s; return States().TryGetValue(n, out s) ? s : null; } }
 		public IEnumerator GetEnumerator() { return States().Values.ToList().GetEnumerator(); }
 
-		public bool isPlaying { get { return States().Values.Any(s => s.playing); } }
-		public bool IsPlaying(string n) { AnimationState s = this[n]; return s != null && s.playing; }
+		// A disabled state does not play (Unity: its time stands still until it is enabled again).
+		public bool isPlaying { get { return States().Values.Any(s => s.playing && s.enabled); } }
+		public bool IsPlaying(string n) { AnimationState s = this[n]; return s != null && s.playing && s.enabled; }
 		public bool Play() { return clip != null && Play(clip.name); }
 		public bool Play(PlayMode mode) { return Play(); }
 		public bool Play(string n) { return Play(n, PlayMode.StopSameLayer); }

@@ -63,6 +63,7 @@ namespace UnityEngine
 		internal Func<bool> waitingFor;   // null: resume in the next frame's coroutine pass
 		internal int endOfFrame;          // 1: resume at the end of the frame, 2: before the next Update
 		internal int lastFrame = -1;
+		internal readonly List<Coroutine> waiters = new List<Coroutine>();	// `yield return` this one: they go on in the frame it ends, as in Unity
 
 		internal void Stop()
 		{
@@ -366,7 +367,12 @@ namespace UnityEngine
 				if (!more)
 				{
 					c.stack.Pop();
-					if (c.stack.Count == 0) { c.Stop(); return; }
+					if (c.stack.Count == 0)
+					{
+						c.Stop();
+						foreach (Coroutine w in c.waiters.ToArray()) if (!w.done && w.waitingFor != null && w.owner != null && !w.owner.destroyed) { w.lastFrame = Frame; Advance(w); }
+						return;
+					}
 					continue;
 				}
 				object y = top.Current;
@@ -376,7 +382,7 @@ namespace UnityEngine
 				if (y is WaitForSeconds) { float until = Time.time + ((WaitForSeconds)y).seconds; c.waitingFor = () => Time.time >= until; return; }
 				if (y is WaitForEndOfFrame) { c.endOfFrame = 1; return; }
 				if (y is WaitForFixedUpdate) { c.endOfFrame = 2; return; }
-				if (y is Coroutine) { Coroutine other = (Coroutine)y; c.waitingFor = () => other.done; return; }
+				if (y is Coroutine) { Coroutine other = (Coroutine)y; c.waitingFor = () => other.done; other.waiters.Add(c); return; }
 				if (y is AsyncOperation) { AsyncOperation op = (AsyncOperation)y; c.waitingFor = () => op.isDone; return; }
 				if (y is WWW) { WWW w = (WWW)y; c.waitingFor = () => w.isDone; return; }
 				return; // any other value waits one frame, as in Unity

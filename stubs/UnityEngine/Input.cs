@@ -73,8 +73,14 @@ namespace UnityEngine
 
 		internal static void BeginFrame()
 		{
+			Touch[] before = current;
 			if (touchFrames.Count > 0) current = touchFrames.Dequeue();
 			else current = held.Select(t => { t.phase = TouchPhase.Stationary; return t; }).ToArray();
+			// As Unity reports them: how far each finger moved since the last frame, and over how long.
+			for (int i = 0; i < current.Length; i++)
+				foreach (Touch b in before)
+					if (b.fingerId == current[i].fingerId && current[i].phase != TouchPhase.Began)
+						current[i] = new Touch { fingerId = current[i].fingerId, position = current[i].position, phase = current[i].phase, tapCount = current[i].tapCount, deltaPosition = current[i].position - b.position, deltaTime = Time.deltaTime };
 			down = keyFrames.Count > 0 ? keyFrames.Dequeue() : new KeyCode[0];
 			mouseDown = current.Any(t => t.fingerId == 0 && t.phase == TouchPhase.Began);
 			mouseUp = current.Any(t => t.fingerId == 0 && t.phase == TouchPhase.Ended);
@@ -179,7 +185,13 @@ namespace UnityEngine
 		/// <summary>What OnGUI drew in the last frame.</summary>
 		public static IList<Drawn> LastDrawn { get { return last.AsReadOnly(); } }
 
-		internal static void BeginFrame() { building = new List<Drawn>(); click = clicks.Count > 0 ? clicks.Dequeue() : null; }
+		internal static void BeginFrame()
+		{
+			building = new List<Drawn>();
+			click = clicks.Count > 0 ? clicks.Dequeue() : null;
+			// A finger lifted is a mouse click for the GUI (Unity simulates the mouse with touches), at its GUI point.
+			if (click == null && Input.GetMouseButtonUp(0)) click = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+		}
 		internal static void EndFrame() { last = building; click = null; }
 		internal static void Clear() { clicks.Clear(); click = null; building = new List<Drawn>(); last = new List<Drawn>(); }
 	}

@@ -310,6 +310,27 @@ namespace UnityEngine
 				return new Bounds(transform.position, new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)));
 			}
 		}
+
+		// Unity sends OnBecameVisible/OnBecameInvisible to the renderer's scripts when a camera starts/stops seeing it;
+		// nothing is drawn here, so "seen" is: enabled, active and its bounds inside the main camera's view.
+		[NonSerialized] bool seen;
+		static int viewFrame = -1;
+		static Camera viewCam;
+		internal override void OnEngineTick(float dt)
+		{
+			if (viewFrame != Engine.Frame) { viewFrame = Engine.Frame; viewCam = Camera.main; }
+			bool now = false;
+			if (isVisible && viewCam != null)
+			{
+				Bounds b = bounds;
+				Vector3 c = viewCam.transform.position;
+				float h = viewCam.orthographicSize, w = h * viewCam.aspect;
+				now = b.max.x >= c.x - w && b.min.x <= c.x + w && b.max.y >= c.y - h && b.min.y <= c.y + h;
+			}
+			if (now == seen) return;
+			seen = now;
+			gameObject.SendMessage(now ? "OnBecameVisible" : "OnBecameInvisible", SendMessageOptions.DontRequireReceiver);
+		}
 	}
 	public class MeshRenderer : Renderer { }
 	public class SkinnedMeshRenderer : Renderer { }

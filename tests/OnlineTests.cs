@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Register, log in and the hub against the game server stand-in, started on a free port per test.</summary>
+public class OnlineTests : TestEnv
+{
+	readonly GameServer.Server server;
+	readonly StringWriter serverLog = new StringWriter();
+
+	public OnlineTests()
+	{
+		ResetGameStatics();
+		server = new GameServer.Server(FreePort());
+		server.Log = TextWriter.Synchronized(serverLog);
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.BaseUrl);
+	}
+
+	public override void Dispose()
+	{
+		server.Stop();
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+		base.Dispose();
+		ResetGameStatics();
+	}
+
+	/// <summary>The game's statics that a login leaves behind, as a fresh app start has them (one process runs all tests).</summary>
+	static void ResetGameStatics()
+	{
+		Set(typeof(UserProfile), "userNickname", "");
+		Set(typeof(Interact_RegisterLogin), "nicknameToEdit", "MN");
+		Set(typeof(Interact_RegisterLogin), "registerButtonPressedType", -1);
+		Set(typeof(OnlineHandler), "refreshJWT", false);
+		Set(typeof(OnlineData), "popupsIncoming", false);
+		Set(typeof(OnlineHub), "hubIsInited", false);
+		typeof(Facebook.Unity.AccessToken).GetProperty("CurrentAccessToken").SetValue(null, null);
+	}
+
+	static void Set(Type t, string field, object value)
+	{
+		t.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
+	}
+
+	static int FreePort()
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	/// <summary>The endpoints the server answered, in order ("CheckUser.php -> 200").</summary>
+	string[] Calls() { return serverLog.ToString().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries); }
+
+	static bool Shown(string name) { return GameObject.Find(name) != null; }
+
+	/// <summary>From the menu: online, register by device, type the nickname.</summary>
+	static void OpenNickPage(Example.Host host, string nick)
+	{
+		host.Tap("Online");
+		Assert.True(Engine.RunUntil(() => Shown("RegisterDevice") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no register popup");
+		host.Tap("RegisterDevice");
+		Assert.True(Engine.RunUntil(() => Shown("ChangeNick") && !Shown("ChoicePage") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no nickname page");
+		host.Tap("ChangeNick");
+		host.Command("type " + nick);
+	}
+
+	static void ChooseAndReachHub(Example.Host host)
+	{
+		host.Tap("ChooseNick");
+		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 9 && OnlineHub.hubIsInited && InteractableElement.IsInteractionAllowed(), 20f, 2), "the hub never came");
+	}
+
+	Example.Host Register(string nick)
+	{
+		server.Start();
+		Example.Host host = Boot();
+		OpenNickPage(host, nick);
+		ChooseAndReachHub(host);
+		return host;
+	}
+
+	[Fact]
+	public void FromTheMenuARegisterByDeviceReachesTheHub()
+	{
+		server.Start();
+		Example.Host host = Boot();
+		OpenNickPage(host, "ab");
+		host.Tap("ChooseNick");
+		Assert.Equal(1, SceneManagerIndex());
+		Assert.DoesNotContain(Calls(), c => c.StartsWith("RegisterUser"));
+
+		host.Tap("ChangeNick");
+		host.Command("type my nick");
+		ChooseAndReachHub(host);
+		Assert.Contains("RegisterUser.php -> 200", Calls());
+		Assert.Equal("MY_NICK", TextOf("HubNickname"));
+		Assert.Equal("LEVEL 1", TextOf("HubLevel"));
+		Assert.Equal("0 XP", TextOf("HubXP"));
+		Assert.True(Engine.RunUntil(() => !Shown("RegisterPopup(Clone)"), 2f, 2), "the register popup stayed");
+		Assert.True(Example.Scenes.PullDown(host), "the pull did not arm the refresh");
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void TheNicknameIsUpperCasedOnlyLettersAndDigitsAndAtMost20AndNeedsThree()
+	{
+		Example.Host host = Boot();
+		OpenNickPage(host, "hi");
+		Assert.Equal("HI", TextOf("Nickname"));
+		host.Tap("ChooseNick");
+		Assert.True(Shown("NickPage"));
+		Assert.False(Shown("GenericPopup"));
+
+		host.Tap("ChangeNick");
+		host.Command("type Über cool.nick-name 1234567");
+		Assert.Equal("ÜBER_COOL_NICK_NAME_", TextOf("Nickname"));
+	}
+
+	[Fact]
+	public void A401RefreshesTheJwtOnceAndRetries()
+	{
+		Register("token");
+		JWT.JsonWebToken.SaveJWT("stale");
+		Assert.True(Engine.RunUntil(() => Calls().Contains("CheckUser.php -> 200"), 40f, 2), "no CheckUser answered: " + string.Join(", ", Calls()));
+		string[] calls = Calls();
+		int first = Array.IndexOf(calls, "CheckUser.php -> 401");
+		Assert.True(first > 0, "the stale token was not refused");
+		Assert.Equal(new[] { "CheckUser.php -> 401", "JWTRefresh.php -> 200", "CheckUser.php -> 200" }, calls.Skip(first).Take(3));
+		Assert.Single(calls, "JWTRefresh.php -> 200");
+		Assert.NotEqual("stale", JWT.JsonWebToken.GetAuth());
+	}
+
+	[Fact]
+	public void LogoutClearsTheUserAndOnlineAsksToRegisterAgain()
+	{
+		Example.Host host = Register("leaver");
+		host.Tap("Logout");
+		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 1 && Shown("Online") && InteractableElement.IsInteractionAllowed(), 30f, 2), "no menu after logout");
+		UserProfile user = UnityEngine.Object.FindObjectOfType<UserProfile>();
+		Assert.Equal("", UserProfile.GetCurrentNickname());
+		Assert.False(user.DoesUserExist());
+		host.Wait(1f);
+		host.Tap("Online");
+		Assert.True(Engine.RunUntil(() => Shown("RegisterDevice"), 5f, 2), "no register popup");
+	}
+
+	[Fact]
+	public void ReloginByDeviceAfterLogoutReachesTheHubAsTheSameUser()
+	{
+		Example.Host host = Register("again");
+		host.Tap("Logout");
+		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 1 && Shown("Online") && InteractableElement.IsInteractionAllowed(), 30f, 2), "no menu after logout");
+		host.Wait(1f);
+		host.Tap("Online");
+		Assert.True(Engine.RunUntil(() => Shown("Relogin") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no register popup");
+		host.Tap("Relogin");
+		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 9 && OnlineHub.hubIsInited, 20f, 2), "the hub never came");
+		Assert.Contains("Relogin.php -> 200", Calls());
+		Assert.Equal("AGAIN", TextOf("HubNickname"));
+		Assert.Equal("AGAIN", UserProfile.GetCurrentNickname());
+	}
+
+	[Fact]
+	public void WithTheServerDownRegisterShowsTheNetworkPopup()
+	{
+		Example.Host host = Boot();
+		OpenNickPage(host, "lonely");
+		host.Tap("ChooseNick");
+		Assert.True(Engine.RunUntil(() => Shown("GenericPopup"), 20f, 2), "no popup");
+		Assert.Equal("Slow connection", TextOf("Headline"));
+		Assert.Equal(1, SceneManagerIndex());
+	}
+}
