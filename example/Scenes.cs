@@ -73,7 +73,7 @@ namespace Example
 			online.tag = "OnlineTag";
 			UserProfile user = online.AddComponent<UserProfile>();
 			for (int i = 0; i < 20; i++)
-				user.userLevelCaps.Add(new UserProfile.UserUnlocksClass { xp = 50 * i * (i + 1), isPic = new UserProfile.PicUnlockLevelUpClass(), isShare = new UserProfile.ShareScreenPrefabClass() });
+				user.userLevelCaps.Add(new UserProfile.UserUnlocksClass { xp = 25 * (i + 1) * (i + 2), isPic = new UserProfile.PicUnlockLevelUpClass { picId = i + 1, picName = "unlock" + (i + 1), categories = new List<int>() }, isShare = new UserProfile.ShareScreenPrefabClass() });
 			online.AddComponent<Purchy>();
 			online.AddComponent<RateAppStuff>().rateAppScreen = RateAppPrefab();
 			OnlineData od = online.AddComponent<OnlineData>();

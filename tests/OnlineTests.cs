@@ -101,7 +101,7 @@ public class OnlineTests : TestEnv
 		Assert.Contains("RegisterUser.php -> 200", Calls());
 		Assert.Equal("MY_NICK", TextOf("HubNickname"));
 		Assert.Equal("LEVEL 1", TextOf("HubLevel"));
-		Assert.Equal("0 XP", TextOf("HubXP"));
+		Assert.Equal("0 / 50 XP", TextOf("HubXP"));
 		Assert.True(Engine.RunUntil(() => !Shown("RegisterPopup(Clone)"), 2f, 2), "the register popup stayed");
 		Assert.True(Example.Scenes.PullDown(host), "the pull did not arm the refresh");
 		Assert.Empty(Engine.Errors);
