@@ -48,9 +48,24 @@ namespace Example
 					break;
 				case "wait": Wait(float.Parse(arg, CultureInfo.InvariantCulture)); break;
 				case "show": Show(); break;
+				case "push": Push(arg); break;
 				default: output.WriteLine("unknown command: " + parts[0]); break;
 			}
 			return true;
+		}
+
+		/// <summary>A push message (Firebase stand-in) with these KEY=VALUE pairs arrives, then the game runs half a second.</summary>
+		public void Push(string pairs)
+		{
+			Dictionary<string, string> data = new Dictionary<string, string>();
+			foreach (string kv in pairs.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				int eq = kv.IndexOf('=');
+				if (eq > 0) data[kv.Substring(0, eq)] = kv.Substring(eq + 1);
+				else output.WriteLine("not KEY=VALUE: " + kv);
+			}
+			Firebase.Messaging.FirebaseMessaging.HostSendMessage(data);
+			Wait(0.5f);
 		}
 
 		/// <summary>Touches and releases the screen point of the active object with this name (or path).</summary>
@@ -100,6 +115,21 @@ namespace Example
 		static GameObject FindTarget(string name)
 		{
 			IList<GameObject> all = Engine.AllObjects();
+			// NAME@TEXT: the button NAME nearest to a text TEXT (itself, its parent or the one above), e.g. Accept@BOB
+			int at = name.IndexOf('@');
+			if (at > 0)
+			{
+				string button = name.Substring(0, at), text = name.Substring(at + 1);
+				List<GameObject> buttons = all.Where(o => o.activeInHierarchy && o.name == button && o.GetComponent<InteractableElement>() != null).ToList();
+				for (int up = 0; up < 3; up++)
+					foreach (GameObject o in buttons)
+					{
+						Transform r = o.transform;
+						for (int i = 0; i < up && r != null; i++) r = r.parent;
+						if (r != null && r.GetComponentsInChildren<TextMesh>().Any(tm => string.Equals(tm.text, text, StringComparison.OrdinalIgnoreCase))) return o;
+					}
+				return null;
+			}
 			GameObject g = GameObject.Find(name);
 			if (g != null && g.GetComponent<InteractableElement>() != null) return g;
 			return all.FirstOrDefault(o => o.activeInHierarchy && o.name == name && o.GetComponent<InteractableElement>() != null) ?? g;

@@ -136,6 +136,7 @@ namespace Example
 			InteractableElement global = Button("Global", list.transform, 0, 2.5f, 4f, 1.2f);
 			Text("GlobalText", global.transform, 0, 0, "Global", 924);
 			Action<Interact_Online_GlobalMode>(global);
+			GlobalButton(global);	// its curtain and wiggle (Scenes.Global.cs)
 			hub.globalGameButton = global.transform;
 			hub.globalGameButtonWaitingOverlay = Inactive(Obj("GlobalWaiting", global.transform));
 			Interact_ScriptThing coop = Action<Interact_ScriptThing>(Button("NewCoop", list.transform, 0, 1f, 4f, 1.2f));
@@ -143,8 +144,9 @@ namespace Example
 			coop.inputCorrect = Inactive(Obj("NewFriends", coop.transform, 1.8f, 0.4f));
 			Text("NewCoopText", coop.transform, 0, 0, "Coop", 925);
 			hub.startNewCoopGameButton = coop.gameObject;
+			coop.GetComponent<InteractableElement>().buttonInteractableOnlyOnce = false; // the friends view can be opened again
 
-			hub.coopView = Inactive(Obj("CoopView", root.transform));
+			hub.coopView = FriendsView(hub, root.transform); // Scenes.Friends.cs
 
 			GameObject curtain = Obj("LoadingDataCurtain", root.transform, 0, 0, -1);
 			Anim(curtain, Clip("LoadingDataCurtain", 0.3f));

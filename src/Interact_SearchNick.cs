@@ -576,7 +576,9 @@ public class Interact_SearchNick : InteractionScript
 
     IEnumerator DismissLoadingAnim(GameObject go, bool instant = false)
     {
-        if (go == null)
+        // Mended: ResetNicknameSearch dismisses the overlay while it is hidden; GetComponentInChildren then finds no
+        // Animation on the inactive object and Play threw.
+        if (go == null || !go.activeInHierarchy)
         {
             yield break;
         }

@@ -514,8 +514,13 @@ namespace UnityEngine
 			foreach (GameObject g in objects.ToArray())
 				if (!g.destroyed && !g.IsAsset)
 					foreach (Component c in g.components) if (!c.destroyed) list.Add(c);
+			if (ExecutionOrder.Count > 0) list = list.OrderBy(c => { int o; return ExecutionOrder.TryGetValue(c.GetType().Name, out o) ? o : 0; }).ToList();
 			return list;
 		}
+
+		/// <summary>The project's Script Execution Order (a Unity project setting, set by the host): script type name to its
+		/// order, others 0; lower runs first, equal ones as they were created.</summary>
+		public static readonly Dictionary<string, int> ExecutionOrder = new Dictionary<string, int>();
 
 		/// <summary>Runs frames for <c>seconds</c> of game time, sleeping <c>frameMs</c> between them.</summary>
 		public static void RunFor(float seconds, int frameMs = 5)
