@@ -13,8 +13,13 @@ namespace Example
 	{
 		public const int GlobalScene = 10;
 
-		static readonly bool globalRegistered = RegisterScene(GlobalScene, Global) && SetOrder();
-		static bool SetOrder() { Engine.ExecutionOrder["InputManagerScript"] = 100; return true; }
+		static readonly bool globalRegistered = RegisterScene(GlobalScene, Global) && InputAfterGame();
+
+		/// <summary>The project's Script Execution Order: the input manager runs after the game's scripts. Game.Interact
+		/// asks whether a touch hit a button that is still interactable, which only holds before the input manager
+		/// presses that button (and locks all input) in the same frame; else a press of a button in the mode (the
+		/// emotions) also runs the mode's next step.</summary>
+		static bool InputAfterGame() { Engine.ExecutionOrder["InputManagerScript"] = 100; return true; }
 
 		/// <summary>The hub's global button (Interact_Online_GlobalMode): the curtain it closes before scene 10 loads and the
 		/// wiggle while our picture waits for a guess. Called by the hub's builder.</summary>

@@ -195,8 +195,9 @@ namespace UnityEngine
 		public bool didUpdateThisFrame { get { return playing; } }
 		public int videoRotationAngle { get { return 0; } }
 		public bool videoVerticallyMirrored { get { return false; } }
-		public override int width { get { return playing ? Frame().width : 16; } set { } }
-		public override int height { get { return playing ? Frame().height : 16; } set { } }
+		// 16 until the camera gave its first frame; a paused or stopped camera keeps its last frame's size (as Unity's).
+		public override int width { get { return playing || frame != null ? Frame().width : 16; } set { } }
+		public override int height { get { return playing || frame != null ? Frame().height : 16; } set { } }
 		public void Play() { playing = true; }
 		public void Pause() { playing = false; }
 		public void Stop() { playing = false; }
