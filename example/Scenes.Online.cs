@@ -132,6 +132,7 @@ namespace Example
 			hub.hubView = view;
 			hub.scrollableGames = view;
 			hub.scrollableParent = Obj("CoopGames", list.transform, 0, -1).transform;
+			hub.coopChooseCoopGamePrefab = CoopRowPrefab();	// Scenes.Coop.cs
 
 			InteractableElement global = Button("Global", list.transform, 0, 2.5f, 4f, 1.2f);
 			Text("GlobalText", global.transform, 0, 0, "Global", 924);

@@ -328,7 +328,9 @@ public class OnlineCoop : Game {
 
         // With no triple in the list, the current triple is added so the finish screens have one
         // to show.
-        if (teamTriples[teamsTurnX].Count == 0)
+        // After a resume the game ends before any triple was loaded: a null triple was added here and the
+        // finish screens failed on it.
+        if (teamTriples[teamsTurnX].Count == 0 && triple != null)
         {
             //if we cheated our way out - add triple
             teamTriples[teamsTurnX].Add(triple);

@@ -1,0 +1,235 @@
+// The host's part of Unity for the online Coop mode with a friend: scene 11 with OnlineCoop (the friend's guess replayed on
+// our photo, the three pictures to guess on the friend's photo, the webcam and the upload), the hub's coop rows
+// (Interact_Online_Coop) and scene 12, the coop triumph / game over screen whose share screen offers the online revenge
+// or ends and deletes the game; only the objects and inspector fields that OnlineCoop / Game / Interact_Online_Coop /
+// TriumphScreen / ShareScreen reach.
+using UnityEngine;
+using static Example.Build;
+using AOC = Game.AnimationOrderClass;
+using IST = Interact_ScriptThing.InteractScriptThing;
+
+namespace Example
+{
+	public static partial class Scenes
+	{
+		public const int CoopScene = 11;
+		/// <summary>The coop's own triumph scene: an index above 9 is an online one for ShareScreen/exitPause (back to the hub).</summary>
+		public const int CoopTriumphScene = 12;
+
+		static readonly bool coopRegistered = RegisterScene(CoopScene, Coop) && RegisterScene(CoopTriumphScene, CoopTriumph);
+
+		// ---------------- scene 9: a coop game's row in the hub (OnlineHub.coopChooseCoopGamePrefab) ----------------
+		static GameObject CoopRowPrefab()
+		{
+			GameObject p = Engine.NewPrefab("CoopRow");
+			Renderer(p);
+			p.AddComponent<BoxCollider>().size = new Vector3(7f, 0.9f, 0.1f);
+			InteractableElement ie = p.AddComponent<InteractableElement>();
+			ie.buttonStateAnim = InteractableElement.DoOnButtonEnum.changeTextures;
+			Interact_Online_Coop c = Action<Interact_Online_Coop>(ie);
+			c.buttonName = Inactive(Text("CoopNick", p.transform, -1, 0.15f, "", 0).gameObject).GetComponent<TextMesh>();
+			c.fbName = Inactive(Text("CoopFbName", p.transform, -1, -0.25f, "", 0).gameObject).GetComponent<TextMesh>();
+			c.onlyNicknameAvailable = Inactive(Text("CoopOnlyNick", p.transform, -1, 0, "", 0).gameObject).GetComponent<TextMesh>();
+			foreach (TextMesh tm in new[] { c.buttonName, c.fbName, c.onlyNicknameAvailable }) tm.gameObject.AddComponent<LocalizeThis>();
+			c.currentRound = Text("CoopRound", p.transform, 1.5f, 0, "Round", 913, 1.5f);
+			c.waitingText = Inactive(Text("CoopWaiting", p.transform, 3f, 0, "waiting", 0, 1f).gameObject);
+			c.ourTurnText = Inactive(Text("CoopOurTurn", p.transform, 3f, 0, "your turn", 0, 1f).gameObject);
+			c.newGameIndicator = Inactive(Text("CoopNew", p.transform, -3f, 0.3f, "new", 0, 1f).gameObject);
+			c.stillWaitingWiggle = Anim(p, Clip("CoopWiggle", 0.3f));
+			GameObject pic = Obj("CoopPic", p.transform, -3.2f, 0, -0.1f);
+			p.AddComponent<SocialPicLoader>().friendSocialPic = Renderer(pic);
+			return p;
+		}
+
+		// ---------------- scene 11: Coop ----------------
+		static void Coop()
+		{
+			Camera cam = MainCamera();
+			TextRenderer();
+			// The ask-for-push popup (the hub's builder makes it) comes up after the photo: its press must not also run
+			// the mode's next step.
+			OnlineData od = Object.FindObjectOfType<OnlineData>();
+			if (od.aksForPushPopup != null)
+				foreach (InteractableElement ie in od.aksForPushPopup.GetComponentsInChildren<InteractableElement>(true)) ie.allowUserToContinueIngame = false;
+
+			GameObject root = cam.gameObject;	// the mode lives on the camera (kept through the load back to the hub)
+			root.AddComponent<AudioListener>();
+			OnlineCoop game = root.AddComponent<OnlineCoop>();
+			game.triumphSceneNr = CoopTriumphScene;
+			Session(root.transform, "SessionCoop", 100, new[] {
+				Round(new[] { CategoryClass.Difficulty.easy, CategoryClass.Difficulty.medium }),
+				Round(new[] { CategoryClass.Difficulty.medium, CategoryClass.Difficulty.hard }) });
+
+			// The curtain (a root: it is kept through the load back to the hub): [0] closes, [1] opens.
+			GameObject curtain = Obj("CoopModeCurtain", null, 0, 0, -2);
+			Renderer(curtain);
+			Anim(curtain, Clip("CurtainClose", 0.3f), Clip("CurtainOpen", 0.3f));
+			game.initialCurtainDown_AnimationOrders = new[] { Order(curtain, "CurtainClose"), Order(curtain, "CurtainOpen") };
+
+			// The start page of a new game, then whose turn and the round.
+			GameObject start = Obj("CoopStart", null, 0, 3);
+			Anim(start, Clip("StartIn", 0.3f), Clip("StartOut", 0.3f));
+			Text("CoopStartText", start.transform, 0, 0, "Coop", 925);
+			game.loadingDataIN_AnimationOrders = Orders(start, "StartIn", true);
+			game.loadingDataOUT_AnimationOrders = Orders(start, "StartOut");
+			game.loadingDataOUT_AnimationOrders[0].disableAnimationRootGameObject = true;
+			GameObject turn = Obj("CoopTurn", null, 0, 4.5f);
+			Anim(turn, Clip("TurnIn", 0.3f), Clip("TurnOut", 0.3f));
+			game.roundVizualisationLoka = Text("CoopRoundText", turn.transform, 0, 0, "Round", 913).GetComponent<LocalizeThis>();
+			game.teamTurnIN_AnimationOrders = Orders(turn, "TurnIn");
+			game.teamTurnOUT_AnimationOrders = Orders(turn, "TurnOut");
+
+			// Where the player taps to go on (a touch that hits no button runs the next step).
+			Text("Continue", null, 0, 7, "Next", 919);
+
+			// The picture to imitate, the webcam (the friend's photo shows there while guessing), the lens, flash, timers.
+			GameObject guide = Obj("Guide", null, 0, 1);
+			Anim(guide, Clip("GuideIn", 0.3f), Clip("GuideOut", 0.3f));
+			GameObject toMimic = Obj("PicToMimic", guide.transform);
+			game.picToFaceItMr = Renderer(toMimic);
+			Label(toMimic, "PicToMimicLabel");
+			game.guideIN_AnimationOrders = Orders(guide, "GuideIn", true);
+			game.guideOUT_AnimationOrders = Orders(guide, "GuideOut");
+
+			GameObject webcam = Obj("Webcam", null, 0, 1);
+			webcam.AddComponent<MeshFilter>().mesh = new Mesh { name = "Quad", vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0) } };
+			game.webcamMeshRenderer = Renderer(webcam);
+			Label(webcam, "WebcamLabel");
+			game.webcamMaterial = new Material(Shader.Find("Unlit/Texture")) { name = "WebcamMat" };
+			game.inviScripts = new MakeInvisible[0];
+
+			GameObject lens = Obj("Lens", null, 0, 1, -1);
+			Anim(lens, Clip("LensIn", 0.2f), Clip("MimicOut", 0.2f));
+			game.firstAperture = Aperture(lens.transform, "FirstAperture");
+			game.secondAperture = Aperture(lens.transform, "SecondAperture");
+			game.mimicIN_AnimationOrders = Orders(lens, "LensIn");
+			game.mimicOUT_AnimationOrders = Orders(lens, "MimicOut");
+			GameObject tapToPhoto = Inactive(Obj("TapToPhoto", null, 0, -5.5f));
+			Text("TapToPhotoText", tapToPhoto.transform, 0, 0, "Tap");
+			Anim(tapToPhoto, Clip("TapPulse", 0.5f));
+			game.clickToPhoto_AnimationOrders = Order(tapToPhoto, "TapPulse");
+
+			GameObject flash = Obj("Flash", null, 0, 0, -3);
+			game.blitzMr = Renderer(flash);
+			game.blitzMr.enabled = false;
+			game.flashSound = new AudioClip { name = "Flash", length = 0.3f };
+			game.turnAroundSound = new AudioClip { name = "TurnAround", length = 0.3f };
+			game.timerObjects = new Transform[3];
+			game.timerFillObjects = new GameObject[3];
+			for (int i = 0; i < 3; i++)
+			{
+				GameObject t = Obj("Timer" + (i + 1), null, -1.5f + 1.5f * i, 5);
+				game.timerObjects[i] = t.transform;
+				game.timerFillObjects[i] = Inactive(Obj("TimerFill" + (i + 1), t.transform));
+			}
+
+			// After the upload: tap to go back to the hub.
+			GameObject goOn = Inactive(Obj("CoopUploaded", null, 0, -3.2f));
+			Anim(goOn, Clip("CoopUploadedIn", 0.3f));
+			Text("CoopUploadedText", goOn.transform, 0, 0, "Next", 919);
+			game.continueAfterMimicUpload = goOn;
+
+			// The three pictures to guess from (a root: hidden as a whole when the riddle goes out).
+			GameObject loadingTriple = Obj("LoadingTriple", null, 0, -4);
+			Anim(loadingTriple, Clip("LoadingTripleIn", 0.2f), Clip("LoadingTripleOut", 0.2f));
+			game.loadingTripleIN_AnimationOrders = Orders(loadingTriple, "LoadingTripleIn");
+			game.loadingTripleOUT_AnimationOrders = Orders(loadingTriple, "LoadingTripleOut");
+			GameObject riddle = Inactive(Obj("Riddle", null, 0, -4));
+			Anim(riddle, Clip("RiddleIn", 0.3f), Clip("RiddleOut", 0.2f));
+			game.showRiddleIN_AnimationOrders = Orders(riddle, "RiddleIn");
+			game.showRiddleOUT_AnimationOrders = Orders(riddle, "RiddleOut");
+			game.picturesToChoose = new GameObject[3];
+			for (int i = 0; i < 3; i++) game.picturesToChoose[i] = GuessPic(riddle.transform, "Pic" + (i + 1), -3f + 3f * i, cam);
+			game.reenactmentObjectsToDisable = new[] { riddle };
+			game.reenactmentObjectsToEnable = new GameObject[0];
+			game.colorFlackers = new ColorFlacker[0];
+
+			GameObject result = Obj("Result", null, 0, 5.5f);
+			Anim(result, Clip("CorrectIn", 0.4f), Clip("WrongIn", 0.4f));
+			game.correctIN_AnimationOrders = Orders(result, "CorrectIn");
+			game.wrongIN_AnimationOrders = Orders(result, "WrongIn");
+			game.endIN_AnimationOrders = new AOC[0];
+
+			// The emotion sent to the friend with our guess: open, then pick one.
+			GameObject send = Inactive(Obj("SendEmotion", null, 0, -1.5f, -1));
+			Anim(send, Clip("SendEmotionIncoming", 0.2f), Clip("SendEmotionOutgoing", 0.2f), Clip("SendEmotionIncomingOpen1", 0.2f),
+				Clip("SendEmotionIncomingOpen2", 0.2f), Clip("SendEmotionOutgoingCloseAll", 0.2f));
+			EmotionButton(send.transform, "OpenEmotions", -3f, Interact_Emotion.EmotionType.openAll, 0);
+			for (int i = 0; i < 3; i++) EmotionButton(send.transform, "Emotion" + (i + 1), -1f + 1.5f * i, Interact_Emotion.EmotionType.chooseThis, i + 1);
+			game.sendEmotionPrefab = send;
+			game.receiveEmitionPrefab = new GameObject[4];
+			for (int i = 0; i < 4; i++)
+			{
+				GameObject e = Engine.NewPrefab("ReceivedEmotion" + i);
+				Renderer(e);
+				Anim(e, Clip("ShowEmotionIncoming", 0.2f), Clip("ShowEmotionOutgoing", 0.2f));
+				Text("ReceivedEmotionText", e.transform, 0, 0, "emotion " + i);
+				game.receiveEmitionPrefab[i] = e;
+			}
+
+			// The replay of the friend's guess on our photo (a root: hidden when our guessing starts).
+			GameObject summary = Inactive(Obj("CoopSummary", null, 0, 0));
+			Anim(summary, Clip("CorrectTo1", 0.2f), Clip("CorrectTo2", 0.2f), Clip("CorrectTo3", 0.2f), Clip("HandTo1", 0.2f), Clip("HandTo2", 0.2f),
+				Clip("HandTo3", 0.2f), Clip("ResultRight", 0.3f), Clip("ResultWrong", 0.3f));
+			game.guessedSummaryCorrectPic1 = Order(summary, "CorrectTo1");
+			game.guessedSummaryCorrectPic2 = Order(summary, "CorrectTo2");
+			game.guessedSummaryCorrectPic3 = Order(summary, "CorrectTo3");
+			game.handGuesturesPic1 = Orders(summary, "HandTo1");
+			game.handGuesturesPic2 = Orders(summary, "HandTo2");
+			game.handGuesturesPic3 = Orders(summary, "HandTo3");
+			game.resultCorrect = Orders(summary, "ResultRight");
+			game.resultWrong = Orders(summary, "ResultWrong");
+			GameObject ourPhoto = Obj("OurPhoto", summary.transform, 0, 3);
+			game.ourMimicedPicForResult = Renderer(ourPhoto);
+			Label(ourPhoto, "OurPhotoLabel");
+			Renderer(Inactive(Obj("SilhouetteFace", ourPhoto.transform)));
+			game.ourMimicsTriplePics = new MeshRenderer[3];
+			game.scriptPickedPicThingy = new GuessPics[3];
+			for (int i = 0; i < 3; i++)
+			{
+				GameObject p = GuessPic(summary.transform, "ReplayPic" + (i + 1), -3f + 3f * i, cam);
+				p.transform.localPosition = new Vector3(-3f + 3f * i, -2f, 0);
+				p.GetComponent<GuessPics>().onlyForResult = true;
+				game.ourMimicsTriplePics[i] = p.GetComponent<MeshRenderer>();
+				game.scriptPickedPicThingy[i] = p.GetComponent<GuessPics>();
+			}
+
+			// Loading while our photo goes up or the game comes down. The download's is shown from the start: the mode
+			// plays it out (and hides it) once the game is down, shown or not.
+			foreach (string name in new[] { "Downloading", "Uploading" })
+			{
+				GameObject loading = Obj(name, null, 0, 0, -3.5f);
+				if (name == "Uploading") loading.SetActive(false);
+				Renderer(loading);
+				Anim(loading, Clip("LoadingIn", 0.2f), Clip("LoadingOut", 0.2f));
+				if (name == "Downloading") game.downloadingGameObject = loading; else game.uploadingGameObject = loading;
+			}
+
+			// The curtain that goes over to the triumph screen (kept through the load).
+			GameObject change = Inactive(Obj("TriumphCurtain", null, 0, 0, -4));
+			Renderer(change);
+			Anim(change, Clip("curtain_in", 0.4f), Clip("curtain_out", 0.4f));
+			game.triumphChangeCurtain = change;
+		}
+
+		// ---------------- scene 12: the coop's triumph / game over screen ----------------
+		/// <summary>The triumph screen of scene 2; its share screen's revenge asks for (or starts) the online revenge and its
+		/// menu button ends the game (deleted when the friend ended it) and goes back to the hub.</summary>
+		static void CoopTriumph()
+		{
+			Triumph(2);
+			ShareScreen ss = Object.FindObjectOfType<TriumphScreen>().shareScreen.GetComponent<ShareScreen>();
+			ss.menuSceneToLoad = 9;
+			ss.revengeSceneToLoad = CoopScene;
+			CoopShareButton(ss, "Revenge", "CoopRevenge", IST.onlineRevenge);
+			CoopShareButton(ss, "BackToMenu", "CoopEnd", IST.onlineNoRevengeBackToHub);
+		}
+
+		static void CoopShareButton(ShareScreen ss, string was, string name, IST type)
+		{
+			Transform b = ss.transform.Find(was);
+			b.name = name;
+			b.GetComponent<Interact_ScriptThing>().buttonType = type;
+		}
+	}
+}
