@@ -223,6 +223,18 @@ namespace Example
 			ss.revengeSceneToLoad = CoopScene;
 			CoopShareButton(ss, "Revenge", "CoopRevenge", IST.onlineRevenge);
 			CoopShareButton(ss, "BackToMenu", "CoopEnd", IST.onlineNoRevengeBackToHub);
+
+			// The level-up after a won game that reaches the next level cap (a touch goes on at each stage).
+			TriumphScreen tri = Object.FindObjectOfType<TriumphScreen>();
+			GameObject levelUp;
+			tri.rewardHolder = LevelUpScreen(out levelUp);
+			tri.levelUpIN_Animation = Order(levelUp, "LevelUpIn");
+			tri.rewardNewPicIN_AnimationOrders = Orders(levelUp, "RewardPicIn");
+			tri.rewardNewPicOUT_AnimationOrders = Orders(levelUp, "RewardPicOut");
+			tri.rewardNewShareIN_AnimationOrders = Orders(levelUp, "RewardShareIn");
+			tri.rewardNewShareOUT_AnimationOrders = Orders(levelUp, "RewardShareOut");
+			tri.levelUpOUT_AnimationOrders = Orders(levelUp, "LevelUpOut");
+			tri.levelUpOUT_AnimationOrders[0].disableAnimationRootGameObject = true;
 		}
 
 		static void CoopShareButton(ShareScreen ss, string was, string name, IST type)

@@ -220,7 +220,35 @@ namespace Example
 			Anim(downloading, Clip("LoadingIn", 0.2f), Clip("LoadingOut", 0.2f));
 			game.downloadingGameObject = downloading;
 
+			// The level-up after a right guess that reaches the next level cap (a touch goes on at each stage).
+			GameObject levelUp;
+			game.rewardHolder = LevelUpScreen(out levelUp);
+			game.levelUpIN_AnimationOrders = Orders(levelUp, "LevelUpIn", true);	// the riddle closes meanwhile (input off): a touch goes on
+			game.rewardNewPicIN_AnimationOrders = Orders(levelUp, "RewardPicIn", true);
+			game.rewardNewPicOUT_AnimationOrders = Orders(levelUp, "RewardPicOut");
+			game.rewardNewShareIN_AnimationOrders = Orders(levelUp, "RewardShareIn", true);
+			game.rewardNewShareOUT_AnimationOrders = Orders(levelUp, "RewardShareOut");
+			game.levelUpOUT_AnimationOrders = Orders(levelUp, "LevelUpOut");
+			game.levelUpOUT_AnimationOrders[0].disableAnimationRootGameObject = true;
+
 			GlobalShareScreen(game);
+		}
+
+		/// <summary>The level-up screen (Game.DoLevelUpViz, TriumphScreen's coop level-up): a root with our avatar (its
+		/// SocialPicLoader), "AvatarPic" and "innerCircle" beside the reward picture; its clips: LevelUpIn (the default),
+		/// LevelUpOut, RewardPicIn/Out, RewardShareIn/Out. Returns the reward picture's renderer.</summary>
+		static MeshRenderer LevelUpScreen(out GameObject levelUp)
+		{
+			levelUp = Inactive(Obj("LevelUp", null, 0, 0, -4.5f));
+			Renderer(levelUp);
+			Anim(levelUp, Clip("LevelUpIn", 0.6f), Clip("LevelUpOut", 0.3f), Clip("RewardPicIn", 0.3f), Clip("RewardPicOut", 0.3f),
+				Clip("RewardShareIn", 0.3f), Clip("RewardShareOut", 0.3f));
+			Text("LevelUpText", levelUp.transform, 0, 4, "Level up");
+			levelUp.AddComponent<SocialPicLoader>().friendSocialPic = Renderer(Obj("AvatarPic", levelUp.transform, 0, 1.5f));
+			Renderer(Obj("innerCircle", levelUp.transform, 0, 1.5f, 0.1f));
+			GameObject reward = Obj("RewardHolder", levelUp.transform, 0, -2);
+			Label(reward, "RewardLabel");
+			return Renderer(reward);
 		}
 
 		/// <summary>The share screen after the replay: a layout with our photo, share, and go on.</summary>

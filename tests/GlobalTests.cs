@@ -279,6 +279,47 @@ public class GlobalTests : TestEnv
 	// ---------------- the rules ----------------
 
 	[Fact]
+	public void ARightGuessThatReachesTheLevelCapShowsTheLevelUpAndTheRoundGoesOn()
+	{
+		Example.Host host = SwitchTo("devu");
+		Register(host, "uniform");
+		// 45 XP on the server, which the hub hands to the app: nine right guesses on strangers' photos.
+		string token = JWT.JsonWebToken.GetAuth();
+		string own = UploadPhoto(token);
+		string form = "postJWT=" + token;
+		for (int i = 1; i <= 9; i++) form += "&postTripleId" + i + "=" + UploadPhoto(Stranger("stranger" + i)) + "&postGuessed" + i + "=1&postCorrect" + i + "=1";
+		HttpStatusCode code;
+		Post("UpdateGlobalState", form, out code);
+		Assert.Equal(HttpStatusCode.OK, code);
+		string last = Stranger("stranger10");
+		UploadPhoto(last);	// the photo to guess
+		Post("UpdateGlobalState", "postJWT=" + last + "&postTripleId1=" + own + "&postGuessed1=0&postCorrect1=0", out code);	// our photo is guessed (wrong): the mode may start
+
+		host = SwitchTo("devu", phone);
+		host.Tap("Online");
+		HubReady("no hub");
+		UserProfile user = Od().GetUserScript();
+		Assert.Equal(45, user.GetUserXP());
+		Assert.Equal(0, user.GetUserLevel());
+		UserProfile.phpGlobalTripleInRow = 1;	// one guess ends the run
+		PlayAndUpload(host);
+		Assert.Equal("stranger10", RiddleShown());
+		host.Tap(Mode().picturesToChoose.First(p => p.GetComponent<GuessPics>().IsCorrect()).name);
+		Assert.True(Engine.RunUntil(() => Shown("LevelUp"), 20f, 2), "no level-up " + string.Join("; ", Engine.Errors));
+		Assert.Equal(1, user.GetUserLevel());
+		Assert.Equal(50, user.GetUserXP());
+		Animation levelUp = GameObject.Find("LevelUp").GetComponent<Animation>();
+		for (int i = 0; i < 10 && Engine.RunUntil(() => !Shown("LevelUp") || !levelUp.isPlaying, 10f, 2) && Shown("LevelUp"); i++)
+			host.Tap("Continue");	// each stage waits for a touch (a touch during an animation would also go on with the round)
+		Assert.False(Shown("LevelUp"), "the level-up never ended");
+		Assert.True(Engine.RunUntil(() => Shown("OpenEmotions") && (bool)interactableField.GetValue(Mode()), 20f, 2), "no emotions after the level-up");
+		Assert.Empty(Engine.Errors);
+		Next(host);	// the run ends: back to the hub
+		HubReady("no hub after the run");
+		Assert.Equal(1, user.GetUserLevel());
+	}
+
+	[Fact]
 	public void AWrongGuessScoresNothingAndTheStrangerLearnsTheWrongPicture()
 	{
 		string stranger = Stranger("stranger1");
