@@ -82,6 +82,8 @@ public class ExtrasTests : TestEnv
 
 		Assert.True(Engine.RunUntil(() => GameObject.Find("PauseButton").GetComponent<InteractableElement>().IsInteractable(), 10f, 2));
 		host.Tap("PauseButton");
+		Assert.True(Engine.RunUntil(() => Interact_ScriptThing.isPaused && GameObject.Find("Exit") != null, 5f, 2));
+		Engine.RunFor(1f, 2);	// the pause menu is in and takes taps
 		host.Tap("Exit");
 		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 1 && Mode() == null && GameObject.Find("Versus") != null && InteractableElement.IsInteractionAllowed(), 20f, 2), "no menu after exit");
 		Assert.False(Interact_ScriptThing.isPaused);
@@ -96,6 +98,8 @@ public class ExtrasTests : TestEnv
 		Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.clip != null && a.clip.name == "ModeTheme" && a.isPlaying);	// started by the curtain's event
 		MusicObserver music = UnityEngine.Object.FindObjectOfType<MusicObserver>();
 		host.Tap("PauseButton");
+		Assert.True(Engine.RunUntil(() => Interact_ScriptThing.isPaused && GameObject.Find("Music") != null, 5f, 2));
+		Engine.RunFor(1f, 2);	// the pause menu is in and takes taps
 		host.Tap("Music");
 		Assert.Equal(0f, AudioListener.volume);
 		Assert.True(music.IsMute());
@@ -109,6 +113,8 @@ public class ExtrasTests : TestEnv
 		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 4 && Mode() != null, 10f, 2));
 		Assert.True(Engine.RunUntil(() => GameObject.Find("PauseButton").GetComponent<InteractableElement>().IsInteractable(), 10f, 2));
 		host.Tap("PauseButton");
+		Assert.True(Engine.RunUntil(() => Interact_ScriptThing.isPaused && GameObject.Find("Music") != null, 5f, 2));
+		Engine.RunFor(1f, 2);
 		Assert.Same(music.musicOffOn[0], GameObject.Find("MusicIcon").GetComponent<MeshRenderer>().material.mainTexture);
 		host.Tap("Music");
 		Assert.Equal(1f, AudioListener.volume);
