@@ -12,53 +12,24 @@ using Xunit;
 /// <summary>Online Coop with a friend against the game server stand-in, started per test: two users take turns through the
 /// host's scenes (hub 9, coop 11, coop triumph 12), switched by logout and login on the one device; a friend who only has
 /// to act is driven by plain HTTP.</summary>
-public class CoopTests : TestEnv
+public class CoopTests : OnlineTestEnv
 {
-	readonly GameServer.Server server;
-	readonly StringWriter serverLog = new StringWriter();
 	readonly StringWriter hostOut = new StringWriter();
-	static readonly HttpClient http = new HttpClient();
 	static readonly FieldInfo interactableField = typeof(Game).GetField("interactable", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo photoField = typeof(Game).GetField("waitForPhotoInput", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo stepField = typeof(Game).GetField("currentStep", BindingFlags.Instance | BindingFlags.NonPublic);
 
 	public CoopTests()
 	{
-		server = new GameServer.Server(FreePort());
-		server.Log = TextWriter.Synchronized(serverLog);
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.BaseUrl);
 		server.Start();
 	}
 
-	public override void Dispose()
-	{
-		server.Stop();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", null);
-		base.Dispose();
-	}
-
-	static int FreePort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
-	}
-
-	string[] Calls() { return serverLog.ToString().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries); }
 	int Count(string call) { return Calls().Count(c => c == call); }
 	string Why() { return " [" + string.Join(", ", Calls()) + "] " + string.Join("; ", Engine.Errors); }
 	static bool Shown(string name) { return GameObject.Find(name) != null; }
 	static bool Ready() { return InteractableElement.IsInteractionAllowed(); }
 	static OnlineCoop Mode() { return UnityEngine.Object.FindObjectsOfType<OnlineCoop>().FirstOrDefault(m => !m.name.EndsWith("toDelete")); }
 
-	Tuple<int, string> Post(string endpoint, string body)
-	{
-		HttpResponseMessage r = http.PostAsync(server.BaseUrl + endpoint + ".php", new StringContent(body, Encoding.UTF8, "application/x-www-form-urlencoded")).Result;
-		return Tuple.Create((int)r.StatusCode, r.Content.ReadAsStringAsync().Result);
-	}
 
 	static string Value(string record, string key)
 	{

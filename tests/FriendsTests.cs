@@ -10,47 +10,17 @@ using Xunit;
 
 /// <summary>Friends (nickname search, friend requests) and push against the game server stand-in, started per test. The
 /// player runs through the host's scenes; other users that only have to exist or act are driven by plain HTTP.</summary>
-public class FriendsTests : TestEnv
+public class FriendsTests : OnlineTestEnv
 {
-	readonly GameServer.Server server;
-	readonly StringWriter serverLog = new StringWriter();
-	static readonly HttpClient http = new HttpClient();
 
 	public FriendsTests()
 	{
-		server = new GameServer.Server(FreePort());
-		server.Log = TextWriter.Synchronized(serverLog);
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.BaseUrl);
 		server.Start();
 	}
 
-	public override void Dispose()
-	{
-		server.Stop();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", null);
-		base.Dispose();
-	}
-
-	static int FreePort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
-	}
-
-	string[] Calls() { return serverLog.ToString().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries); }
 	static bool Shown(string name) { return GameObject.Find(name) != null; }
 	static bool Ready() { return InteractableElement.IsInteractionAllowed(); }
 
-	/// <summary>A raw call to the stand-in as the client makes it: (status, body).</summary>
-	Tuple<int, string> Post(string endpoint, string body)
-	{
-		HttpResponseMessage r = http.PostAsync(server.BaseUrl + endpoint + ".php", new StringContent(body, Encoding.UTF8, "application/x-www-form-urlencoded")).Result;
-		return Tuple.Create((int)r.StatusCode, r.Content.ReadAsStringAsync().Result);
-	}
 
 	/// <summary>Registers another user by device and returns its token.</summary>
 	string Other(string nick)

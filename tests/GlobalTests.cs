@@ -11,15 +11,13 @@ using Xunit;
 /// <summary>Online Global mode (scene 10) through the host's scenes against the game server stand-in: each user is a phone of
 /// its own (a fresh app with its own data and device id); strangers' photos that the job only reads are put on the server
 /// by direct calls.</summary>
-public class GlobalTests : TestEnv
+public class GlobalTests : OnlineTestEnv
 {
 	static readonly FieldInfo stepField = typeof(Game).GetField("currentStep", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo interactableField = typeof(Game).GetField("interactable", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo photoField = typeof(Game).GetField("waitForPhotoInput", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo teamStatsField = typeof(Game).GetField("teamStats", BindingFlags.Instance | BindingFlags.NonPublic);
 
-	readonly GameServer.Server server;
-	readonly StringWriter serverLog = new StringWriter();
 	Phone phone;
 
 	/// <summary>Another phone: a fresh start of the app with its own data path and device id.</summary>
@@ -37,31 +35,15 @@ public class GlobalTests : TestEnv
 
 	public GlobalTests()
 	{
-		server = new GameServer.Server(FreePort());
-		server.Log = TextWriter.Synchronized(serverLog);
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.BaseUrl);
 		server.Start();
 	}
 
 	public override void Dispose()
 	{
 		if (phone != null) phone.Dispose();
-		server.Stop();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", null);
 		base.Dispose();
 	}
 
-	static int FreePort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
-	}
-
-	string[] Calls() { return serverLog.ToString().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries); }
 
 	// ---------------- the players ----------------
 
@@ -151,7 +133,6 @@ public class GlobalTests : TestEnv
 
 	// ---------------- strangers on the server (direct calls) ----------------
 
-	static readonly HttpClient http = new HttpClient();
 
 	string Post(string endpoint, string body, out HttpStatusCode code)
 	{

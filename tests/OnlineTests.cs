@@ -7,23 +7,16 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Register, log in and the hub against the game server stand-in, started on a free port per test.</summary>
-public class OnlineTests : TestEnv
+public class OnlineTests : OnlineTestEnv
 {
-	readonly GameServer.Server server;
-	readonly StringWriter serverLog = new StringWriter();
 
 	public OnlineTests()
 	{
 		ResetGameStatics();
-		server = new GameServer.Server(FreePort());
-		server.Log = TextWriter.Synchronized(serverLog);
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.BaseUrl);
 	}
 
 	public override void Dispose()
 	{
-		server.Stop();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
 		base.Dispose();
 		ResetGameStatics();
 	}
@@ -45,17 +38,6 @@ public class OnlineTests : TestEnv
 		t.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
 	}
 
-	static int FreePort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
-	}
-
-	/// <summary>The endpoints the server answered, in order ("CheckUser.php -> 200").</summary>
-	string[] Calls() { return serverLog.ToString().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries); }
 
 	static bool Shown(string name) { return GameObject.Find(name) != null; }
 

@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+
+/// <summary>A fresh app and a game server stand-in of its own on a free loopback port, the game pointed at it
+/// (started by the test class or the test).</summary>
+public abstract class OnlineTestEnv : TestEnv
+{
+	protected readonly GameServer.Server server;
+	protected readonly StringWriter serverLog = new StringWriter();
+	protected static readonly HttpClient http = new HttpClient();
+
+	protected OnlineTestEnv()
+	{
+		server = new GameServer.Server(FreePort());
+		server.Log = TextWriter.Synchronized(serverLog);
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.BaseUrl);
+	}
+
+	public override void Dispose()
+	{
+		server.Stop();
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", null);
+		base.Dispose();
+	}
+
+	static int FreePort()
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	/// <summary>The endpoints the server answered, in order ("CheckUser.php -> 200").</summary>
+	protected string[] Calls() { return serverLog.ToString().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries); }
+
+	/// <summary>A raw call to the stand-in as the client makes it: (status, body).</summary>
+	protected Tuple<int, string> Post(string endpoint, string body)
+	{
+		HttpResponseMessage r = http.PostAsync(server.BaseUrl + endpoint + ".php", new StringContent(body, Encoding.UTF8, "application/x-www-form-urlencoded")).Result;
+		return Tuple.Create((int)r.StatusCode, r.Content.ReadAsStringAsync().Result);
+	}
+}
