@@ -170,49 +170,7 @@ namespace Example
 				b.allowUserToContinueIngame = false;	// the mode goes on by itself after the report
 			}
 
-			// The emotions sent to the stranger after a guess: open, then pick one.
-			GameObject send = Inactive(Obj("SendEmotion", null, 0, -1.5f, -1));
-			Anim(send, Clip("SendEmotionIncoming", 0.2f), Clip("SendEmotionOutgoing", 0.2f), Clip("SendEmotionIncomingOpen1", 0.2f),
-				Clip("SendEmotionIncomingOpen2", 0.2f), Clip("SendEmotionOutgoingCloseAll", 0.2f));
-			EmotionButton(send.transform, "OpenEmotions", -3f, Interact_Emotion.EmotionType.openAll, 0);
-			for (int i = 0; i < 3; i++) EmotionButton(send.transform, "Emotion" + (i + 1), -1f + 1.5f * i, Interact_Emotion.EmotionType.chooseThis, i + 1);
-			game.sendEmotionPrefab = send;
-			game.receiveEmitionPrefab = new GameObject[4];
-			for (int i = 0; i < 4; i++)
-			{
-				GameObject e = Engine.NewPrefab("ReceivedEmotion" + i);
-				Renderer(e);
-				Anim(e, Clip("ShowEmotionIncoming", 0.2f), Clip("ShowEmotionOutgoing", 0.2f));
-				Text("ReceivedEmotionText", e.transform, 0, 0, "emotion " + i);
-				game.receiveEmitionPrefab[i] = e;
-			}
-
-			// The replay of a stranger's guess on our photo (its root is hidden again when the next round starts).
-			GameObject summary = Inactive(Obj("GlobalSummary", null, 0, 0));
-			Anim(summary, Clip("CorrectTo1", 0.2f), Clip("CorrectTo2", 0.2f), Clip("CorrectTo3", 0.2f), Clip("HandTo1", 0.2f), Clip("HandTo2", 0.2f),
-				Clip("HandTo3", 0.2f), Clip("ResultRight", 0.3f), Clip("ResultWrong", 0.3f));
-			game.guessedSummaryCorrectPic1 = Order(summary, "CorrectTo1");
-			game.guessedSummaryCorrectPic2 = Order(summary, "CorrectTo2");
-			game.guessedSummaryCorrectPic3 = Order(summary, "CorrectTo3");
-			game.handGuesturesPic1 = Orders(summary, "HandTo1");
-			game.handGuesturesPic2 = Orders(summary, "HandTo2");
-			game.handGuesturesPic3 = Orders(summary, "HandTo3");
-			game.resultCorrect = Orders(summary, "ResultRight");
-			game.resultWrong = Orders(summary, "ResultWrong");
-			GameObject ourPhoto = Obj("OurPhoto", summary.transform, 0, 3);
-			game.ourMimicedPicForResult = Renderer(ourPhoto);
-			Label(ourPhoto, "OurPhotoLabel");
-			Renderer(Inactive(Obj("SilhouetteFace", ourPhoto.transform)));
-			game.ourMimicsTriplePics = new MeshRenderer[3];
-			game.scriptPickedPicThingy = new GuessPics[3];
-			for (int i = 0; i < 3; i++)
-			{
-				GameObject p = GuessPic(summary.transform, "ReplayPic" + (i + 1), -3f + 3f * i, cam);
-				p.transform.localPosition = new Vector3(-3f + 3f * i, -2f, 0);
-				p.GetComponent<GuessPics>().onlyForResult = true;
-				game.ourMimicsTriplePics[i] = p.GetComponent<MeshRenderer>();
-				game.scriptPickedPicThingy[i] = p.GetComponent<GuessPics>();
-			}
+			EmotionsAndReplay(game, cam, "GlobalSummary");
 
 			// Loading while a photo goes up or comes down.
 			GameObject downloading = Inactive(Obj("Downloading", null, 0, 0, -3.5f));
@@ -249,6 +207,53 @@ namespace Example
 			GameObject reward = Obj("RewardHolder", levelUp.transform, 0, -2);
 			Label(reward, "RewardLabel");
 			return Renderer(reward);
+		}
+
+		/// <summary>The online modes' emotions (sent after a guess: open, then pick one; the four received ones) and the
+		/// replay of the other player's guess on our photo (its root hidden again when the next round starts).</summary>
+		static void EmotionsAndReplay(Game game, Camera cam, string summaryName)
+		{
+			GameObject send = Inactive(Obj("SendEmotion", null, 0, -1.5f, -1));
+			Anim(send, Clip("SendEmotionIncoming", 0.2f), Clip("SendEmotionOutgoing", 0.2f), Clip("SendEmotionIncomingOpen1", 0.2f),
+				Clip("SendEmotionIncomingOpen2", 0.2f), Clip("SendEmotionOutgoingCloseAll", 0.2f));
+			EmotionButton(send.transform, "OpenEmotions", -3f, Interact_Emotion.EmotionType.openAll, 0);
+			for (int i = 0; i < 3; i++) EmotionButton(send.transform, "Emotion" + (i + 1), -1f + 1.5f * i, Interact_Emotion.EmotionType.chooseThis, i + 1);
+			game.sendEmotionPrefab = send;
+			game.receiveEmitionPrefab = new GameObject[4];
+			for (int i = 0; i < 4; i++)
+			{
+				GameObject e = Engine.NewPrefab("ReceivedEmotion" + i);
+				Renderer(e);
+				Anim(e, Clip("ShowEmotionIncoming", 0.2f), Clip("ShowEmotionOutgoing", 0.2f));
+				Text("ReceivedEmotionText", e.transform, 0, 0, "emotion " + i);
+				game.receiveEmitionPrefab[i] = e;
+			}
+
+			GameObject summary = Inactive(Obj(summaryName, null, 0, 0));
+			Anim(summary, Clip("CorrectTo1", 0.2f), Clip("CorrectTo2", 0.2f), Clip("CorrectTo3", 0.2f), Clip("HandTo1", 0.2f), Clip("HandTo2", 0.2f),
+				Clip("HandTo3", 0.2f), Clip("ResultRight", 0.3f), Clip("ResultWrong", 0.3f));
+			game.guessedSummaryCorrectPic1 = Order(summary, "CorrectTo1");
+			game.guessedSummaryCorrectPic2 = Order(summary, "CorrectTo2");
+			game.guessedSummaryCorrectPic3 = Order(summary, "CorrectTo3");
+			game.handGuesturesPic1 = Orders(summary, "HandTo1");
+			game.handGuesturesPic2 = Orders(summary, "HandTo2");
+			game.handGuesturesPic3 = Orders(summary, "HandTo3");
+			game.resultCorrect = Orders(summary, "ResultRight");
+			game.resultWrong = Orders(summary, "ResultWrong");
+			GameObject ourPhoto = Obj("OurPhoto", summary.transform, 0, 3);
+			game.ourMimicedPicForResult = Renderer(ourPhoto);
+			Label(ourPhoto, "OurPhotoLabel");
+			Renderer(Inactive(Obj("SilhouetteFace", ourPhoto.transform)));
+			game.ourMimicsTriplePics = new MeshRenderer[3];
+			game.scriptPickedPicThingy = new GuessPics[3];
+			for (int i = 0; i < 3; i++)
+			{
+				GameObject p = GuessPic(summary.transform, "ReplayPic" + (i + 1), -3f + 3f * i, cam);
+				p.transform.localPosition = new Vector3(-3f + 3f * i, -2f, 0);
+				p.GetComponent<GuessPics>().onlyForResult = true;
+				game.ourMimicsTriplePics[i] = p.GetComponent<MeshRenderer>();
+				game.scriptPickedPicThingy[i] = p.GetComponent<GuessPics>();
+			}
 		}
 
 		/// <summary>The share screen after the replay: a layout with our photo, share, and go on.</summary>
