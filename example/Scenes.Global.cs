@@ -303,6 +303,9 @@ namespace Example
 			e.emotionType = type;
 			e.emotionNr = nr;
 			e.switchInteractionAllowed = true;
+			// The panel shows up inactive in between; its button's own in-clip lets the input take the buttons again.
+			if (type == Interact_Emotion.EmotionType.openAll)
+				Anim(b.gameObject, Clip("OpenEmotionsIn", 0.2f, Event("AnimationEvent_AllowInteraction", 0.2f))).playAutomatically = true;
 		}
 	}
 }

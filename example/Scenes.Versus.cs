@@ -268,7 +268,8 @@ namespace Example
 
 		// ---------------- what the players see ----------------
 		/// <summary>Nothing is drawn here, so a text under a picture names the picture that its renderer shows
-		/// ("picture 3": the same number is the same picture), for `show` and the player at the keyboard.</summary>
+		/// ("picture 3": the same number is the same picture; a picture read from the art, "picture #3C1980", is named by
+		/// its colour, the same on every phone), for `show` and the player at the keyboard.</summary>
 		static void Label(GameObject picture, string name) { Text(name, picture.transform, 0, -1.5f, "").gameObject.AddComponent<PictureLabel>(); }
 
 		public class PictureLabel : MonoBehaviour
@@ -281,7 +282,9 @@ namespace Example
 				Texture t = m != null ? m.mainTexture : null;
 				int n = 0;
 				if (t != null && !numbers.TryGetValue(t, out n)) numbers[t] = n = numbers.Count + 1;
-				GetComponent<TextMesh>().text = t == null ? "" : "picture " + n;
+				Texture2D art = t as Texture2D;
+				Color32 c = art != null && art.width == 16 && art.height == 16 ? art.GetPixel(8, 8) : new Color32();
+				GetComponent<TextMesh>().text = t == null ? "" : c.a == 255 ? string.Format("picture #{0:X2}{1:X2}{2:X2}", c.r, c.g, c.b) : "picture " + n;
 			}
 		}
 	}

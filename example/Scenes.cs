@@ -98,19 +98,22 @@ namespace Example
 		}
 
 		/// <summary>The pictures' art lives in persistentDataPath/ZippedJPGs.zip, which the installed app brings along. The art is
-		/// not here: a blank placeholder stands in for each photo of the categories (made once, when the file is missing).</summary>
+		/// not here: a blank placeholder stands in for each photo of the categories (made once, when the file is missing), each
+		/// of its own flat colour, so that a picture's label (PictureLabel) names the same picture on every phone.</summary>
 		static void PlaceholderArt()
 		{
 			string zipPath = Path.Combine(Application.persistentDataPath, "ZippedJPGs.zip");
 			if (File.Exists(zipPath)) return;
-			Texture2D blank = new Texture2D(16, 16);
-			blank.SetPixels32(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Repeat(new Color32(128, 128, 128, 255), 256)));
-			byte[] jpg = blank.EncodeToJPG();
 			using (System.IO.Compression.ZipArchive zip = System.IO.Compression.ZipFile.Open(zipPath, System.IO.Compression.ZipArchiveMode.Create))
 				foreach (CategoryClass c in LoadCategories())
 					foreach (PicClass p in c.pics)
 						if (!p.isText)
+						{
+							Texture2D blank = new Texture2D(16, 16);
+							blank.SetPixels32(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Repeat(new Color32((byte)(60 * (p.udid % 100)), (byte)(25 * (p.udid / 100 % 11)), 128, 255), 256)));
+							byte[] jpg = blank.EncodeToJPG();
 							using (Stream st = zip.CreateEntry(Path.GetFileName(p.path)).Open()) st.Write(jpg, 0, jpg.Length);
+						}
 		}
 
 		/// <summary>The picture categories (src/Resources/Categories.json), as the inspector list would hold them.</summary>
