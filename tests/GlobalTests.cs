@@ -99,16 +99,18 @@ public class GlobalTests : OnlineTestEnv
 		Next(host);	// the lens opens
 		Next(host);	// the photo
 		Assert.True(Engine.RunUntil(() => Shown("KeepPhoto") && !GameObject.Find("OkOrRetake").GetComponent<Animation>().isPlaying && InteractableElement.IsInteractionAllowed(), 30f, 2), "no keep-or-retake");
-		host.Wait(1f);
+		host.Wait(0.5f);	// OkOrRetake calls SetInteraction a frame after its clip ends, and that drops a press begun before it
 		host.Tap("KeepPhoto");
 		Assert.True(Engine.RunUntil(() => !Shown("KeepPhoto"), 10f, 2), "the photo was not kept");
 		if (Engine.RunUntil(() => Shown("Button - No thanks"), 5f, 2)) host.Tap("Button - No thanks");
 	}
 
-	/// <summary>Waits for the three pictures of a stranger's photo; the stranger's nickname.</summary>
+	/// <summary>Waits for the three pictures of a stranger's photo (the photo of the next stranger in the list, not the one
+	/// just reported); the stranger's nickname.</summary>
 	static string RiddleShown()
 	{
-		Assert.True(Engine.RunUntil(() => Mode() != null && Step() == 6 && Shown("Report") && InteractableElement.IsInteractionAllowed(), 40f, 2),
+		Assert.True(Engine.RunUntil(() => Mode() != null && Step() == 6 && Shown("Report") && InteractableElement.IsInteractionAllowed()
+			&& Od().GetGlobalStrangerTriple() != null && Mode().webcamMeshRenderer.sharedMaterial.mainTexture == Od().GetGlobalStrangerTriple().otherPeoplesPic, 40f, 2),
 			"no stranger's photo to guess " + string.Join("; ", Engine.Errors));
 		return Od().GetGlobalStrangerTriple().strangerNick;
 	}
@@ -204,35 +206,28 @@ public class GlobalTests : OnlineTestEnv
 		UploadPhoto(Stranger("stranger1"));
 		UploadPhoto(Stranger("stranger2"));
 
-		// B: uploads its own, then guesses the three photos it got back: A's right with an emotion, reports one, guesses one.
+		// B: uploads its own, then the three photos it got back: the first and A's guessed right, each with an emotion
+		// (the first guess of a round, and the one after a report, are where the emotion panel first comes up), one reported.
 		host = SwitchTo("devb");
 		Register(host, "bravo");
 		PlayAndUpload(host);
-		bool reported = false;
+		int emotions = 0;
 		for (int i = 0; i < 3; i++)
 		{
-			string nick = RiddleShown();
-			if (nick == "ALPHA")
+			if (RiddleShown() == "stranger1")
 			{
-				Guess(host, true);
-				host.Tap("OpenEmotions");
-				host.Tap("Emotion2");
-				Assert.True(Engine.RunUntil(() => Calls().Contains("PostEmotion.php -> 200"), 10f, 2), "no emotion sent");
-				if (i < 2) Next(host);
-			}
-			else if (!reported)
-			{
-				reported = true;
 				host.Tap("Report");
 				Assert.True(Engine.RunUntil(() => Shown("ReportYes") && InteractableElement.IsInteractionAllowed(), 10f, 2), "no report popup");
 				host.Tap("ReportYes");
 				Assert.True(Engine.RunUntil(() => Calls().Contains("Report.php -> 200"), 20f, 2), "no report sent");
+				continue;
 			}
-			else
-			{
-				Guess(host, true);
-				if (i < 2) Next(host);
-			}
+			Guess(host, true);
+			host.Tap("OpenEmotions");
+			host.Tap("Emotion2");
+			emotions++;
+			Assert.True(Engine.RunUntil(() => Calls().Count(c => c == "PostEmotion.php -> 200") == emotions, 10f, 2), "no emotion sent on photo " + (i + 1));
+			if (i < 2) Next(host);
 		}
 		Next(host);	// the run of three ends: nobody guessed B's photo yet, so back to the hub
 		HubReady("B never came back to the hub");
