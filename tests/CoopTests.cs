@@ -115,7 +115,7 @@ public class CoopTests : OnlineTestEnv
 	/// <summary>Opens our coop game with this friend from its row in the hub.</summary>
 	void OpenRow(Example.Host host, string friend)
 	{
-		Assert.True(Engine.RunUntil(() => Ready() && UnityEngine.Object.FindObjectsOfType<Interact_Online_Coop>().Any(c => c.ourTurnText.activeSelf), 10f, 2), "no coop row of our turn " + UnityEngine.Object.FindObjectsOfType<Interact_Online_Coop>().Length + " " + UnityEngine.Object.FindObjectOfType<OnlineData>().GetUserScript().GetCoops().Count + string.Join(",", Engine.AllObjects().Where(o => o.name.Contains("CoopRow")).Select(o => o.name + o.activeInHierarchy + o.transform.position)) + CoopOf(UserProfile.GetCurrentNickname()) + Why());
+		Assert.True(Engine.RunUntil(() => Ready() && UnityEngine.Object.FindObjectsOfType<Interact_Online_Coop>().Any(c => c.ourTurnText.activeSelf), 10f, 2), "no coop row of our turn" + Why());	// (no CoopOf here: its login over HTTP would end the app's token)
 		host.Tap("CoopRow(Clone)@" + friend);
 	}
 

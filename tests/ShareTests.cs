@@ -14,6 +14,7 @@ public class ShareTests : TestEnv
 	static readonly FieldInfo photoField = typeof(Game).GetField("waitForPhotoInput", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo stepField = typeof(Game).GetField("currentStep", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo pageField = typeof(MenuGalleryScript).GetField("galleryPics", BindingFlags.Instance | BindingFlags.NonPublic);
+	static readonly FieldInfo mimicField = typeof(Interact_ScriptThing).GetField("mimicsGalleryPic", BindingFlags.Instance | BindingFlags.NonPublic);
 
 	static TeamModi_Versus Mode() { return Object.FindObjectOfType<TeamModi_Versus>(); }
 	static bool Ready() { return InteractableElement.IsInteractionAllowed(); }
@@ -113,14 +114,17 @@ public class ShareTests : TestEnv
 		List<MeshRenderer> page = Page();
 		Assert.Equal(2, page.Count);
 		Assert.All(page, mr => Assert.True(mr.sharedMaterial.mainTexture.width > 2));
-		TapAt(host, page[0].gameObject);
+		// (a text picture has no art to switch to: a photo of a picture with art, if the match made one)
+		MeshRenderer slot = page.FirstOrDefault(mr => { PicClass pc = (PicClass)mimicField.GetValue(mr.GetComponent<Interact_ScriptThing>()); return pc != null && !pc.isText; });
+		bool art = slot != null;
+		TapAt(host, (slot ?? page[0]).gameObject);
 		Assert.True(Engine.RunUntil(() => Ready() && GameObject.Find("MimicSwitch") != null, 5f, 2), "nothing enlarged");
 		MeshRenderer big = GameObject.Find("BigPic(Clone)").GetComponent<MeshRenderer>();
 		Texture photo = big.sharedMaterial.mainTexture;
-		Assert.Same(page[0].sharedMaterial.mainTexture, photo);
+		Assert.Same((slot ?? page[0]).sharedMaterial.mainTexture, photo);
 		host.Tap("MimicSwitch");
-		Assert.NotSame(photo, big.sharedMaterial.mainTexture);
-		Assert.Equal(16, big.sharedMaterial.mainTexture.width);	// the placeholder art of the imitated picture
+		Assert.Equal(art, photo != big.sharedMaterial.mainTexture);
+		if (art) Assert.Equal(16, big.sharedMaterial.mainTexture.width);	// the placeholder art of the imitated picture
 		host.Tap("MimicSwitch");
 		Assert.Same(photo, big.sharedMaterial.mainTexture);
 		Assert.Empty(Engine.Errors);
