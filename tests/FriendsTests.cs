@@ -224,7 +224,7 @@ public class FriendsTests : OnlineTestEnv
 		Example.Host host = RegisterInScenes(Boot(), "ann");
 		AskForPush(host);
 		host.Tap("Button - I Want Push");
-		Assert.True(Engine.RunUntil(() => Calls().Contains("UpdatePush.php -> 200") && !Shown("AskForPushPopup(Clone)"), 10f, 2), "no token sent: " + string.Join(", ", Calls()));
+		Assert.True(Engine.RunUntil(() => Calls().Contains("UpdatePush.php -> 200") && !Shown("AskForPushPopup(Clone)") && Ready(), 10f, 2), "no token sent: " + string.Join(", ", Calls()));
 		string token = Value(Post("CheckUser", "postJWT=" + JWT.JsonWebToken.GetAuth()).Item2, "y");
 		Assert.StartsWith("token-", token);
 		Assert.Equal(1, PPS.GetInt("sdiofu"));
