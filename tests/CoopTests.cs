@@ -79,8 +79,14 @@ public class CoopTests : OnlineTestEnv
 
 	static void Logout(Example.Host host)
 	{
-		host.Tap("Logout");
-		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 1 && Shown("Online") && Ready(), 30f, 2), "no menu after logout " + Ready() + string.Join(",", Engine.AllObjects().Where(o => o.activeInHierarchy && o.GetComponent<InteractableElement>() != null).Select(o => o.name + o.transform.position)));
+		Func<bool> menu = () => SceneManagerIndex() == 1 && Shown("Online") && Ready();
+		// (a hub refresh that resets the buttons while the finger is down drops the tap: the player taps again)
+		for (int i = 0; i < 3 && !menu(); i++)
+		{
+			if (Shown("Logout") && Ready()) host.Tap("Logout");
+			Engine.RunUntil(menu, 10f, 2);
+		}
+		Assert.True(menu(), "no menu after logout");
 		host.Wait(1f);
 	}
 
