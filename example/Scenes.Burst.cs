@@ -104,31 +104,14 @@ namespace Example
 			game.mimicAgainIN_AnimationOrders = Orders(mimic, "MimicAgainIn");
 			game.mimicLastOUT_AnimationOrders = Orders(mimic, "MimicLastOut");
 
-			// The webcam quad (four vertices for the UV rotations) and its material.
-			GameObject webcam = Obj("Webcam", null, 0, 1);
-			webcam.AddComponent<MeshFilter>().mesh = new Mesh { name = "Quad", vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0) } };
-			game.webcamMeshRenderer = Renderer(webcam);
-			game.webcamMaterial = new Material(Shader.Find("Unlit/Texture")) { name = "WebcamMat" };
-			game.inviScripts = new MakeInvisible[0];
+			Webcam(game, false);
 
 			// The "3 2 1" countdown before each shot, and the flash.
-			game.timerObjects = new Transform[3];
-			game.timerFillObjects = new GameObject[3];
-			for (int i = 0; i < 3; i++)
-			{
-				GameObject t = Obj("Timer" + (i + 1), null, -1.5f + 1.5f * i, 5);
-				Anim(t, Clip("CountdownWobble", 0.2f));
-				game.timerObjects[i] = t.transform;
-				game.timerFillObjects[i] = Inactive(Obj("TimerFill" + (i + 1), t.transform));
-			}
+			foreach (GameObject t in Timers(game)) Anim(t, Clip("CountdownWobble", 0.2f));
 			game.countdownSound3 = new AudioClip { name = "Countdown3", length = 0.2f };
 			game.countdownSound2 = new AudioClip { name = "Countdown2", length = 0.2f };
 			game.countdownSound1 = new AudioClip { name = "Countdown1", length = 0.2f };
-			GameObject flash = Obj("Flash", null, 0, 0, -3);
-			game.blitzMr = Renderer(flash);
-			game.blitzMr.enabled = false;
-			game.flashSound = new AudioClip { name = "Flash", length = 0.3f };
-			game.turnAroundSound = new AudioClip { name = "TurnAround", length = 0.3f };
+			Flash(game);
 
 			// The riddles: a team's photo above the three pictures to guess from (siblings under one parent).
 			GameObject riddle = Inactive(Obj("Riddle", null, 0, -4));

@@ -91,37 +91,13 @@ namespace Example
 			game.guideIN_AnimationOrders = Orders(guide, "GuideIn", true);
 			game.guideOUT_AnimationOrders = Orders(guide, "GuideOut");
 
-			GameObject webcam = Obj("Webcam", null, 0, 1);
-			webcam.AddComponent<MeshFilter>().mesh = new Mesh { name = "Quad", vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0) } };
-			game.webcamMeshRenderer = Renderer(webcam);
-			Label(webcam, "WebcamLabel");
-			game.webcamMaterial = new Material(Shader.Find("Unlit/Texture")) { name = "WebcamMat" };
-			game.inviScripts = new MakeInvisible[0];
-
-			GameObject lens = Obj("Lens", null, 0, 1, -1);
-			Anim(lens, Clip("LensIn", 0.2f), Clip("MimicOut", 0.2f));
-			game.firstAperture = Aperture(lens.transform, "FirstAperture");
-			game.secondAperture = Aperture(lens.transform, "SecondAperture");
+			Webcam(game, true);
+			GameObject lens = Lens(game, "MimicOut");
 			game.mimicIN_AnimationOrders = Orders(lens, "LensIn");
 			game.mimicOUT_AnimationOrders = Orders(lens, "MimicOut");
-			GameObject tapToPhoto = Inactive(Obj("TapToPhoto", null, 0, -5.5f));
-			Text("TapToPhotoText", tapToPhoto.transform, 0, 0, "Tap");
-			Anim(tapToPhoto, Clip("TapPulse", 0.5f));
-			game.clickToPhoto_AnimationOrders = Order(tapToPhoto, "TapPulse");
-
-			GameObject flash = Obj("Flash", null, 0, 0, -3);
-			game.blitzMr = Renderer(flash);
-			game.blitzMr.enabled = false;
-			game.flashSound = new AudioClip { name = "Flash", length = 0.3f };
-			game.turnAroundSound = new AudioClip { name = "TurnAround", length = 0.3f };
-			game.timerObjects = new Transform[3];
-			game.timerFillObjects = new GameObject[3];
-			for (int i = 0; i < 3; i++)
-			{
-				GameObject t = Obj("Timer" + (i + 1), null, -1.5f + 1.5f * i, 5);
-				game.timerObjects[i] = t.transform;
-				game.timerFillObjects[i] = Inactive(Obj("TimerFill" + (i + 1), t.transform));
-			}
+			game.clickToPhoto_AnimationOrders = Order(TapToPhoto(), "TapPulse");
+			Flash(game);
+			Timers(game);
 
 			// After the upload: tap to go back to the hub.
 			GameObject goOn = Inactive(Obj("CoopUploaded", null, 0, -3.2f));

@@ -57,36 +57,20 @@ namespace Example
 			game.guideLastPlayerOUT_AnimationOrders = new[] { new AOC { animation = guide.GetComponent<Animation>(), clipToPlay = guide.GetComponent<Animation>().GetClip("GuideLastOut"), disableAnimationRootGameObject = true } };
 			game.lastPlayerGameObject = LastPlayerButton(guide.transform, root);
 
-			// The webcam quad (four vertices for the UV rotations) and its material.
-			GameObject webcam = Obj("Webcam", null, 0, 1);
-			webcam.AddComponent<MeshFilter>().mesh = new Mesh { name = "Quad", vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0) } };
-			game.webcamMeshRenderer = Renderer(webcam);
-			game.webcamMaterial = new Material(Shader.Find("Unlit/Texture")) { name = "WebcamMat" };
-			game.inviScripts = new MakeInvisible[0];
-
-			// The lens: two apertures under one root that FirstLenseReady hides and the mimic animation shows again.
-			GameObject lens = Obj("Lens", null, 0, 1, -1);
-			Anim(lens, Clip("LensIn", 0.2f), Clip("LensOut", 0.2f));
-			game.firstAperture = Aperture(lens.transform, "FirstAperture");
-			game.secondAperture = Aperture(lens.transform, "SecondAperture");
+			Webcam(game, false);
+			GameObject lens = Lens(game, "LensOut");
 			game.mimicIN_AnimationOrders = Orders(lens, "LensIn");
 			game.mimicOUT_AnimationOrders = Orders(lens, "LensOut");
 
 			// The three countdown numbers that plop in before the photo is taken by itself.
-			game.timerObjects = new Transform[3];
-			game.timerFillObjects = new GameObject[3];
+			GameObject[] timers = Timers(game);
 			for (int i = 0; i < 3; i++)
 			{
-				GameObject t = Inactive(Obj("Timer" + (i + 1), null, -1.5f + 1.5f * i, 5));
-				Text("TimerNr" + (i + 1), t.transform, 0, 0, "" + (3 - i), 0, 1f);
-				Anim(t, Clip("CountdownAppearance" + (i + 1), 0.3f + 0.2f * i));
-				game.timerObjects[i] = t.transform;
-				game.timerFillObjects[i] = Inactive(Obj("TimerFill" + (i + 1), t.transform));
+				Text("TimerNr" + (i + 1), timers[i].transform, 0, 0, "" + (3 - i), 0, 1f);
+				Anim(timers[i], Clip("CountdownAppearance" + (i + 1), 0.3f + 0.2f * i));
+				Inactive(timers[i]);
 			}
-			GameObject flash = Obj("Flash", null, 0, 0, -3);
-			game.blitzMr = Renderer(flash);
-			game.blitzMr.enabled = false;
-			game.flashSound = new AudioClip { name = "Flash", length = 0.3f };
+			Flash(game);
 
 			// Between two players: the next one takes the phone.
 			GameObject next = Inactive(Obj("NextPlayer", null, 0, 3));

@@ -81,37 +81,12 @@ namespace Example
 			game.guideIN_AnimationOrders = Orders(guide, "GuideIn", true);
 			game.guideOUT_AnimationOrders = Orders(guide, "GuideOut");
 
-			// The webcam quad (four vertices for the UV rotations) and its material.
-			GameObject webcam = Obj("Webcam", null, 0, 1);
-			webcam.AddComponent<MeshFilter>().mesh = new Mesh { name = "Quad", vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0) } };
-			game.webcamMeshRenderer = Renderer(webcam);
-			game.webcamMaterial = new Material(Shader.Find("Unlit/Texture")) { name = "WebcamMat" };
-			game.inviScripts = new MakeInvisible[0];
-
-			// The lens: two apertures under one root that FirstLenseReady hides and the mimic animation shows again.
-			GameObject lens = Obj("Lens", null, 0, 1, -1);
-			Anim(lens, Clip("LensIn", 0.2f));
-			game.firstAperture = Aperture(lens.transform, "FirstAperture");
-			game.secondAperture = Aperture(lens.transform, "SecondAperture");
-			game.mimicIN_AnimationOrders = Orders(lens, "LensIn");
-			GameObject tapToPhoto = Inactive(Obj("TapToPhoto", null, 0, -5.5f));
-			Text("TapToPhotoText", tapToPhoto.transform, 0, 0, "Tap");
-			Anim(tapToPhoto, Clip("TapPulse", 0.5f));
-			game.clickToPhoto_AnimationOrders = Order(tapToPhoto, "TapPulse");
-
-			GameObject flash = Obj("Flash", null, 0, 0, -3);
-			game.blitzMr = Renderer(flash);
-			game.blitzMr.enabled = false;
-			game.flashSound = new AudioClip { name = "Flash", length = 0.3f };
-			game.turnAroundSound = new AudioClip { name = "TurnAround", length = 0.3f };
-			game.timerObjects = new Transform[3];
-			game.timerFillObjects = new GameObject[3];
-			for (int i = 0; i < 3; i++)
-			{
-				GameObject t = Obj("Timer" + (i + 1), null, -1.5f + 1.5f * i, 5);
-				game.timerObjects[i] = t.transform;
-				game.timerFillObjects[i] = Inactive(Obj("TimerFill" + (i + 1), t.transform));
-			}
+			// The webcam, the lens, the flash and the timers.
+			Webcam(game, false);
+			game.mimicIN_AnimationOrders = Orders(Lens(game, null), "LensIn");
+			game.clickToPhoto_AnimationOrders = Order(TapToPhoto(), "TapPulse");
+			Flash(game);
+			Timers(game);
 
 			// The three pictures to guess from, siblings under one parent; shown by their animation, hidden after each round.
 			GameObject riddle = Inactive(Obj("Riddle", null, 0, -4));
@@ -187,6 +162,63 @@ namespace Example
 			Renderer(a);
 			Anim(a, Clip(name + "Open", 0.3f));
 			return a;
+		}
+
+		/// <summary>The webcam quad (four vertices for the UV rotations) and its material; a labelled one names the photo it shows.</summary>
+		static void Webcam(Game game, bool labelled)
+		{
+			GameObject webcam = Obj("Webcam", null, 0, 1);
+			webcam.AddComponent<MeshFilter>().mesh = new Mesh { name = "Quad", vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0) } };
+			game.webcamMeshRenderer = Renderer(webcam);
+			if (labelled) Label(webcam, "WebcamLabel");
+			game.webcamMaterial = new Material(Shader.Find("Unlit/Texture")) { name = "WebcamMat" };
+			game.inviScripts = new MakeInvisible[0];
+		}
+
+		/// <summary>The lens: two apertures under one root that FirstLenseReady hides and the mimic animation shows again;
+		/// its clips are LensIn and, where the mode plays one, <c>outClip</c>.</summary>
+		static GameObject Lens(Game game, string outClip)
+		{
+			GameObject lens = Obj("Lens", null, 0, 1, -1);
+			if (outClip == null) Anim(lens, Clip("LensIn", 0.2f));
+			else Anim(lens, Clip("LensIn", 0.2f), Clip(outClip, 0.2f));
+			game.firstAperture = Aperture(lens.transform, "FirstAperture");
+			game.secondAperture = Aperture(lens.transform, "SecondAperture");
+			return lens;
+		}
+
+		/// <summary>The "tap" that pulses while the mode waits for the photo (its clip is TapPulse).</summary>
+		static GameObject TapToPhoto()
+		{
+			GameObject tapToPhoto = Inactive(Obj("TapToPhoto", null, 0, -5.5f));
+			Text("TapToPhotoText", tapToPhoto.transform, 0, 0, "Tap");
+			Anim(tapToPhoto, Clip("TapPulse", 0.5f));
+			return tapToPhoto;
+		}
+
+		/// <summary>The flash (off until a photo is taken) and the sounds of a photo.</summary>
+		static void Flash(Game game)
+		{
+			GameObject flash = Obj("Flash", null, 0, 0, -3);
+			game.blitzMr = Renderer(flash);
+			game.blitzMr.enabled = false;
+			game.flashSound = new AudioClip { name = "Flash", length = 0.3f };
+			game.turnAroundSound = new AudioClip { name = "TurnAround", length = 0.3f };
+		}
+
+		/// <summary>The three countdown timers over the webcam, each with its fill.</summary>
+		static GameObject[] Timers(Game game)
+		{
+			GameObject[] timers = new GameObject[3];
+			game.timerObjects = new Transform[3];
+			game.timerFillObjects = new GameObject[3];
+			for (int i = 0; i < 3; i++)
+			{
+				GameObject t = timers[i] = Obj("Timer" + (i + 1), null, -1.5f + 1.5f * i, 5);
+				game.timerObjects[i] = t.transform;
+				game.timerFillObjects[i] = Inactive(Obj("TimerFill" + (i + 1), t.transform));
+			}
+			return timers;
 		}
 
 		static GameObject GuessPic(Transform parent, string name, float x, Camera cam)
