@@ -44,27 +44,9 @@ namespace Example
 		// ---------------- scene 11: Coop ----------------
 		static void Coop()
 		{
-			Camera cam = MainCamera();
-			TextRenderer();
-			// The ask-for-push popup (the hub's builder makes it) comes up after the photo: its press must not also run
-			// the mode's next step.
-			OnlineData od = Object.FindObjectOfType<OnlineData>();
-			if (od.aksForPushPopup != null)
-				foreach (InteractableElement ie in od.aksForPushPopup.GetComponentsInChildren<InteractableElement>(true)) ie.allowUserToContinueIngame = false;
-
-			GameObject root = cam.gameObject;	// the mode lives on the camera (kept through the load back to the hub)
-			root.AddComponent<AudioListener>();
-			OnlineCoop game = root.AddComponent<OnlineCoop>();
+			Camera cam;
+			OnlineCoop game = OnlineMode<OnlineCoop>("Coop", out cam);
 			game.triumphSceneNr = CoopTriumphScene;
-			Session(root.transform, "SessionCoop", 100, new[] {
-				Round(new[] { CategoryClass.Difficulty.easy, CategoryClass.Difficulty.medium }),
-				Round(new[] { CategoryClass.Difficulty.medium, CategoryClass.Difficulty.hard }) });
-
-			// The curtain (a root: it is kept through the load back to the hub): [0] closes, [1] opens.
-			GameObject curtain = Obj("CoopModeCurtain", null, 0, 0, -2);
-			Renderer(curtain);
-			Anim(curtain, Clip("CurtainClose", 0.3f), Clip("CurtainOpen", 0.3f));
-			game.initialCurtainDown_AnimationOrders = new[] { Order(curtain, "CurtainClose"), Order(curtain, "CurtainOpen") };
 
 			// The start page of a new game, then whose turn and the round.
 			GameObject start = Obj("CoopStart", null, 0, 3);

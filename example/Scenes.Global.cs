@@ -36,29 +36,37 @@ namespace Example
 			g.switchInteractionAllowed = true;
 		}
 
-		// ---------------- scene 10: Global ----------------
-		static void Global()
+		/// <summary>The start of the online modes' scenes: the mode on the camera (kept through the load back to the hub; its
+		/// AudioListener is switched off on the way), the text renderer, the session and the curtain (a root: it is kept
+		/// through the load back to the hub): [0] closes, [1] opens. The ask-for-push popup (the hub's builder makes it)
+		/// comes up after the photo: its press must not also run the mode's next step.</summary>
+		static T OnlineMode<T>(string name, out Camera cam) where T : Game
 		{
-			Camera cam = MainCamera();
+			cam = MainCamera();
 			TextRenderer();
-			// The ask-for-push popup (the hub's builder makes it) comes up in this mode after the photo: its press must
-			// not also run the mode's next step.
 			OnlineData od = Object.FindObjectOfType<OnlineData>();
 			if (od.aksForPushPopup != null)
 				foreach (InteractableElement ie in od.aksForPushPopup.GetComponentsInChildren<InteractableElement>(true)) ie.allowUserToContinueIngame = false;
 
-			GameObject root = cam.gameObject;	// the mode lives on the camera (its AudioListener is switched off on the way back)
+			GameObject root = cam.gameObject;
 			root.AddComponent<AudioListener>();
-			OnlineModi game = root.AddComponent<OnlineModi>();
-			Session(root.transform, "SessionGlobal", 100, new[] {
+			T game = root.AddComponent<T>();
+			Session(root.transform, "Session" + name, 100, new[] {
 				Round(new[] { CategoryClass.Difficulty.easy, CategoryClass.Difficulty.medium }),
 				Round(new[] { CategoryClass.Difficulty.medium, CategoryClass.Difficulty.hard }) });
-
-			// The curtain (a root: it is kept through the load back to the hub): [0] closes, [1] opens.
-			GameObject curtain = Obj("GlobalModeCurtain", null, 0, 0, -2);
+			GameObject curtain = Obj(name + "ModeCurtain", null, 0, 0, -2);
 			Renderer(curtain);
 			Anim(curtain, Clip("CurtainClose", 0.3f), Clip("CurtainOpen", 0.3f));
 			game.initialCurtainDown_AnimationOrders = new[] { Order(curtain, "CurtainClose"), Order(curtain, "CurtainOpen") };
+			return game;
+		}
+
+		// ---------------- scene 10: Global ----------------
+		static void Global()
+		{
+			Camera cam;
+			OnlineModi game = OnlineMode<OnlineModi>("Global", out cam);
+			GameObject root = cam.gameObject;
 
 			// The start page: its out-clip hides it (the mode reads whether its root is still active).
 			GameObject start = Obj("GlobalStart", null, 0, 3);
@@ -249,11 +257,7 @@ namespace Example
 			GameObject save = Engine.NewPrefab("SavePicAnimation");
 			Renderer(save);
 			ss.savePicAnimationPrefab = save;
-			ss.shareDarkener = Renderer(Inactive(Obj("ShareDarkener", holder.transform, 0, 0, -2)));
-			GameObject shareCam = Inactive(Obj("ShareCamera", holder.transform, 0, 0, -10));
-			ss.cam = shareCam.AddComponent<Camera>();
-			ss.cam.orthographicSize = 8f;
-			shareCam.AddComponent<BoxCollider>().size = new Vector3(9f, 16f, 0.1f);
+			DarkenerAndCamera(ss, holder.transform);
 			ShareButton(root.transform, "GlobalShareButton", -2.4f, -5.5f, "Share", 917, IST.globalSummaryShare, true);
 			ShareButton(root.transform, "GlobalGoOn", 2.4f, -5.5f, "Next", 919, IST.globalSummaryContinue, true);
 		}

@@ -46,16 +46,22 @@ namespace Example
 			saving.toAnimate = new[] { Blank("Saving1"), Blank("Saving2") };
 			ss.savePicAnimationPrefab = save;
 
-			ss.shareDarkener = Renderer(Inactive(Obj("ShareDarkener", root.transform, 0, 0, -2)));
-			GameObject shareCam = Inactive(Obj("ShareCamera", root.transform, 0, 0, -10));
-			ss.cam = shareCam.AddComponent<Camera>();
-			ss.cam.orthographicSize = 8f;
-			shareCam.AddComponent<BoxCollider>().size = new Vector3(9f, 16f, 0.1f);
+			DarkenerAndCamera(ss, root.transform);
 
 			ShareButton(root.transform, "Shuffle", -2.4f, -4.5f, "Shuffle", 0, IST.randomizeShareScreen, true);
 			ShareButton(root.transform, "Share", 2.4f, -4.5f, "Share", 917, IST.share, true);
 			ShareButton(root.transform, "Revenge", -2.4f, -6.2f, "Revenge", 918, IST.revenge, false);
 			ShareButton(root.transform, "BackToMenu", 2.4f, -6.2f, "Menu", 909, IST.shareScreenToMenu, false);
+		}
+
+		/// <summary>The share screen's darkener and the camera that renders the picture to share (its box is the screen).</summary>
+		static void DarkenerAndCamera(ShareScreen ss, Transform parent)
+		{
+			ss.shareDarkener = Renderer(Inactive(Obj("ShareDarkener", parent, 0, 0, -2)));
+			GameObject shareCam = Inactive(Obj("ShareCamera", parent, 0, 0, -10));
+			ss.cam = shareCam.AddComponent<Camera>();
+			ss.cam.orthographicSize = 8f;
+			shareCam.AddComponent<BoxCollider>().size = new Vector3(9f, 16f, 0.1f);
 		}
 
 		static void ShareButton(Transform parent, string name, float x, float y, string text, uint locaId, IST type, bool again)
