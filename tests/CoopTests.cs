@@ -201,6 +201,18 @@ public class CoopTests : OnlineTestEnv
 		return id;
 	}
 
+	/// <summary>BOB (by HTTP) starts a game with ANN and uploads; ANN opens it from her hub.</summary>
+	Example.Host AnnOpensBobsGame(out string bob, out string id)
+	{
+		User("ANN");
+		bob = User("BOB");
+		id = FriendStarts(bob);
+		Example.Host host = Boot();
+		Login(host, "ANN");
+		OpenRow(host, "BOB");
+		return host;
+	}
+
 	/// <summary>A new start of the app on this device (the data kept on it stay), then online to the hub.</summary>
 	Example.Host Restart()
 	{
@@ -220,12 +232,8 @@ public class CoopTests : OnlineTestEnv
 	[Fact]
 	public void AGuessMadeBeforeTheAppWasClosedCountsWhenTheGameIsOpenedAgain()
 	{
-		User("ANN");
-		string bob = User("BOB");
-		string id = FriendStarts(bob);
-		Example.Host host = Boot();
-		Login(host, "ANN");
-		OpenRow(host, "BOB");
+		string bob, id;
+		Example.Host host = AnnOpensBobsGame(out bob, out id);
 		Func<bool> riddleUp = () => Mode() != null && (int)stepField.GetValue(Mode()) == 4 && Shown("Riddle");
 		for (int i = 0; i < 5 && !riddleUp(); i++)
 			if (Engine.RunUntil(() => riddleUp() || (Mode() != null && Taps(Mode())), 20f, 2) && !riddleUp()) host.Tap("Continue");
@@ -256,12 +264,8 @@ public class CoopTests : OnlineTestEnv
 	[Fact]
 	public void AfterTheFriendsWrongGuessARevengeStartsANewGameThatWeOpen()
 	{
-		User("ANN");
-		string bob = User("BOB");
-		string id = FriendStarts(bob);
-		Example.Host host = Boot();
-		Login(host, "ANN");
-		OpenRow(host, "BOB");
+		string bob, id;
+		Example.Host host = AnnOpensBobsGame(out bob, out id);
 		PlayTurn(host, true);
 		// BOB guesses wrong on ANN's photo: the game is over; he asks for a revenge
 		int ours = int.Parse(Value(Post("GetCoopGame", "postJWT=" + bob + "&postCoopId=" + id).Item2.Split(new[] { ";t;" }, StringSplitOptions.None)[2].Insert(0, "t;"), "c"));

@@ -41,12 +41,7 @@ public class FriendsTests : OnlineTestEnv
 	static Example.Host RegisterInScenes(Example.Host host, string nick)
 	{
 		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", nick.ToLowerInvariant());
-		host.Tap("Online");
-		Assert.True(Engine.RunUntil(() => Shown("RegisterDevice") && Ready(), 5f, 2), "no register popup");
-		host.Tap("RegisterDevice");
-		Assert.True(Engine.RunUntil(() => Shown("ChangeNick") && !Shown("ChoicePage") && Ready(), 5f, 2), "no nickname page");
-		host.Tap("ChangeNick");
-		host.Command("type " + nick);
+		OpenNickPage(host, nick);
 		host.Tap("ChooseNick");
 		AtHub();
 		return host;

@@ -67,12 +67,7 @@ public class GlobalTests : OnlineTestEnv
 	/// <summary>From the menu: online, register by device with this nickname, the hub.</summary>
 	static void Register(Example.Host host, string nick)
 	{
-		host.Tap("Online");
-		Assert.True(Engine.RunUntil(() => Shown("RegisterDevice") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no register popup");
-		host.Tap("RegisterDevice");
-		Assert.True(Engine.RunUntil(() => Shown("ChangeNick") && !Shown("ChoicePage") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no nickname page");
-		host.Tap("ChangeNick");
-		host.Command("type " + nick);
+		OpenNickPage(host, nick);
 		host.Tap("ChooseNick");
 		HubReady("the hub never came");
 	}

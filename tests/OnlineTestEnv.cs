@@ -4,6 +4,8 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using UnityEngine;
+using Xunit;
 
 /// <summary>A fresh app and a game server stand-in of its own on a free loopback port, the game pointed at it
 /// (started by the test class or the test).</summary>
@@ -35,6 +37,18 @@ public abstract class OnlineTestEnv : TestEnv
 		int port = ((IPEndPoint)l.LocalEndpoint).Port;
 		l.Stop();
 		return port;
+	}
+
+	/// <summary>From the menu: online, register by device, type the nickname.</summary>
+	protected static void OpenNickPage(Example.Host host, string nick)
+	{
+		Func<string, bool> shown = name => GameObject.Find(name) != null;
+		host.Tap("Online");
+		Assert.True(Engine.RunUntil(() => shown("RegisterDevice") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no register popup");
+		host.Tap("RegisterDevice");
+		Assert.True(Engine.RunUntil(() => shown("ChangeNick") && !shown("ChoicePage") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no nickname page");
+		host.Tap("ChangeNick");
+		host.Command("type " + nick);
 	}
 
 	/// <summary>The endpoints the server answered, in order ("CheckUser.php -> 200").</summary>

@@ -41,17 +41,6 @@ public class OnlineTests : OnlineTestEnv
 
 	static bool Shown(string name) { return GameObject.Find(name) != null; }
 
-	/// <summary>From the menu: online, register by device, type the nickname.</summary>
-	static void OpenNickPage(Example.Host host, string nick)
-	{
-		host.Tap("Online");
-		Assert.True(Engine.RunUntil(() => Shown("RegisterDevice") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no register popup");
-		host.Tap("RegisterDevice");
-		Assert.True(Engine.RunUntil(() => Shown("ChangeNick") && !Shown("ChoicePage") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no nickname page");
-		host.Tap("ChangeNick");
-		host.Command("type " + nick);
-	}
-
 	static void ChooseAndReachHub(Example.Host host)
 	{
 		host.Tap("ChooseNick");
