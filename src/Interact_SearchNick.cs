@@ -576,8 +576,8 @@ public class Interact_SearchNick : InteractionScript
 
     IEnumerator DismissLoadingAnim(GameObject go, bool instant = false)
     {
-        // Mended: ResetNicknameSearch dismisses the overlay while it is hidden; GetComponentInChildren then finds no
-        // Animation on the inactive object and Play threw.
+        // ResetNicknameSearch also dismisses the overlay while it is hidden, where GetComponentInChildren finds no
+        // Animation to play.
         if (go == null || !go.activeInHierarchy)
         {
             yield break;
