@@ -50,7 +50,7 @@ namespace Example
 			Camera cam = MainCamera();
 			TextRenderer();
 
-			GameObject root = Obj("Burst");
+			GameObject root = cam.gameObject;	// the mode runs on the main camera, as the pause menu needs
 			root.AddComponent<AudioListener>();
 			TeamModi_Burst game = root.AddComponent<TeamModi_Burst>();
 			Session(root.transform, "SessionBurst", 100, new[] {
@@ -63,16 +63,16 @@ namespace Example
 			Anim(curtain, Clip("CurtainDown", 0.5f));
 			game.initialCurtainDown_AnimationOrders = Orders(curtain, "CurtainDown");
 
-			// Team building, whose turn (and the triples loading between its two clips).
+			// Team building, whose turn (and the triples loading between its two clips). The team's name belongs to the
+			// explanation, which co-op hides; co-op's own turn text reads "Coop" in both turns.
 			GameObject teams = Obj("Teams", null, 0, 4);
 			Anim(teams, Clip("TeamsIn", 0.5f), Clip("TeamsOut", 0.3f), Clip("TurnIn", 0.3f), Clip("TurnReady", 0.3f));
 			game.twoPlayerLoka_Build = Text("BuildText", teams.transform, 0, 1, "Burst", 901).GetComponent<LocalizeThis>();
 			game.twoPlayerLoka_BuildID = 925;
 			game.twoPlayerLoka_Explanation = Text("ExplanationText", teams.transform, 0, -1, "Next", 919).GetComponent<LocalizeThis>();
-			LocalizeThis teamText = Text("TeamText", teams.transform, 0, 0, "Team Red", 910).GetComponent<LocalizeThis>();
-			game.textTeamRed = new[] { teamText };
+			game.textTeamRed = new[] { Text("TeamText", game.twoPlayerLoka_Explanation.transform, 0, 1, "Team Red", 910).GetComponent<LocalizeThis>() };
 			game.textTeamBlue = new[] { LocaFile(911) };
-			game.twoPlayerLoka_Team = teamText;
+			game.twoPlayerLoka_Team = Text("TurnText", teams.transform, 0, 0.5f, "Play", 907).GetComponent<LocalizeThis>();
 			game.twoPlayerLoka_TeamID = 925;
 			game.loadingCountTm = Text("LoadingCount", teams.transform, 0, -2, "");
 			game.buildTeamIN_AnimationOrders = Orders(teams, "TeamsIn", true);
@@ -176,11 +176,8 @@ namespace Example
 			}
 			game.allMeshRenderer = new MeshRenderer[0];
 
-			// The curtain that goes over to the triumph screen (kept through the load).
-			GameObject change = Inactive(Obj("TriumphCurtain", null, 0, 0, -4));
-			Renderer(change);
-			Anim(change, Clip("curtain_in", 0.4f), Clip("curtain_out", 0.4f));
-			game.triumphChangeCurtain = change;
+			TriumphCurtain(game);
+			PauseMenu();
 		}
 
 		static void ResultPhoto(Transform parent, string team, int i, float x, List<MeshRenderer> pics, List<MeshRenderer> wrongs)
@@ -197,8 +194,10 @@ namespace Example
 		static void BurstCoopEnd()
 		{
 			Triumph(BurstCoopEndScene);
-			// Co-op shows both players' photos on the game over screen.
+			// Co-op shows both players' photos on the game over screen, and "Coop" where a team game names its winner.
 			TriumphScreen tri = UnityEngine.Object.FindObjectOfType<TriumphScreen>();
+			tri.textTeamRed[0].locadata.id = 925;
+			tri.textTeamBlue = new[] { LocaFile(925) };
 			tri.picGameOver.transform.localPosition = new Vector3(-2, 0, 0);
 			tri.picGameOverCoop2 = Renderer(Obj("PicGameOverCoop2", tri.gameOverObject.transform, 2, 0));
 		}

@@ -120,12 +120,6 @@ namespace Example
 				Anim(loading, Clip("LoadingIn", 0.2f), Clip("LoadingOut", 0.2f));
 				if (name == "Downloading") game.downloadingGameObject = loading; else game.uploadingGameObject = loading;
 			}
-
-			// The curtain that goes over to the triumph screen (kept through the load).
-			GameObject change = Inactive(Obj("TriumphCurtain", null, 0, 0, -4));
-			Renderer(change);
-			Anim(change, Clip("curtain_in", 0.4f), Clip("curtain_out", 0.4f));
-			game.triumphChangeCurtain = change;
 		}
 
 		// ---------------- scene 12: the coop's triumph / game over screen ----------------

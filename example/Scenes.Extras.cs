@@ -138,7 +138,7 @@ namespace Example
 			credits.outroLerpTime = 0.3f;
 
 			InteractableElement open = Button("Credits", menu, 0, -6.5f, 2.5f, 1f);
-			Text("CreditsText", open.transform, 0, 0, "Credits");
+			Text("CreditsText", open.transform, 0, 0, "Credits", 905);
 			Interact_ScriptThing openCredits = Action<Interact_ScriptThing>(open, InteractableElement.HowWeDo.waitForEnd);
 			openCredits.buttonType = Interact_ScriptThing.InteractScriptThing.openCredits;
 			openCredits.inputWrong = version.gameObject;
@@ -162,7 +162,7 @@ namespace Example
 			off.switchInteractionAllowed = true;
 		}
 
-		// ---------------- the Versus scene: pause, music ----------------
+		// ---------------- the mode scenes: music (Versus), pause ----------------
 		/// <summary>Called by the Versus scene's builder with its mode (on the main camera).</summary>
 		static void VersusExtras(TeamModi_Versus game)
 		{
@@ -173,8 +173,13 @@ namespace Example
 			result.gameObject.AddComponent<MusicChangeByAnimationEvent>();
 			game.correctIN_AnimationOrders[0].clipToPlay.AddEvent(MusicEvent("ChangeToWrongRightMusicNr", AnswerMusic, 0.1f));
 			game.wrongIN_AnimationOrders[0].clipToPlay.AddEvent(MusicEvent("ChangeToWrongRightMusicNr", AnswerMusic, 0.1f));
+			PauseMenu();
+		}
 
-			// The pause button: a root of its own (tag Pause: the mode fades it), the pause menu under it.
+		/// <summary>The pause button of a mode scene (its mode on the main camera: the pause menu reads Camera.main.GetComponent&lt;Game&gt;()):
+		/// a root of its own (tag Pause: the mode fades it), the pause menu under it.</summary>
+		static void PauseMenu()
+		{
 			InteractableElement pause = Button("PauseButton", null, 3.8f, 7.3f, 1f, 1f);
 			pause.gameObject.tag = "Pause";
 			// It fades in with the scene, and its clip's event releases the input that the menu's load button locked.

@@ -38,7 +38,7 @@ namespace Example
 
 		/// <summary>The start of the online modes' scenes: the mode on the camera (kept through the load back to the hub; its
 		/// AudioListener is switched off on the way), the text renderer, the session and the curtain (a root: it is kept
-		/// through the load back to the hub): [0] closes, [1] opens. The ask-for-push popup (the hub's builder makes it)
+		/// through the load back to the hub): [0] closes, [1] opens; the triumph curtain and the pause menu. The ask-for-push popup (the hub's builder makes it)
 		/// comes up after the photo: its press must not also run the mode's next step.</summary>
 		static T OnlineMode<T>(string name, out Camera cam) where T : Game
 		{
@@ -58,6 +58,8 @@ namespace Example
 			Renderer(curtain);
 			Anim(curtain, Clip("CurtainClose", 0.3f), Clip("CurtainOpen", 0.3f));
 			game.initialCurtainDown_AnimationOrders = new[] { Order(curtain, "CurtainClose"), Order(curtain, "CurtainOpen") };
+			TriumphCurtain(game);
+			PauseMenu();
 			return game;
 		}
 
@@ -128,7 +130,7 @@ namespace Example
 			game.endIN_AnimationOrders = new AOC[0];
 
 			// Report the stranger's photo: a popup with yes and no.
-			InteractableElement reportButton = Button("Report", null, 3.5f, 7f, 1.5f, 1f);
+			InteractableElement reportButton = Button("Report", null, -3.5f, 7f, 1.5f, 1f);	// top left: the pause button is top right
 			Text("ReportText", reportButton.transform, 0, 0, "Report");
 			game.reportButton = reportButton.gameObject;
 			GameObject reportPopup = Inactive(Obj("ReportPopup", null, 0, 0, -4));

@@ -122,7 +122,7 @@ namespace Example
 			mgs.prevGalleryArrow = GalleryButton("GalleryPrev", gallery.transform, -3.7f, 0.7f, 1f, 2f, "<", IST.gallerySwipeBack, mgs).transform;
 
 			// Back to the menu: the gallery closes, then the camera goes back and input is released.
-			InteractableElement close = GalleryButton("CloseGallery", gallery.transform, 2.4f, -6.8f, 3f, 1f, "Back", IST.closeGallery, mgs);
+			InteractableElement close = GalleryButton("CloseGallery", gallery.transform, 2.4f, -6.8f, 3f, 1f, "Back", IST.closeGallery, mgs, 908);
 			close.buttonInteractableOnlyOnce = false;
 			close.doAllThis[0].doSo = InteractableElement.HowWeDo.waitForEnd;
 			CameraMove(close, camAnim, toMenu).switchInteractionAllowed = true;
@@ -181,10 +181,10 @@ namespace Example
 			return a;
 		}
 
-		static InteractableElement GalleryButton(string name, Transform parent, float x, float y, float w, float h, string text, IST type, MenuGalleryScript mgs)
+		static InteractableElement GalleryButton(string name, Transform parent, float x, float y, float w, float h, string text, IST type, MenuGalleryScript mgs, uint locaId = 0)
 		{
 			InteractableElement b = Button(name, parent, x, y, w, h);
-			if (text != null) Text(name + "Text", b.transform, 0, 0, text);
+			if (text != null) Text(name + "Text", b.transform, 0, 0, text, locaId);
 			Interact_ScriptThing s = Action<Interact_ScriptThing>(b);
 			s.buttonType = type;
 			s.galleryScript = mgs;

@@ -18,7 +18,7 @@ namespace Example
 			Camera cam = MainCamera();
 			TextRenderer();
 
-			GameObject root = Obj("Telephone");
+			GameObject root = cam.gameObject;	// the mode runs on the main camera, as the pause menu needs
 			root.AddComponent<AudioListener>();
 			TeamModi_Telephone game = root.AddComponent<TeamModi_Telephone>();
 			Session(root.transform, "SessionTelephone", 100, new[] { Round(new[] { CategoryClass.Difficulty.easy, CategoryClass.Difficulty.medium }) });
@@ -97,13 +97,16 @@ namespace Example
 				Anim(gp.gameObject, gp.telephoneGame_CorrectOut, gp.telephoneGame_WrongClickedOut, gp.telephoneGame_WrongThisRightOut);
 			}
 
-			// Right or wrong; the end animation gives the tap back, which ends the slideshow.
-			GameObject result = Obj("Result", null, 0, 6);
-			Anim(result, Clip("CorrectIn", 0.6f), Clip("WrongIn", 0.6f), Clip("EndCorrectIn", 0.5f), Clip("EndWrongIn", 0.5f));
-			game.correctIN_AnimationOrders = Orders(result, "CorrectIn");
-			game.wrongIN_AnimationOrders = Orders(result, "WrongIn");
-			game.endCorrectIN_AnimationOrders = Orders(result, "EndCorrectIn", true);
-			game.endWrongIN_AnimationOrders = Orders(result, "EndWrongIn", true);
+			// Right or wrong, each its own verdict that its clips show; the end animation gives the tap back, which ends the slideshow.
+			GameObject right = Inactive(Obj("ResultRight", null, 0, 6)), wrong = Inactive(Obj("ResultWrong", null, 0, 6));
+			Text("ResultRightText", right.transform, 0, 0, "Right!");
+			Text("ResultWrongText", wrong.transform, 0, 0, "Wrong!");
+			Anim(right, Clip("CorrectIn", 0.6f), Clip("EndCorrectIn", 0.5f));
+			Anim(wrong, Clip("WrongIn", 0.6f), Clip("EndWrongIn", 0.5f));
+			game.correctIN_AnimationOrders = Orders(right, "CorrectIn");
+			game.wrongIN_AnimationOrders = Orders(wrong, "WrongIn");
+			game.endCorrectIN_AnimationOrders = Orders(right, "EndCorrectIn", true);
+			game.endWrongIN_AnimationOrders = Orders(wrong, "EndWrongIn", true);
 
 			// The slideshow: one picture a photo, in, small, out.
 			GameObject slide = Engine.NewPrefab("SlidePic");
@@ -122,6 +125,7 @@ namespace Example
 			game.lastCurtainOUT = Clip("curtain_out", 0.4f);
 			Anim(change, game.lastCurtainIN, game.lastCurtainOUT);
 			game.triumphChangeCurtain = change;
+			PauseMenu();
 		}
 
 		/// <summary>The last-player button (from the fourth player on): it calls LastPlayerAtTelephoneGame on the mode. Its appear

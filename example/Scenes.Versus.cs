@@ -112,11 +112,7 @@ namespace Example
 			game.reenactmentObjectsToEnable = new GameObject[0];
 			game.colorFlackers = new ColorFlacker[0];
 
-			// The curtain that goes over to the triumph screen (kept through the load).
-			GameObject change = Inactive(Obj("TriumphCurtain", null, 0, 0, -4));
-			Renderer(change);
-			Anim(change, Clip("curtain_in", 0.4f), Clip("curtain_out", 0.4f));
-			game.triumphChangeCurtain = change;
+			TriumphCurtain(game);
 			VersusExtras(game);	// the pause button and menu, music by animation events (Scenes.Extras.cs)
 		}
 
@@ -147,6 +143,15 @@ namespace Example
 			return new AOC { animation = animated.GetComponent<Animation>(), clipToPlay = animated.GetComponent<Animation>().GetClip(clip), canInteractAgain = canInteractAgain };
 		}
 		static AOC[] Orders(GameObject animated, string clip, bool canInteractAgain = false) { return new[] { Order(animated, clip, canInteractAgain) }; }
+
+		/// <summary>The curtain that goes over to the triumph screen, or back from the pause menu's exit (kept through the load).</summary>
+		static void TriumphCurtain(Game game)
+		{
+			GameObject change = Inactive(Obj("TriumphCurtain", null, 0, 0, -4));
+			Renderer(change);
+			Anim(change, Clip("curtain_in", 0.4f), Clip("curtain_out", 0.4f));
+			game.triumphChangeCurtain = change;
+		}
 
 		/// <summary>An inspector entry of Localisation.LocalisationFilesNeeded (its constructor is private).</summary>
 		static Localisation.LocalisationFilesNeeded LocaFile(uint id)

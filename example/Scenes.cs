@@ -148,7 +148,7 @@ namespace Example
 			premium.isPremiumContent = true;
 
 			GameObject info = Inactive(Obj("InfoPanel", root.transform, 0, -5));
-			Text("InfoText", info.transform, 0, 0, "Info", 905);
+			Text("InfoText", info.transform, 0, 0, "Info");
 			InteractableElement infoButton = Button("Info", root.transform, 3, -5, 1.5f, 1f);
 			infoButton.buttonInteractableOnlyOnce = false;
 			Interact_SwitchGameObject sw = Action<Interact_SwitchGameObject>(infoButton);

@@ -108,10 +108,13 @@ public class BurstTests : TestEnv
 		Example.Host host = StartMatch("BurstCoop");
 		Turn(host, true, true, true, true, true);
 		Next(host);
+		Assert.Equal("Coop", TextOf("TurnText"));	// the second turn reads as co-op, not as the blue team's
+		Assert.Null(GameObject.Find("TeamText"));
 		Turn(host, true, true, true, true, true);
 		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == Example.Scenes.BurstCoopEndScene && GameObject.Find("Score") != null, 10f, 2), "no co-op triumph, scene " + SceneManagerIndex());
 		Engine.RunFor(1f, 2);
 		Assert.Equal("5 - 5", TextOf("Score"));
+		Assert.Equal("Coop", TextOf("WinnerTeam"));
 		Assert.Null(GameObject.Find("GameOver"));
 		Assert.Empty(Engine.Errors);
 	}

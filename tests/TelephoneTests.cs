@@ -65,6 +65,8 @@ public class TelephoneTests : TestEnv
 		}, 20f, 2), "the slideshow showed " + shown.Count + " photos");
 		Assert.Equal(new[] { 1 }, Game.teamPoints);
 		Assert.True(shown.SetEquals(photos));
+		Assert.Equal("Right!", TextOf("ResultRightText"));	// the verdict
+		Assert.Null(GameObject.Find("ResultWrong"));
 
 		host.Tap("Continue");
 		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 1 && Mode() == null && InteractableElement.IsInteractionAllowed(), 10f, 2), "not back at the menu");
