@@ -187,9 +187,10 @@ namespace UnityEngine
 		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) { this.deviceName = deviceName; this.requestedWidth = requestedWidth; this.requestedHeight = requestedHeight; }
 		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS) : this(deviceName, requestedWidth, requestedHeight) { this.requestedFPS = requestedFPS; }
 
+		// A phone lists its back camera first.
 		public static WebCamDevice[] devices
 		{
-			get { return new[] { new WebCamDevice { name = "Front Camera", isFrontFacing = true }, new WebCamDevice { name = "Back Camera", isFrontFacing = false } }; }
+			get { return new[] { new WebCamDevice { name = "Back Camera", isFrontFacing = false }, new WebCamDevice { name = "Front Camera", isFrontFacing = true } }; }
 		}
 		public bool isPlaying { get { return playing; } }
 		public bool didUpdateThisFrame { get { return playing; } }
