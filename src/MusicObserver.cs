@@ -38,13 +38,14 @@ public class MusicObserver : MonoBehaviour
     private void Awake()
     {
         // Keeps the newest observer and destroys every other, including the one carried over from
-        // an earlier scene by DontDestroyOnLoad.
+        // an earlier scene by DontDestroyOnLoad, together with its tracks.
         if (FindObjectsOfType<MusicObserver>().Length > 1)
         {
             foreach (MusicObserver a in FindObjectsOfType<MusicObserver>())
             {
                 if (a != this)
                 {
+                    foreach (AudioSource track in a.currentMusicList) { Destroy(track.gameObject); }
                     Destroy(a.gameObject);
                 }
             }

@@ -194,6 +194,8 @@ public class ExtrasTests : TestEnv
 		host.Command("key R");
 		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 1 && GameObject.Find("Versus") != null && UnityEngine.Object.FindObjectOfType<SplashScreen>() == null, 30f, 2), "no restart");
 		Assert.Single(UnityEngine.Object.FindObjectsOfType<ButtonComboForAmaze>());
+		Engine.RunFor(2f, 2);	// past the tracks' fades
+		Assert.Single(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.name.StartsWith("MusikNr"));	// one menu theme
 		Assert.Empty(Engine.Errors);
 	}
 
