@@ -219,7 +219,10 @@ public class MenuGalleryScript : MonoBehaviour
                 if (uid != -1)
                 {
                     SessionClass temp = new SessionClass();
-                    PicClass found = FindObjectOfType<FrontendTriples>().FindByUID(uid, PPS.GetIntWithoutPrefix("asfa232534sfxx" + i));
+                    // The stored index is the picture's slot on screen, which the riddle shuffles: the imitated
+                    // picture is the one of the category with the stored path.
+                    PicClass found = null;
+                    for (int k = 0; k < 3; k++) { PicClass p = FindObjectOfType<FrontendTriples>().FindByUID(uid, k); if (p != null && p.path == PPS.GetStringWithOutPrefix(PPS.MimicedSavedPicPath + i)) { found = p; } }
                     if (found != null)
                     {
                         mimicPath.Add(found);

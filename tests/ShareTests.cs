@@ -14,7 +14,6 @@ public class ShareTests : TestEnv
 	static readonly FieldInfo photoField = typeof(Game).GetField("waitForPhotoInput", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo stepField = typeof(Game).GetField("currentStep", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo pageField = typeof(MenuGalleryScript).GetField("galleryPics", BindingFlags.Instance | BindingFlags.NonPublic);
-	static readonly FieldInfo mimicField = typeof(Interact_ScriptThing).GetField("mimicsGalleryPic", BindingFlags.Instance | BindingFlags.NonPublic);
 
 	static TeamModi_Versus Mode() { return Object.FindObjectOfType<TeamModi_Versus>(); }
 	static bool Ready() { return InteractableElement.IsInteractionAllowed(); }
@@ -84,6 +83,8 @@ public class ShareTests : TestEnv
 		TriumphScreen tri = Object.FindObjectOfType<TriumphScreen>();
 		Game.TripleClass[] taken = tri.GetAllTriples().SelectMany(t => t).ToArray();
 		Assert.Equal(2, taken.Length);
+		// the art of the picture imitated in each turn (each placeholder has a colour of its own)
+		Color[] imitated = taken.Select(t => ((Texture2D)SessionClass.GetUnlockPic(Path.GetFileNameWithoutExtension(t.picPaths[t.correctTexture]))).GetPixel(8, 8)).ToArray();
 
 		// A tap opens the share screen with one of its layouts showing the match photos.
 		Engine.RunFor(1.5f, 2);
@@ -109,24 +110,24 @@ public class ShareTests : TestEnv
 		Assert.True(icon.enabled);
 		Assert.NotEqual("GalleryIconStock", icon.sharedMaterial.mainTexture.name);
 
-		// The gallery shows both photos, the newest first; the enlarged one switches to the picture it imitated and back.
+		// The gallery shows both photos, the newest first; each enlarged one switches to the picture imitated in its turn and back.
 		OpenGallery(host);
 		List<MeshRenderer> page = Page();
 		Assert.Equal(2, page.Count);
 		Assert.All(page, mr => Assert.True(mr.sharedMaterial.mainTexture.width > 2));
-		// (a text picture has no art to switch to: a photo of a picture with art, if the match made one)
-		MeshRenderer slot = page.FirstOrDefault(mr => { PicClass pc = (PicClass)mimicField.GetValue(mr.GetComponent<Interact_ScriptThing>()); return pc != null && !pc.isText; });
-		bool art = slot != null;
-		TapAt(host, (slot ?? page[0]).gameObject);
-		Assert.True(Engine.RunUntil(() => Ready() && GameObject.Find("MimicSwitch") != null, 5f, 2), "nothing enlarged");
-		MeshRenderer big = GameObject.Find("BigPic(Clone)").GetComponent<MeshRenderer>();
-		Texture photo = big.sharedMaterial.mainTexture;
-		Assert.Same((slot ?? page[0]).sharedMaterial.mainTexture, photo);
-		host.Tap("MimicSwitch");
-		Assert.Equal(art, photo != big.sharedMaterial.mainTexture);
-		if (art) Assert.Equal(16, big.sharedMaterial.mainTexture.width);	// the placeholder art of the imitated picture
-		host.Tap("MimicSwitch");
-		Assert.Same(photo, big.sharedMaterial.mainTexture);
+		TapAt(host, page[0].gameObject);
+		for (int k = 0; k < 2; k++)
+		{
+			Assert.True(Engine.RunUntil(() => Ready() && GameObject.Find("MimicSwitch") != null, 5f, 2), "nothing enlarged");
+			MeshRenderer big = GameObject.Find("BigPic(Clone)").GetComponent<MeshRenderer>();
+			Texture photo = big.sharedMaterial.mainTexture;
+			Assert.Same(page[k].sharedMaterial.mainTexture, photo);
+			host.Tap("MimicSwitch");
+			Assert.Equal(imitated[1 - k], ((Texture2D)big.sharedMaterial.mainTexture).GetPixel(8, 8));
+			host.Tap("MimicSwitch");
+			Assert.Same(photo, big.sharedMaterial.mainTexture);
+			if (k == 0) host.Tap("GalleryNext");
+		}
 		Assert.Empty(Engine.Errors);
 	}
 
