@@ -455,7 +455,10 @@ public partial class OnlineData : MonoBehaviour {
 				}
 			} else {
 				adIsLoading = false;
-				LoadNextAd();
+				// Tries the next network when there is another one.
+				if ((UserProfile.phpAdNetworkCount > 0 && UserProfile.phpAdNetworkCount < 4 ? UserProfile.phpAdNetworkCount : adNetworksToUse) > 1) {
+					LoadNextAd();
+				}
 			}
 			break;
 		case 1:

@@ -73,10 +73,11 @@ public class VersusTests : TestEnv
 		try
 		{
 			Example.Host host = StartMatch("Versus", 4);
-			Turn(host, true);
-			Assert.DoesNotContain("The ad was successfully shown.", log);
-			Turn(host, false);	// the second round brings the count to an ad
+			Turn(host, true);	// ad points start at 35 and a turn adds 28: at 50 an ad shows, which takes 50 off
 			Assert.True(Engine.RunUntil(() => log.Contains("The ad was successfully shown."), 10f, 2), "no ad");
+			Turn(host, false);	// 13 + 28: the next turn comes without an ad
+			Assert.True(Engine.RunUntil(() => (bool)interactableField.GetValue(Mode()), 30f, 2), "no next turn");
+			Assert.Single(log, m => m == "The ad was successfully shown.");
 			Assert.Null(GameObject.Find("PremiumPopup(Clone)"));
 		}
 		finally { Application.logMessageReceived -= listen; }
