@@ -147,7 +147,8 @@ namespace Example
 			foreach (GameObject g in Engine.AllObjects().Where(o => o.activeInHierarchy && (o.name.EndsWith("(Clone)") || o.name.Contains("Popup"))
 				&& (o.transform.parent == null || !o.transform.parent.name.EndsWith("(Clone)"))))
 				output.WriteLine("  popup " + g.name);
-			foreach (GUI.Drawn d in GUI.LastDrawn) output.WriteLine("  gui " + d.kind + ": " + d.text);
+			foreach (GUI.Drawn d in GUI.LastDrawn)
+				output.WriteLine("  gui " + d.kind + ": " + d.text + " (touch " + (int)(d.rect.x + d.rect.width / 2) + " " + (int)(Screen.height - (d.rect.y + d.rect.height / 2)) + ")");
 			string data = Application.persistentDataPath;
 			foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories).OrderBy(f => f))
 				if (Path.GetFileName(f) != "playerprefs.json") output.WriteLine("  file " + Path.GetRelativePath(data, f));
