@@ -8,8 +8,8 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
-	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+	public enum WrapMode { Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
+	public enum PlayMode { StopSameLayer = 0 }
 
 	public sealed class AnimationEvent
 	{
@@ -25,8 +25,6 @@ namespace UnityEngine
 	{
 		/// <summary>The clip's length in seconds (in Unity it comes from the curves; the host sets it).</summary>
 		public float length { get; set; }
-		public float frameRate = 60f;
-		public bool legacy = true;
 		public WrapMode wrapMode;
 		readonly List<AnimationEvent> evts = new List<AnimationEvent>();
 		public AnimationEvent[] events { get { return evts.ToArray(); } set { evts.Clear(); evts.AddRange(value); } }
@@ -43,7 +41,6 @@ namespace UnityEngine
 		public float time;
 		public WrapMode wrapMode;
 		public string name { get; internal set; }
-		public AnimationClip clip { get { return clipRef; } }
 		public float length { get { return clipRef.length; } }
 		public float normalizedTime
 		{
@@ -72,7 +69,6 @@ namespace UnityEngine
 			if (c.name != newName) { AnimationClip copy = Instantiate(c); copy.name = newName; copy.length = c.length; copy.events = c.events; c = copy; }
 			m_Clips.Add(c);
 		}
-		public int GetClipCount() { return States().Count; }
 		public AnimationClip GetClip(string n) { AnimationState s; return States().TryGetValue(n, out s) ? s.clipRef : null; }
 		public AnimationState this[string n] { get { AnimationState s; return States().TryGetValue(n, out s) ? s : null; } }
 		public IEnumerator GetEnumerator() { return States().Values.ToList().GetEnumerator(); }
@@ -81,7 +77,6 @@ namespace UnityEngine
 		public bool isPlaying { get { return States().Values.Any(s => s.playing && s.enabled); } }
 		public bool IsPlaying(string n) { AnimationState s = this[n]; return s != null && s.playing && s.enabled; }
 		public bool Play() { return clip != null && Play(clip.name); }
-		public bool Play(PlayMode mode) { return Play(); }
 		public bool Play(string n) { return Play(n, PlayMode.StopSameLayer); }
 		public bool Play(string n, PlayMode mode)
 		{
@@ -93,12 +88,7 @@ namespace UnityEngine
 			st.enabled = true; st.playing = true; st.weight = 1f;
 			return true;
 		}
-		public void CrossFade(string n) { Play(n); }
-		public void CrossFade(string n, float fadeLength) { Play(n); }
 		public void Stop() { foreach (AnimationState s in States().Values) Halt(s); }
-		public void Stop(string n) { AnimationState s = this[n]; if (s != null) Halt(s); }
-		public void Rewind() { foreach (AnimationState s in States().Values) s.time = 0; }
-		public void Rewind(string n) { AnimationState s = this[n]; if (s != null) s.time = 0; }
 		/// <summary>Samples the current state; nothing is animated here.</summary>
 		public void Sample() { }
 		static void Halt(AnimationState s) { s.playing = false; s.enabled = false; s.time = 0; }
@@ -157,9 +147,6 @@ namespace UnityEngine
 	{
 		/// <summary>Length in seconds (the host sets it: there is no sound data).</summary>
 		public float length { get; set; }
-		public int frequency = 44100;
-		public int channels = 2;
-		public int samples { get { return (int)(length * frequency); } }
 	}
 
 	public class AudioSource : Behaviour
@@ -168,35 +155,20 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
 		public bool playOnAwake = true;
-		public float spatialBlend;
-		public int priority = 128;
 		[NonSerialized] bool playing;
 		[NonSerialized] float t;
-		[NonSerialized] float delay;
-		[NonSerialized] readonly List<float> oneShots = new List<float>();
 
-		public bool isPlaying { get { return playing && delay <= 0; } }
-		public float time { get { return t; } set { t = value; } }
-		public void Play() { if (clip == null) return; playing = true; t = 0; delay = 0; }
-		public void Play(ulong delaySamples) { Play(); }
-		public void PlayDelayed(float d) { Play(); delay = d; }
-		public void PlayOneShot(AudioClip c) { if (c != null) oneShots.Add(c.length); }
-		public void PlayOneShot(AudioClip c, float volumeScale) { PlayOneShot(c); }
+		public bool isPlaying { get { return playing; } }
+		public void Play() { if (clip == null) return; playing = true; t = 0; }
 		public void Stop() { playing = false; t = 0; }
-		public void Pause() { playing = false; }
-		public void UnPause() { if (clip != null) playing = true; }
-		public static void PlayClipAtPoint(AudioClip c, Vector3 position) { }
 
 		void OnEnable() { if (playOnAwake && clip != null) Play(); }
 		void OnDisable() { playing = false; }
 
 		internal override void OnEngineTick(float dt)
 		{
-			for (int i = oneShots.Count - 1; i >= 0; i--) { oneShots[i] -= dt; if (oneShots[i] <= 0) oneShots.RemoveAt(i); }
 			if (!playing) return;
-			if (delay > 0) { delay -= dt; return; }
 			t += dt * Math.Abs(pitch);
 			if (clip == null || t < clip.length) return;
 			if (loop && clip.length > 0) t %= clip.length; else { playing = false; t = 0; }
@@ -206,12 +178,10 @@ namespace UnityEngine
 	public class AudioListener : Behaviour
 	{
 		public static float volume = 1f;
-		public static bool pause;
 	}
 
 	public class AudioLowPassFilter : Behaviour
 	{
 		public float cutoffFrequency = 5000f;
-		public float lowpassResonanceQ = 1f;
 	}
 }

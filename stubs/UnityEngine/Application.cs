@@ -8,9 +8,9 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, WebGLPlayer = 17 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum DeviceType { Unknown, Handheld, Console, Desktop }
+	public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, Android = 11 }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
+	public enum DeviceType { Handheld }
 	public enum SystemLanguage
 	{
 		Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7, Danish = 8, Dutch = 9,
@@ -19,7 +19,7 @@ namespace UnityEngine
 		Romanian = 29, Russian = 30, SerboCroatian = 31, Slovak = 32, Slovenian = 33, Spanish = 34, Swedish = 35, Thai = 36, Turkish = 37,
 		Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42
 	}
-	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+	public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
 	public static class Application
 	{
@@ -36,11 +36,7 @@ namespace UnityEngine
 			}
 		}
 		public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Data"); } }
-		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-		public static string temporaryCachePath { get { string p = Path.Combine(persistentDataPath, "cache"); Directory.CreateDirectory(p); return p; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-		public static bool isMobilePlatform { get { return true; } }
-		public static bool isEditor { get { return false; } }
 		/// <summary>Setting GAME_LANGUAGE (a SystemLanguage name); default English.</summary>
 		public static SystemLanguage systemLanguage
 		{
@@ -53,15 +49,11 @@ namespace UnityEngine
 		}
 		public static string version { get { return Env("GAME_VERSION", "1.0.0"); } }
 		public static string bundleIdentifier { get { return "com.example.game"; } }
-		public static string identifier { get { return bundleIdentifier; } }
-		public static string productName { get { return "Game"; } }
 		public static bool runInBackground;
-		public static int targetFrameRate = -1;
 		public static readonly List<string> OpenedUrls = new List<string>();
 		/// <summary>Opens a URL: prints it (and keeps it for the host).</summary>
 		public static void OpenURL(string url) { OpenedUrls.Add(url); Console.WriteLine("[OpenURL] " + url); }
 		public static void ExternalEval(string script) { }
-		public static void Quit() { Console.WriteLine("[Quit]"); }
 		public static event Action<string, string, LogType> logMessageReceived;
 		internal static void RaiseLog(string msg, string stack, LogType t) { Action<string, string, LogType> h = logMessageReceived; if (h != null) h(msg, stack, t); }
 	}
@@ -74,12 +66,6 @@ namespace UnityEngine
 			get { string v = Environment.GetEnvironmentVariable("GAME_DEVICE_ID"); return string.IsNullOrEmpty(v) ? "0a1b2c3d4e5f60718293a4b5c6d7e8f9" : v; }
 		}
 		public static DeviceType deviceType { get { return DeviceType.Handheld; } }
-		public static string deviceModel { get { return "StandIn Phone"; } }
-		public static string deviceName { get { return "StandIn"; } }
-		public static string operatingSystem { get { return "Android OS 9 / API-28"; } }
-		public static int systemMemorySize { get { return 4096; } }
-		public static int graphicsMemorySize { get { return 1024; } }
-		public static bool supportsGyroscope { get { return false; } }
 	}
 
 	/// <summary>Kept in persistentDataPath/playerprefs.json, written at each change, so the data survive a restart.</summary>
@@ -114,39 +100,26 @@ namespace UnityEngine
 		public static int GetInt(string key, int defaultValue) { string v = Get(key, 'i'); return v == null ? defaultValue : int.Parse(v, System.Globalization.CultureInfo.InvariantCulture); }
 		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 		public static float GetFloat(string key, float defaultValue) { string v = Get(key, 'f'); return v == null ? defaultValue : float.Parse(v, System.Globalization.CultureInfo.InvariantCulture); }
-		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { return Get(key, 's') ?? defaultValue; }
 		public static bool HasKey(string key) { return Data().ContainsKey(key); }
 		public static void DeleteKey(string key) { if (Data().Remove(key)) Write(); }
 		public static void DeleteAll() { Data().Clear(); Write(); }
 		public static void Save() { Data(); Write(); }
-		/// <summary>Host: every key (for `show`).</summary>
-		public static IList<string> AllKeys() { return Data().Keys.ToList(); }
 	}
 
 	public static class Debug
 	{
 		/// <summary>Setting GAME_LOG=1 prints Log and LogWarning too; errors are always printed.</summary>
 		static bool Verbose { get { return Environment.GetEnvironmentVariable("GAME_LOG") == "1"; } }
-		public static bool isDebugBuild { get { return false; } }
 		public static void Log(object message) { Application.RaiseLog("" + message, "", LogType.Log); if (Verbose) Console.Error.WriteLine(message); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Application.RaiseLog("" + message, "", LogType.Warning); if (Verbose) Console.Error.WriteLine("Warning: " + message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Application.RaiseLog("" + message, "", LogType.Error); Console.Error.WriteLine("Error: " + message); }
-		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 		public static void LogException(Exception e) { Application.RaiseLog(e.Message, e.StackTrace, LogType.Exception); Console.Error.WriteLine("Exception: " + e); }
-		public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-		public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
 	}
 
 	public class TextAsset : Object
 	{
 		readonly byte[] data;
-		public TextAsset() : this("") { }
 		public TextAsset(string text) { data = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
 		/// <summary>Host: a TextAsset with these bytes (an asset file).</summary>
 		public TextAsset(byte[] bytes) { data = bytes ?? new byte[0]; }
@@ -157,62 +130,35 @@ namespace UnityEngine
 	public static class Resources
 	{
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { done = true }; }
-		public static T Load<T>(string path) where T : Object { return null; }
 	}
 
 	public static class Caching
 	{
 		public static bool CleanCache() { return true; }
 	}
-
-	public static class Handheld
-	{
-		public static void Vibrate() { }
-	}
 }
 
 namespace UnityEngine.Events
 {
-	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 }
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
+	public enum LoadSceneMode { Single }
 
 	public struct Scene
 	{
 		public int buildIndex { get; internal set; }
-		public string name { get { return "Scene" + buildIndex; } }
-		public bool isLoaded { get { return buildIndex >= 0; } }
-		public bool IsValid() { return buildIndex >= 0; }
 	}
 
 	public static class SceneManager
 	{
 		public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-		public static int sceneCount { get { return 1; } }
-		public static int sceneCountInBuildSettings = 100;
 		public static Scene GetActiveScene() { return new Scene { buildIndex = Engine.activeScene }; }
 		/// <summary>Loads at the end of this frame: what is not DontDestroyOnLoad goes, the host builds the scene, then sceneLoaded.</summary>
 		public static void LoadScene(int sceneBuildIndex) { Engine.RequestScene(sceneBuildIndex); }
-		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Engine.RequestScene(sceneBuildIndex); }
-		public static void LoadScene(string sceneName)
-		{
-			int i;
-			Engine.RequestScene(sceneName.StartsWith("Scene") && int.TryParse(sceneName.Substring(5), out i) ? i : 0);
-		}
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-		{
-			Engine.RequestScene(sceneBuildIndex);
-			AsyncOperation op = new AsyncOperation();
-			Events.UnityAction<Scene, LoadSceneMode> h = null;
-			h = (s, m) => { op.done = true; sceneLoaded -= h; };
-			sceneLoaded += h;
-			return op;
-		}
 		internal static void RaiseLoaded(int index)
 		{
 			Events.UnityAction<Scene, LoadSceneMode> h = sceneLoaded;

@@ -20,12 +20,6 @@ namespace UnityEngine
 		internal float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
-	public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly float until;
-		public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
-	}
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -33,32 +27,17 @@ namespace UnityEngine
 		public bool MoveNext() { return keepWaiting; }
 		public void Reset() { }
 	}
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> pred;
-		public WaitUntil(Func<bool> predicate) { pred = predicate; }
-		public override bool keepWaiting { get { return !pred(); } }
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> pred;
-		public WaitWhile(Func<bool> predicate) { pred = predicate; }
-		public override bool keepWaiting { get { return pred(); } }
-	}
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool done;
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1f : 0f; } }
-		public bool allowSceneActivation = true;
 	}
 
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-		internal IEnumerator Root;
-		internal string MethodName;
 		internal bool done;
 		internal Func<bool> waitingFor;   // null: resume in the next frame's coroutine pass
 		internal int endOfFrame;          // 1: resume at the end of the frame, 2: before the next Update
@@ -75,17 +54,11 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		internal static float t, dt, realNow;
+		internal static float t, dt;
 		public static float timeScale = 1f;
 		public static float time { get { return t; } }
 		public static float deltaTime { get { return dt; } }
-		public static float unscaledDeltaTime { get { return dt; } }
-		public static float smoothDeltaTime { get { return dt; } }
-		public static float timeSinceLevelLoad { get { return t - Engine.levelLoadTime; } }
 		public static float realtimeSinceStartup { get { return Engine.RealNow(); } }
-		public static float unscaledTime { get { return Engine.RealNow(); } }
-		public static int frameCount { get { return Engine.Frame; } }
-		public static float fixedDeltaTime = 0.02f;
 	}
 
 	public static class Engine
@@ -100,7 +73,6 @@ namespace UnityEngine
 		static Stopwatch clock = Stopwatch.StartNew();
 		static double lastReal;
 		static int pendingScene = -1;
-		internal static float levelLoadTime;
 		internal static int activeScene = -1;
 
 		/// <summary>Builds scene <c>index</c> (the host's part: scenes are made in code).</summary>
@@ -135,7 +107,7 @@ namespace UnityEngine
 			GUI.Clear();
 			Speed = ParseSpeed();
 			pendingScene = -1; activeScene = -1; deferDepth = 0;
-			Frame = 0; Time.t = 0; Time.dt = 0; Time.timeScale = 1f; levelLoadTime = 0;
+			Frame = 0; Time.t = 0; Time.dt = 0; Time.timeScale = 1f;
 			clock = Stopwatch.StartNew(); lastReal = 0;
 		}
 
@@ -181,7 +153,7 @@ namespace UnityEngine
 				object[] args = m.GetParameters().Length == 0 ? new object[0] : new[] { arg };
 				object r = m.Invoke(c, args);
 				IEnumerator e = r as IEnumerator;
-				if (e != null && c is MonoBehaviour) StartCoroutine((MonoBehaviour)c, e, name);
+				if (e != null && c is MonoBehaviour) StartCoroutine((MonoBehaviour)c, e);
 			}
 			catch (TargetInvocationException ex) { Report(ex.InnerException ?? ex); }
 			catch (Exception ex) { Report(ex); }
@@ -281,7 +253,7 @@ namespace UnityEngine
 		{
 			if (c.destroyed) return;
 			foreach (Coroutine co in c.coroutines.ToArray()) co.Stop();
-			CancelInvoke(c as MonoBehaviour, null);
+			CancelInvoke(c as MonoBehaviour);
 			if (c.go.activeInHierarchy) CallDisable(c);
 			if (c.awoken) Call(c, "OnDestroy");
 			c.destroyed = true;
@@ -338,7 +310,7 @@ namespace UnityEngine
 		}
 
 		// ---------------- coroutines ----------------
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) return null;
 			if (owner.go == null || !owner.go.activeInHierarchy)
@@ -346,7 +318,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			Coroutine c = new Coroutine { owner = owner, Root = routine, MethodName = name };
+			Coroutine c = new Coroutine { owner = owner };
 			c.stack.Push(routine);
 			owner.coroutines.Add(c);
 			coroutines.Add(c);
@@ -411,14 +383,10 @@ namespace UnityEngine
 		{
 			invokes.Add(new InvokeEntry { target = m, method = method, due = Time.time + time, repeat = repeat });
 		}
-		internal static void CancelInvoke(MonoBehaviour m, string method)
+		internal static void CancelInvoke(MonoBehaviour m)
 		{
 			if (m == null) return;
-			invokes.RemoveAll(e => e.target == m && (method == null || e.method == method));
-		}
-		internal static bool IsInvoking(MonoBehaviour m, string method)
-		{
-			return invokes.Any(e => e.target == m && (method == null || e.method == method));
+			invokes.RemoveAll(e => e.target == m);
 		}
 		static void RunInvokes()
 		{
@@ -451,7 +419,6 @@ namespace UnityEngine
 			foreach (GameObject g in objects.ToArray())
 				if (!g.destroyed && !g.IsAsset && g.transform.parentTr == null && !g.dontDestroyOnLoad) DestroyNow(g);
 			activeScene = index;
-			levelLoadTime = Time.time;
 			Build(() => { if (SceneBuilder != null) SceneBuilder(index); });
 			SceneManager.RaiseLoaded(index);
 		}
@@ -539,11 +506,6 @@ namespace UnityEngine
 				if (frameMs > 0) System.Threading.Thread.Sleep(frameMs);
 			}
 			return true;
-		}
-		/// <summary>Tells every script that the app pauses or resumes (OnApplicationPause).</summary>
-		public static void SendApplicationPause(bool paused)
-		{
-			foreach (Component c in LiveComponents()) if (c is MonoBehaviour) Call(c, "OnApplicationPause", paused, true);
 		}
 	}
 }

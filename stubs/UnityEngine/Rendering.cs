@@ -7,22 +7,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14, ETC_RGB4 = 34 }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
-	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum TextAlignment { Left, Center, Right }
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum RenderTextureFormat { ARGB32 = 0 }
+	public static class SleepTimeout { public const int NeverSleep = -1; }
 
 	public class Texture : Object
 	{
-		public FilterMode filterMode = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode;
-		public int anisoLevel;
 		public virtual int width { get { return 0; } set { } }
 		public virtual int height { get { return 0; } set { } }
 	}
@@ -32,7 +22,6 @@ namespace UnityEngine
 		[SerializeField] int w, h;
 		[SerializeField] Color32[] px;
 		public TextureFormat format;
-		public int mipmapCount { get { return 1; } }
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
@@ -44,21 +33,13 @@ namespace UnityEngine
 		public override int width { get { return w; } set { } }
 		public override int height { get { return h; } set { } }
 
-		static Texture2D black, white;
+		static Texture2D black;
 		public static Texture2D blackTexture { get { return black ?? (black = Filled(new Color32(0, 0, 0, 255))); } }
-		public static Texture2D whiteTexture { get { return white ?? (white = Filled(new Color32(255, 255, 255, 255))); } }
 		static Texture2D Filled(Color32 c) { Texture2D t = new Texture2D(4, 4); for (int i = 0; i < t.px.Length; i++) t.px[i] = c; return t; }
 
 		public Color GetPixel(int x, int y) { return px[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)]; }
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < w && y < h) px[y * w + x] = c; }
-		public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * w), (int)(v * h)); }
 		public Color[] GetPixels() { return px.Select(c => (Color)c).ToArray(); }
-		public Color[] GetPixels(int x, int y, int bw, int bh)
-		{
-			Color[] r = new Color[bw * bh];
-			for (int j = 0; j < bh; j++) for (int i = 0; i < bw; i++) r[j * bw + i] = GetPixel(x + i, y + j);
-			return r;
-		}
 		public Color32[] GetPixels32() { return (Color32[])px.Clone(); }
 		public void SetPixels(Color[] colors) { SetPixels(0, 0, w, h, colors); }
 		public void SetPixels(int x, int y, int bw, int bh, Color[] colors)
@@ -79,8 +60,6 @@ namespace UnityEngine
 			return true;
 		}
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		public void Compress(bool highQuality) { }
 		/// <summary>Reads the active RenderTexture; nothing renders into one here, so it holds what it was given.</summary>
 		public void ReadPixels(Rect source, int destX, int destY)
@@ -93,7 +72,6 @@ namespace UnityEngine
 					SetPixel(destX + i, destY + j, c);
 				}
 		}
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { ReadPixels(source, destX, destY); }
 
 		/// <summary>Decodes PNG/JPG bytes (StbImageSharp); rows turn bottom-up as in Unity.</summary>
 		public bool LoadImage(byte[] data)
@@ -112,7 +90,6 @@ namespace UnityEngine
 				}
 			return true;
 		}
-		public bool LoadImage(byte[] data, bool markNonReadable) { return LoadImage(data); }
 		// Unity shows a red question mark for bytes it cannot read.
 		void LoadError() { w = 8; h = 8; px = Enumerable.Repeat(new Color32(255, 0, 0, 255), 64).ToArray(); }
 
@@ -145,7 +122,6 @@ namespace UnityEngine
 				return ms.ToArray();
 			}
 		}
-		internal Color32 Pixel(int x, int y) { return px[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)]; }
 	}
 
 	public class RenderTexture : Texture
@@ -155,14 +131,9 @@ namespace UnityEngine
 		public int depth;
 		public RenderTextureFormat format;
 		public int antiAliasing = 1;
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { w = width; h = height; this.depth = depth; this.format = format; }
 		public override int width { get { return w; } set { w = value; } }
 		public override int height { get { return h; } set { h = value; } }
-		public bool Create() { return true; }
-		public void Release() { }
-		public bool IsCreated() { return true; }
-		public void DiscardContents() { }
 		internal Color32 Pixel(int x, int y) { return new Color32(0, 0, 0, 255); }
 	}
 
@@ -181,11 +152,7 @@ namespace UnityEngine
 		bool playing;
 		Texture2D frame;
 
-		public WebCamTexture() : this("", 640, 480) { }
-		public WebCamTexture(string deviceName) : this(deviceName, 640, 480) { }
-		public WebCamTexture(int requestedWidth, int requestedHeight) : this("", requestedWidth, requestedHeight) { }
 		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) { this.deviceName = deviceName; this.requestedWidth = requestedWidth; this.requestedHeight = requestedHeight; }
-		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS) : this(deviceName, requestedWidth, requestedHeight) { this.requestedFPS = requestedFPS; }
 
 		public static WebCamDevice[] devices
 		{
@@ -201,10 +168,7 @@ namespace UnityEngine
 		public void Play() { playing = true; }
 		public void Pause() { playing = false; }
 		public void Stop() { playing = false; }
-		public Color[] GetPixels() { return Frame().GetPixels(); }
-		public Color[] GetPixels(int x, int y, int bw, int bh) { return Frame().GetPixels(x, y, bw, bh); }
 		public Color32[] GetPixels32() { return Frame().GetPixels32(); }
-		public Color GetPixel(int x, int y) { return Frame().GetPixel(x, y); }
 
 		Texture2D Frame()
 		{
@@ -245,32 +209,17 @@ namespace UnityEngine
 			foreach (KeyValuePair<string, object> kv in source.props) props[kv.Key] = kv.Value;
 			name = source.name;
 		}
-		internal Material() { }
 
 		public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
 		public Texture mainTexture { get { return m_MainTex; } set { m_MainTex = value; } }
 		public Color color { get { return m_Color; } set { m_Color = value; } }
 		public int renderQueue { get { return m_RenderQueue < 0 ? 2000 : m_RenderQueue; } set { m_RenderQueue = value; } }
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
 		public bool HasProperty(string name) { return true; }
-		public void SetTexture(string name, Texture t) { if (name == "_MainTex") m_MainTex = t; else props["t" + name] = t; }
-		public Texture GetTexture(string name) { if (name == "_MainTex") return m_MainTex; object v; return props.TryGetValue("t" + name, out v) ? (Texture)v : null; }
-		public void SetColor(string name, Color c) { if (name == "_Color") m_Color = c; else props["c" + name] = c; }
-		public Color GetColor(string name) { if (name == "_Color") return m_Color; object v; return props.TryGetValue("c" + name, out v) ? (Color)v : Color.white; }
-		public void SetFloat(string name, float f) { props["f" + name] = f; }
-		public float GetFloat(string name) { object v; return props.TryGetValue("f" + name, out v) ? (float)v : 0f; }
-		public void SetInt(string name, int i) { SetFloat(name, i); }
 		public void SetTextureOffset(string name, Vector2 o) { props["o" + name] = o; }
 		public Vector2 GetTextureOffset(string name) { object v; return props.TryGetValue("o" + name, out v) ? (Vector2)v : Vector2.zero; }
 		public void SetTextureScale(string name, Vector2 s) { props["s" + name] = s; }
 		public Vector2 GetTextureScale(string name) { object v; return props.TryGetValue("s" + name, out v) ? (Vector2)v : Vector2.one; }
-		public void CopyPropertiesFromMaterial(Material m)
-		{
-			m_MainTex = m.m_MainTex; m_Color = m.m_Color;
-			foreach (KeyValuePair<string, object> kv in m.props) props[kv.Key] = kv.Value;
-		}
 	}
 
 	public class Renderer : Component
@@ -278,8 +227,6 @@ namespace UnityEngine
 		[SerializeField] Material[] m_Materials = new Material[0];
 		[NonSerialized] bool instanced;
 		[SerializeField] bool m_Enabled = true;
-		public int sortingOrder;
-		public string sortingLayerName = "Default";
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
@@ -299,8 +246,6 @@ namespace UnityEngine
 			get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
 			set { m_Materials = new[] { value }; instanced = false; }
 		}
-		public Material[] materials { get { Material m = material; return m_Materials.ToArray(); } set { m_Materials = value.ToArray(); instanced = true; } }
-		public Material[] sharedMaterials { get { return m_Materials.ToArray(); } set { m_Materials = value.ToArray(); instanced = false; } }
 		public virtual Bounds bounds
 		{
 			get
@@ -334,29 +279,21 @@ namespace UnityEngine
 		}
 	}
 	public class MeshRenderer : Renderer { }
-	public class SkinnedMeshRenderer : Renderer { }
 
 	public class Mesh : Object
 	{
 		public Vector3[] vertices = new Vector3[0];
 		public Vector2[] uv = new Vector2[0];
-		public int[] triangles = new int[0];
-		public Bounds bounds { get { return new Bounds(Vector3.zero, Vector3.one); } }
-		public void RecalculateBounds() { }
-		public void RecalculateNormals() { }
 	}
 	public class MeshFilter : Component
 	{
 		public Mesh mesh;
-		public Mesh sharedMesh;
 	}
 
 	public class Font : Object
 	{
 		internal static readonly Font Default = new Font { name = "Arial" };
-		public Material material;
 		public void RequestCharactersInTexture(string characters) { }
-		public void RequestCharactersInTexture(string characters, int size) { }
 	}
 
 	public class TextMesh : Component
@@ -365,14 +302,7 @@ namespace UnityEngine
 		public int fontSize;
 		public float characterSize = 1f;
 		public float lineSpacing = 1f;
-		public TextAnchor anchor;
-		public TextAlignment alignment;
-		public FontStyle fontStyle;
 		public Font font = Font.Default;
-		public Color color = Color.white;
-		public bool richText = true;
-		public float offsetZ;
-		public float tabSize = 4;
 
 		// Plain metrics: a character is 0.6 of the font size wide and a line one font size high (font size 0 counts 13),
 		// times characterSize and the 1/10 that Unity applies to TextMesh units.
@@ -392,7 +322,6 @@ namespace UnityEngine
 	{
 		[SerializeField] bool m_Enabled = true;
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-		public bool isTrigger;
 		public virtual Bounds bounds { get { return new Bounds(); } }
 	}
 
@@ -416,14 +345,9 @@ namespace UnityEngine
 	{
 		public bool orthographic = true;
 		public float orthographicSize = 5f;
-		public float fieldOfView = 60f;
-		public float nearClipPlane = 0.3f, farClipPlane = 1000f;
+		public float nearClipPlane = 0.3f;
 		public float depth;
-		public int cullingMask = -1;
-		public Color backgroundColor = Color.black;
-		public CameraClearFlags clearFlags = CameraClearFlags.SolidColor;
 		public RenderTexture targetTexture;
-		public Rect rect = new Rect(0, 0, 1, 1);
 
 		public static Camera main
 		{
@@ -432,7 +356,6 @@ namespace UnityEngine
 				return Object.FindObjectsOfType<Camera>().Where(c => c.enabled && c.CompareTag("MainCamera")).OrderBy(c => c.depth).FirstOrDefault();
 			}
 		}
-		public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
 		public float aspect { get { return (float)pixelWidth / pixelHeight; } }
 		public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
 		public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
@@ -450,8 +373,6 @@ namespace UnityEngine
 			float halfH = orthographicSize, halfW = orthographicSize * aspect;
 			return new Vector3((s.x - pixelWidth / 2f) / (pixelWidth / 2f) * halfW + c.x, (s.y - pixelHeight / 2f) / (pixelHeight / 2f) * halfH + c.y, s.z + c.z);
 		}
-		public Vector3 WorldToViewportPoint(Vector3 p) { Vector3 s = WorldToScreenPoint(p); return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z); }
-		public Vector3 ViewportToWorldPoint(Vector3 v) { return ScreenToWorldPoint(new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z)); }
 		/// <summary>No renderer: a render draws nothing.</summary>
 		public void Render() { }
 	}
@@ -470,9 +391,6 @@ namespace UnityEngine
 		public static float dpi { get { return 320f; } }
 		public static bool fullScreen = true;
 		public static int sleepTimeout;
-		public static ScreenOrientation orientation = ScreenOrientation.Portrait;
-		public static bool autorotateToPortrait, autorotateToPortraitUpsideDown, autorotateToLandscapeLeft, autorotateToLandscapeRight;
-		public static void SetResolution(int width, int height, bool fullscreen) { }
 	}
 
 }

@@ -9,15 +9,12 @@ namespace UnityEngine
 	public class WWWForm
 	{
 		internal readonly MultipartFormDataContent content = new MultipartFormDataContent();
-		public void AddField(string fieldName, string value) { content.Add(new StringContent(value ?? ""), fieldName); }
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
 		{
 			ByteArrayContent b = new ByteArrayContent(contents ?? new byte[0]);
 			if (mimeType != null) b.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(mimeType);
 			content.Add(b, fieldName, fileName ?? "file");
 		}
-		public void AddBinaryData(string fieldName, byte[] contents) { AddBinaryData(fieldName, contents, "file.dat", "application/octet-stream"); }
 	}
 
 	public class WWW : IDisposable
@@ -30,7 +27,6 @@ namespace UnityEngine
 
 		public WWW(string url) { this.url = url; Run(() => client.GetAsync(url)); }
 		public WWW(string url, WWWForm form) { this.url = url; Run(() => client.PostAsync(url, form.content)); }
-		public WWW(string url, byte[] postData) { this.url = url; Run(() => client.PostAsync(url, new ByteArrayContent(postData ?? new byte[0]))); }
 
 		void Run(Func<Task<HttpResponseMessage>> send)
 		{
@@ -47,11 +43,9 @@ namespace UnityEngine
 			});
 		}
 		public bool isDone { get { return done; } }
-		public float progress { get { return done ? 1f : 0f; } }
 		public string error { get { return done ? err : null; } }
 		public byte[] bytes { get { return done ? data : new byte[0]; } }
 		public string text { get { return done ? System.Text.Encoding.UTF8.GetString(data) : ""; } }
-		public Texture2D texture { get { Texture2D t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
 		public void Dispose() { }
 	}
 }
