@@ -1,8 +1,8 @@
 // Stand-in for the Facebook Unity SDK (Facebook.Unity): FB. Init and login need no network; login
 // signs in as the user named by the setting GAME_FB_USER (default "Player") with a user id derived
 // from that name, granting the asked permissions. Graph calls answer from the stand-in's own data:
-// "/me" (id, name) and "/me/friends" (names from GAME_FB_FRIENDS, comma-separated, default none);
-// any other path (e.g. pictures) answers with a graph error. Callbacks run on the next frame.
+// "/me/friends" (names from GAME_FB_FRIENDS, comma-separated, default none); any other path
+// (e.g. pictures) answers with a graph error. Callbacks run on the next frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,9 +18,7 @@ namespace Facebook.Unity
 
 	public enum HttpMethod
 	{
-		GET,
-		POST,
-		DELETE
+		GET
 	}
 
 	public static class FB
@@ -115,32 +113,13 @@ namespace Facebook.Unity
 			if (!IsLoggedIn)
 				return GraphError("An active access token must be used to query information about the current user.", "OAuthException", 2500);
 			string path = query;
-			string fields = null;
 			int q = query.IndexOf('?');
 			if (q >= 0)
-			{
 				path = query.Substring(0, q);
-				foreach (string pair in query.Substring(q + 1).Split('&'))
-					if (pair.StartsWith("fields=", StringComparison.Ordinal))
-						fields = Uri.UnescapeDataString(pair.Substring(7));
-			}
 			path = path.TrimEnd('/');
 			if (!path.StartsWith("/", StringComparison.Ordinal))
 				path = "/" + path;
 			string me = "/" + AccessToken.CurrentAccessToken.UserId;
-			if (method == HttpMethod.GET && (path == "/me" || path == me))
-			{
-				var user = new Dictionary<string, string>();
-				string[] wanted = string.IsNullOrEmpty(fields) ? new[] { "id", "name" } : fields.Split(',');
-				foreach (string f in wanted)
-				{
-					if (f.Trim() == "id")
-						user["id"] = AccessToken.CurrentAccessToken.UserId;
-					else if (f.Trim() == "name")
-						user["name"] = UserName();
-				}
-				return JsonSerializer.Serialize(user);
-			}
 			if (method == HttpMethod.GET && (path == "/me/friends" || path == me + "/friends"))
 			{
 				var data = new List<Dictionary<string, string>>();

@@ -11,9 +11,7 @@ namespace UnityEngine.Purchasing
 {
 	public enum ProductType
 	{
-		Consumable,
-		NonConsumable,
-		Subscription
+		NonConsumable
 	}
 
 	public enum PurchaseProcessingResult
@@ -29,7 +27,6 @@ namespace UnityEngine.Purchasing
 
 	public enum InitializationFailureReason
 	{
-		PurchasingUnavailable
 	}
 
 	public interface IStoreListener
@@ -192,14 +189,6 @@ namespace UnityEngine.Purchasing
 			Engine.Post(() => callback(false));
 		}
 
-		/// <summary>
-		/// Test hook, called by nothing but a test: the store reports a purchase of this product
-		/// (it gets a receipt, then the listener's ProcessPurchase runs on the next frame). The receipt
-		/// is unsigned, so CrossPlatformValidator still refuses it (unless the overload below says otherwise). False when the store is not
-		/// initialized or does not list the product.
-		/// </summary>
-		public static bool TestReportPurchase(string productId) { return TestReportPurchase(productId, false); }
-
 		/// <summary>Receipts that a test's own call had the validator accept (none otherwise).</summary>
 		internal static readonly HashSet<string> testSignedReceipts = new HashSet<string>();
 		internal static IEnumerable<Product> TestSignedProducts(string receipt)
@@ -208,8 +197,12 @@ namespace UnityEngine.Purchasing
 			return current.products.all.Where(p => p.receipt == receipt);
 		}
 
-		/// <summary>As above; with <c>validatorAccepts</c> the test's receipt also passes CrossPlatformValidator,
-		/// so the game's own check decides. Only a test calls this.</summary>
+		/// <summary>
+		/// Test hook, called by nothing but a test: the store reports a purchase of this product
+		/// (it gets a receipt, then the listener's ProcessPurchase runs on the next frame). The receipt
+		/// is unsigned, so CrossPlatformValidator refuses it unless <c>validatorAccepts</c>; then the game's own
+		/// check decides. False when the store is not initialized or does not list the product.
+		/// </summary>
 		public static bool TestReportPurchase(string productId, bool validatorAccepts)
 		{
 			StandInStore store = current;
