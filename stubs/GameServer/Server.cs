@@ -28,7 +28,6 @@ namespace GameServer
 		readonly List<Pic> pics = new List<Pic>();
 		readonly List<Coop> coops = new List<Coop>();
 		readonly List<FriendReq> requests = new List<FriendReq>();
-		readonly List<Push> pushes = new List<Push>();
 		readonly Dictionary<string, Func<Form, Reply>> open;
 		readonly Dictionary<string, Func<User, Form, Reply>> authed;
 		HttpListener listener;
@@ -70,17 +69,6 @@ namespace GameServer
 			l.Stop();
 			l.Close();
 			loop.Join(2000);
-		}
-
-		// Pushes the server would have sent through Firebase (coop turns "cp", global guesses "gb",
-		// TestPush); a host or test hands them to the messaging stand-in.
-		public Push[] TakePushes()
-		{
-			lock (gate) {
-				Push[] all = pushes.ToArray();
-				pushes.Clear();
-				return all;
-			}
 		}
 
 		void Serve()
@@ -272,7 +260,6 @@ namespace GameServer
 			string token = f["pushID"];
 			if (string.IsNullOrEmpty(token))
 				return new Reply(405, "no push id");
-			pushes.Add(new Push { Token = token, Data = new Dictionary<string, string> { { "test", u.Nick } } });
 			return Ok("");
 		}
 
@@ -363,7 +350,6 @@ namespace GameServer
 				if (p.Guesses.Count == 1 && owner != null) {
 					if (g == p.Correct && owner.GlobalUid == p.Id)
 						owner.OwnGuessedRight++;
-					Notify(owner, "gb", u.Nick);
 				}
 			}
 			return Ok("");
@@ -457,7 +443,6 @@ namespace GameServer
 			if (me == 1)
 				c.Lvl++;
 			c.Turn = other;
-			Notify(ByNick(c.Nick[other]), "cp", u.Nick);
 			return Ok(Record(u));
 		}
 
@@ -478,7 +463,6 @@ namespace GameServer
 				if (w != null)
 					w.CoopWins++;
 			}
-			Notify(w, "cp", u.Nick);
 			return Ok(Record(u));
 		}
 
@@ -622,12 +606,6 @@ namespace GameServer
 
 		static int Idx(Coop c, User u) { return c.Nick[0] == u.Nick ? 0 : c.Nick[1] == u.Nick ? 1 : -1; }
 
-		void Notify(User to, string kind, string from)
-		{
-			if (to != null && !string.IsNullOrEmpty(to.Push))
-				pushes.Add(new Push { Token = to.Push, Data = new Dictionary<string, string> { { kind, "1" }, { "f", from } } });
-		}
-
 		static bool Same(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
 
 		// The reply format and the client's parsing forbid ';', '&', '=' and the keys it reacts to.
@@ -715,11 +693,5 @@ namespace GameServer
 
 			public IEnumerable<string> All(string key) { return pairs.Where(p => p.Key == key).Select(p => p.Value); }
 		}
-	}
-
-	public class Push
-	{
-		public string Token;
-		public Dictionary<string, string> Data;
 	}
 }
