@@ -10,7 +10,6 @@ namespace Facebook.Unity
 	{
 		string Error { get; }
 		IDictionary<string, object> ResultDictionary { get; }
-		string RawResult { get; }
 	}
 
 	public interface ILoginResult : IResult { }

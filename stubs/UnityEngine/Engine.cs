@@ -20,13 +20,6 @@ namespace UnityEngine
 		internal float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public void Reset() { }
-	}
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool done;
@@ -349,8 +342,7 @@ namespace UnityEngine
 				}
 				object y = top.Current;
 				if (y == null) return;
-				if (y is IEnumerator && !(y is CustomYieldInstruction)) { c.stack.Push((IEnumerator)y); continue; }
-				if (y is CustomYieldInstruction) { CustomYieldInstruction cy = (CustomYieldInstruction)y; c.waitingFor = () => !cy.keepWaiting; return; }
+				if (y is IEnumerator) { c.stack.Push((IEnumerator)y); continue; }
 				if (y is WaitForSeconds) { float until = Time.time + ((WaitForSeconds)y).seconds; c.waitingFor = () => Time.time >= until; return; }
 				if (y is WaitForEndOfFrame) { c.endOfFrame = 1; return; }
 				if (y is WaitForFixedUpdate) { c.endOfFrame = 2; return; }
