@@ -106,12 +106,15 @@ public class CoopTests : OnlineTestEnv
 			if (toGuess(m))
 			{
 				host.Wait(0.5f);
+				int results = m.GetTeamStats()[Game.teamsTurnX].Count;
 				host.Tap(m.picturesToChoose.First(p => p.GetComponent<GuessPics>().IsCorrect() == guessRight.Value).name);
+				Assert.True(Engine.RunUntil(() => m.GetTeamStats()[Game.teamsTurnX].Count > results && m.GetTeamStats()[Game.teamsTurnX].Last() == guessRight.Value, 10f, 2), "the guess was not taken" + Why());
 				guessed = true;
 				continue;
 			}
 			host.Tap("Continue");
 		}
+		Assert.True(guessed, "no pictures to guess came" + Why());
 		Assert.True(Engine.RunUntil(() => (SceneManagerIndex() == 9 && OnlineHub.hubIsInited && Ready()) || SceneManagerIndex() == 12, 30f, 2), "the turn never ended" + Why());
 		host.Wait(1f);
 	}

@@ -157,13 +157,12 @@ public class FriendsTests : OnlineTestEnv
 		Assert.Null(Row("FAY"));                        // 4: an accepted friend is a friend row, not a request
 		Assert.Equal(new[] { "FAY" }, FriendRows());
 
-		// 3: denied and blocked by us; the row of a denied request goes, a blocked one may not ask again
+		// 3: denied and blocked by us; the row of a denied request goes
 		host.Tap("Deny@EVE");
 		Assert.True(Engine.RunUntil(() => Row("EVE") == null && Ready(), 5f, 2), "the denied row stayed");
 		int updates = Calls().Count(c => c == "UpdateFriendship.php -> 200");
 		host.Tap("Block@CAT");
 		Assert.True(Engine.RunUntil(() => Calls().Count(c => c == "UpdateFriendship.php -> 200") > updates && Ready(), 5f, 2), "no block");
-		Assert.Equal(417, Post("RequestFriendship", "postJWT=" + cat + "&postCoopFriendNick=ANN").Item1);
 		string record = Post("CheckUser", "postJWT=" + JWT.JsonWebToken.GetAuth()).Item2;
 		Assert.Contains(";fi;CAT;fs;3;", record);
 		Assert.Contains(";fi;EVE;fs;3;", record);

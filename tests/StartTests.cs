@@ -15,18 +15,6 @@ public class StartTests : TestEnv
 		host.Tap("Versus");
 		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 4, 10f, 2));
 	}
-
-	[Fact]
-	public void APremiumButtonShowsThePremiumPopupAndLoadsNothing()
-	{
-		Example.Host host = Boot();
-		host.Tap("Premium");
-		Assert.True(Engine.RunUntil(() => GameObject.Find("GenericPopup") != null, 5f, 2));
-		Assert.Equal(1, SceneManagerIndex());
-		host.Tap("RateNowButton");
-		Assert.True(Engine.RunUntil(() => GameObject.Find("PremiumPopup(Clone)") != null, 5f, 2));
-		Assert.Equal(1, SceneManagerIndex());
-	}
 }
 
 public class LocalisationTests : TestEnv

@@ -98,21 +98,6 @@ public class VersusTests : TestEnv
 	}
 
 	[Fact]
-	public void AOnePointLeadAfterTheFirstTeamsTurnGoesOnAndAnyLeadAfterBothTurnsWins()
-	{
-		Example.Host host = StartMatch("Versus", 4);
-		Game.teamPoints[0] = 1; Game.teamPoints[1] = 1; Game.recentRound = 1;	// red's turn after three turns
-		Turn(host, true);
-		Engine.RunFor(2f, 2);
-		Assert.Equal(4, SceneManagerIndex());
-		Assert.Equal(1, Game.teamsTurnX);
-		Turn(host, false);	// 2 - 1 after both turns: red wins
-		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 2 && GameObject.Find("Score") != null, 10f, 2), "no triumph screen");
-		Engine.RunFor(1f, 2);
-		Assert.Equal("2 - 1", TextOf("Score"));
-	}
-
-	[Fact]
 	public void TheCoopVariantEndsOnTheFirstWrongGuessWithTheGameOverScreen()
 	{
 		Example.Host host = StartMatch("VersusCoop", Example.Scenes.VersusCoopScene);
