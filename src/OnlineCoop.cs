@@ -328,8 +328,7 @@ public class OnlineCoop : Game {
 
         // With no triple in the list, the current triple is added so the finish screens have one
         // to show.
-        // After a resume the game ends before any triple was loaded: a null triple was added here and the
-        // finish screens failed on it.
+        // After a resume the game can end before a triple is loaded; then none is added.
         if (teamTriples[teamsTurnX].Count == 0 && triple != null)
         {
             //if we cheated our way out - add triple

@@ -224,8 +224,8 @@ public class OnlineHub : MonoBehaviour {
             // overview.
             if (elapsedMinutes < PPS.GetInt("l4grb3") + manualRefreshTimer && PPS.HasKey("l4grb3")) {
                 Debug.LogWarning("NOT UPDATING: " + elapsedMinutes + " < " + (PPS.GetInt("l4grb3") + manualRefreshTimer));
-                // The one-shot skip after a coop upload is used up here too: left set, it skipped the next real
-                // update (after a logout, the next user's hub showed no coop games).
+                // The one-shot skip after a coop upload is used up here too, so the next real update (after a
+                // logout, the next user's) goes ahead.
                 doNotUpdateHubNextTime = false;
                 scrollableGames.GetComponent<ScrollableElement>().ResetToStart();
                 SetGlobalGame();

@@ -410,8 +410,7 @@ public class TeamModi_Telephone : Game
 	{
 		Debug.Log("Received Message: LastPlayerAtTelephoneGame ");
 		// Jumps straight to the riddle step from any turn, bypassing the normal 2/3 loop.
-		// Mended: the button's own touch also reached Game.Interact as a touch on no button (the button has locked
-		// itself by then), so step 4 ran twice, dropped two triples and skipped the slideshow. No tap until the riddle.
+		// No tap counts until the riddle, so the button's own touch does not also reach Game.Interact.
 		interactable = false;
 		currentStep = 4;
 		StartCoroutine(DoNext());
