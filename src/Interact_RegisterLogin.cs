@@ -472,6 +472,11 @@ public class Interact_RegisterLogin : InteractionScript
                 break;
         }
         InteractableElement.SetInteraction(false);
+        // After a refusal the popup is still open: only its own buttons take input.
+        if (callOutcome != HttpStatusCode.OK)
+        {
+            InteractableElement.RemoveAllExcept(new List<InteractableElement>(GetComponent<Transform>().root.GetComponentsInChildren<InteractableElement>(true)));
+        }
         // The checking overlay is hidden after every outcome.
         checkingNicknameOverlay.SetActive(false);
     }
@@ -555,6 +560,7 @@ public class Interact_RegisterLogin : InteractionScript
                     OnlineHandler.CleanRequest();
 
                     InteractableElement.SetInteraction(false);
+                    InteractableElement.RemoveAllExcept(new List<InteractableElement>(GetComponent<Transform>().root.GetComponentsInChildren<InteractableElement>(true)));
                     yield break;
                 }
             }
@@ -568,6 +574,7 @@ public class Interact_RegisterLogin : InteractionScript
             OnlineHandler.CleanRequest();
 
             InteractableElement.SetInteraction(false);
+            InteractableElement.RemoveAllExcept(new List<InteractableElement>(GetComponent<Transform>().root.GetComponentsInChildren<InteractableElement>(true)));
             yield break;
         }
 
@@ -657,9 +664,13 @@ public class Interact_RegisterLogin : InteractionScript
 
         }
         // The request state is cleared and interaction is released on every path that reaches the
-        // end.
+        // end; after a refusal popup only the register popup's own buttons take input.
         OnlineHandler.CleanRequest();
         InteractableElement.SetInteraction(false);
+        if (callOutcome != HttpStatusCode.OK && callOutcome != HttpStatusCode.NotModified)
+        {
+            InteractableElement.RemoveAllExcept(new List<InteractableElement>(GetComponent<Transform>().root.GetComponentsInChildren<InteractableElement>(true)));
+        }
     }
 
 

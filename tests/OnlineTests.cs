@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>Register, log in and the hub against the game server stand-in, started on a free port per test.</summary>
@@ -60,15 +62,28 @@ public class OnlineTests : OnlineTestEnv
 	public void FromTheMenuARegisterByDeviceReachesTheHub()
 	{
 		server.Start();
+		Assert.Equal(200, Post("RegisterUser", "postNickname=TAKEN&postFbId=dvother").Item1);
 		Example.Host host = Boot();
+		List<int> loaded = new List<int>();
+		SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.buildIndex);
 		OpenNickPage(host, "ab");
 		host.Tap("ChooseNick");
 		Assert.Equal(1, SceneManagerIndex());
-		Assert.DoesNotContain(Calls(), c => c.StartsWith("RegisterUser"));
+		Assert.Single(Calls(), c => c.StartsWith("RegisterUser"));	// TAKEN's, made directly
 
+		// a taken nickname: the popup, then another nickname on the same page
+		host.Tap("ChangeNick");
+		host.Command("type taken");
+		host.Tap("ChooseNick");
+		Assert.True(Engine.RunUntil(() => Shown("RateNowButton") && InteractableElement.IsInteractionAllowed(), 20f, 2), "no popup");
+		Assert.EndsWith("(0R2)", TextOf("Text"));
+		host.Tap("RateNowButton");
+		Assert.True(Engine.RunUntil(() => !Shown("GenericPopup") && InteractableElement.IsInteractionAllowed(), 5f, 2), "the popup stayed");
 		host.Tap("ChangeNick");
 		host.Command("type my nick");
 		ChooseAndReachHub(host);
+		Assert.Equal(new[] { 9 }, loaded);
+		Assert.Contains("RegisterUser.php -> 412", Calls());
 		Assert.Contains("RegisterUser.php -> 200", Calls());
 		Assert.Equal("MY_NICK", TextOf("HubNickname"));
 		Assert.Equal("LEVEL 1", TextOf("HubLevel"));
