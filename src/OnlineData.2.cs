@@ -834,6 +834,7 @@ public partial class OnlineData : MonoBehaviour
     if (OnlineHandler.ReturnOnlineRequestSuccess() == false)
     {
       OnlineHandler.CleanRequest();
+      deviceLoginCallbackSuccess = false;
       yield break;
     }
 

@@ -27,6 +27,7 @@ public abstract class OnlineTestEnv : TestEnv
 		server.Stop();
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
 		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", null);
+		Environment.SetEnvironmentVariable("GAME_FB_USER", null);
 		base.Dispose();
 	}
 

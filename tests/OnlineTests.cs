@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -136,18 +137,49 @@ public class OnlineTests : OnlineTestEnv
 		Assert.True(Engine.RunUntil(() => Shown("RegisterDevice"), 5f, 2), "no register popup");
 	}
 
-	[Fact]
-	public void ReloginByDeviceAfterLogoutReachesTheHubAsTheSameUser()
+	static void Logout(Example.Host host)
 	{
-		Example.Host host = Register("again");
 		host.Tap("Logout");
 		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 1 && Shown("Online") && InteractableElement.IsInteractionAllowed(), 30f, 2), "no menu after logout");
 		host.Wait(1f);
+	}
+
+	static void Relogin(Example.Host host)
+	{
 		host.Tap("Online");
 		Assert.True(Engine.RunUntil(() => Shown("Relogin") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no register popup");
 		host.Tap("Relogin");
 		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 9 && OnlineHub.hubIsInited, 20f, 2), "the hub never came");
-		Assert.Contains("Relogin.php -> 200", Calls());
+	}
+
+	[Fact]
+	public void ReloginAfterLogoutReachesTheHubAsTheSameUserByFacebookAfterANewStartAndByDevice()
+	{
+		// by Facebook: logged out, the app starts again on the same data and logs in
+		Environment.SetEnvironmentVariable("GAME_FB_USER", "Anna");
+		server.Start();
+		Example.Host host = Boot();
+		host.Tap("Online");
+		Assert.True(Engine.RunUntil(() => Shown("RegisterFacebook") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no register popup");
+		host.Tap("RegisterFacebook");
+		Assert.True(Engine.RunUntil(() => Shown("ChangeNick") && !Shown("ChoicePage") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no nickname page");
+		host.Tap("ChangeNick");
+		host.Command("type anna");
+		ChooseAndReachHub(host);
+		Logout(host);
+		Engine.Reset();
+		typeof(TestEnv).GetMethod("RestoreStatics", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+		host = Boot();
+		Relogin(host);
+		Assert.Equal("ANNA", TextOf("HubNickname"));
+
+		// by device, in the same run of the app
+		Logout(host);
+		OpenNickPage(host, "again");
+		ChooseAndReachHub(host);
+		Logout(host);
+		Relogin(host);
+		Assert.Equal(2, Calls().Count(c => c == "Relogin.php -> 200"));
 		Assert.Equal("AGAIN", TextOf("HubNickname"));
 		Assert.Equal("AGAIN", UserProfile.GetCurrentNickname());
 	}
