@@ -24,7 +24,11 @@ namespace Example
 			hub.scrollableFriends = view;
 			hub.scrollableFriendsStart = Obj("FriendsStart", view.transform, 0, 2.8f).transform;
 			hub.disableFriendsText = Text("FriendsText", view.transform, 0, 4.2f, "Friends", 923, 2f).gameObject;
-			hub.noFbFriendsPermissionText = Inactive(Text("NoFacebookPermission", view.transform, 0, -4, "Log in with Facebook to see your friends", 0, 6f).gameObject);
+			// without friends and Facebook permission: the link to Facebook (its friends who play become friends here)
+			InteractableElement fb = Button("FacebookLink", view.transform, 0, -4, 6f, 1f);
+			Text("FacebookLinkText", fb.transform, 0, 0, "Log in with Facebook to see your friends", 0, 6f);
+			Action<Interact_ScriptThing>(fb).buttonType = Interact_ScriptThing.InteractScriptThing.lookForFacebookFriends;
+			hub.noFbFriendsPermissionText = Inactive(fb.gameObject);
 			hub.noFbFriendsAvailable = Inactive(Text("NoFacebookFriends", view.transform, 0, -4, "No friends yet", 0, 6f).gameObject);
 			hub.friendRequestPrefab = FriendRequestRowPrefab();
 			hub.coopFriendToChoosePrefab = FriendRowPrefab();

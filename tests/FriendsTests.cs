@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -123,6 +124,25 @@ public class FriendsTests : OnlineTestEnv
 		string ann = Value(Post("Relogin", "postFbId=dvann").Item2, "jwtoken");
 		string record = Post("CheckUser", "postJWT=" + ann).Item2;
 		Assert.Contains(";n;1;0;BOB;", record);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void TheFacebookLinkMakesAFacebookFriendWhoPlaysAFriendRow()
+	{
+		string anna = (string)typeof(Facebook.Unity.FB).GetMethod("UserIdOf", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "Anna" });
+		Assert.Equal(200, Post("RegisterUser", "postNickname=ANNA&postFbId=" + anna).Item1);
+		Environment.SetEnvironmentVariable("GAME_FB_FRIENDS", "Anna");
+		Example.Host host = RegisterInScenes(Boot(), "dora");
+		OpenFriends(host);
+		Assert.Empty(FriendRows());
+		host.Tap("FacebookLink");
+		// the popup of new friends takes the input after its in-clip (a press begun before is dropped)
+		Assert.True(Engine.RunUntil(() => Shown("RateNowButton") && Ready() && !GameObject.Find("GenericPopup").GetComponent<Animation>().isPlaying, 10f, 2), "no popup of new friends");
+		host.Wait(0.5f);
+		Assert.Contains("UpdateFacebookAccess.php -> 200", Calls());
+		host.Tap("RateNowButton");
+		Assert.True(Engine.RunUntil(() => FriendRows().Contains("ANNA"), 10f, 2), "no row of the Facebook friend");
 		Assert.Empty(Engine.Errors);
 	}
 

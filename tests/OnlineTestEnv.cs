@@ -28,6 +28,7 @@ public abstract class OnlineTestEnv : TestEnv
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
 		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", null);
 		Environment.SetEnvironmentVariable("GAME_FB_USER", null);
+		Environment.SetEnvironmentVariable("GAME_FB_FRIENDS", null);
 		base.Dispose();
 	}
 
