@@ -133,7 +133,8 @@ namespace Example
 			game.reportButton = reportButton.gameObject;
 			GameObject reportPopup = Inactive(Obj("ReportPopup", null, 0, 0, -4));
 			Renderer(reportPopup);
-			AnimationClip reportIn = Clip("ReportIn", 0.3f), reportOut = Clip("ReportOut", 0.3f);
+			reportPopup.AddComponent<ClipPose>();	// the out clip's end takes the popup away
+			AnimationClip reportIn = Clip("ReportIn", 0.3f), reportOut = Clip("ReportOut", 0.3f, Event("Deactivate", 0.3f));
 			Animation reportAnim = Anim(reportPopup, reportIn, reportOut);
 			Text("ReportQuestion", reportPopup.transform, 0, 3.5f, "Report this photo?");
 			Interact_ScriptThing ask = Action<Interact_ScriptThing>(reportButton);
@@ -142,12 +143,16 @@ namespace Example
 			ask.playThisPopupClip = reportIn;
 			ask.switchInteractionAllowed = true;
 			reportButton.buttonInteractableOnlyOnce = false;
+			// Yes and No run their actions on an object outside the popup: No's goes on after the out clip took the popup
+			// (and its coroutines) away.
+			GameObject reportActions = Obj("ReportActions");
 			foreach (bool yes in new[] { true, false })
 			{
 				InteractableElement b = Button(yes ? "ReportYes" : "ReportNo", reportPopup.transform, yes ? -1.5f : 1.5f, 2f, 2f, 1f);
 				Text(b.name + "Text", b.transform, 0, 0, yes ? "Yes" : "No");
 				b.buttonInteractableOnlyOnce = false;
-				Interact_ScriptThing s = Action<Interact_ScriptThing>(b);
+				Interact_ScriptThing s = reportActions.AddComponent<Interact_ScriptThing>();
+				b.doAllThis = new[] { new InteractableElement.InteractionBehaviour { doThis = s, doSo = InteractableElement.HowWeDo.justRun } };
 				s.buttonType = yes ? IST.globalReportYes : IST.globalReportNo;
 				s.popupAnimation = reportAnim;
 				s.playThisPopupClip = reportOut;

@@ -259,12 +259,13 @@ namespace Example
 		}
 
 		/// <summary>A clip's end pose, which its curves would set: an animation event at the clip's end moves the object
-		/// along one axis from its rest position.</summary>
+		/// along one axis from its rest position, or deactivates it.</summary>
 		public class ClipPose : MonoBehaviour
 		{
 			public Vector3 rest;
 			void PoseX(float x) { transform.localPosition = new Vector3(x, rest.y, rest.z); }
 			void PoseY(float y) { transform.localPosition = new Vector3(rest.x, y, rest.z); }
+			void Deactivate() { gameObject.SetActive(false); }
 		}
 	}
 }

@@ -211,10 +211,15 @@ public class GlobalTests : OnlineTestEnv
 		{
 			if (RiddleShown() == "stranger1")
 			{
+				// asked, then not reported: the popup goes and the report button comes back
+				host.Tap("Report");
+				Assert.True(Engine.RunUntil(() => Shown("ReportNo") && InteractableElement.IsInteractionAllowed(), 10f, 2), "no report popup");
+				host.Tap("ReportNo");
+				Assert.True(Engine.RunUntil(() => !Shown("ReportPopup") && Shown("Report") && InteractableElement.IsInteractionAllowed(), 10f, 2), "the report popup stayed");
 				host.Tap("Report");
 				Assert.True(Engine.RunUntil(() => Shown("ReportYes") && InteractableElement.IsInteractionAllowed(), 10f, 2), "no report popup");
 				host.Tap("ReportYes");
-				Assert.True(Engine.RunUntil(() => Calls().Contains("Report.php -> 200"), 20f, 2), "no report sent");
+				Assert.True(Engine.RunUntil(() => Calls().Contains("Report.php -> 200") && !Shown("ReportPopup"), 20f, 2), "no report sent or the popup stayed");
 				continue;
 			}
 			Guess(host, true);
