@@ -2214,7 +2214,8 @@ public class Game : MonoBehaviour
 
 	protected IEnumerator DismissLoadingAnim(GameObject go, bool instant = false)
 	{
-		if (go == null) { yield break; }
+		// A hidden overlay has nothing to dismiss (GetComponentInChildren finds no Animation in it).
+		if (go == null || !go.activeInHierarchy) { yield break; }
 		if (instant) { go.SetActive(false); yield break; }
 		Animation anim = go.GetComponentInChildren<Animation>();
 		anim.Play("LoadingOut");

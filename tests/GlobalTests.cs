@@ -231,6 +231,7 @@ public class GlobalTests : OnlineTestEnv
 		}
 		Next(host);	// the run of three ends: nobody guessed B's photo yet, so back to the hub
 		HubReady("B never came back to the hub");
+		Assert.Empty(Engine.Errors);
 		Assert.Equal(1, Calls().Count(c => c == "Report.php -> 200"));
 		Assert.Contains("UpdateGlobalState.php -> 200", Calls());
 
@@ -289,10 +290,10 @@ public class GlobalTests : OnlineTestEnv
 			host.Tap("Continue");	// each stage waits for a touch (a touch during an animation would also go on with the round)
 		Assert.False(Shown("LevelUp"), "the level-up never ended");
 		Assert.True(Engine.RunUntil(() => Shown("OpenEmotions") && (bool)interactableField.GetValue(Mode()), 20f, 2), "no emotions after the level-up");
-		Assert.Empty(Engine.Errors);
 		Next(host);	// the run ends: back to the hub
 		HubReady("no hub after the run");
 		Assert.Equal(1, user.GetUserLevel());
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
