@@ -211,10 +211,15 @@ public class GlobalTests : OnlineTestEnv
 		{
 			if (RiddleShown() == "stranger1")
 			{
+				// asked, then not reported: the popup goes and the report button comes back
+				host.Tap("Report");
+				Assert.True(Engine.RunUntil(() => Shown("ReportNo") && InteractableElement.IsInteractionAllowed(), 10f, 2), "no report popup");
+				host.Tap("ReportNo");
+				Assert.True(Engine.RunUntil(() => !Shown("ReportPopup") && Shown("Report") && InteractableElement.IsInteractionAllowed(), 10f, 2), "the report popup stayed");
 				host.Tap("Report");
 				Assert.True(Engine.RunUntil(() => Shown("ReportYes") && InteractableElement.IsInteractionAllowed(), 10f, 2), "no report popup");
 				host.Tap("ReportYes");
-				Assert.True(Engine.RunUntil(() => Calls().Contains("Report.php -> 200"), 20f, 2), "no report sent");
+				Assert.True(Engine.RunUntil(() => Calls().Contains("Report.php -> 200") && !Shown("ReportPopup"), 20f, 2), "no report sent or the popup stayed");
 				continue;
 			}
 			Guess(host, true);
@@ -226,6 +231,7 @@ public class GlobalTests : OnlineTestEnv
 		}
 		Next(host);	// the run of three ends: nobody guessed B's photo yet, so back to the hub
 		HubReady("B never came back to the hub");
+		Assert.Empty(Engine.Errors);
 		Assert.Equal(1, Calls().Count(c => c == "Report.php -> 200"));
 		Assert.Contains("UpdateGlobalState.php -> 200", Calls());
 
@@ -284,10 +290,10 @@ public class GlobalTests : OnlineTestEnv
 			host.Tap("Continue");	// each stage waits for a touch (a touch during an animation would also go on with the round)
 		Assert.False(Shown("LevelUp"), "the level-up never ended");
 		Assert.True(Engine.RunUntil(() => Shown("OpenEmotions") && (bool)interactableField.GetValue(Mode()), 20f, 2), "no emotions after the level-up");
-		Assert.Empty(Engine.Errors);
 		Next(host);	// the run ends: back to the hub
 		HubReady("no hub after the run");
 		Assert.Equal(1, user.GetUserLevel());
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]

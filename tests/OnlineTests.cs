@@ -1,9 +1,12 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>Register, log in and the hub against the game server stand-in, started on a free port per test.</summary>
@@ -60,15 +63,28 @@ public class OnlineTests : OnlineTestEnv
 	public void FromTheMenuARegisterByDeviceReachesTheHub()
 	{
 		server.Start();
+		Assert.Equal(200, Post("RegisterUser", "postNickname=TAKEN&postFbId=dvother").Item1);
 		Example.Host host = Boot();
+		List<int> loaded = new List<int>();
+		SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.buildIndex);
 		OpenNickPage(host, "ab");
 		host.Tap("ChooseNick");
 		Assert.Equal(1, SceneManagerIndex());
-		Assert.DoesNotContain(Calls(), c => c.StartsWith("RegisterUser"));
+		Assert.Single(Calls(), c => c.StartsWith("RegisterUser"));	// TAKEN's, made directly
 
+		// a taken nickname: the popup, then another nickname on the same page
+		host.Tap("ChangeNick");
+		host.Command("type taken");
+		host.Tap("ChooseNick");
+		Assert.True(Engine.RunUntil(() => Shown("RateNowButton") && InteractableElement.IsInteractionAllowed(), 20f, 2), "no popup");
+		Assert.EndsWith("(0R2)", TextOf("Text"));
+		host.Tap("RateNowButton");
+		Assert.True(Engine.RunUntil(() => !Shown("GenericPopup") && InteractableElement.IsInteractionAllowed(), 5f, 2), "the popup stayed");
 		host.Tap("ChangeNick");
 		host.Command("type my nick");
 		ChooseAndReachHub(host);
+		Assert.Equal(new[] { 9 }, loaded);
+		Assert.Contains("RegisterUser.php -> 412", Calls());
 		Assert.Contains("RegisterUser.php -> 200", Calls());
 		Assert.Equal("MY_NICK", TextOf("HubNickname"));
 		Assert.Equal("LEVEL 1", TextOf("HubLevel"));
@@ -121,18 +137,49 @@ public class OnlineTests : OnlineTestEnv
 		Assert.True(Engine.RunUntil(() => Shown("RegisterDevice"), 5f, 2), "no register popup");
 	}
 
-	[Fact]
-	public void ReloginByDeviceAfterLogoutReachesTheHubAsTheSameUser()
+	static void Logout(Example.Host host)
 	{
-		Example.Host host = Register("again");
 		host.Tap("Logout");
 		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 1 && Shown("Online") && InteractableElement.IsInteractionAllowed(), 30f, 2), "no menu after logout");
 		host.Wait(1f);
+	}
+
+	static void Relogin(Example.Host host)
+	{
 		host.Tap("Online");
 		Assert.True(Engine.RunUntil(() => Shown("Relogin") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no register popup");
 		host.Tap("Relogin");
 		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 9 && OnlineHub.hubIsInited, 20f, 2), "the hub never came");
-		Assert.Contains("Relogin.php -> 200", Calls());
+	}
+
+	[Fact]
+	public void ReloginAfterLogoutReachesTheHubAsTheSameUserByFacebookAfterANewStartAndByDevice()
+	{
+		// by Facebook: logged out, the app starts again on the same data and logs in
+		Environment.SetEnvironmentVariable("GAME_FB_USER", "Anna");
+		server.Start();
+		Example.Host host = Boot();
+		host.Tap("Online");
+		Assert.True(Engine.RunUntil(() => Shown("RegisterFacebook") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no register popup");
+		host.Tap("RegisterFacebook");
+		Assert.True(Engine.RunUntil(() => Shown("ChangeNick") && !Shown("ChoicePage") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no nickname page");
+		host.Tap("ChangeNick");
+		host.Command("type anna");
+		ChooseAndReachHub(host);
+		Logout(host);
+		Engine.Reset();
+		typeof(TestEnv).GetMethod("RestoreStatics", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+		host = Boot();
+		Relogin(host);
+		Assert.Equal("ANNA", TextOf("HubNickname"));
+
+		// by device, in the same run of the app
+		Logout(host);
+		OpenNickPage(host, "again");
+		ChooseAndReachHub(host);
+		Logout(host);
+		Relogin(host);
+		Assert.Equal(2, Calls().Count(c => c == "Relogin.php -> 200"));
 		Assert.Equal("AGAIN", TextOf("HubNickname"));
 		Assert.Equal("AGAIN", UserProfile.GetCurrentNickname());
 	}
