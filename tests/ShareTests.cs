@@ -70,7 +70,7 @@ public class ShareTests : TestEnv
 	public void AfterAMatchThePhotosAreSharedSavedAndFoundInTheGalleryWithThePictureTheyImitated()
 	{
 		Example.Host host = Boot();
-		// The sets of text pictures count as shown often, so the match imitates photos (the switch shows only photos).
+		// The sets of text pictures count as shown often, so the match imitates photos (mostly: a text picture has no art to switch to).
 		foreach (CategoryClass c in Example.Scenes.LoadCategories().Where(c => c.pics.Any(p => p.isText)))
 			PlayerPrefs.SetInt(SessionClass.TripleOccurencPrefix + c.udid, 1000);
 		host.Tap("Versus");
@@ -83,8 +83,9 @@ public class ShareTests : TestEnv
 		TriumphScreen tri = Object.FindObjectOfType<TriumphScreen>();
 		Game.TripleClass[] taken = tri.GetAllTriples().SelectMany(t => t).ToArray();
 		Assert.Equal(2, taken.Length);
-		// the art of the picture imitated in each turn (each placeholder has a colour of its own)
-		Color[] imitated = taken.Select(t => ((Texture2D)SessionClass.GetUnlockPic(Path.GetFileNameWithoutExtension(t.picPaths[t.correctTexture]))).GetPixel(8, 8)).ToArray();
+		// the art of the picture imitated in each turn (each placeholder has a colour of its own); none for a text picture
+		Color?[] imitated = taken.Select(t => t.picPaths[t.correctTexture] == "" ? null
+			: (Color?)((Texture2D)SessionClass.GetUnlockPic(Path.GetFileNameWithoutExtension(t.picPaths[t.correctTexture]))).GetPixel(8, 8)).ToArray();
 
 		// A tap opens the share screen with one of its layouts showing the match photos.
 		Engine.RunFor(1.5f, 2);
@@ -123,7 +124,8 @@ public class ShareTests : TestEnv
 			Texture photo = big.sharedMaterial.mainTexture;
 			Assert.Same(page[k].sharedMaterial.mainTexture, photo);
 			host.Tap("MimicSwitch");
-			Assert.Equal(imitated[1 - k], ((Texture2D)big.sharedMaterial.mainTexture).GetPixel(8, 8));
+			if (imitated[1 - k] == null) Assert.Same(photo, big.sharedMaterial.mainTexture);
+			else Assert.Equal(imitated[1 - k].Value, ((Texture2D)big.sharedMaterial.mainTexture).GetPixel(8, 8));
 			host.Tap("MimicSwitch");
 			Assert.Same(photo, big.sharedMaterial.mainTexture);
 			if (k == 0) host.Tap("GalleryNext");
