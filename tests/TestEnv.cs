@@ -14,6 +14,16 @@ public abstract class TestEnv : IDisposable
 {
 	protected readonly string dataPath;
 
+	// The frame loop holds the test's own thread-pool thread for the whole test, and the game's web callbacks (OnlineHandler)
+	// hold pool threads while they read a reply: with the pool's first threads (one a core) the in-process server stand-in's
+	// and the client's socket work waited for the pool to add a thread (half a second and more), and replies came late.
+	static TestEnv()
+	{
+		int workers, io;
+		System.Threading.ThreadPool.GetMinThreads(out workers, out io);
+		System.Threading.ThreadPool.SetMinThreads(Math.Max(workers, 16), io);
+	}
+
 	protected TestEnv()
 	{
 		dataPath = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
