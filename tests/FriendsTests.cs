@@ -142,7 +142,7 @@ public class FriendsTests : OnlineTestEnv
 		Assert.Equal(200, Post("UpdateFriendship", "postJWT=" + fay + "&postFriendRequestIDs=ANN&postFriendRequestStates=4").Item1); // 4: accepted
 
 		int checks = Calls().Count(c => c == "CheckUser.php -> 200");
-		host.Wait(11f); // the hub refreshes by hand at most every 10 s
+		HubAskedLongAgo();
 		Assert.True(Example.Scenes.PullDown(host), "the pull did not arm the refresh");
 		Assert.True(Engine.RunUntil(() => Calls().Count(c => c == "CheckUser.php -> 200") > checks && Ready() && !Shown("RefreshingHub"), 20f, 2), "no refresh");
 		OpenFriends(host);
@@ -225,6 +225,7 @@ public class FriendsTests : OnlineTestEnv
 		Assert.Equal(1, PPS.GetInt("sdiofu"));
 
 		int checks = Calls().Count(c => c.StartsWith("CheckUser.php"));
+		HubAskedLongAgo();	// (its auto refresh may have asked just now)
 		host.Command("push cp=1 f=BOB");
 		// at once, not with the hub's auto refresh (every 20 s)
 		Assert.True(Engine.RunUntil(() => Calls().Count(c => c.StartsWith("CheckUser.php")) > checks, 1.5f, 2), "the push did not refresh the hub");

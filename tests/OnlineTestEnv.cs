@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -49,6 +50,14 @@ public abstract class OnlineTestEnv : TestEnv
 		Assert.True(Engine.RunUntil(() => shown("ChangeNick") && !shown("ChoicePage") && InteractableElement.IsInteractionAllowed(), 5f, 2), "no nickname page");
 		host.Tap("ChangeNick");
 		host.Command("type " + nick);
+	}
+
+	/// <summary>The hub asks the server again only 10 s of the real clock after it last did (the user check, the pull-down's
+	/// refresh): both become long ago, so that its next refresh asks.</summary>
+	protected static void HubAskedLongAgo()
+	{
+		PPS.DeleteKey("l4grb3");
+		typeof(UserProfile).GetField("onlineCheckedSecondsAgo", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(UnityEngine.Object.FindObjectOfType<UserProfile>(), 0);
 	}
 
 	/// <summary>The endpoints the server answered, in order ("CheckUser.php -> 200").</summary>
