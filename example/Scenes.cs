@@ -43,11 +43,13 @@ namespace Example
 			return true;
 		}
 
-		/// <summary>Starts the game as Unity does: scene 0 before the first frame.</summary>
+		/// <summary>Starts the game as Unity does: scene 0 before the first frame. The game's addresses point at this machine:
+		/// the server (GAME_SERVER_URL) and the profile pictures (the sign-in stand-in's).</summary>
 		public static void Start()
 		{
 			string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
 			if (!string.IsNullOrEmpty(server)) SetServer(server);
+			SocialPicLoader.GraphAdress = Facebook.Unity.GraphPictures.Address;
 			Engine.SceneBuilder = Build;
 			Engine.LoadSceneNow(0);
 		}

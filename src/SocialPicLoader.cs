@@ -17,6 +17,7 @@ using Facebook.MiniJSON;
 public class SocialPicLoader : MonoBehaviour
 {
     public MeshRenderer friendSocialPic;
+    public static string GraphAdress = "https://graph.facebook.com/";
 
     bool loadBigPic = false;
     float scaleWas = 1f;
@@ -181,7 +182,7 @@ public class SocialPicLoader : MonoBehaviour
         Texture2D newPic = new Texture2D(2, 2, TextureFormat.RGB24, false);
 
         WWW www = null;
-        url = "https://graph.facebook.com/" + socialID + "/picture?redirect=false";
+        url = GraphAdress + socialID + "/picture?redirect=false";
 
         bool loaded = false;
             

@@ -96,14 +96,14 @@ namespace Facebook.Unity
 				throw new InvalidOperationException("Facebook object is not yet loaded. Did you call FB.Init()?");
 		}
 
-		static string UserName()
+		internal static string UserName()
 		{
 			string name = Environment.GetEnvironmentVariable("GAME_FB_USER");
 			return string.IsNullOrEmpty(name) ? "Player" : name;
 		}
 
 		/// <summary>A stable numeric id (16 digits) for a user name.</summary>
-		static string UserIdOf(string name)
+		internal static string UserIdOf(string name)
 		{
 			byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes(name));
 			return (1000000000000000UL + BitConverter.ToUInt64(hash, 0) % 9000000000000000UL).ToString();
