@@ -266,7 +266,7 @@ public partial class OnlineData : MonoBehaviour
 		}
 
 		OnlineHandler.OnlineStateEnum pingState = OnlineHandler.OnlineStateEnum.timeout;
-		StartCoroutine(OnlineHandler.PingHost ("8.8.8.8"));
+		StartCoroutine(OnlineHandler.PingHost (PingAdress));
 		yield return null;
 		while (pingState == OnlineHandler.OnlineStateEnum.timeout) 
 		{

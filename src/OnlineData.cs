@@ -158,6 +158,7 @@ public partial class OnlineData : MonoBehaviour {
 	//Data_Security:
 	public const int JPEG_Encode_Quali = 60;
 	public static string ServerAdress = "https://gameserver.example/";
+	public static string PingAdress = "8.8.8.8";
 
 	const float nearest_fourth = 3f;
 	const float nearest_third = 2.5f;
