@@ -44,12 +44,12 @@ namespace Example
 		}
 
 		/// <summary>Starts the game as Unity does: scene 0 before the first frame. The game's addresses point at this machine:
-		/// the server (GAME_SERVER_URL), the profile pictures (the sign-in stand-in's) and the host pinged after a request's
-		/// timeout (GAME_PING_ADDRESS, else 127.0.0.1).</summary>
+		/// the server (GAME_SERVER_URL, else the server stand-in's own default), the profile pictures (the sign-in stand-in's)
+		/// and the host pinged after a request's timeout (GAME_PING_ADDRESS, else 127.0.0.1).</summary>
 		public static void Start()
 		{
 			string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-			if (!string.IsNullOrEmpty(server)) SetServer(server);
+			SetServer(string.IsNullOrEmpty(server) ? "http://127.0.0.1:8088/" : server);
 			SocialPicLoader.GraphAdress = Facebook.Unity.GraphPictures.Address;
 			string ping = Environment.GetEnvironmentVariable("GAME_PING_ADDRESS");
 			OnlineData.PingAdress = string.IsNullOrEmpty(ping) ? "127.0.0.1" : ping;
