@@ -117,6 +117,15 @@ public class GlobalTests : OnlineTestEnv
 		Assert.True(Engine.RunUntil(() => Shown("OpenEmotions") && (bool)interactableField.GetValue(Mode()), 20f, 2), "no emotions after the guess");
 	}
 
+	/// <summary>Taps through the level-up's stages (each waits for a touch; a touch during an animation would also go on with the round).</summary>
+	static void ThroughLevelUp(Example.Host host)
+	{
+		Animation levelUp = GameObject.Find("LevelUp").GetComponent<Animation>();
+		for (int i = 0; i < 10 && Engine.RunUntil(() => !Shown("LevelUp") || !levelUp.isPlaying, 10f, 2) && Shown("LevelUp"); i++)
+			host.Tap("Continue");
+		Assert.False(Shown("LevelUp"), "the level-up never ended");
+	}
+
 	static void DismissPopupsUntil(Example.Host host, Func<bool> done, string why)
 	{
 		for (int i = 0; i < 10; i++)
@@ -249,40 +258,92 @@ public class GlobalTests : OnlineTestEnv
 
 	// ---------------- the rules ----------------
 
+	/// <summary>45 XP on the server for the holder of this token (who has a photo up), which the hub hands to the app: right
+	/// guesses on nine of the strangers' photos handed out to it, a wrong one on a tenth (none is left to guess).</summary>
+	void Give45Xp(string token)
+	{
+		HttpStatusCode code;
+		string[] handedOut = Post("GetGlobalTriple", "postJWT=" + token + "&postGlobalTriplesWeWant=10", out code).Split(';');
+		string form = "postJWT=" + token;
+		int n = 0;
+		for (int i = 0; i + 1 < handedOut.Length; i++)
+			if (handedOut[i] == "oid")
+			{
+				n++;
+				form += "&postTripleId" + n + "=" + handedOut[i + 1] + "&postGuessed" + n + "=1&postCorrect" + n + "=" + (n <= 9 ? 1 : 0);
+			}
+		Assert.True(n >= 9, "fewer than nine photos to guess");
+		Post("UpdateGlobalState", form, out code);
+		Assert.Equal(HttpStatusCode.OK, code);
+	}
+
 	[Fact]
 	public void ARightGuessThatReachesTheLevelCapShowsTheLevelUpAndTheRoundGoesOn()
 	{
-		Example.Host host = SwitchTo("devu");
-		Register(host, "uniform");
-		// 45 XP on the server, which the hub hands to the app: nine right guesses on strangers' photos.
+		// A user with 45 XP whose photo a stranger guessed right: the 10 XP come with the replay of that guess, once.
+		Example.Host host = SwitchTo("devv");
+		Register(host, "victor");
+		PlayAndUpload(host);	// the photo to replay; nobody else has one yet, so back to the hub
+		DismissPopupsUntil(host, () => SceneManagerIndex() == 9 && OnlineHub.hubIsInited, "never back to the hub");
 		string token = JWT.JsonWebToken.GetAuth();
-		string own = UploadPhoto(token);
-		string form = "postJWT=" + token;
-		for (int i = 1; i <= 9; i++) form += "&postTripleId" + i + "=" + UploadPhoto(Stranger("stranger" + i)) + "&postGuessed" + i + "=1&postCorrect" + i + "=1";
 		HttpStatusCode code;
-		Post("UpdateGlobalState", form, out code);
+		string own = Value(Post("CheckUser", "postJWT=" + token, out code), "q");
+		for (int i = 1; i <= 9; i++) UploadPhoto(Stranger("stranger" + i));
+		Give45Xp(token);
+		string guesser = Stranger("stranger10");
+		UploadPhoto(guesser);
+		string[] handedOut = Post("GetGlobalTriple", "postJWT=" + guesser + "&postGlobalTriplesWeWant=10", out code).Split(';');
+		string right = handedOut[Array.IndexOf(handedOut, "c", Array.IndexOf(handedOut, own)) + 1];	// the picture victor imitated
+		Post("UpdateGlobalState", "postJWT=" + guesser + "&postTripleId1=" + own + "&postGuessed1=" + right + "&postCorrect1=1", out code);
 		Assert.Equal(HttpStatusCode.OK, code);
-		string last = Stranger("stranger10");
-		UploadPhoto(last);	// the photo to guess
-		Post("UpdateGlobalState", "postJWT=" + last + "&postTripleId1=" + own + "&postGuessed1=0&postCorrect1=0", out code);	// our photo is guessed (wrong): the mode may start
 
-		host = SwitchTo("devu", phone);
+		host = SwitchTo("devv", phone);
 		host.Tap("Online");
 		HubReady("no hub");
 		UserProfile user = Od().GetUserScript();
 		Assert.Equal(45, user.GetUserXP());
 		Assert.Equal(0, user.GetUserLevel());
 		UserProfile.phpGlobalTripleInRow = 1;	// one guess ends the run
+		host.Tap("Global");
+		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == Example.Scenes.GlobalScene && Mode() != null, 10f, 2), "no global scene");
+		Next(host);	// the start page: the replay
+		Assert.True(Engine.RunUntil(() => Shown("LevelUp"), 30f, 2), "no level-up at the replay " + string.Join("; ", Engine.Errors));
+		Assert.Equal(1, user.GetUserLevel());
+		Assert.Equal(55, user.GetUserXP());
+		ThroughLevelUp(host);
+		Assert.True(Engine.RunUntil(() => Step() == 8 && (bool)interactableField.GetValue(Mode()), 30f, 2), "the replay never ended " + string.Join("; ", Engine.Errors));
+		Assert.Empty(Engine.Errors);
+		UploadPhoto(JWT.JsonWebToken.GetAuth());	// the next round's photo: from then on the server counts the replay's 10 XP too
+		host = SwitchTo("devv", phone);
+		host.Tap("Online");
+		HubReady("no hub after the replay");
+		Assert.Equal(1, Od().GetUserScript().GetUserLevel());
+		Assert.Equal(55, Od().GetUserScript().GetUserXP());
+
+		// Another user with 45 XP guesses a stranger's photo right.
+		host = SwitchTo("devu");
+		Register(host, "uniform");
+		token = JWT.JsonWebToken.GetAuth();
+		own = UploadPhoto(token);
+		Give45Xp(token);
+		string last = Stranger("stranger11");
+		UploadPhoto(last);	// the photo to guess
+		Post("UpdateGlobalState", "postJWT=" + last + "&postTripleId1=" + own + "&postGuessed1=0&postCorrect1=0", out code);	// our photo is guessed (wrong): the mode may start
+
+		host = SwitchTo("devu", phone);
+		host.Tap("Online");
+		HubReady("no hub");
+		user = Od().GetUserScript();
+		Assert.Equal(45, user.GetUserXP());
+		Assert.Equal(0, user.GetUserLevel());
+		UserProfile.phpGlobalTripleInRow = 1;	// one guess ends the run
 		PlayAndUpload(host);
-		Assert.Equal("stranger10", RiddleShown());
+		Assert.Equal("stranger11", RiddleShown());
 		host.Tap(Mode().picturesToChoose.First(p => p.GetComponent<GuessPics>().IsCorrect()).name);
 		Assert.True(Engine.RunUntil(() => Shown("LevelUp"), 20f, 2), "no level-up " + string.Join("; ", Engine.Errors));
 		Assert.Equal(1, user.GetUserLevel());
 		Assert.Equal(50, user.GetUserXP());
-		Animation levelUp = GameObject.Find("LevelUp").GetComponent<Animation>();
-		for (int i = 0; i < 10 && Engine.RunUntil(() => !Shown("LevelUp") || !levelUp.isPlaying, 10f, 2) && Shown("LevelUp"); i++)
-			host.Tap("Continue");	// each stage waits for a touch (a touch during an animation would also go on with the round)
-		Assert.False(Shown("LevelUp"), "the level-up never ended");
+		ThroughLevelUp(host);
 		Assert.True(Engine.RunUntil(() => Shown("OpenEmotions") && (bool)interactableField.GetValue(Mode()), 20f, 2), "no emotions after the level-up");
 		Assert.Empty(Engine.Errors);
 		Next(host);	// the run ends: back to the hub

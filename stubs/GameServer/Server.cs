@@ -232,9 +232,19 @@ namespace GameServer
 			return Kv(r.ToArray());
 		}
 
-		// XP as the client awards it: 5 a right global guess, 10 when the first guess of our current
-		// picture is right, 20 a won coop game. The client derives the level from it.
-		static int Xp(User u) { return 5 * u.RightGuesses + 10 * u.OwnGuessedRight + 20 * u.CoopWins; }
+		// XP as the client awards it: 5 a right global guess, 10 when a stranger's first guess of our
+		// picture is right, 20 a won coop game. The client counts each award itself when it shows it
+		// and sends no XP, and each record's "x" replaces its count, so "x" holds an award only once
+		// the client has counted it: a right guess at once; our picture's 10 from our next upload on
+		// (the replay that counts it comes first; the client reports no replay, so a record read
+		// between the two lacks it); a coop win after the finisher's reply to UpdateCoopGameFinished,
+		// and for the friend once the end is no longer to be seen (the game reset or deleted). The
+		// client derives the level from it.
+		int Xp(User u)
+		{
+			int unseenWins = coops.Count(c => c.Won && c.Finished && c.Turn == Idx(c, u));
+			return 5 * u.RightGuesses + 10 * u.OwnGuessedRight + 20 * (u.CoopWins - unseenWins);
+		}
 
 		Reply UpdateFacebookAccess(User u, Form f)
 		{
@@ -306,6 +316,9 @@ namespace GameServer
 
 		Reply NewGlobal(User u, Pic p)
 		{
+			Pic old = FindPic(u.GlobalUid);
+			if (old != null && old.Guesses.Count > 0 && old.Guesses[0] == old.Correct)
+				u.OwnGuessedRight++;
 			p.Id = NewId();
 			p.Owner = u.Nick;
 			pics.Add(p);
@@ -360,11 +373,8 @@ namespace GameServer
 				if (f["postCorrect" + n] == "1")
 					u.RightGuesses++;
 				User owner = ByNick(p.Owner);
-				if (p.Guesses.Count == 1 && owner != null) {
-					if (g == p.Correct && owner.GlobalUid == p.Id)
-						owner.OwnGuessedRight++;
+				if (p.Guesses.Count == 1 && owner != null)
 					Notify(owner, "gb", u.Nick);
-				}
 			}
 			return Ok("");
 		}
@@ -473,13 +483,15 @@ namespace GameServer
 			c.Reset = false;
 			c.Turn = other; // the friend sees the end from the summary
 			User w = ByNick(c.Nick[other]);
+			Notify(w, "cp", u.Nick);
+			Reply r = Ok(Record(u)); // the client adds the win itself on the triumph screen
 			if (f["postCorrect1"] == "1") {
+				c.Won = true;
 				u.CoopWins++;
 				if (w != null)
 					w.CoopWins++;
 			}
-			Notify(w, "cp", u.Nick);
-			return Ok(Record(u));
+			return r;
 		}
 
 		Reply DeleteCoop(User u, Form f)
@@ -513,6 +525,7 @@ namespace GameServer
 			c.Lvl = 1;
 			c.Turn = 0;
 			c.Finished = false;
+			c.Won = false;
 			c.Reset = true;
 			return Ok("");
 		}
@@ -685,7 +698,7 @@ namespace GameServer
 			public Side[] Side = { new Side(), new Side() };
 			public int[] Emo = { -1, -1 }; // emotion each player gets shown with the friend's guess
 			public int Lvl = 1, Turn;
-			public bool Finished, Reset;
+			public bool Finished, Won, Reset;
 		}
 
 		class FriendReq { public string From, To; public int State; } // 0 pending, 2 denied, 3 blocked, 4 accepted
