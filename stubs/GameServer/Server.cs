@@ -200,7 +200,7 @@ namespace GameServer
 			List<object> r = new List<object> { "_id", u.Nick, "m", 1, "b", u.Social };
 			if (u.Fb != null)
 				r.AddRange(new object[] { "fa", u.Fb });
-			r.AddRange(new object[] { "g", 1, "v", u.Version, "d", u.Device, "x", Xp(u), "r", u.Premium });
+			r.AddRange(new object[] { "g", 1, "v", u.Version, "d", u.Device, "x", Xp(u), "r", 0 }); // never premium (UpdateUserState)
 			if (u.Push != null) // only once UpdatePush set it: an empty token means push was declined
 				r.AddRange(new object[] { "y", u.Push, "p", u.PushType });
 			r.AddRange(new object[] { "re", u.GotReported, "er", u.DidReport, "n", u.Friends.Count });
@@ -286,11 +286,11 @@ namespace GameServer
 			return Ok("");
 		}
 
+		// The client's report of a purchase: with no receipt to check, the stand-in stores no premium.
 		Reply UpdateUserState(User u, Form f)
 		{
 			if (!Same(f["postNickname"], u.Nick))
 				return new Reply(406, "nickname does not match the token");
-			u.Premium = 1;
 			return Ok("");
 		}
 
@@ -675,7 +675,7 @@ namespace GameServer
 		{
 			public string Nick, Social, Fb, Device, Version, Push, Token, GlobalUid;
 			public DateTime TokenExpires;
-			public int PushType, Premium, DidReport, GotReported, RightGuesses, OwnGuessedRight, CoopWins;
+			public int PushType, DidReport, GotReported, RightGuesses, OwnGuessedRight, CoopWins;
 			public List<string> ToGuess = new List<string>(), Friends = new List<string>();
 			public HashSet<string> Seen = new HashSet<string>();
 		}
