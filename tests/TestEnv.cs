@@ -15,8 +15,9 @@ public abstract class TestEnv : IDisposable
 	protected readonly string dataPath;
 
 	// The frame loop holds the test's own thread-pool thread for the whole test, and the game's web callbacks (OnlineHandler)
-	// hold pool threads while they read a reply: with the pool's first threads (one a core) the in-process server stand-in's
-	// and the client's socket work waited for the pool to add a thread (half a second and more), and replies came late.
+	// hold pool threads while they read a reply: with only the pool's first threads (one a core) the in-process server
+	// stand-in's and the client's socket work wait for the pool to add a thread (half a second and more) and replies come
+	// late, so the pool starts with 16.
 	static TestEnv()
 	{
 		int workers, io;
