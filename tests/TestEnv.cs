@@ -14,6 +14,17 @@ public abstract class TestEnv : IDisposable
 {
 	protected readonly string dataPath;
 
+	// The frame loop holds the test's own thread-pool thread for the whole test, and the game's web callbacks (OnlineHandler)
+	// hold pool threads while they read a reply: with only the pool's first threads (one a core) the in-process server
+	// stand-in's and the client's socket work wait for the pool to add a thread (half a second and more) and replies come
+	// late, so the pool starts with 16.
+	static TestEnv()
+	{
+		int workers, io;
+		System.Threading.ThreadPool.GetMinThreads(out workers, out io);
+		System.Threading.ThreadPool.SetMinThreads(Math.Max(workers, 16), io);
+	}
+
 	protected TestEnv()
 	{
 		dataPath = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));

@@ -188,7 +188,7 @@ namespace GameServer
 			List<object> r = new List<object> { "_id", u.Nick, "m", 1, "b", u.Social };
 			if (u.Fb != null)
 				r.AddRange(new object[] { "fa", u.Fb });
-			r.AddRange(new object[] { "g", 1, "v", u.Version, "d", u.Device, "x", Xp(u), "r", u.Premium });
+			r.AddRange(new object[] { "g", 1, "v", u.Version, "d", u.Device, "x", Xp(u), "r", 0 }); // never premium (UpdateUserState)
 			if (u.Push != null) // only once UpdatePush set it: an empty token means push was declined
 				r.AddRange(new object[] { "y", u.Push, "p", u.PushType });
 			r.AddRange(new object[] { "re", u.GotReported, "er", u.DidReport, "n", u.Friends.Count });
@@ -220,9 +220,19 @@ namespace GameServer
 			return Kv(r.ToArray());
 		}
 
-		// XP as the client awards it: 5 a right global guess, 10 when the first guess of our current
-		// picture is right, 20 a won coop game. The client derives the level from it.
-		static int Xp(User u) { return 5 * u.RightGuesses + 10 * u.OwnGuessedRight + 20 * u.CoopWins; }
+		// XP as the client awards it: 5 a right global guess, 10 when a stranger's first guess of our
+		// picture is right, 20 a won coop game. The client counts each award itself when it shows it
+		// and sends no XP, and each record's "x" replaces its count, so "x" holds an award only once
+		// the client has counted it: a right guess at once; our picture's 10 from our next upload on
+		// (the replay that counts it comes first; the client reports no replay, so a record read
+		// between the two lacks it); a coop win after the finisher's reply to UpdateCoopGameFinished,
+		// and for the friend once the end is no longer to be seen (the game reset or deleted). The
+		// client derives the level from it.
+		int Xp(User u)
+		{
+			int unseenWins = coops.Count(c => c.Won && c.Finished && c.Turn == Idx(c, u));
+			return 5 * u.RightGuesses + 10 * u.OwnGuessedRight + 20 * (u.CoopWins - unseenWins);
+		}
 
 		Reply UpdateFacebookAccess(User u, Form f)
 		{
@@ -263,11 +273,11 @@ namespace GameServer
 			return Ok("");
 		}
 
+		// The client's report of a purchase: with no receipt to check, the stand-in stores no premium.
 		Reply UpdateUserState(User u, Form f)
 		{
 			if (!Same(f["postNickname"], u.Nick))
 				return new Reply(406, "nickname does not match the token");
-			u.Premium = 1;
 			return Ok("");
 		}
 
@@ -293,6 +303,9 @@ namespace GameServer
 
 		Reply NewGlobal(User u, Pic p)
 		{
+			Pic old = FindPic(u.GlobalUid);
+			if (old != null && old.Guesses.Count > 0 && old.Guesses[0] == old.Correct)
+				u.OwnGuessedRight++;
 			p.Id = NewId();
 			p.Owner = u.Nick;
 			pics.Add(p);
@@ -346,11 +359,6 @@ namespace GameServer
 				p.Guesses.Add(g);
 				if (f["postCorrect" + n] == "1")
 					u.RightGuesses++;
-				User owner = ByNick(p.Owner);
-				if (p.Guesses.Count == 1 && owner != null) {
-					if (g == p.Correct && owner.GlobalUid == p.Id)
-						owner.OwnGuessedRight++;
-				}
 			}
 			return Ok("");
 		}
@@ -458,12 +466,14 @@ namespace GameServer
 			c.Reset = false;
 			c.Turn = other; // the friend sees the end from the summary
 			User w = ByNick(c.Nick[other]);
+			Reply r = Ok(Record(u)); // the client adds the win itself on the triumph screen
 			if (f["postCorrect1"] == "1") {
+				c.Won = true;
 				u.CoopWins++;
 				if (w != null)
 					w.CoopWins++;
 			}
-			return Ok(Record(u));
+			return r;
 		}
 
 		Reply DeleteCoop(User u, Form f)
@@ -497,6 +507,7 @@ namespace GameServer
 			c.Lvl = 1;
 			c.Turn = 0;
 			c.Finished = false;
+			c.Won = false;
 			c.Reset = true;
 			return Ok("");
 		}
@@ -640,7 +651,7 @@ namespace GameServer
 		{
 			public string Nick, Social, Fb, Device, Version, Push, Token, GlobalUid;
 			public DateTime TokenExpires;
-			public int PushType, Premium, DidReport, GotReported, RightGuesses, OwnGuessedRight, CoopWins;
+			public int PushType, DidReport, GotReported, RightGuesses, OwnGuessedRight, CoopWins;
 			public List<string> ToGuess = new List<string>(), Friends = new List<string>();
 			public HashSet<string> Seen = new HashSet<string>();
 		}
@@ -663,7 +674,7 @@ namespace GameServer
 			public Side[] Side = { new Side(), new Side() };
 			public int[] Emo = { -1, -1 }; // emotion each player gets shown with the friend's guess
 			public int Lvl = 1, Turn;
-			public bool Finished, Reset;
+			public bool Finished, Won, Reset;
 		}
 
 		class FriendReq { public string From, To; public int State; } // 0 pending, 2 denied, 3 blocked, 4 accepted
