@@ -834,7 +834,9 @@ public partial class OnlineData : MonoBehaviour
     if (OnlineHandler.ReturnOnlineRequestSuccess() == false)
     {
       OnlineHandler.CleanRequest();
+      // The device key that GainDeviceAccess stored goes too, so that a later login tries Facebook again.
       deviceLoginCallbackSuccess = false;
+      PPS.DeleteKey("dvdv86sdgudv");
       yield break;
     }
 

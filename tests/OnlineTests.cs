@@ -166,12 +166,15 @@ public class OnlineTests : OnlineTestEnv
 		host.Tap("ChangeNick");
 		host.Command("type anna");
 		ChooseAndReachHub(host);
-		Logout(host);
-		Engine.Reset();
-		typeof(TestEnv).GetMethod("RestoreStatics", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-		host = Boot();
-		Relogin(host);
-		Assert.Equal("ANNA", TextOf("HubNickname"));
+		for (int start = 0; start < 2; start++)	// twice: the device login that fails on the way keeps no device key
+		{
+			Logout(host);
+			Engine.Reset();
+			typeof(TestEnv).GetMethod("RestoreStatics", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+			host = Boot();
+			Relogin(host);
+			Assert.Equal("ANNA", TextOf("HubNickname"));
+		}
 
 		// by device, in the same run of the app
 		Logout(host);
@@ -179,7 +182,7 @@ public class OnlineTests : OnlineTestEnv
 		ChooseAndReachHub(host);
 		Logout(host);
 		Relogin(host);
-		Assert.Equal(2, Calls().Count(c => c == "Relogin.php -> 200"));
+		Assert.Equal(3, Calls().Count(c => c == "Relogin.php -> 200"));
 		Assert.Equal("AGAIN", TextOf("HubNickname"));
 		Assert.Equal("AGAIN", UserProfile.GetCurrentNickname());
 	}
