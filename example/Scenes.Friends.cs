@@ -135,7 +135,7 @@ namespace Example
 			// deny and block show together (state 1)
 			fr.denyButton = Obj("DenyOrBlock", p.transform);
 			RequestButton(fr, fr.denyButton.transform, "Deny", 2.7f, Interact_FriendRequest.RequestEnum.deny);
-			// the game's code does not release input after a block (the row stays): the scene data would
+			// the game's code does not release input after a block (the row stays): the button's own setting releases it
 			RequestButton(fr, fr.denyButton.transform, "Block", 3.9f, Interact_FriendRequest.RequestEnum.block).switchInteractionAllowed = true;
 			fr.removeButton = RequestButton(fr, p.transform, "Remove", 3.5f, Interact_FriendRequest.RequestEnum.justRemove).gameObject;
 			fr.playButton = RequestButton(fr, p.transform, "Play", 3.5f, Interact_FriendRequest.RequestEnum.justPlay).gameObject;
