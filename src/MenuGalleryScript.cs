@@ -222,7 +222,9 @@ public class MenuGalleryScript : MonoBehaviour
                     // The stored index is the picture's slot on screen, which the riddle shuffles: the imitated
                     // picture is the one of the category with the stored path.
                     PicClass found = null;
-                    for (int k = 0; k < 3; k++) { PicClass p = FindObjectOfType<FrontendTriples>().FindByUID(uid, k); if (p != null && p.path == PPS.GetStringWithOutPrefix(PPS.MimicedSavedPicPath + i)) { found = p; } }
+                    FrontendTriples triples = FindObjectOfType<FrontendTriples>();
+                    string mimickedPath = PPS.GetStringWithOutPrefix(PPS.MimicedSavedPicPath + i);
+                    for (int k = 0; k < 3; k++) { PicClass p = triples.FindByUID(uid, k); if (p != null && p.path == mimickedPath) { found = p; } }
                     if (found != null)
                     {
                         mimicPath.Add(found);
