@@ -11,7 +11,7 @@ public class PicFunctions : MonoBehaviour
         const string SavePrefix = "/Mimic_";
         public const string dateFormatString = "yyyy-MM-dd_H-mm-ss";
 
-        private static string url = "http://uploads.example/gameproto/mymeme/wbcmtx";
+        private static string url = "https://uploads.example/gameproto/mymeme/wbcmtx";
         private static string scriptName = "txtUpl.php";
 
         #region "For IngameGallery"
