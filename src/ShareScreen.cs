@@ -476,8 +476,11 @@ public class ShareScreen : MonoBehaviour
         // save pics for online mode as well!
         yield return StartCoroutine(SaveTakenPictures());
 
-        triumphScript.GetAllTriples()[0] = null;
-        triumphScript.GetAllTriples()[1] = null;
+        if (triumphScript.GetAllTriples() != null)
+        {
+            triumphScript.GetAllTriples()[0] = null;
+            triumphScript.GetAllTriples()[1] = null;
+        }
 
         gameObject.name = gameObject.name + "toDelete";
 
