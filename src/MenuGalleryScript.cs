@@ -756,7 +756,7 @@ public class MenuGalleryScript : MonoBehaviour
         string[] temp = new string[] { mrToChangePic };
         for (int i = 0; i < length; i++)
         {
-            string[] name = mrs[i].gameObject.name.Split(temp, System.StringSplitOptions.None);
+            string[] name = original[i].gameObject.name.Split(temp, System.StringSplitOptions.None);
             if (name == null || name.Length != 2)
             {
                 Debug.Log("SortMrsThroughName: Did not found name to know which picture nr in gallery we need");

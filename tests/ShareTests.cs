@@ -170,6 +170,18 @@ public class ShareTests : TestEnv
 	}
 
 	[Fact]
+	public void EachSlotShowsThePhotoOfItsNumberWhenThePageHoldsItsSlotsInAnotherOrder()
+	{
+		Example.Host host = Boot();
+		SavePhotos(8);
+		Transform first = Object.FindObjectOfType<MenuGalleryScript>().galleryPicsPrefab.transform.Find(MenuGalleryScript.mrToChangePic + 0);
+		first.parent = first.parent;	// pic_0 becomes the page's last child
+		OpenGallery(host);
+		Assert.Equal(Enumerable.Range(0, 6).Select(i => MenuGalleryScript.mrToChangePic + i), Page().Select(m => m.name));
+		Assert.Equal(new[] { 15, 14, 13, 12, 11, 10 }, Page().Select(m => m.sharedMaterial.mainTexture.width));
+	}
+
+	[Fact]
 	public void DeletingRemovesThePhotosAndTheirPathsAndTheGalleryIsEmptyThen()
 	{
 		Example.Host host = Boot();
