@@ -356,7 +356,7 @@ public class ShareFaceAdjustments : MonoBehaviour
 		else
 			twoFingerZoomDistIs = Vector2.Distance(Input.touches[0].position, Input.touches[1].position);
 		
-		float distForZoom = twoFingerZoomDistWas - twoFingerZoomDistIs;
+		float distForZoom = twoFingerZoomDistIs - twoFingerZoomDistWas;
 		twoFingerZoomDistWas = twoFingerZoomDistIs;
 		
 		Vector2 oldPos = faceMatToUse.GetTextureOffset("_MainTex");

@@ -13,6 +13,7 @@ public class ShareTests : TestEnv
 	static readonly FieldInfo interactableField = typeof(Game).GetField("interactable", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo photoField = typeof(Game).GetField("waitForPhotoInput", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo stepField = typeof(Game).GetField("currentStep", BindingFlags.Instance | BindingFlags.NonPublic);
+	static readonly FieldInfo adjustingField = typeof(ShareFaceAdjustments).GetField("activated", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo pageField = typeof(MenuGalleryScript).GetField("galleryPics", BindingFlags.Instance | BindingFlags.NonPublic);
 
 	static TeamModi_Versus Mode() { return Object.FindObjectOfType<TeamModi_Versus>(); }
@@ -93,6 +94,18 @@ public class ShareTests : TestEnv
 		Assert.True(Engine.RunUntil(() => Ready() && GameObject.Find("ShareRoot") != null && !GameObject.Find("ShareRoot").GetComponent<Animation>().isPlaying, 10f, 2), "no share screen");
 		Engine.RunFor(0.2f, 2);
 		Assert.All(Object.FindObjectOfType<ShareScreenPhotoConnection>().allFacePics, mr => Assert.Contains(mr.sharedMaterial.mainTexture, taken.Select(t => t.mimicedPic)));
+		// Two fingers held on a photo, then spread apart by 30 pixels: the photo zooms in (its texture scale 1 becomes 0.7).
+		MeshRenderer face = Object.FindObjectOfType<ShareScreenPhotoConnection>().allFacePics[0];
+		Vector3 p = Camera.main.WorldToScreenPoint(face.transform.position);
+		Vector2 at = new Vector2(p.x, p.y);
+		System.Func<float, TouchPhase, Touch[]> fingers = (apart, phase) => new[] {
+			new Touch { fingerId = 0, position = at, phase = phase }, new Touch { fingerId = 1, position = at + new Vector2(apart, 0), phase = phase } };
+		Input.QueueTouches(fingers(100, TouchPhase.Began));
+		Assert.True(Engine.RunUntil(() => { Input.QueueTouches(fingers(100, TouchPhase.Moved)); return (bool)adjustingField.GetValue(Object.FindObjectOfType<ShareFaceAdjustments>()); }, 5f, 2), "no adjustment");
+		for (int i = 1; i <= 3; i++) Input.QueueTouches(fingers(100 + 10 * i, TouchPhase.Moved));
+		Input.QueueTouches(fingers(130, TouchPhase.Ended));
+		Assert.True(Engine.RunUntil(() => !Input.HasQueuedInput, 5f, 2));
+		Assert.Equal(0.7f, face.sharedMaterial.GetTextureScale("_MainTex").x, 3);
 		host.Tap("Share");
 		Assert.True(Engine.RunUntil(() => Ready() && Directory.Exists(Path.Combine(dataPath, "shared")) && Directory.GetFiles(Path.Combine(dataPath, "shared"), "*.png").Length == 1, 10f, 2), "nothing shared");
 
