@@ -244,6 +244,7 @@ public class PicFunctions : MonoBehaviour
         public static void PrintPic(Texture2D tex) {
             string dateTimeString = System.DateTime.Now.ToString(dateFormatString) + "_" + UnityEngine.Random.Range(1000, 9999);
             string filename = "Webcam_" + dateTimeString + ".jpeg";
+            File.WriteAllBytes(filename, tex.EncodeToJPG());
 
             System.Diagnostics.Process.Start("mspaint.exe", filename+" /p");
         }
