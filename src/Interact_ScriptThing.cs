@@ -151,7 +151,7 @@ public class Interact_ScriptThing : InteractionScript {
 
 	[Tooltip("Set to -1 for left and 1 for right!")]
 	public int leftOrRightArrow = 1;
-	private int renderQueueOfReEnactForPauseWas = -1;
+	private static int renderQueueOfReEnactForPauseWas = -1;
 
 	private static string nicknameToEdit = "MN";
 	private static string emailToEdit = string.Empty;
