@@ -44,7 +44,7 @@ public class PicFunctions : MonoBehaviour
 
                 sampleData = "_TRANSFER_" + sampleData;
 
-            } else {
+            } else if (saveAt != 2) {
                
                 SavePath(Application.dataPath + "/../WebcamShots/Mimic_" + sampleData + ".png", correctPicPath);
             }
@@ -122,7 +122,7 @@ public class PicFunctions : MonoBehaviour
         public IEnumerator SavePic_Standalone(Texture2D textureToSave, string correctPicPath, int saveAt, byte[] bytes = null) {
         
             if (textureToSave != null) {
-                bytes = textureToSave.EncodeToPNG();
+                bytes = textureToSave.EncodeToJPG();
             } else {
                 yield break;
             }
