@@ -45,6 +45,7 @@ public class SaveToGalleryScript : MonoBehaviour
             yield return null;
         }
 
+        Singleton<AndroidCamera>.instance.OnImageSaved -= OnAndroidImageSaved;
         texToUse = null;
     }
 
