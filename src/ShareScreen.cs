@@ -370,11 +370,13 @@ public class ShareScreen : MonoBehaviour
 
         // A 512x512 snapshot. RGB24 drops alpha and has no mipmaps.
         textureSize = new Vector2(512, 512);
+        Destroy(camRT);
         camRT = new RenderTexture((int)textureSize.x, (int)textureSize.y, 24, RenderTextureFormat.ARGB32);
         camRT.antiAliasing = 1;
         cam.targetTexture = camRT;
 
         rect = new Rect(0, 0, textureSize.x, textureSize.y);
+        Destroy(shareTexture);
         shareTexture = new Texture2D((int)textureSize.x, (int)textureSize.y, TextureFormat.RGB24, false);
 
         cam.Render();
