@@ -11,7 +11,7 @@ public class PicFunctions : MonoBehaviour
         const string SavePrefix = "/Mimic_";
         public const string dateFormatString = "yyyy-MM-dd_H-mm-ss";
 
-        private static string url = "http://uploads.example/gameproto/mymeme/wbcmtx";
+        private static string url = "https://uploads.example/gameproto/mymeme/wbcmtx";
         private static string scriptName = "txtUpl.php";
 
         #region "For IngameGallery"
@@ -44,7 +44,7 @@ public class PicFunctions : MonoBehaviour
 
                 sampleData = "_TRANSFER_" + sampleData;
 
-            } else {
+            } else if (saveAt != 2) {
                
                 SavePath(Application.dataPath + "/../WebcamShots/Mimic_" + sampleData + ".png", correctPicPath);
             }
@@ -122,7 +122,7 @@ public class PicFunctions : MonoBehaviour
         public IEnumerator SavePic_Standalone(Texture2D textureToSave, string correctPicPath, int saveAt, byte[] bytes = null) {
         
             if (textureToSave != null) {
-                bytes = textureToSave.EncodeToPNG();
+                bytes = textureToSave.EncodeToJPG();
             } else {
                 yield break;
             }
@@ -244,6 +244,7 @@ public class PicFunctions : MonoBehaviour
         public static void PrintPic(Texture2D tex) {
             string dateTimeString = System.DateTime.Now.ToString(dateFormatString) + "_" + UnityEngine.Random.Range(1000, 9999);
             string filename = "Webcam_" + dateTimeString + ".jpeg";
+            File.WriteAllBytes(filename, tex.EncodeToJPG());
 
             System.Diagnostics.Process.Start("mspaint.exe", filename+" /p");
         }

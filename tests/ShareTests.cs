@@ -13,6 +13,7 @@ public class ShareTests : TestEnv
 	static readonly FieldInfo interactableField = typeof(Game).GetField("interactable", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo photoField = typeof(Game).GetField("waitForPhotoInput", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo stepField = typeof(Game).GetField("currentStep", BindingFlags.Instance | BindingFlags.NonPublic);
+	static readonly FieldInfo adjustingField = typeof(ShareFaceAdjustments).GetField("activated", BindingFlags.Instance | BindingFlags.NonPublic);
 	static readonly FieldInfo pageField = typeof(MenuGalleryScript).GetField("galleryPics", BindingFlags.Instance | BindingFlags.NonPublic);
 
 	static TeamModi_Versus Mode() { return Object.FindObjectOfType<TeamModi_Versus>(); }
@@ -93,6 +94,18 @@ public class ShareTests : TestEnv
 		Assert.True(Engine.RunUntil(() => Ready() && GameObject.Find("ShareRoot") != null && !GameObject.Find("ShareRoot").GetComponent<Animation>().isPlaying, 10f, 2), "no share screen");
 		Engine.RunFor(0.2f, 2);
 		Assert.All(Object.FindObjectOfType<ShareScreenPhotoConnection>().allFacePics, mr => Assert.Contains(mr.sharedMaterial.mainTexture, taken.Select(t => t.mimicedPic)));
+		// Two fingers held on a photo, then spread apart by 30 pixels: the photo zooms in (its texture scale 1 becomes 0.7).
+		MeshRenderer face = Object.FindObjectOfType<ShareScreenPhotoConnection>().allFacePics[0];
+		Vector3 p = Camera.main.WorldToScreenPoint(face.transform.position);
+		Vector2 at = new Vector2(p.x, p.y);
+		System.Func<float, TouchPhase, Touch[]> fingers = (apart, phase) => new[] {
+			new Touch { fingerId = 0, position = at, phase = phase }, new Touch { fingerId = 1, position = at + new Vector2(apart, 0), phase = phase } };
+		Input.QueueTouches(fingers(100, TouchPhase.Began));
+		Assert.True(Engine.RunUntil(() => { Input.QueueTouches(fingers(100, TouchPhase.Moved)); return (bool)adjustingField.GetValue(Object.FindObjectOfType<ShareFaceAdjustments>()); }, 5f, 2), "no adjustment");
+		for (int i = 1; i <= 3; i++) Input.QueueTouches(fingers(100 + 10 * i, TouchPhase.Moved));
+		Input.QueueTouches(fingers(130, TouchPhase.Ended));
+		Assert.True(Engine.RunUntil(() => !Input.HasQueuedInput, 5f, 2));
+		Assert.Equal(0.7f, face.sharedMaterial.GetTextureScale("_MainTex").x, 3);
 		host.Tap("Share");
 		Assert.True(Engine.RunUntil(() => Ready() && Directory.Exists(Path.Combine(dataPath, "shared")) && Directory.GetFiles(Path.Combine(dataPath, "shared"), "*.png").Length == 1, 10f, 2), "nothing shared");
 
@@ -167,6 +180,18 @@ public class ShareTests : TestEnv
 		Assert.True(Engine.RunUntil(() => Ready() && Page().Count == 6, 10f, 2), "not back on the first page");
 		Assert.Equal(15, Page()[0].sharedMaterial.mainTexture.width);
 		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void EachSlotShowsThePhotoOfItsNumberWhenThePageHoldsItsSlotsInAnotherOrder()
+	{
+		Example.Host host = Boot();
+		SavePhotos(8);
+		Transform first = Object.FindObjectOfType<MenuGalleryScript>().galleryPicsPrefab.transform.Find(MenuGalleryScript.mrToChangePic + 0);
+		first.parent = first.parent;	// pic_0 becomes the page's last child
+		OpenGallery(host);
+		Assert.Equal(Enumerable.Range(0, 6).Select(i => MenuGalleryScript.mrToChangePic + i), Page().Select(m => m.name));
+		Assert.Equal(new[] { 15, 14, 13, 12, 11, 10 }, Page().Select(m => m.sharedMaterial.mainTexture.width));
 	}
 
 	[Fact]
