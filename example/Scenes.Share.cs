@@ -156,12 +156,11 @@ namespace Example
 			{
 				InteractableElement b = Button("StripPic" + i, strip.transform, 3.3f - 2.2f * i, 0, 1.8f, 0.8f);
 				pics[i] = b.gameObject.AddComponent<GalleryAnimatedPic>();
-				pics[i].speed = -1f;	// to the right; past leftBorder a photo goes behind the last one
-				pics[i].leftBorder = 5.5f;
-				pics[i].xSpace = 2.2f;
+				pics[i].leftBorder = -5.5f;	// moving left, past it a photo goes 2.2 right of the next one (MoveBack takes xSpace off)
+				pics[i].xSpace = -2.2f;
 				OpensGallery(b, camAnim, toGallery, mgs);
 			}
-			for (int i = 0; i < pics.Length; i++) pics[i].picToGoBehind = pics[(i + pics.Length - 1) % pics.Length].transform;
+			for (int i = 0; i < pics.Length; i++) pics[i].picToGoBehind = pics[(i + 1) % pics.Length].transform;
 		}
 
 		static void OpensGallery(InteractableElement b, Animation camAnim, AnimationClip toGallery, MenuGalleryScript mgs)

@@ -24,7 +24,7 @@ public class GalleryAnimatedPic : MonoBehaviour {
 		tr.position += Vector3.left * speed * Time.deltaTime;
 		// Past leftBorder the picture is placed xSpace behind picToGoBehind, so the pictures cycle
 		// in a loop.
-		if (tr.localPosition.x > leftBorder) {
+		if (tr.localPosition.x < leftBorder) {
 			MoveBack ();
 		}
 		ie.Calc ();
@@ -41,7 +41,7 @@ public class GalleryAnimatedPic : MonoBehaviour {
 	/// </summary>
 	public void Moved(float delta){
 		tr.position += Vector3.left * speed * Time.deltaTime * delta;
-		if (tr.localPosition.x > leftBorder) {
+		if (tr.localPosition.x < leftBorder) {
 			MoveBack ();
 		}
 	}

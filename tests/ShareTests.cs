@@ -183,6 +183,17 @@ public class ShareTests : TestEnv
 	}
 
 	[Fact]
+	public void TheMenuStripMovesLeftAndEachPhotoPastTheBorderGoesBehindTheOthers()
+	{
+		Boot();
+		Transform[] strip = Enumerable.Range(0, 4).Select(i => GameObject.Find("StripPic" + i).transform).ToArray();
+		Engine.RunFor(9f, 2);	// each photo passes the border once
+		float[] x = strip.Select(t => t.localPosition.x).OrderBy(v => v).ToArray();
+		Assert.All(x, v => Assert.InRange(v, -5.9f, 3.7f));
+		for (int i = 1; i < x.Length; i++) Assert.InRange(x[i] - x[i - 1], 1.8f, 2.6f);
+	}
+
+	[Fact]
 	public void EachSlotShowsThePhotoOfItsNumberWhenThePageHoldsItsSlotsInAnotherOrder()
 	{
 		Example.Host host = Boot();
