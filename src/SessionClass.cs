@@ -209,6 +209,11 @@ public class SessionClass : MonoBehaviour
 		// When possibleCats is the same list object as allCats, which happens on the fallback
 		// above or through ChooseFrom(), removals here also shrink allCats and the caller's list.
 		RemoveUnlocks(ref possibleCats);
+		// When every candidate is still locked, the unlocked sets among all sets are the candidates.
+		if(possibleCats.Count < 1) {
+			possibleCats = new List<CategoryClass>(allCats);
+			RemoveUnlocks(ref possibleCats);
+		}
 		CategoryClass choosenCat = UseProbabilityAndOccurence(ref possibleCats);
 		Debug.Log("choosenCat "+choosenCat.udid);
 

@@ -189,6 +189,14 @@ public class VersusTests : TestEnv
 	}
 
 	[Fact]
+	public void WhenAllOfARoundsSetsAreStillLockedAnUnlockedSetIsChosen()
+	{
+		SessionClass s = NewSession(Round(new[] { CategoryClass.Difficulty.hard }));
+		Object.FindObjectOfType<UserProfile>().userLevelCaps[0].isPic.categories = new List<int> { 2, 4, 5, 8 };	// the hard sets come with the first level
+		Assert.DoesNotContain(Pick(s, Fresh(s), 0).udid, new[] { 2, 4, 5, 8 });
+	}
+
+	[Fact]
 	public void NoSetIsChosenTwiceInAMatch()
 	{
 		SessionClass s = NewSession(Round(new[] { CategoryClass.Difficulty.easy }), Round());
