@@ -327,6 +327,8 @@ public class Game : MonoBehaviour
 			else
 			{
 				Debug.Log("Choose Session at update enum " + (int)s.sessionUpdate);
+				// A skipped update session keeps weight 0, so that weights and sessions line up.
+				realProbabilities.Add(0);
 				if (PPS.HasKeyPlain(baseKey + (int)s.sessionUpdate))
 				{
 					if (PPS.GetIntWithoutPrefix(baseKey + (int)s.sessionUpdate) < s.numberOfOccurences && s.versionNr == newestVersionNr)
@@ -334,7 +336,7 @@ public class Game : MonoBehaviour
 						// Scales an update session's weight so that it roughly equals the sum of
 						// the normal weights. Example: updateProbability 50 with a sum of 200
 						// gives 50 * 200 / 50 = 200, which is about half of the total.
-						realProbabilities.Add((uint)((float)s.updateProbability * ((float)allProbabilitySum / Mathf.Clamp((float)s.updateProbability, 1f, 100f))));
+						realProbabilities[realProbabilities.Count - 1] = (uint)((float)s.updateProbability * ((float)allProbabilitySum / Mathf.Clamp((float)s.updateProbability, 1f, 100f)));
 					}
 				}
 				else
@@ -373,8 +375,6 @@ public class Game : MonoBehaviour
 			}
 		}
 
-		// sessions and realProbabilities line up only when every update session got a weight. A
-		// skipped update session shifts the indices after it.
 		if (sessions[index].justShowCertainRoundsAfterUpdate)
 		{
 			PPS.SaveValueWithoutPrefix(baseKey + (int)sessions[index].sessionUpdate, PPS.GetIntWithoutPrefix(baseKey + (int)sessions[index].sessionUpdate) + 1);

@@ -197,6 +197,33 @@ public class VersusTests : TestEnv
 	}
 
 	[Fact]
+	public void AnUpdateSessionIsChosenOnceAndThenTheSessionsThatStillCount()
+	{
+		NewSession();
+		SessionClass normal = Child("Normal", false, 0), update = Child("Update", true, 14), older = Child("Older", true, 13);
+		MethodInfo choose = typeof(Game).GetMethod("ChooseSession", BindingFlags.Instance | BindingFlags.NonPublic);
+		FieldInfo chosen = typeof(Game).GetField("thisSessions", BindingFlags.Instance | BindingFlags.NonPublic);
+		choose.Invoke(caller, null);
+		Assert.Same(update, chosen.GetValue(caller));	// the newest update session once, then its count is reached
+		for (int i = 0; i < 12; i++)
+		{
+			choose.Invoke(caller, null);
+			Assert.Same(normal, chosen.GetValue(caller));
+		}
+	}
+	SessionClass Child(string name, bool update, int version)
+	{
+		SessionClass s = new GameObject(name).AddComponent<SessionClass>();
+		s.transform.parent = caller.transform;
+		s.probability = 100;
+		s.justShowCertainRoundsAfterUpdate = update;
+		s.updateProbability = 50;
+		s.versionNr = version;
+		s.sessionUpdate = version == 14 ? SessionClass.SessionUpdates.version14_cats : SessionClass.SessionUpdates.release;
+		return s;
+	}
+
+	[Fact]
 	public void NoSetIsChosenTwiceInAMatch()
 	{
 		SessionClass s = NewSession(Round(new[] { CategoryClass.Difficulty.easy }), Round());
