@@ -786,11 +786,10 @@ public class Game : MonoBehaviour
 					Debug.Log("Found camera " + frontCamName + " to use!");
 					break;
 				}
-				else if (devices[i].isFrontFacing)
+				else if (devices[i].isFrontFacing && frontCamName == string.Empty)
 				{
 					frontCamName = devices[i].name;
 					Debug.Log("Found camera " + frontCamName + " to use!");
-					break;
 				}
 			}
 			if (frontCamName != string.Empty)
