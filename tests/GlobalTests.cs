@@ -256,6 +256,9 @@ public class GlobalTests : OnlineTestEnv
 		Assert.True(((System.Collections.Generic.List<bool>[])teamStatsField.GetValue(Mode()))[0][0], "the replay shows a wrong guess");
 		Assert.NotNull(GameObject.Find("ReceivedEmotion2(Clone)"));
 		Assert.True(((Texture2D)Mode().ourMimicedPicForResult.sharedMaterial.mainTexture).width > 16, "A's photo is not in the replay");
+		host.Tap("PauseButton");	// hidden during the replay and shown again: it opens the pause menu
+		Assert.True(Engine.RunUntil(() => Interact_ScriptThing.isPaused && Shown("Resume"), 5f, 2), "the pause button took no tap");
+		host.Tap("Resume");
 		Next(host);
 		Assert.True(Engine.RunUntil(() => Shown("GlobalShare") && Shown("GlobalGoOn") && Shown("GlobalLayoutPhoto1"), 10f, 2), "no share screen");
 		Assert.Same(Mode().ourMimicedPicForResult.sharedMaterial.mainTexture, GameObject.Find("GlobalLayoutPhoto1").GetComponent<MeshRenderer>().sharedMaterial.mainTexture);
