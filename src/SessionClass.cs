@@ -201,13 +201,11 @@ public class SessionClass : MonoBehaviour
 		// weighting decides.
 		if(possibleCats == null || possibleCats.Count < 1) {
 			Debug.Log("Did NOT found a possible category to choose from. Using occurency probablity to choose from all");
-			possibleCats = allCats;
+			possibleCats = new List<CategoryClass>(allCats);
 		} else {
 			Debug.Log("Found "+possibleCats.Count+" possibles categories.");
 		}
 
-		// When possibleCats is the same list object as allCats, which happens on the fallback
-		// above or through ChooseFrom(), removals here also shrink allCats and the caller's list.
 		RemoveUnlocks(ref possibleCats);
 		// When every candidate is still locked, the unlocked sets among all sets are the candidates.
 		if(possibleCats.Count < 1) {
@@ -792,7 +790,7 @@ public class SessionClass : MonoBehaviour
 
 	void ChooseFrom()
 	{
-		possibleCats = allCats;
+		possibleCats = new List<CategoryClass>(allCats);
 	}
 	#endregion
 
