@@ -328,7 +328,7 @@ public class SessionClass : MonoBehaviour
 				{
 					Debug.Log("Decompression failed.");
 					string[] emogisIfFailed = new string[]{"abstrakt_15","model1_11b_scham", "model1_33_Skandal","diabolisches_grinsen_b", "emoticon_a6_wut", "fruits_12", "model2_14_hypno", "Model2_0727_Verachtung", "majus_04", "rohrschach_05", "stoneFace_014", "model3_06_positivUeberrascht", "model3_27_besorgt", "model3_a2_froehlich", "tiere_016", "tiere_062", "tiere_098", "Verzweiflung_02"};
-					textures[counter] = (DecompressPictures(emogisIfFailed[Random.Range(0, emogisIfFailed.Length)]+".jpeg"));
+					textures[counter] = (DecompressPictures(emogisIfFailed[Random.Range(0, emogisIfFailed.Length)]));
 
 					if(textures[counter] == null)
 					{
