@@ -133,29 +133,30 @@ public class OnlineModi : Game
     }
 
     /// <summary>
-    /// Jumps the opening clip to its end frame and samples it, so the curtain shows closed at once
-    /// without playing.
+    /// Jumps the opening clip to its first frame and samples it, so the curtain shows closed at
+    /// once without playing.
     /// </summary>
     void SetCurtainClosed()
     {
         initialCurtainDown_AnimationOrders[1].animation.gameObject.SetActive(true);
         initialCurtainDown_AnimationOrders[1].animation[initialCurtainDown_AnimationOrders[1].clipToPlay.name].enabled = true;
         initialCurtainDown_AnimationOrders[1].animation[initialCurtainDown_AnimationOrders[1].clipToPlay.name].weight = 1;
-        initialCurtainDown_AnimationOrders[1].animation[initialCurtainDown_AnimationOrders[1].clipToPlay.name].normalizedTime = 1;
+        initialCurtainDown_AnimationOrders[1].animation[initialCurtainDown_AnimationOrders[1].clipToPlay.name].normalizedTime = 0;
         initialCurtainDown_AnimationOrders[1].animation.Sample();
         initialCurtainDown_AnimationOrders[1].animation[initialCurtainDown_AnimationOrders[1].clipToPlay.name].enabled = false;
 
         curtainOpenState = false;
     }
     /// <summary>
-    /// Jumps the closing clip to its end frame, so the curtain shows open at once without playing.
+    /// Jumps the closing clip to its first frame, so the curtain shows open at once without
+    /// playing.
     /// </summary>
     void SetCurtainOpen()
     {
         initialCurtainDown_AnimationOrders[0].animation.gameObject.SetActive(true);
         initialCurtainDown_AnimationOrders[0].animation[initialCurtainDown_AnimationOrders[0].clipToPlay.name].enabled = true;
         initialCurtainDown_AnimationOrders[0].animation[initialCurtainDown_AnimationOrders[0].clipToPlay.name].weight = 1;
-        initialCurtainDown_AnimationOrders[0].animation[initialCurtainDown_AnimationOrders[0].clipToPlay.name].normalizedTime = 1;
+        initialCurtainDown_AnimationOrders[0].animation[initialCurtainDown_AnimationOrders[0].clipToPlay.name].normalizedTime = 0;
         initialCurtainDown_AnimationOrders[0].animation.Sample();
         initialCurtainDown_AnimationOrders[0].animation[initialCurtainDown_AnimationOrders[0].clipToPlay.name].enabled = false;
 
