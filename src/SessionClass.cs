@@ -201,14 +201,17 @@ public class SessionClass : MonoBehaviour
 		// weighting decides.
 		if(possibleCats == null || possibleCats.Count < 1) {
 			Debug.Log("Did NOT found a possible category to choose from. Using occurency probablity to choose from all");
-			possibleCats = allCats;
+			possibleCats = new List<CategoryClass>(allCats);
 		} else {
 			Debug.Log("Found "+possibleCats.Count+" possibles categories.");
 		}
 
-		// When possibleCats is the same list object as allCats, which happens on the fallback
-		// above or through ChooseFrom(), removals here also shrink allCats and the caller's list.
 		RemoveUnlocks(ref possibleCats);
+		// When every candidate is still locked, the unlocked sets among all sets are the candidates.
+		if(possibleCats.Count < 1) {
+			possibleCats = new List<CategoryClass>(allCats);
+			RemoveUnlocks(ref possibleCats);
+		}
 		CategoryClass choosenCat = UseProbabilityAndOccurence(ref possibleCats);
 		Debug.Log("choosenCat "+choosenCat.udid);
 
@@ -325,7 +328,7 @@ public class SessionClass : MonoBehaviour
 				{
 					Debug.Log("Decompression failed.");
 					string[] emogisIfFailed = new string[]{"abstrakt_15","model1_11b_scham", "model1_33_Skandal","diabolisches_grinsen_b", "emoticon_a6_wut", "fruits_12", "model2_14_hypno", "Model2_0727_Verachtung", "majus_04", "rohrschach_05", "stoneFace_014", "model3_06_positivUeberrascht", "model3_27_besorgt", "model3_a2_froehlich", "tiere_016", "tiere_062", "tiere_098", "Verzweiflung_02"};
-					textures[counter] = (DecompressPictures(emogisIfFailed[Random.Range(0, emogisIfFailed.Length)]+".jpeg"));
+					textures[counter] = (DecompressPictures(emogisIfFailed[Random.Range(0, emogisIfFailed.Length)]));
 
 					if(textures[counter] == null)
 					{
@@ -787,7 +790,7 @@ public class SessionClass : MonoBehaviour
 
 	void ChooseFrom()
 	{
-		possibleCats = allCats;
+		possibleCats = new List<CategoryClass>(allCats);
 	}
 	#endregion
 
