@@ -374,7 +374,8 @@ public class MusicObserver : MonoBehaviour
     }
     /// <summary>
     /// The chained clip reuses the same source once playback ends. A looping previous track never
-    /// ends, so the chain never fires.
+    /// ends, so the chain never fires, and neither does a track that was stopped or followed by a
+    /// newer one.
     /// </summary>
     IEnumerator PlayAfterwards(AudioSource previousA, PlayMusicClass childConnectedClass)
     {
@@ -382,11 +383,17 @@ public class MusicObserver : MonoBehaviour
         {
             yield return null;
         }
+        if (currentMusicList.Count == 0 || previousA != currentMusicList[currentMusicList.Count - 1])
+        {
+            yield break;
+        }
        
         previousA.loop = childConnectedClass.loop;
         previousA.clip = childConnectedClass.clip;
         previousA.pitch = childConnectedClass.speed;
         previousA.volume = childConnectedClass.fadeInFromVolume;
+        // The source now plays the next playlist index, so a further chain goes on from there.
+        currentMusicReference[currentMusicReference.Count - 1]++;
         StartCoroutine(PlayMyMusic(childConnectedClass));
     }
     IEnumerator StopMyMusic()

@@ -122,6 +122,30 @@ public class ExtrasTests : TestEnv
 	}
 
 	[Fact]
+	public void AnAnswerJingleChainsOnAlongThePlaylistButNotOnceANewerTrackStoppedIt()
+	{
+		Boot();
+		MusicObserver music = UnityEngine.Object.FindObjectOfType<MusicObserver>();
+		// the answer jingle chains to a second jingle that chains to the end theme: 2, 3, 4
+		music.musicPlaylistTeam1[3] = new MusicObserver.PlayMusicClass { clip = new AudioClip { name = "SecondJingle", length = 1f }, loop = false, playNextAfterwards = true };
+		music.musicPlaylistTeam1.Add(new MusicObserver.PlayMusicClass { clip = new AudioClip { name = "EndTheme", length = 30f } });
+		music.musicPlaylistTeam2 = music.musicPlaylistTeam1;
+		Func<AudioSource> last = () => UnityEngine.Object.FindObjectsOfType<AudioSource>().Last(a => a.name == "MusikNr" + Example.Scenes.AnswerMusic);
+		Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.name == "MusikNr" + Example.Scenes.MenuMusic), 5f, 2));
+		music.PlayMusicNr(Example.Scenes.AnswerMusic);
+		AudioSource stopped = last();
+		music.PlayMusicNr(Example.Scenes.AnswerMusic);	// another answer at once: the first jingle fades out and stops
+		AudioSource jingle = last();
+		Assert.True(Engine.RunUntil(() => !stopped.isPlaying, 5f, 2));
+		Engine.RunFor(0.1f, 2);
+		Assert.Equal("RightJingle", stopped.clip.name);
+		Assert.True(Engine.RunUntil(() => jingle.clip.name == "SecondJingle", 5f, 2));
+		Assert.True(Engine.RunUntil(() => jingle.clip.name == "EndTheme", 5f, 2), "the chain did not go on to the next index");
+		Assert.True(jingle.isPlaying);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
 	public void TwentyOneQuickTapsOpenTheSecretOptionsWhoseCameraRotationAndVideoTheNextMatchUses()
 	{
 		Example.Host host = Boot();
