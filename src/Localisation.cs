@@ -193,12 +193,15 @@ public class Localisation : MonoBehaviour
 		int width = lines[0].Split(cellSeparator).Length - 1;
 
 		// One extra row is allocated beyond the line count, so GetUpperBound(1) equals
-		// lines.Length. Cells missing in short rows stay null.
+		// lines.Length. Cells missing in short rows are empty.
 		string[,] outputGrid = new string[width + 1, lines.Length+1];
 		for (int y = 0; y < lines.Length; y++) {
 			string[] row_stings = lines[y].Split(cellSeparator);
 			for (int x = 0; x < row_stings.Length; x++) {
 				outputGrid [x, y] = row_stings [x];
+			}
+			for (int x = row_stings.Length; x <= width; x++) {
+				outputGrid [x, y] = string.Empty;
 			}
 		}
 

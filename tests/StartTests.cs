@@ -48,4 +48,11 @@ public class LocalisationTests : TestEnv
 		Environment.SetEnvironmentVariable("GAME_LANGUAGE", "German");
 		Assert.Equal("Eins", Load(Header + "1;One;Eins;;;;;;;;;;;;\n").GetString(1));
 	}
+
+	[Fact]
+	public void ANumberForARowShorterThanTheHeaderGivesTheEmptyCell()
+	{
+		Environment.SetEnvironmentVariable("GAME_LANGUAGE", "German");
+		Assert.Equal(string.Empty, Load(Header + "1;Round #\n").GetString(1, 3));
+	}
 }
