@@ -113,7 +113,7 @@ public class ScrollableElement : MonoBehaviour
             if (float.IsNaN(scrollingTimeDelta) || float.IsInfinity(scrollingTimeDelta) || scrollingTimeDelta == 0)
                 scrollingTimeDelta = 1;
 
-            rawScreenDistMoved += Mathf.Abs(Input.touches[0].deltaPosition.y / scrollingTimeDelta);
+            rawScreenDistMoved += Mathf.Abs(Input.touches[0].deltaPosition.y);
 
             pressedTime += Time.deltaTime;
 

@@ -95,6 +95,19 @@ public class OnlineTests : OnlineTestEnv
 	}
 
 	[Fact]
+	public void ATapOnAHubButtonWithAFingerThatJittersAFewPixelsIsATapNotAScroll()
+	{
+		Example.Host host = Register("jitter");
+		Assert.True(Engine.RunUntil(() => !Shown("RegisterPopup(Clone)") && InteractableElement.IsInteractionAllowed(), 10f, 2));
+		Vector3 p = Camera.main.WorldToScreenPoint(GameObject.Find("NewCoop").transform.position);
+		float speed = Engine.Speed;
+		Engine.Speed = 1;	// frames as short as a phone's
+		host.Drag(new Vector2(p.x, p.y), new Vector2(0, 4));
+		Engine.Speed = speed;
+		Assert.True(Engine.RunUntil(() => Shown("SearchFriends"), 5f, 2), "the tap was taken for a scroll");
+	}
+
+	[Fact]
 	public void TheNicknameIsUpperCasedOnlyLettersAndDigitsAndAtMost20AndNeedsThree()
 	{
 		Example.Host host = Boot();
