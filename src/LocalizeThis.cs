@@ -26,9 +26,9 @@ public class LocalizeThis : MonoBehaviour
 	
 	void Localize(uint useThisID = 0, int replaceWith = -1)
 	{
-        // Id 0 means "not localised": such a text keeps its editor text. The flag makes automatic
-        // localisation happen only once.
-        if (locadata.id == 0 || alreadyLocalized)
+        // Id 0 means "not localised": such a text keeps its editor text unless a script gives an
+        // id. The flag makes automatic localisation happen only once.
+        if ((locadata.id == 0 && useThisID == 0) || alreadyLocalized)
         {
             return;
         }

@@ -15,6 +15,18 @@ public class StartTests : TestEnv
 		host.Tap("Versus");
 		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 4, 10f, 2));
 	}
+
+	[Fact]
+	public void AScriptLocalisesATextWithoutAnIdOfItsOwnByTheIdItGives()
+	{
+		Boot();
+		TextMesh tm = Example.Build.Text("Label", null, 0, 0, "editor text");
+		LocalizeThis label = tm.gameObject.AddComponent<LocalizeThis>();
+		Engine.Step();
+		Assert.Equal("editor text", tm.text);	// id 0: not localised by itself
+		label.ScriptLocalisation(146);
+		Assert.Equal("Later", tm.text);
+	}
 }
 
 public class LocalisationTests : TestEnv
