@@ -30,11 +30,15 @@ public class LoadSceneScript : MonoBehaviour {
             }
         }
         // LoadScene takes effect at the end of the frame, so the next frame is waited for before
-        // LevelLoaded.
+        // LevelLoaded. The load destroys the objects of this scene and so would stop this
+        // coroutine: this object is kept through it and destroyed afterwards.
+        transform.parent = null;
+        DontDestroyOnLoad(gameObject);
         SceneManager.LoadScene(sceneToLoad);
 
         yield return null;
         InputManagerScript.LevelLoaded();
+        Destroy(gameObject);
         
     }
 }
