@@ -105,8 +105,8 @@ public class MakeInvisible : MonoBehaviour
 		{
 			hideMat = reconnectHideMatOnChange.sharedMaterial;
 		}
-		// Awake returns at once after the first run because inited is set, so the new materials do
-		// not get their render queues here.
+		// Awake runs again in full, so the new materials get their render queues.
+		inited = false;
 		Awake();
 	}
 

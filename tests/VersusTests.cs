@@ -189,6 +189,21 @@ public class VersusTests : TestEnv
 	}
 
 	[Fact]
+	public void MaterialsTakenAgainAfterAChangeGetTheHidingRenderQueues()
+	{
+		MakeInvisible mi = new GameObject("Webcam").AddComponent<MakeInvisible>();	// awake, its materials not set yet
+		mi.matToHide = new Material((Shader)null);
+		mi.hideMat = new Material((Shader)null);
+		mi.reconnectMatToHideOnChange = new GameObject("Face").AddComponent<MeshRenderer>();
+		mi.reconnectHideMatOnChange = new GameObject("Mask").AddComponent<MeshRenderer>();
+		Material face = mi.reconnectMatToHideOnChange.sharedMaterial = new Material((Shader)null);
+		Material mask = mi.reconnectHideMatOnChange.sharedMaterial = new Material((Shader)null);
+		mi.MaterialChanged();
+		Assert.Equal(MakeInvisible.QueueAfterRegGeometry, face.renderQueue);
+		Assert.Equal(MakeInvisible.OffsetForMaskObject, mask.renderQueue);
+	}
+
+	[Fact]
 	public void NoSetIsChosenTwiceInAMatch()
 	{
 		SessionClass s = NewSession(Round(new[] { CategoryClass.Difficulty.easy }), Round());
