@@ -34,6 +34,12 @@ public class Interact_SwitchGameObject : InteractionScript
         {
             Enable(toEnable);
         }
+        // disableInstantly deactivates this object before any wait. That stops the coroutines
+        // running on it, so only the steps below that follow without a wait still run.
+        if (disableThis && disableInstantly)
+        {
+            Disable(gameObject);
+        }
         if(waitForOthersToFinish)//so usually this is instant enable but wait for others to be disabled
         {
             yield return StartCoroutine(WaitForOthers());
@@ -45,7 +51,7 @@ public class Interact_SwitchGameObject : InteractionScript
         // Signals completion before this object is deactivated, because deactivation stops
         // coroutines running on it.
         ActionFinished();
-        // disableInstantly set to true means this object is never deactivated here.
+        // Without disableInstantly, this object is deactivated last.
         if (disableThis && !disableInstantly)
         {
             Disable(gameObject);

@@ -17,6 +17,19 @@ public class StartTests : TestEnv
 	}
 
 	[Fact]
+	public void AButtonThatSwitchesToItsPanelAndHidesItselfAtOnceIsHidden()
+	{
+		Example.Host host = Boot();
+		Interact_SwitchGameObject sw = GameObject.Find("Info").GetComponent<Interact_SwitchGameObject>();
+		sw.disableThis = true;
+		sw.disableInstantly = true;
+		host.Tap("Info");
+		Assert.NotNull(GameObject.Find("InfoPanel"));
+		Assert.Null(GameObject.Find("Info"));
+		Assert.True(InteractableElement.IsInteractionAllowed());
+	}
+
+	[Fact]
 	public void AScriptLocalisesATextWithoutAnIdOfItsOwnByTheIdItGives()
 	{
 		Boot();
