@@ -109,9 +109,9 @@ public class ButtonComboForAmaze : MonoBehaviour {
 			SceneManager.LoadScene (0);
 			break;
 		case FunctionForCombo.ChangeSound:
-			// Each combo lowers the volume by 0.2 from 1, reaching about zero after roughly five
-			// steps; the next one restores full volume.
-			if (AudioListener.volume <= 0) {
+			// Each combo lowers the volume by 0.2 from 1, reaching about zero after five steps (float
+			// rounding may leave a little above zero); the next one restores full volume.
+			if (AudioListener.volume < 0.1f) {
 				AudioListener.volume=1;
 			} else {
 				AudioListener.volume-=0.2f;
