@@ -48,6 +48,8 @@ public class Interact_Sound : InteractionScript
         audioSource.volume = vol;
         audioSource.loop = false;
         audioSource.Play();
+        // Destroyed after the clip also when a scene change stops this coroutine first.
+        Destroy(g, ac.length + 0.1f);
         while (audioSource.isPlaying)
         {
             yield return null;
