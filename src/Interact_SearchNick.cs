@@ -43,6 +43,7 @@ public class Interact_SearchNick : InteractionScript
     MeshRenderer onguiNickMr;
     bool guiNickLongEnough;
     float nickNaxSize = 200;
+    int nickFontSize;
 
 	public override void Do(InteractableElement i)
     {
@@ -398,6 +399,7 @@ public class Interact_SearchNick : InteractionScript
         // The collider width is the maximum label width; the font shrinks in OnGUI when the text
         // exceeds it.
         nickNaxSize = GetBoundSize(nicknameTm.GetComponent<BoxCollider>()).x;
+        if (nickFontSize == 0) nickFontSize = nicknameTm.fontSize;
         // Waits for the opening touch to end; otherwise CheckCloseKeyboard would see it and close
         // the keyboard at once.
         while (Input.touchCount > 0)
@@ -430,6 +432,7 @@ public class Interact_SearchNick : InteractionScript
             keyboard.text = TakeCareOfNicknameInput(keyboard.text).ToUpper();
             nicknameToEdit = keyboard.text;
             nicknameTm.text = nicknameToEdit;
+            nicknameTm.fontSize = nickFontSize;
             if (onguiNickMr.bounds.size.x > nickNaxSize)
             {
                 // Shrinks one font step per check; the renderer bounds are read again each pass to
