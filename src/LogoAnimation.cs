@@ -31,6 +31,7 @@ public class LogoAnimation : MonoBehaviour
 		{
 			yield return null;
 		}
+		logoAnim.Play(logoIdle.name);
 	}
 	
 }
