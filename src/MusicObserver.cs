@@ -77,11 +77,10 @@ public class MusicObserver : MonoBehaviour
             AudioListener.volume = 1;
         }
 
-        // Scene with build index 0 fades out and removes the current track. StopMyMusic assumes at
-        // least one track is in the list.
+        // Scene with build index 0 fades out and removes the current track, if there is one.
         if (scene.buildIndex == 0)
         {
-            if (this != null && gameObject != null)
+            if (this != null && gameObject != null && currentMusicList.Count > 0)
             {
                 StartCoroutine(StopMyMusic());
             }
