@@ -45,7 +45,7 @@ public class UserTextMeshes : MonoBehaviour {
                     break;
 
                 case UserTextMeshType.ingame_currentLevel:
-                    tm.tm.text = "LEVEL " + (user.GetUserLevel ());
+                    tm.tm.text = "LEVEL " + (user.GetUserLevel () + 1);
                     break;
 
                 default:
