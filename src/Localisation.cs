@@ -557,7 +557,7 @@ public class Localisation : MonoBehaviour
 						{
 							//its time for a break.
 							//CASE: your loooong word is too long!!!
-							locaFiles.tm.text = locaFiles.tm.text.Insert(currCount -2, "-" + '\n');
+							locaFiles.tm.text = locaFiles.tm.text.Insert(locaFiles.tm.text.Length -2, "-" + '\n');
 						}
 					}
 					else
@@ -606,9 +606,9 @@ public class Localisation : MonoBehaviour
 
 		if(space > 0)
 		{
-			tm.text.Remove(space, 1);
+			tm.text = tm.text.Remove(space, 1);
 
-			tm.text.Insert(space, "\n");
+			tm.text = tm.text.Insert(space, "\n");
 
 			return true;
 		}
