@@ -77,7 +77,7 @@ public class MakeInvisible : MonoBehaviour
 			{
 				posFix.x = 0;
 			}
-			else if(correctPositions[i].y == 0)
+			if(correctPositions[i].y == 0)
 			{
 				posFix.y = 0;
 			}
