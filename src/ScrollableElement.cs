@@ -317,7 +317,9 @@ public class ScrollableElement : MonoBehaviour
             yield return null;
         }
 
-        hubDragDownIcon.SetActive(false);
+        // Once RevertIcons has hidden the refresh icon, the drag icon it showed again stays.
+        if (hubRefreshIcon.activeSelf)
+            hubDragDownIcon.SetActive(false);
     }
 
     void RevertIcons()
