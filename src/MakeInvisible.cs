@@ -77,7 +77,7 @@ public class MakeInvisible : MonoBehaviour
 			{
 				posFix.x = 0;
 			}
-			else if(correctPositions[i].y == 0)
+			if(correctPositions[i].y == 0)
 			{
 				posFix.y = 0;
 			}
@@ -105,8 +105,8 @@ public class MakeInvisible : MonoBehaviour
 		{
 			hideMat = reconnectHideMatOnChange.sharedMaterial;
 		}
-		// Awake returns at once after the first run because inited is set, so the new materials do
-		// not get their render queues here.
+		// Awake runs again in full, so the new materials get their render queues.
+		inited = false;
 		Awake();
 	}
 

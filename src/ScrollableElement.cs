@@ -113,7 +113,7 @@ public class ScrollableElement : MonoBehaviour
             if (float.IsNaN(scrollingTimeDelta) || float.IsInfinity(scrollingTimeDelta) || scrollingTimeDelta == 0)
                 scrollingTimeDelta = 1;
 
-            rawScreenDistMoved += Mathf.Abs(Input.touches[0].deltaPosition.y / scrollingTimeDelta);
+            rawScreenDistMoved += Mathf.Abs(Input.touches[0].deltaPosition.y);
 
             pressedTime += Time.deltaTime;
 
@@ -317,7 +317,9 @@ public class ScrollableElement : MonoBehaviour
             yield return null;
         }
 
-        hubDragDownIcon.SetActive(false);
+        // Once RevertIcons has hidden the refresh icon, the drag icon it showed again stays.
+        if (hubRefreshIcon.activeSelf)
+            hubDragDownIcon.SetActive(false);
     }
 
     void RevertIcons()

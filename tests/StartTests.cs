@@ -15,6 +15,31 @@ public class StartTests : TestEnv
 		host.Tap("Versus");
 		Assert.True(Engine.RunUntil(() => SceneManagerIndex() == 4, 10f, 2));
 	}
+
+	[Fact]
+	public void AButtonThatSwitchesToItsPanelAndHidesItselfAtOnceIsHidden()
+	{
+		Example.Host host = Boot();
+		Interact_SwitchGameObject sw = GameObject.Find("Info").GetComponent<Interact_SwitchGameObject>();
+		sw.disableThis = true;
+		sw.disableInstantly = true;
+		host.Tap("Info");
+		Assert.NotNull(GameObject.Find("InfoPanel"));
+		Assert.Null(GameObject.Find("Info"));
+		Assert.True(InteractableElement.IsInteractionAllowed());
+	}
+
+	[Fact]
+	public void AScriptLocalisesATextWithoutAnIdOfItsOwnByTheIdItGives()
+	{
+		Boot();
+		TextMesh tm = Example.Build.Text("Label", null, 0, 0, "editor text");
+		LocalizeThis label = tm.gameObject.AddComponent<LocalizeThis>();
+		Engine.Step();
+		Assert.Equal("editor text", tm.text);	// id 0: not localised by itself
+		label.ScriptLocalisation(146);
+		Assert.Equal("Later", tm.text);
+	}
 }
 
 public class LocalisationTests : TestEnv
@@ -47,5 +72,12 @@ public class LocalisationTests : TestEnv
 		Assert.Equal("One", Load(Header + "1;One;Eins;;;;Odin;;;;;;;;\n").GetString(1));
 		Environment.SetEnvironmentVariable("GAME_LANGUAGE", "German");
 		Assert.Equal("Eins", Load(Header + "1;One;Eins;;;;;;;;;;;;\n").GetString(1));
+	}
+
+	[Fact]
+	public void ANumberForARowShorterThanTheHeaderGivesTheEmptyCell()
+	{
+		Environment.SetEnvironmentVariable("GAME_LANGUAGE", "German");
+		Assert.Equal(string.Empty, Load(Header + "1;Round #\n").GetString(1, 3));
 	}
 }
