@@ -45,6 +45,8 @@ public class Interact_SoundRightWrong : InteractionScript
         audioSource.volume = vol;
         audioSource.loop = false;
         audioSource.Play();
+        // Destroyed after the clip also when a scene change stops this coroutine first.
+        Destroy(g, audioSource.clip.length + 0.1f);
         while (audioSource.isPlaying)
         {
             yield return null;
