@@ -363,19 +363,30 @@ public class OnlineHandler
 
         if( OnlineHandler.request.success )
         {
-            using (Stream ourStream = ourResponse.GetResponseStream())
+            try
             {
-                using (StreamReader readStream = new StreamReader(ourStream))
+                using (Stream ourStream = ourResponse.GetResponseStream())
                 {
-                    OnlineHandler.request.time = (int)( DateTime.UtcNow - new DateTime( 1970, 1, 1 ) ).TotalSeconds - OnlineHandler.request.time;
-                    OnlineHandler.request.returnVal = readStream.ReadToEnd();
-                    readStream.Close();
+                    using (StreamReader readStream = new StreamReader(ourStream))
+                    {
+                        OnlineHandler.request.time = (int)( DateTime.UtcNow - new DateTime( 1970, 1, 1 ) ).TotalSeconds - OnlineHandler.request.time;
+                        OnlineHandler.request.returnVal = readStream.ReadToEnd();
+                        readStream.Close();
+                    }
+
+                    ourStream.Close();
                 }
-
-                ourStream.Close();
             }
-
-            ourResponse.Close();
+            catch (Exception)
+            {
+                // the connection dropped before the whole answer came: no answer
+                OnlineHandler.request.success = false;
+                OnlineHandler.request.statusCode = HttpStatusCode.Unused;
+            }
+            finally
+            {
+                ourResponse.Close();
+            }
         }
         else
         {

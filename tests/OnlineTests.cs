@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -196,5 +197,36 @@ public class OnlineTests : OnlineTestEnv
 		Assert.True(Engine.RunUntil(() => Shown("GenericPopup"), 20f, 2), "no popup");
 		Assert.Equal("Slow connection", TextOf("Headline"));
 		Assert.Equal(1, SceneManagerIndex());
+	}
+
+	[Fact]
+	public void AnAnswerCutOffMidwayCountsAsNoAnswer()
+	{
+		TcpListener cut = new TcpListener(IPAddress.Loopback, 0);
+		cut.Start();
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + ((IPEndPoint)cut.LocalEndpoint).Port + "/");
+		System.Threading.Tasks.Task.Run(() => AnswerCutOff(cut));
+		Example.Host host = Boot();
+		OpenNickPage(host, "cut");
+		host.Tap("ChooseNick");
+		Assert.True(Engine.RunUntil(() => Shown("GenericPopup"), 20f, 2), "no popup: the request never ended");
+		Assert.Equal("Slow connection", TextOf("Headline"));
+		cut.Stop();
+	}
+
+	/// <summary>Reads one request and answers 200 with a body shorter than its length, then ends the connection.</summary>
+	static void AnswerCutOff(TcpListener l)
+	{
+		using (TcpClient c = l.AcceptTcpClient())
+		{
+			StreamReader r = new StreamReader(c.GetStream(), Encoding.ASCII);
+			int length = 0;
+			for (string line = r.ReadLine(); line != ""; line = r.ReadLine())
+				if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)) length = int.Parse(line.Substring(15).Trim());
+			for (int read = 0; read < length; ) read += r.Read(new char[length], 0, length - read);
+			byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100\r\n\r\nabc");
+			c.GetStream().Write(answer, 0, answer.Length);
+			c.Client.Shutdown(SocketShutdown.Send);
+		}
 	}
 }
