@@ -52,6 +52,7 @@ public class OnlineHandler
     #region RequestHandling
 
     private static OnlineRequest request;
+    private static HttpWebRequest currentWebRequest;
     private static int currentRequestTimeout;
     private static int previousHashCode;
     private static byte[] byteArray;
@@ -140,6 +141,7 @@ public class OnlineHandler
         OnlineHandler.NewRequest();
         HttpWebRequest ourWebRequest;
         OnlineHandler.CreateWebRequest( url, string.Empty, timeout, out ourWebRequest );
+        OnlineHandler.currentWebRequest = ourWebRequest;
 
         if( ourWebRequest == null ) { return; }
 
@@ -270,6 +272,8 @@ public class OnlineHandler
             OnlineHandler.AbortRequest();
             return;
         }
+        // a request that timed out was aborted and its state is no longer ours to set
+        if (ourWebRequest != OnlineHandler.currentWebRequest) { return; }
 
         try
         {
@@ -329,6 +333,7 @@ public class OnlineHandler
             OnlineHandler.AbortRequest();
             return;
         }
+        if (ourWebRequest != OnlineHandler.currentWebRequest) { return; }
 
         HttpWebResponse ourResponse;
 
@@ -455,6 +460,9 @@ public class OnlineHandler
         if (timedOut)
         {
             OnlineHandler.request.state = OnlineHandler.OnlineStateEnum.timeout;
+            HttpWebRequest timedOutRequest = OnlineHandler.currentWebRequest;
+            OnlineHandler.currentWebRequest = null;
+            timedOutRequest.Abort();
         }
         else
         {
