@@ -804,6 +804,7 @@ public partial class OnlineData : MonoBehaviour
 					if (OnlineHandler.ReturnOnlineRequestSuccess())
 					{
 						yield return StartCoroutine (SanityCheckForGlobalTriple (calls+1));						
+						yield break;
 					}
 				}
 				break;

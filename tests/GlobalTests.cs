@@ -435,4 +435,24 @@ public class GlobalTests : OnlineTestEnv
 		Assert.Equal(new[] { false }, ((System.Collections.Generic.List<bool>[])teamStatsField.GetValue(Mode()))[0]);
 		Assert.Equal(2, Calls().Count(c => c == "Report.php -> 200"));
 	}
+
+	[Fact]
+	public void ARefusedTokenOnTheCheckOfTheOwnPhotoKeepsTheServersAnswerOfTheRetry()
+	{
+		Example.Host host = SwitchTo("devs");
+		Register(host, "sierra");
+		UploadPhoto(JWT.JsonWebToken.GetAuth());	// nobody guessed it yet: the check answers -1
+		int checks = Calls().Count(c => c == "CheckUser.php -> 200");
+
+		host = SwitchTo("devs", phone);	// the app starts again: the user record starts the check of the own photo
+		Vector3 online = Camera.main.WorldToScreenPoint(GameObject.Find("Online").transform.position);	// a tap, then only until the user check
+		Input.QueueTouches(new Touch { fingerId = 0, position = online, phase = TouchPhase.Began });
+		Input.QueueTouches(new Touch { fingerId = 0, position = online, phase = TouchPhase.Ended });
+		Assert.True(Engine.RunUntil(() => Calls().Count(c => c == "CheckUser.php -> 200") > checks, 20f, 2), "no user check");
+		JWT.JsonWebToken.SaveJWT("stale");
+		Assert.True(Engine.RunUntil(() => Calls().Contains("VerifyGlobalState.php -> 200"), 20f, 2), "no check of the own photo: " + string.Join(", ", Calls()).Substring(40));
+		Engine.RunFor(1f, 2);
+		Assert.Contains("VerifyGlobalState.php -> 401", Calls());
+		Assert.Equal(-1, Od().GetUserScript().globalGameLatestResult);
+	}
 }
