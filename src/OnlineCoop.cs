@@ -731,10 +731,6 @@ public class OnlineCoop : Game {
 
                 od.UploadCoopTriple(friendUid, ref triple, guessedPicIndex,emotionNrChoosed);
 
-                //delete saved disconnect stuff
-                PPS.DeleteKey("asd-s_dcp" + od.GetCurrentCoopUID());
-                PPS.DeleteKey("asg897" + od.GetCurrentCoopUID());
-
                 StartCoroutine(ShowLoadingAnim(uploadingGameObject));
 				while (od.GetCoopTripleUploadState() == OnlineData.UploadState.uploading) {
 					yield return null;
@@ -749,6 +745,10 @@ public class OnlineCoop : Game {
 
                     yield break;
                 }
+
+                //delete saved disconnect stuff
+                PPS.DeleteKey("asd-s_dcp" + od.GetCurrentCoopUID());
+                PPS.DeleteKey("asg897" + od.GetCurrentCoopUID());
 
                 OnlineHub.doNotUpdateHubNextTime = true;
                 currentStep++;

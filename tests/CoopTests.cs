@@ -265,6 +265,44 @@ public class CoopTests : OnlineTestEnv
 	}
 
 	[Fact]
+	public void ARightGuessWhosePhotoFailedToUploadStillCountsWhenTheGameIsOpenedAgain()
+	{
+		string bob, id;
+		Example.Host host = AnnOpensBobsGame(out bob, out id);
+		Func<bool> riddleUp = () => Mode() != null && (int)stepField.GetValue(Mode()) == 4 && Shown("Riddle");
+		for (int i = 0; i < 5 && !riddleUp(); i++)
+			if (Engine.RunUntil(() => riddleUp() || (Mode() != null && Taps(Mode())), 20f, 2) && !riddleUp()) host.Tap("Continue");
+		Assert.True(riddleUp(), "no pictures to guess" + Why());
+		host.Wait(0.5f);
+		host.Tap(Mode().picturesToChoose.First(p => p.GetComponent<GuessPics>().IsCorrect()).name);
+		Assert.True(Engine.RunUntil(() => Mode().GetTeamStats()[Game.teamsTurnX].Count == 1, 10f, 2), "the guess was not taken" + Why());
+
+		// the photo is taken while the server is down: its upload fails
+		server.Stop();
+		OnlineData od = UnityEngine.Object.FindObjectOfType<OnlineData>();
+		for (int i = 0; i < 20 && od.GetCoopTripleUploadState() != OnlineData.UploadState.failed; i++)
+		{
+			Engine.RunUntil(() => od.GetCoopTripleUploadState() == OnlineData.UploadState.failed || Shown("Button - No thanks") || (Shown("RateNowButton") && Ready()) || Taps(Mode()), 20f, 2);
+			if (Shown("Button - No thanks")) { host.Wait(0.5f); host.Tap("Button - No thanks"); }
+			else if (Shown("RateNowButton")) host.Tap("RateNowButton");	// the push answer found no server either
+			else if (od.GetCoopTripleUploadState() != OnlineData.UploadState.failed) host.Tap("Continue");
+		}
+		Assert.True(od.GetCoopTripleUploadState() == OnlineData.UploadState.failed, "DBG " + string.Join("/", Engine.AllObjects().Where(o => o.activeInHierarchy && o.GetComponent<TextMesh>() != null).Select(o => o.name + "=" + o.GetComponent<TextMesh>().text)) + " state " + OnlineHandler.ReturnOnlineRequestState() + " step " + stepField.GetValue(Mode()) + Why());
+
+		// opened again after a new start: the right guess counts and the photo is taken again, without a new guess
+		server.Start();
+		host = Restart();
+		OpenRow(host, "BOB");
+		bool riddle = false;
+		Func<bool> photo = () => { riddle |= Shown("Riddle"); return Mode() != null && (int)stepField.GetValue(Mode()) == 6; };
+		for (int i = 0; i < 5 && !photo(); i++)
+			if (Engine.RunUntil(() => photo() || (Mode() != null && Taps(Mode())), 20f, 2) && !photo()) host.Tap("Continue");
+		Assert.True(photo(), "no photo to take" + Why());
+		Assert.False(riddle);
+		Assert.Equal(new[] { true }, Mode().GetTeamStats()[Game.teamsTurnX]);
+	}
+
+	[Fact]
 	public void AfterTheFriendsWrongGuessARevengeStartsANewGameThatWeOpen()
 	{
 		string bob, id;
