@@ -536,8 +536,8 @@ public partial class OnlineData : MonoBehaviour
     }
 
     FbLoginCallbackShouldCall_CheckUser = callCheckUserOnline;
-    Facebook.Unity.FB.LogInWithReadPermissions(fbLoginPermissionsWeWant, FacebookLoginAccessCallback);
     fbCallbackExecuted = false;
+    Facebook.Unity.FB.LogInWithReadPermissions(fbLoginPermissionsWeWant, FacebookLoginAccessCallback);
     while (fbCallbackExecuted == false)
     {
       yield return null;
@@ -548,8 +548,8 @@ public partial class OnlineData : MonoBehaviour
   public IEnumerator AskAgainForFbFriendsPermission(OnlineHub hub)
   {
     FbLoginCallbackShouldCall_CheckUser = false;
-    Facebook.Unity.FB.LogInWithReadPermissions(fbLoginPermissionsWeWant, FacebookLoginAccessCallback);
     fbCallbackExecuted = false;
+    Facebook.Unity.FB.LogInWithReadPermissions(fbLoginPermissionsWeWant, FacebookLoginAccessCallback);
     while (fbCallbackExecuted == false)
     {
       yield return null;
