@@ -7,7 +7,9 @@ using System.Collections.Generic;
 using System.Net;
 using UnityEngine.Networking;
 using Firebase;
+using Firebase.Extensions;
 using Firebase.Messaging;
+using System.Threading.Tasks;
 
 public partial class OnlineData : MonoBehaviour
 {
@@ -374,10 +376,9 @@ public partial class OnlineData : MonoBehaviour
             DependencyStatus dependencyStatus = FirebaseApp.CheckDependencies();
             if (dependencyStatus != DependencyStatus.Available)
             {
-                // ContinueWith runs after this method has already moved on, so abortPushAsk below
-                // still holds the value from an earlier run. This path is not guaranteed to run on
-                // Unity's main thread either.
-                FirebaseApp.FixDependenciesAsync().ContinueWith(task =>
+                // The fix's result is handled on Unity's main thread, and abortPushAsk below is read
+                // only once that has run.
+                Task fixTask = FirebaseApp.FixDependenciesAsync().ContinueWithOnMainThread(task =>
                 {
                     dependencyStatus = FirebaseApp.CheckDependencies();
                     if (dependencyStatus == DependencyStatus.Available)
@@ -390,6 +391,10 @@ public partial class OnlineData : MonoBehaviour
                         abortPushAsk = true;
                     }
                 });
+                while (!fixTask.IsCompleted)
+                {
+                    yield return null;
+                }
             }
             else
             {
