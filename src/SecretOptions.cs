@@ -204,20 +204,21 @@ public class SecretOptions : MonoBehaviour
 					string adUnitId = string.Empty;
 					adUnitId = "YOUR_ADMOB_INTERSTITIAL_UNIT_ID";
 					
-					// An existing interstitial that has not loaded is replaced by a new one that
-					// has no handlers attached, so its load and failure messages no longer update.
+					// An existing interstitial that has not loaded is destroyed and replaced below by
+					// a new one with the handlers attached.
 					if(interstitial!=null)
 					{
 						if(!interstitial.IsLoaded())
 						{
-							interstitial = new GoogleMobileAds.Api.InterstitialAd(adUnitId);
+							interstitial.Destroy();
+							interstitial = null;
 						}
 						else
 						{
 							interstitial.Show();
 						}
 					}
-					else
+					if(interstitial==null)
 					{
 						interstitial = new GoogleMobileAds.Api.InterstitialAd(adUnitId);
 						interstitial.OnAdLoaded += HandleOnAdLoaded;

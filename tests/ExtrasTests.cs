@@ -122,7 +122,7 @@ public class ExtrasTests : TestEnv
 	}
 
 	[Fact]
-	public void TwentyOneQuickTapsOpenTheSecretOptionsWhoseCameraRotationAndVideoTheNextMatchUses()
+	public void TwentyOneQuickTapsOpenTheSecretOptionsWhoseAdMobShowsAnAdEachPressAndWhoseCameraRotationAndVideoTheNextMatchUses()
 	{
 		Example.Host host = Boot();
 		float speed = Engine.Speed;
@@ -133,6 +133,10 @@ public class ExtrasTests : TestEnv
 		Engine.Speed = speed;
 		Assert.Contains(GUI.LastDrawn, d => d.text == "Close");
 
+		Click(host, "AdMob");	// an interstitial loads, shows and closes
+		Assert.Contains(GUI.LastDrawn, d => d.text == "AdMob OnAdClosed event received.");
+		Click(host, "AdMob");	// and another one
+		Assert.Contains(GUI.LastDrawn, d => d.text == "AdMob OnAdClosed event received.");
 		Click(host, "Webcam");
 		Click(host, "Rotate Camera: -1");
 		Click(host, "Rotate Camera: 0");
