@@ -213,7 +213,7 @@ public class OnlineCoop : Game {
             PPS.SaveValue("asdfjv7" + friendUid, toSavePath);
             PPS.SaveValue("932904" + friendUid, (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds);
 
-            if (!File.Exists(toSavePath))
+            if (!File.Exists(toSavePath) || picTooOld)
             {
                 File.WriteAllBytes(toSavePath, tToSave.EncodeToPNG());
             }
