@@ -164,6 +164,7 @@ public partial class OnlineData : MonoBehaviour
 		currentRequest = null;
 		foreach (UserProfile.FriendRequest r in requests)
 		{
+			curI++;
 			switch (r.state)
 			{
 			case 0://PENDING
