@@ -645,12 +645,14 @@ public class Interact_RegisterLogin : InteractionScript
                     }
                     else
                     {
+                        StartCoroutine(DismissLoadingAnim(loadingViz, true));
                         yield return StartCoroutine(od.ShowLocalizedPopup(368, 321, 227));
                         od.ResetDueNoInternet();
                     }
                 }
                 else
                 {
+                    StartCoroutine(DismissLoadingAnim(loadingViz, true));
                     yield return StartCoroutine(od.ShowLocalizedPopup(368, 321, 227));
                     od.ResetDueNoInternet();
                 }
