@@ -332,14 +332,10 @@ public partial class OnlineData : MonoBehaviour {
 		user = GetComponent<UserProfile>();
 		premiumPopupActive = false;
 		if (PPS.HasKeyPlain("sdlkvfasdfadsfgs")) {
-			float f1, f2;
-			if (Single.TryParse(PPS.GetStringWithOutPrefix("sdlkvfasdfadsfgs"), out f1) && Single.TryParse(Application.version, out f2))
-			{
-				if (f1 != f2) {
-					//update
-					PPS.DeleteKey("56sd4gasdg4_as5");
-					PPS.SaveValueWithoutPrefix("sdlkvfasdfadsfgs", Application.version);
-				}
+			if (PPS.GetStringWithOutPrefix("sdlkvfasdfadsfgs") != Application.version) {
+				//update
+				PPS.DeleteKey("56sd4gasdg4_as5");
+				PPS.SaveValueWithoutPrefix("sdlkvfasdfadsfgs", Application.version);
 			}
 		} else {
 			user.DeleteExisting();
