@@ -213,7 +213,7 @@ public class OnlineCoop : Game {
             PPS.SaveValue("asdfjv7" + friendUid, toSavePath);
             PPS.SaveValue("932904" + friendUid, (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds);
 
-            if (!File.Exists(toSavePath))
+            if (!File.Exists(toSavePath) || picTooOld)
             {
                 File.WriteAllBytes(toSavePath, tToSave.EncodeToPNG());
             }
@@ -731,10 +731,6 @@ public class OnlineCoop : Game {
 
                 od.UploadCoopTriple(friendUid, ref triple, guessedPicIndex,emotionNrChoosed);
 
-                //delete saved disconnect stuff
-                PPS.DeleteKey("asd-s_dcp" + od.GetCurrentCoopUID());
-                PPS.DeleteKey("asg897" + od.GetCurrentCoopUID());
-
                 StartCoroutine(ShowLoadingAnim(uploadingGameObject));
 				while (od.GetCoopTripleUploadState() == OnlineData.UploadState.uploading) {
 					yield return null;
@@ -749,6 +745,10 @@ public class OnlineCoop : Game {
 
                     yield break;
                 }
+
+                //delete saved disconnect stuff
+                PPS.DeleteKey("asd-s_dcp" + od.GetCurrentCoopUID());
+                PPS.DeleteKey("asg897" + od.GetCurrentCoopUID());
 
                 OnlineHub.doNotUpdateHubNextTime = true;
                 currentStep++;
