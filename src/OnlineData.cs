@@ -332,10 +332,14 @@ public partial class OnlineData : MonoBehaviour {
 		user = GetComponent<UserProfile>();
 		premiumPopupActive = false;
 		if (PPS.HasKeyPlain("sdlkvfasdfadsfgs")) {
-			if (PPS.GetStringWithOutPrefix("sdlkvfasdfadsfgs") != Application.version) {
-				//update
-				PPS.DeleteKey("56sd4gasdg4_as5");
-				PPS.SaveValueWithoutPrefix("sdlkvfasdfadsfgs", Application.version);
+			Version f1, f2;
+			if (Version.TryParse(PPS.GetStringWithOutPrefix("sdlkvfasdfadsfgs"), out f1) && Version.TryParse(Application.version, out f2))
+			{
+				if (f1 != f2) {
+					//update
+					PPS.DeleteKey("56sd4gasdg4_as5");
+					PPS.SaveValueWithoutPrefix("sdlkvfasdfadsfgs", Application.version);
+				}
 			}
 		} else {
 			user.DeleteExisting();
