@@ -71,25 +71,25 @@ public class OnlineCoop : Game {
 		yield return StartCoroutine(DoAnimations(new AnimationOrderClass[] { initialCurtainDown_AnimationOrders[0] }));
 	}
 	/// <summary>
-	/// Samples the last frame of the open clip and then disables it, so the curtain shows as closed
+	/// Samples the first frame of the open clip and then disables it, so the curtain shows as closed
 	/// without playing the animation.
 	/// </summary>
 	void SetCurtainClosed() {
 		initialCurtainDown_AnimationOrders[1].animation.gameObject.SetActive(true);
 		initialCurtainDown_AnimationOrders[1].animation[initialCurtainDown_AnimationOrders[1].clipToPlay.name].enabled = true;
 		initialCurtainDown_AnimationOrders[1].animation[initialCurtainDown_AnimationOrders[1].clipToPlay.name].weight = 1;
-		initialCurtainDown_AnimationOrders[1].animation[initialCurtainDown_AnimationOrders[1].clipToPlay.name].normalizedTime = 1;
+		initialCurtainDown_AnimationOrders[1].animation[initialCurtainDown_AnimationOrders[1].clipToPlay.name].normalizedTime = 0;
 		initialCurtainDown_AnimationOrders[1].animation.Sample();
 		initialCurtainDown_AnimationOrders[1].animation[initialCurtainDown_AnimationOrders[1].clipToPlay.name].enabled = false;
 	}
 	/// <summary>
-	/// Same as SetCurtainClosed, but samples the close clip at its end.
+	/// Same as SetCurtainClosed, but samples the close clip at its start, so the curtain shows as open.
 	/// </summary>
 	void SetCurtainOpen() {
 		initialCurtainDown_AnimationOrders[0].animation.gameObject.SetActive(true);
 		initialCurtainDown_AnimationOrders[0].animation[initialCurtainDown_AnimationOrders[0].clipToPlay.name].enabled = true;
 		initialCurtainDown_AnimationOrders[0].animation[initialCurtainDown_AnimationOrders[0].clipToPlay.name].weight = 1;
-		initialCurtainDown_AnimationOrders[0].animation[initialCurtainDown_AnimationOrders[0].clipToPlay.name].normalizedTime = 1;
+		initialCurtainDown_AnimationOrders[0].animation[initialCurtainDown_AnimationOrders[0].clipToPlay.name].normalizedTime = 0;
 		initialCurtainDown_AnimationOrders[0].animation.Sample();
 		initialCurtainDown_AnimationOrders[0].animation[initialCurtainDown_AnimationOrders[0].clipToPlay.name].enabled = false;
 	}
