@@ -80,6 +80,7 @@ public class Interact_RegisterLogin : InteractionScript
     private bool useGuiForKeyboard = false;
     private MeshRenderer onguiNickMr;
     private float nickNaxSize = 200;
+    private int nickFontSize;
     private bool guiNickLongEnough = false;
 
     // result
@@ -297,6 +298,7 @@ public class Interact_RegisterLogin : InteractionScript
         // The collider width of the text mesh is the widest the nickname may render. OnGUI shrinks
         // the font to stay inside it.
         nickNaxSize = GetBoundSize(nicknameTm.GetComponent<BoxCollider>()).x;
+        if (nickFontSize == 0) nickFontSize = nicknameTm.fontSize;
         // Waits until the touch that opened the keyboard is lifted. Otherwise CheckCloseKeyboard
         // would treat that same touch as a close request.
         while (Input.touchCount > 0)
@@ -332,6 +334,7 @@ public class Interact_RegisterLogin : InteractionScript
 
 
             nicknameTm.text = nicknameToEdit;
+            nicknameTm.fontSize = nickFontSize;
             if (onguiNickMr.bounds.size.x > nickNaxSize)
             {
                 while (onguiNickMr.bounds.size.x > nickNaxSize)
