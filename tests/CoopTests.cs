@@ -287,7 +287,7 @@ public class CoopTests : OnlineTestEnv
 			else if (Shown("RateNowButton")) host.Tap("RateNowButton");	// the push answer found no server either
 			else if (od.GetCoopTripleUploadState() != OnlineData.UploadState.failed) host.Tap("Continue");
 		}
-		Assert.True(od.GetCoopTripleUploadState() == OnlineData.UploadState.failed, "DBG " + string.Join("/", Engine.AllObjects().Where(o => o.activeInHierarchy && o.GetComponent<TextMesh>() != null).Select(o => o.name + "=" + o.GetComponent<TextMesh>().text)) + " state " + OnlineHandler.ReturnOnlineRequestState() + " step " + stepField.GetValue(Mode()) + Why());
+		Assert.True(od.GetCoopTripleUploadState() == OnlineData.UploadState.failed, "the upload did not fail" + Why());
 
 		// opened again after a new start: the right guess counts and the photo is taken again, without a new guess
 		server.Start();

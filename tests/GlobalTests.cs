@@ -453,7 +453,7 @@ public class GlobalTests : OnlineTestEnv
 		Input.QueueTouches(new Touch { fingerId = 0, position = online, phase = TouchPhase.Ended });
 		Assert.True(Engine.RunUntil(() => Calls().Count(c => c == "CheckUser.php -> 200") > checks, 20f, 2), "no user check");
 		JWT.JsonWebToken.SaveJWT("stale");
-		Assert.True(Engine.RunUntil(() => Calls().Contains("VerifyGlobalState.php -> 200"), 20f, 2), "no check of the own photo: " + string.Join(", ", Calls()).Substring(40));
+		Assert.True(Engine.RunUntil(() => Calls().Contains("VerifyGlobalState.php -> 200"), 20f, 2), "no check of the own photo: " + string.Join(", ", Calls()));
 		Engine.RunFor(1f, 2);
 		Assert.Contains("VerifyGlobalState.php -> 401", Calls());
 		Assert.Equal(-1, Od().GetUserScript().globalGameLatestResult);
