@@ -232,16 +232,24 @@ public class CoopTests : OnlineTestEnv
 		return host;
 	}
 
-	[Fact]
-	public void AGuessMadeBeforeTheAppWasClosedCountsWhenTheGameIsOpenedAgain()
+	/// <summary>ANN opens BOB's game and goes on until its pictures to guess take a tap.</summary>
+	Example.Host AnnAtBobsRiddle(out string id)
 	{
-		string bob, id;
+		string bob;
 		Example.Host host = AnnOpensBobsGame(out bob, out id);
 		Func<bool> riddleUp = () => Mode() != null && (int)stepField.GetValue(Mode()) == 4 && Shown("Riddle");
 		for (int i = 0; i < 5 && !riddleUp(); i++)
 			if (Engine.RunUntil(() => riddleUp() || (Mode() != null && Taps(Mode())), 20f, 2) && !riddleUp()) host.Tap("Continue");
 		Assert.True(riddleUp(), "no pictures to guess" + Why());
 		host.Wait(0.5f);
+		return host;
+	}
+
+	[Fact]
+	public void AGuessMadeBeforeTheAppWasClosedCountsWhenTheGameIsOpenedAgain()
+	{
+		string id;
+		Example.Host host = AnnAtBobsRiddle(out id);
 		GameObject wrong = Mode().picturesToChoose.First(p => !p.GetComponent<GuessPics>().IsCorrect());
 		host.Tap(wrong.name);
 		int wrongNr = PPS.GetInt("asg897" + id);	// the guess kept on the device for a resume
@@ -267,13 +275,8 @@ public class CoopTests : OnlineTestEnv
 	[Fact]
 	public void ARightGuessWhosePhotoFailedToUploadStillCountsWhenTheGameIsOpenedAgain()
 	{
-		string bob, id;
-		Example.Host host = AnnOpensBobsGame(out bob, out id);
-		Func<bool> riddleUp = () => Mode() != null && (int)stepField.GetValue(Mode()) == 4 && Shown("Riddle");
-		for (int i = 0; i < 5 && !riddleUp(); i++)
-			if (Engine.RunUntil(() => riddleUp() || (Mode() != null && Taps(Mode())), 20f, 2) && !riddleUp()) host.Tap("Continue");
-		Assert.True(riddleUp(), "no pictures to guess" + Why());
-		host.Wait(0.5f);
+		string id;
+		Example.Host host = AnnAtBobsRiddle(out id);
 		host.Tap(Mode().picturesToChoose.First(p => p.GetComponent<GuessPics>().IsCorrect()).name);
 		Assert.True(Engine.RunUntil(() => Mode().GetTeamStats()[Game.teamsTurnX].Count == 1, 10f, 2), "the guess was not taken" + Why());
 
