@@ -230,7 +230,7 @@ public partial class OnlineData : MonoBehaviour
 		}
 	}
 
-	private void HackeBeil()
+	private void ShowConnectionLostPopup()
 	{ 
 		#region Not Connected
 
@@ -669,7 +669,7 @@ public partial class OnlineData : MonoBehaviour
 		default:
 			#region Not Connected
 			{
-				HackeBeil();
+				ShowConnectionLostPopup();
 				yield break;
 			}
 
@@ -1030,7 +1030,7 @@ public partial class OnlineData : MonoBehaviour
 			#region Not Connected
 
 			{
-				HackeBeil();
+				ShowConnectionLostPopup();
 				yield break;
 			}
 			#endregion
