@@ -332,10 +332,10 @@ public partial class OnlineData : MonoBehaviour {
 		user = GetComponent<UserProfile>();
 		premiumPopupActive = false;
 		if (PPS.HasKeyPlain("sdlkvfasdfadsfgs")) {
-			Version f1, f2;
-			if (Version.TryParse(PPS.GetStringWithOutPrefix("sdlkvfasdfadsfgs"), out f1) && Version.TryParse(Application.version, out f2))
+			Version storedVersion, appVersion;
+			if (Version.TryParse(PPS.GetStringWithOutPrefix("sdlkvfasdfadsfgs"), out storedVersion) && Version.TryParse(Application.version, out appVersion))
 			{
-				if (f1 != f2) {
+				if (storedVersion != appVersion) {
 					//update
 					PPS.DeleteKey("56sd4gasdg4_as5");
 					PPS.SaveValueWithoutPrefix("sdlkvfasdfadsfgs", Application.version);
@@ -716,9 +716,9 @@ public partial class OnlineData : MonoBehaviour {
 			}
 			fbFriendsCallbackCalled = false;
 			FB.API("/me/friends", HttpMethod.GET, FBFriendsCallback);
-			float powerlevelof9001 = 5f;
-			while (fbFriendsCallbackCalled == false && powerlevelof9001 > 0f) {
-				powerlevelof9001 -= Time.deltaTime;
+			float timeLeft = 5f;
+			while (fbFriendsCallbackCalled == false && timeLeft > 0f) {
+				timeLeft -= Time.deltaTime;
 				yield return null;
 			}
 		} else {
