@@ -20,27 +20,27 @@ public partial class OnlineData : MonoBehaviour
 		// Some private informations to delete in all cases
 		PPS.DeleteKey ("asdfjv7" + GetOurSocialId());
 
-		List<string[]> fbF, ggF; List<string> fF;
-		GetAllFriends(out fbF, out fF, out ggF);
+		List<string[]> fbFriends, ggFriends; List<string> otherFriends;
+		GetAllFriends(out fbFriends, out otherFriends, out ggFriends);
 
 
 		// Facebook and Google friend entries store the id used in the key at index 1; shorter
 		// entries are skipped.
-		foreach (string[] s in fbF)
+		foreach (string[] s in fbFriends)
 		{
 			if (s.Length > 1)
 			{
 				PPS.DeleteKey("asdfjv7" + s[1]);
 			}
 		}
-		foreach (string[] s in ggF)
+		foreach (string[] s in ggFriends)
 		{
 			if (s.Length > 1)
 			{
 				PPS.DeleteKey ("asdfjv7" + s[1]);
 			}
 		}
-		foreach(string s in fF)
+		foreach(string s in otherFriends)
 		{
 			PPS.DeleteKey ("asdfjv7" + s);
 		}
