@@ -359,19 +359,19 @@ public partial class OnlineData : MonoBehaviour
 	// creates a triple from that list and handles potential bugs
 	private void ExtractTriple(List<string> data)
 	{
-		bool first = true;
+		bool usedArchive = true;
 
-		int i = data.Count;
+		int count = data.Count;
 
-		currentStrangerTriples.Add(new StrangerTripleClass(first));
+		currentStrangerTriples.Add(new StrangerTripleClass(usedArchive));
 		int cs = currentStrangerTriples.Count - 1;
 		// Walks key/value pairs. A second "oid", "t", "c" or "p" inside one block ends parsing
 		// early and leaves the triple as filled so far; it is still removed below if it has no
 		// picture yet.
-		for (int x = 0; x < i; x+=2 )
+		for (int x = 0; x < count; x+=2 )
 		{
 
-			if(x >= i)
+			if(x >= count)
 			{ // triple is broken
 				return;
 			}
@@ -958,10 +958,10 @@ public partial class OnlineData : MonoBehaviour
 
 		JWT.JsonWebToken.AddJWTData(ref dataToSend);
 
-		int e = guessedGlobalTriple.Count;
+		int guessCount = guessedGlobalTriple.Count;
 
-        Debug.Log("UploadGlobalGuessedTripleResults " + e);
-        for (int x = 0; x < e; x++)
+        Debug.Log("UploadGlobalGuessedTripleResults " + guessCount);
+        for (int x = 0; x < guessCount; x++)
 		{
 			// Fields are numbered from 1 per guess, e.g. two guesses send the triple id key with
 			// suffixes 1 and 2.
