@@ -639,16 +639,15 @@ public partial class OnlineData : MonoBehaviour
     else
     {
       var dict = result.ResultDictionary;
-      IList names1 = new List<object>();
-      names1 = (IList) (dict ["data"] as IList);
-      var countfound = names1.Count;
+      IList friends = dict ["data"] as IList;
+      var countfound = friends.Count;
       Debug.Log("f count ... " + countfound);
       var idList = new List<string>();
       var nameList = new List<string>();
       for (int i = 0; i < countfound; i++)
       {
-        var id = GetDataValueForKey(names1 [i] as IDictionary<string, object>, "id");
-        var name = GetDataValueForKey(names1 [i] as IDictionary<string, object>, "name");
+        var id = GetDataValueForKey(friends [i] as IDictionary<string, object>, "id");
+        var name = GetDataValueForKey(friends [i] as IDictionary<string, object>, "name");
         idList.Add(id);
         nameList.Add(name);
       }
