@@ -739,7 +739,7 @@ public partial class OnlineData : MonoBehaviour
   bool CheckFbPermissions(IEnumerable<string> fbPermissionsWeGot)
   {
     var returnVal = true;
-    var fbFriendsPermLocal = false;
+    var publicProfilePermGot = false;
     var fbFriendsPermGot = false;
 
     foreach (var fbPermWe in fbLoginPermissionsWeWant)
@@ -753,7 +753,7 @@ public partial class OnlineData : MonoBehaviour
 
           if (fbPermWe == fbLoginPermissionsWeWant[0])
           {
-            fbFriendsPermLocal = true;
+            publicProfilePermGot = true;
           }
           if (fbPermWe == fbLoginPermissionsWeWant[1])
           {
@@ -768,7 +768,7 @@ public partial class OnlineData : MonoBehaviour
       }
     }
 
-    if (fbFriendsPermLocal == true)
+    if (publicProfilePermGot == true)
     {
       returnVal = true;
       if (fbFriendsPermGot == false)
