@@ -135,7 +135,7 @@ public partial class OnlineData : MonoBehaviour
 //---------------------------------------------------------------------------------
   public void LoginExistingUserCallback()
   {
-    var script = GameObject.FindObjectOfType<Interact_RegisterLogin>() as Interact_RegisterLogin;
+    var script = GameObject.FindObjectOfType<Interact_RegisterLogin>();
     if (script)
     {
       Debug.Log("Auto Relogin User");
@@ -403,7 +403,7 @@ public partial class OnlineData : MonoBehaviour
 //---------------------------------------------------------------------------------
   public void ReAlignHubFriendsCallback() //used by indicator of accept friend requests
   {
-    var targetHub = GameObject.FindObjectOfType<OnlineHub>() as OnlineHub;
+    var targetHub = GameObject.FindObjectOfType<OnlineHub>();
     if (targetHub == true)
     {
       StartCoroutine(targetHub.RepositionFriendRequests());
