@@ -56,7 +56,7 @@ public partial class OnlineData : MonoBehaviour
 
         activePopups += 1;
         Debug.Log("ShowGenericDebugPopup " + headline + ", " + text);
-        GameObject popup = Instantiate(genericPopupDebugPrefab) as GameObject;
+        GameObject popup = Instantiate(genericPopupDebugPrefab);
         popup.name = "GenericPopup";
         DontDestroyOnLoad(popup);
         popup.GetComponent<Transform>().Find("Headline").GetComponent<LocalizeThis>().ScriptInsertText(headline.ToUpper(), true, string.Empty);
@@ -174,7 +174,7 @@ public partial class OnlineData : MonoBehaviour
 
         activePopups += 1;
 
-        GameObject popup = Instantiate(genericPopupDebugPrefab) as GameObject;
+        GameObject popup = Instantiate(genericPopupDebugPrefab);
         popup.name = "GenericPopup";
         DontDestroyOnLoad(popup);
         // The ids are cast to uint, so a negative id would wrap to a very large value.
@@ -283,7 +283,7 @@ public partial class OnlineData : MonoBehaviour
 
         activePopups += 1;
         Debug.Log("Show RateApp");
-        GameObject popup = Instantiate(rateAppPrefab) as GameObject;
+        GameObject popup = Instantiate(rateAppPrefab);
         List<InteractableElement> allowHere = new List<InteractableElement>(popup.GetComponentsInChildren<InteractableElement>());
 
         Animation anim = popup.GetComponent<Animation>();
@@ -412,7 +412,7 @@ public partial class OnlineData : MonoBehaviour
                 yield break;
             }
 
-            GameObject popup = Instantiate(aksForPushPopup) as GameObject;
+            GameObject popup = Instantiate(aksForPushPopup);
 
             Interact_CallFunction script = popup.GetComponent<Transform>().Find("Button - I Want Push/Action").GetComponent<Interact_CallFunction>();
             script.whereToCall = gameObject;
@@ -882,7 +882,7 @@ public partial class OnlineData : MonoBehaviour
         }
         else if (activeCodedCurtain == null && !goDown)
         {
-            activeCodedCurtain = Instantiate(genericCurtainVerticalPrefab) as GameObject;
+            activeCodedCurtain = Instantiate(genericCurtainVerticalPrefab);
             DontDestroyOnLoad(activeCodedCurtain);
             if (Camera.main != null)
             {

@@ -28,7 +28,7 @@ public partial class OnlineData : MonoBehaviour
 
 		if(activeCodedCurtain == null && isOpen)
 		{
-			activeCodedCurtain = Instantiate (genericCurtainVerticalPrefab) as GameObject;
+			activeCodedCurtain = Instantiate (genericCurtainVerticalPrefab);
 			DontDestroyOnLoad (activeCodedCurtain);
 
 			if(Camera.main != null)
@@ -469,7 +469,7 @@ public partial class OnlineData : MonoBehaviour
 			Debug.Log("Loading Overlay already exists!");
 			return;
 		}
-		currentLoadingOverlay = Instantiate (loadingOverlay) as GameObject;
+		currentLoadingOverlay = Instantiate (loadingOverlay);
 		Transform tr = currentLoadingOverlay.GetComponent<Transform> ();
 
 		if (Camera.main != null) 
@@ -513,7 +513,7 @@ public partial class OnlineData : MonoBehaviour
 			yield return StartCoroutine (ShowGenericCurtainHor (false));
 		}
 
-		currentPremium = Instantiate (premiumPopup) as GameObject;
+		currentPremium = Instantiate (premiumPopup);
 
 		DontDestroyOnLoad (currentPremium);
 		Transform tr = currentPremium.GetComponent<Transform> ();
