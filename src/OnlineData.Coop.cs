@@ -576,23 +576,23 @@ public partial class OnlineData : MonoBehaviour {
                 string responseText = OnlineHandler.ReturnOnlineRequestReturn();
                 List<string> stringData = new List<string>(responseText.Split(';'));
 				RemoveServerMsg(ref stringData);
-				int l = stringData.Count - 1;
-				if (l < 2){
+				int listLength = stringData.Count - 1;
+				if (listLength < 2){
 					yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, "0CG2"));
 					coopTripleUpload = UploadState.failed;
 					OnlineHandler.CleanRequest();
 					yield break;
 				}
 
-                string userField1 = string.Empty;
+                string creatorNick = string.Empty;
 
                 bothCoopTriples = new List<CoopTripleClass>();
                 bothCoopTriples.Add(new CoopTripleClass());
 
-                for (int x = 0; x < l; x += 2) {
+                for (int x = 0; x < listLength; x += 2) {
                     switch (stringData[x]) {
                         case ("u"):
-                            userField1 = stringData[x + 1];
+                            creatorNick = stringData[x + 1];
                             break;
                         case ("t"):
                             if (bothCoopTriples[bothCoopTriples.Count - 1].tripleId != string.Empty) {
@@ -622,7 +622,7 @@ public partial class OnlineData : MonoBehaviour {
                             if (IsBase64String(stringData[x + 1])) {
                                 var bytes = ConvertStringToTextureBytes(stringData[x + 1]);
                                 bothCoopTriples[bothCoopTriples.Count - 1].picMimic.LoadImage(bytes);
-                                if (userField1 == currentCoopFriendName) {
+                                if (creatorNick == currentCoopFriendName) {
                                     if (bothCoopTriples.Count == 1) {
                                         FindObjectOfType<OnlineCoop>().ByteTextureToSave(bytes, false);
                                     }
@@ -641,7 +641,7 @@ public partial class OnlineData : MonoBehaviour {
                     }
                 }
 
-                if (userField1 == currentCoopFriendName) { //So we know if coop is viable for revenge
+                if (creatorNick == currentCoopFriendName) { //So we know if coop is viable for revenge
                     bothCoopTriples[1].ourTriple = true;
                     weCreatedThisCoopGame = false;
                     Debug.Log("Our friend created this Coop Game");
