@@ -534,8 +534,8 @@ public partial class OnlineData : MonoBehaviour
         {
             newPushTokenReceived = false;
         }
-        GameObject PushMessage = GameObject.Find("OnlineHUB_Avatar");
-        if (PushMessage)
+        GameObject avatar = GameObject.Find("OnlineHUB_Avatar");
+        if (avatar)
         {
             GameObject.Find("OnlineHUB_Avatar/PushMessage").GetComponent<Interact_ScriptThing>().ResetState();
         }
@@ -567,10 +567,10 @@ public partial class OnlineData : MonoBehaviour
             keys.Add(kvp.Value);
         }
         Debug.Log("Keys added");
-        int sn = SceneManager.GetActiveScene().buildIndex;
+        int sceneIndex = SceneManager.GetActiveScene().buildIndex;
         // Refreshes happen only while build index 9 is active. A push that arrives anywhere else
         // is just logged.
-        if (sn == 9)
+        if (sceneIndex == 9)
         {
             if (keys.Contains("cp"))
             {
@@ -663,8 +663,8 @@ public partial class OnlineData : MonoBehaviour
             StartCoroutine(UploadPushToken(string.Empty));
             PPS.SaveValue("sdiofu", 2);
             Debug.LogWarning("We did not received the Push Token.");
-            GameObject PushMessage = GameObject.Find("OnlineHUB_Avatar");
-            if (PushMessage)
+            GameObject avatar = GameObject.Find("OnlineHUB_Avatar");
+            if (avatar)
             {
                 GameObject.Find("OnlineHUB_Avatar/PushMessage").GetComponent<Interact_ScriptThing>().ResetState();
             }
@@ -700,7 +700,7 @@ public partial class OnlineData : MonoBehaviour
         }
     }
 
-    IEnumerator UploadPushToken(string p)
+    IEnumerator UploadPushToken(string pushToken)
     {
         // Requests are serialised through OnlineHandler, so this waits, rechecking once a second,
         // until the previous request is allowed to finish.
@@ -718,7 +718,7 @@ public partial class OnlineData : MonoBehaviour
         // always ends up as "1".
         JsonWebToken.AddJWTData(ref dataToSend);
         dataToSend.Add(postPushToken);
-        dataToSend.Add(p);
+        dataToSend.Add(pushToken);
         dataToSend.Add(postDeviceType);
         string deviceType = "0";
 
@@ -749,7 +749,7 @@ public partial class OnlineData : MonoBehaviour
             case HttpStatusCode.OK:
                 // The token is stored locally only after the server confirms it with OK. The
                 // denial upload therefore stores an empty token too.
-                user.SetPushToken(p);
+                user.SetPushToken(pushToken);
                 break;
             // HttpStatusCode.Unused is how this code marks a failed request. The popup differs
             // depending on whether the device is offline or the server could not be reached.
