@@ -156,15 +156,15 @@ public partial class OnlineData : MonoBehaviour
 		if (requests.Count == 0)
 			yield break;
 
-		int maxR = requests.Count;
-		int curI = 0;
+		int requestCount = requests.Count;
+		int requestNr = 0;
 
 		acceptedFriends = new List<UserProfile.FriendRequest> ();
 		deniedFriends = new List<UserProfile.FriendRequest> ();
 		currentRequest = null;
 		foreach (UserProfile.FriendRequest r in requests)
 		{
-			curI++;
+			requestNr++;
 			switch (r.state)
 			{
 			case 0://PENDING
@@ -175,7 +175,7 @@ public partial class OnlineData : MonoBehaviour
 				}
 				currentRequest = r;
 
-					yield return StartCoroutine (ShowGenericDebugPopup ("Friend Request (" + curI + "/" + maxR + ")", "Do you want to accept the friend request from " + r.id, "Yes", "No", "FriendRequestAcceptCB", "FriendRequestDenyCB"));
+					yield return StartCoroutine (ShowGenericDebugPopup ("Friend Request (" + requestNr + "/" + requestCount + ")", "Do you want to accept the friend request from " + r.id, "Yes", "No", "FriendRequestAcceptCB", "FriendRequestDenyCB"));
 				yield return null;
 				break;
 			case 2://DENIED
