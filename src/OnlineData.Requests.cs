@@ -475,7 +475,7 @@ public partial class OnlineData : MonoBehaviour
 		if (Camera.main != null) 
 		{
 			tr.parent = Camera.main.GetComponent<Transform> ();
-			tr.localPosition = Vector3.zero + (Vector3.forward * (Camera.main.nearClipPlane + 2.0f));
+			tr.localPosition = Vector3.zero + (Vector3.forward * (Camera.main.nearClipPlane + nearest_second));
 		}
 		currentLoadingOverlay.SetActive (true);
 		currentLoadingOverlay.GetComponentInChildren<Animation>().Play ("LoadingIn");
@@ -522,18 +522,18 @@ public partial class OnlineData : MonoBehaviour
 			if (cams [0].GetComponent<OnlineHub> ()) 
 			{
 				tr.parent = cams [0].GetComponent<Transform> ();
-				tr.localPosition = Vector3.zero + (Vector3.forward * (cams [0].GetComponent<Camera> ().nearClipPlane + 3.0f));
+				tr.localPosition = Vector3.zero + (Vector3.forward * (cams [0].GetComponent<Camera> ().nearClipPlane + nearest_fourth));
 			} 
 			else 
 			{
 				tr.parent = cams [1].GetComponent<Transform> ();
-				tr.localPosition = Vector3.zero + (Vector3.forward * (cams [1].GetComponent<Camera> ().nearClipPlane + 3.0f));
+				tr.localPosition = Vector3.zero + (Vector3.forward * (cams [1].GetComponent<Camera> ().nearClipPlane + nearest_fourth));
 			}
 		}
 		else
 		{
 			tr.parent = cams [0].GetComponent<Transform> ();
-			tr.localPosition = Vector3.zero + (Vector3.forward * (cams [0].GetComponent<Camera> ().nearClipPlane + 3.0f));
+			tr.localPosition = Vector3.zero + (Vector3.forward * (cams [0].GetComponent<Camera> ().nearClipPlane + nearest_fourth));
 		}
 
 
