@@ -403,7 +403,7 @@ public partial class OnlineData : MonoBehaviour
 		int max = data.Count;
 		for (int c = 0; c < max; c += 2)
 		{
-			switch (data[c].ToString())
+			switch (data[c])
 			{
 			case "svrmsg":
 			case "svrmsgv":
