@@ -67,13 +67,13 @@ public partial class OnlineData : MonoBehaviour {
 		case HttpStatusCode.OK:
 			//Erfolg
 			RemoveServerMsg (ref stringData); // ServerMsgs entfernen
-			int l = stringData.Count; //Hilfsvariable für den Loop
+			int count = stringData.Count; //Hilfsvariable für den Loop
 			int x = 0; //Hilfivariable für den Loop
 			// Server data is consumed in pairs; with an odd count the last single item is still
 			// added, so callers cannot assume the hit list length is even.
-			while (x < l) {
+			while (x < count) {
 				nicknameSearchHits.Add (stringData [x]);
-				if (x+1 < l)
+				if (x+1 < count)
 					nicknameSearchHits.Add (stringData[x+1]);
 				x += 2;
 			}
