@@ -31,7 +31,7 @@ public partial class OnlineData : MonoBehaviour {
         dataToSend.Add(friendUid);
 
         JsonWebToken.AddJWTData(ref dataToSend);
-        yield return StartCoroutine(OnlineRequestCoroutine(urlCreateNewCoopGame, 7000, dataToSend.ToArray()));
+        yield return StartCoroutine(OnlineRequestCoroutine(urlCreateNewCoopGame, standardTimeOut, dataToSend.ToArray()));
 
         if (!CheckServerMessages(OnlineHandler.ReturnOnlineRequestReturn().Split(';'))) {
             FindObjectOfType<OnlineHub>().SetCallOutcome(HttpStatusCode.BadRequest);
@@ -118,7 +118,7 @@ public partial class OnlineData : MonoBehaviour {
         dataToSend.Add(postCoopId);
         dataToSend.Add(currentCoopGameUid);
 
-		yield return StartCoroutine(OnlineRequestCoroutine(urlAskForRevenge, 7000, dataToSend.ToArray()));
+		yield return StartCoroutine(OnlineRequestCoroutine(urlAskForRevenge, standardTimeOut, dataToSend.ToArray()));
 
         if (!CheckServerMessages(OnlineHandler.ReturnOnlineRequestReturn().Split(';'))) {
             OnlineHandler.CleanRequest();
@@ -178,7 +178,7 @@ public partial class OnlineData : MonoBehaviour {
         dataToSend.Add(postCoopFriendNick);
         dataToSend.Add(currentCoopFriendName);
 
-        yield return StartCoroutine(OnlineRequestCoroutine(urlCoopGameRevenge, 7000, dataToSend.ToArray()));
+        yield return StartCoroutine(OnlineRequestCoroutine(urlCoopGameRevenge, standardTimeOut, dataToSend.ToArray()));
 
         if (!CheckServerMessages(OnlineHandler.ReturnOnlineRequestReturn().Split(';'))) {
             OnlineHandler.CleanRequest();
@@ -339,7 +339,7 @@ public partial class OnlineData : MonoBehaviour {
             dataToSend.Add("1");
         }
 
-        yield return StartCoroutine(OnlineRequestCoroutine(urlUpdateCoopFinished, 7000, dataToSend.ToArray()));
+        yield return StartCoroutine(OnlineRequestCoroutine(urlUpdateCoopFinished, standardTimeOut, dataToSend.ToArray()));
 
         if (!CheckServerMessages(OnlineHandler.ReturnOnlineRequestReturn().Split(';'))) {
             OnlineHandler.CleanRequest();
@@ -389,7 +389,7 @@ public partial class OnlineData : MonoBehaviour {
         dataToSend.Add(postCoopFriendNick);
         dataToSend.Add(GetCurrentCoopFriendName());
 
-        yield return StartCoroutine(OnlineRequestCoroutine(urlDeleteCoop, 7000, dataToSend.ToArray()));
+        yield return StartCoroutine(OnlineRequestCoroutine(urlDeleteCoop, standardTimeOut, dataToSend.ToArray()));
 
         if (!CheckServerMessages(OnlineHandler.ReturnOnlineRequestReturn().Split(';'))) {
             OnlineHandler.CleanRequest();
@@ -469,7 +469,7 @@ public partial class OnlineData : MonoBehaviour {
 			dataToSend.Add(guessed.ToString());
 		}
 
-		yield return StartCoroutine(OnlineRequestCoroutine(urlUpdateCoopGame, 7000, dataToSend.ToArray()));
+		yield return StartCoroutine(OnlineRequestCoroutine(urlUpdateCoopGame, standardTimeOut, dataToSend.ToArray()));
 
         if (!CheckServerMessages(OnlineHandler.ReturnOnlineRequestReturn().Split(';'))) {
             OnlineHandler.CleanRequest();
@@ -544,7 +544,7 @@ public partial class OnlineData : MonoBehaviour {
         dataToSend.Add(postCoopFriendNick);
         dataToSend.Add(currentCoopFriendName);
 
-		yield return StartCoroutine(OnlineRequestCoroutine(urlGetCoopGame, 7000, dataToSend.ToArray()));
+		yield return StartCoroutine(OnlineRequestCoroutine(urlGetCoopGame, standardTimeOut, dataToSend.ToArray()));
 
         if (!CheckServerMessages(OnlineHandler.ReturnOnlineRequestReturn().Split(';'))) {
             OnlineHandler.CleanRequest();

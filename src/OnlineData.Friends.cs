@@ -33,7 +33,7 @@ public partial class OnlineData : MonoBehaviour {
 		dataToSend.Add (postFriendRequestIDs);
 		dataToSend.Add (nick);
 		//Starte Coroutine für PHP Aufruf
-		yield return StartCoroutine (OnlineRequestCoroutine (urlSearch, 7000, dataToSend.ToArray ()));
+		yield return StartCoroutine (OnlineRequestCoroutine (urlSearch, standardTimeOut, dataToSend.ToArray ()));
 		// Only the first request's result is read here; OnlineHandler.CleanRequest() must run on
 		// every exit path so the next NewRequestAllowed() wait can end.
 		List<string> stringData = new List<string> (OnlineHandler.ReturnOnlineRequestReturn ().Split (';'));
@@ -123,7 +123,7 @@ public partial class OnlineData : MonoBehaviour {
 		dataToSend.Add (postCoopFriendNick);
 		dataToSend.Add (nick);
 		//Starte Coroutine für PHP Aufruf
-		yield return StartCoroutine (OnlineRequestCoroutine (urlRequestFriendship, 7000, dataToSend.ToArray ()));
+		yield return StartCoroutine (OnlineRequestCoroutine (urlRequestFriendship, standardTimeOut, dataToSend.ToArray ()));
 		List<string> stringData = new List<string> (OnlineHandler.ReturnOnlineRequestReturn ().Split (';'));
 		if (!CheckServerMessages (stringData.ToArray ())) {
 			OnlineHandler.CleanRequest ();
@@ -239,7 +239,7 @@ public partial class OnlineData : MonoBehaviour {
 		dataToSend.Add (postCoopFriendNick);
 		dataToSend.Add (nick[0]);
 		//Starte Coroutine für PHP Aufruf
-		yield return StartCoroutine (OnlineRequestCoroutine (urlRequestCoopGameFriendship, 7000, dataToSend.ToArray ()));
+		yield return StartCoroutine (OnlineRequestCoroutine (urlRequestCoopGameFriendship, standardTimeOut, dataToSend.ToArray ()));
 		List<string> stringData = new List<string> (OnlineHandler.ReturnOnlineRequestReturn ().Split (';'));
 		if (!CheckServerMessages (stringData.ToArray ())) {
 			OnlineHandler.CleanRequest ();
@@ -331,7 +331,7 @@ public partial class OnlineData : MonoBehaviour {
 			dataToSend.Add ("0"); //von globalen triples oder auch nicht
 		}
 		//Starte Coroutine für PHP Aufruf
-		yield return StartCoroutine (OnlineRequestCoroutine (urlPostEmotion, 7000, dataToSend.ToArray ()));
+		yield return StartCoroutine (OnlineRequestCoroutine (urlPostEmotion, standardTimeOut, dataToSend.ToArray ()));
 		List<string> stringData = new List<string> (OnlineHandler.ReturnOnlineRequestReturn ().Split (';'));
 		if (!CheckServerMessages (stringData.ToArray ())) {
 			OnlineHandler.CleanRequest ();

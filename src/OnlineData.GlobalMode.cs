@@ -140,7 +140,7 @@ public partial class OnlineData : MonoBehaviour
 			dataToSend.Add (triplesWeNeed.ToString());
 			#endregion
 
-			yield return StartCoroutine (OnlineRequestCoroutine (urlGetGlobalTriple, 7000, dataToSend.ToArray()) );
+			yield return StartCoroutine (OnlineRequestCoroutine (urlGetGlobalTriple, standardTimeOut, dataToSend.ToArray()) );
 
 
 			/// Response Anker
@@ -526,7 +526,7 @@ public partial class OnlineData : MonoBehaviour
 
 		if (user.DontUploadBecauseAbuse() == true)
 		{
-			yield return StartCoroutine (OnlineRequestCoroutine (urlCreateAbuseGlobalTriple, 7000, dataToSend.ToArray()) );	
+			yield return StartCoroutine (OnlineRequestCoroutine (urlCreateAbuseGlobalTriple, timeOutCreateGlobal, dataToSend.ToArray()) );	
 		}
 		else
 		{
@@ -542,7 +542,7 @@ public partial class OnlineData : MonoBehaviour
 			dataToSend.Add(Localisation.LanguageToInt().ToString());
             dataToSend.Add(postPicBytes);
             dataToSend.Add(textureToString);
-            yield return StartCoroutine (OnlineRequestCoroutine (urlCreateGlobalTriple, 7000, dataToSend.ToArray()) );
+            yield return StartCoroutine (OnlineRequestCoroutine (urlCreateGlobalTriple, timeOutCreateGlobal, dataToSend.ToArray()) );
 		}
         #endregion
 
@@ -699,7 +699,7 @@ public partial class OnlineData : MonoBehaviour
         JWT.JsonWebToken.AddJWTData(ref dataToSend);
         #endregion
         
-        yield return StartCoroutine(OnlineRequestCoroutine(urlGetGlobalState, 7000, dataToSend.ToArray()));
+        yield return StartCoroutine(OnlineRequestCoroutine(urlGetGlobalState, standardTimeOut, dataToSend.ToArray()));
 
         #region Handling Response
         if (OnlineHandler.ReturnOnlineRequestSuccess() == false)
@@ -784,7 +784,7 @@ public partial class OnlineData : MonoBehaviour
 		#endregion
 
 
-		yield return StartCoroutine (OnlineRequestCoroutine (urlVerifyGlobalState, 7000, dataToSend.ToArray()));
+		yield return StartCoroutine (OnlineRequestCoroutine (urlVerifyGlobalState, standardTimeOut, dataToSend.ToArray()));
 
         #region Handling Response
         // Starts as a random 0 or 1 and stays that way unless the server sends a parsable "z"
@@ -897,7 +897,7 @@ public partial class OnlineData : MonoBehaviour
 
 
 
-		yield return StartCoroutine (OnlineRequestCoroutine (urlUpdateGlobalTripleState, 7000, dataToSend.ToArray()) );
+		yield return StartCoroutine (OnlineRequestCoroutine (urlUpdateGlobalTripleState, standardTimeOut, dataToSend.ToArray()) );
 		#endregion
 
 		#region Handling Response
@@ -977,7 +977,7 @@ public partial class OnlineData : MonoBehaviour
 
 
 
-		yield return StartCoroutine (OnlineRequestCoroutine (urlUpdateGlobalTripleState, 7000, dataToSend.ToArray()) );
+		yield return StartCoroutine (OnlineRequestCoroutine (urlUpdateGlobalTripleState, standardTimeOut, dataToSend.ToArray()) );
 		#endregion
 
 		#region Handling Response

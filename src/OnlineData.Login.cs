@@ -28,7 +28,7 @@ public partial class OnlineData : MonoBehaviour
       if (FacebookAccessGained() == true)
       {
         Debug.Log("FB LOGIN");
-        yield return StartCoroutine(OnlineRequestCoroutine(urlRegisterUser, 7000, new string[] { postSecretRegister, secretRegisterUser, postNickname, name, postFbId,
+        yield return StartCoroutine(OnlineRequestCoroutine(urlRegisterUser, timeOutRegister, new string[] { postSecretRegister, secretRegisterUser, postNickname, name, postFbId,
             Facebook.Unity.AccessToken.CurrentAccessToken.UserId, postFbToken, Facebook.Unity.AccessToken.CurrentAccessToken.ToJson(),
             postUserVersion, Application.version, postUserDevice,
             SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
@@ -37,7 +37,7 @@ public partial class OnlineData : MonoBehaviour
       else if (DeviceLoginAccessGained() == true)
       {
         Debug.Log("DV LOGIN");
-        yield return StartCoroutine(OnlineRequestCoroutine(urlRegisterUser, 7000, new string[] { postSecretRegister, secretRegisterUser, postNickname, name, postFbId,
+        yield return StartCoroutine(OnlineRequestCoroutine(urlRegisterUser, timeOutRegister, new string[] { postSecretRegister, secretRegisterUser, postNickname, name, postFbId,
             "dv" + GetDeviceIdentifier(), postFbToken, "12346579abcdefg" + UnityEngine.Random.Range(1000,9999),
             postUserDevice, SystemInfo.deviceUniqueIdentifier,
             postUserVersion, Application.version, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
@@ -46,7 +46,7 @@ public partial class OnlineData : MonoBehaviour
     }
     else
     {
-      yield return StartCoroutine(OnlineRequestCoroutine(urlRegisterFakeUser, 7000, new string[] { postSecretRegister, secretRegisterUser, postNickname, name, postFbId,
+      yield return StartCoroutine(OnlineRequestCoroutine(urlRegisterFakeUser, timeOutRegisterFake, new string[] { postSecretRegister, secretRegisterUser, postNickname, name, postFbId,
             PPS.GetString("ggol"),
             postUserVersion, Application.version, postUserDevice,
             SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
@@ -182,7 +182,7 @@ public partial class OnlineData : MonoBehaviour
         yield return new WaitForSeconds(1f);
       }
     }
-    yield return StartCoroutine(OnlineRequestCoroutine(urlRelogin, 7000, new string[] { postSecretUserDataByFbIdRelogin, secretDataByFbIdRelogin, "postFbId",
+    yield return StartCoroutine(OnlineRequestCoroutine(urlRelogin, standardTimeOut, new string[] { postSecretUserDataByFbIdRelogin, secretDataByFbIdRelogin, "postFbId",
             Facebook.Unity.AccessToken.CurrentAccessToken.UserId,
             postUserVersion, Application.version, postUserDevice,
             SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
@@ -250,7 +250,7 @@ public partial class OnlineData : MonoBehaviour
       }
     }
 
-    yield return StartCoroutine(OnlineRequestCoroutine(urlUpdFbFriends, 7000, dataToSend.ToArray()));
+    yield return StartCoroutine(OnlineRequestCoroutine(urlUpdFbFriends, standardTimeOut, dataToSend.ToArray()));
 
     script.SetCallOutcome(OnlineHandler.ReturnOnlineRequestStatusCode());
     if (OnlineHandler.ReturnOnlineRequestSuccess() == false)
@@ -271,7 +271,7 @@ public partial class OnlineData : MonoBehaviour
       }
     }
 
-    yield return StartCoroutine(OnlineRequestCoroutine(urlUpdFbFriends, 7000, dataToSend.ToArray()));
+    yield return StartCoroutine(OnlineRequestCoroutine(urlUpdFbFriends, standardTimeOut, dataToSend.ToArray()));
 
     script.SetCallOutcome(OnlineHandler.ReturnOnlineRequestStatusCode());
     if (OnlineHandler.ReturnOnlineRequestSuccess() == false)
@@ -344,7 +344,7 @@ public partial class OnlineData : MonoBehaviour
     dataToSend.Add(postFbId);
     dataToSend.Add(Facebook.Unity.AccessToken.CurrentAccessToken.UserId);
 
-    yield return StartCoroutine(OnlineRequestCoroutine(urlUpdateFacebookAccess, 7000, dataToSend.ToArray()));
+    yield return StartCoroutine(OnlineRequestCoroutine(urlUpdateFacebookAccess, standardTimeOut, dataToSend.ToArray()));
 
     var stringData = new List<string>(OnlineHandler.ReturnOnlineRequestReturn().Split(new char[] {';'}));
     if (CheckServerMessages(stringData.ToArray()) == false)
@@ -441,7 +441,7 @@ public partial class OnlineData : MonoBehaviour
 
     if (FacebookAccessGained() == true)
     {
-      yield return StartCoroutine(OnlineRequestCoroutine(urlRequestNewJWT, 7000, new string[] { postSecretRefreshJWT, secretRefreshJWT, postFbId,
+      yield return StartCoroutine(OnlineRequestCoroutine(urlRequestNewJWT, standardTimeOut, new string[] { postSecretRefreshJWT, secretRefreshJWT, postFbId,
             Facebook.Unity.AccessToken.CurrentAccessToken.UserId, postFbToken, Facebook.Unity.AccessToken.CurrentAccessToken.ToJson(), postNickname, UserProfile.GetCurrentNickname(),
             postUserVersion, Application.version, postUserDevice,
             SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
@@ -449,7 +449,7 @@ public partial class OnlineData : MonoBehaviour
     }
     else
     {
-      yield return StartCoroutine(OnlineRequestCoroutine(urlRequestNewJWT, 7000, new string[] { postSecretRefreshJWT, secretRefreshJWT, postFbId,
+      yield return StartCoroutine(OnlineRequestCoroutine(urlRequestNewJWT, standardTimeOut, new string[] { postSecretRefreshJWT, secretRefreshJWT, postFbId,
             "dv" + GetDeviceIdentifier(), postFbToken, "12346579abcdefg" + UnityEngine.Random.Range(1000,9999), postNickname, UserProfile.GetCurrentNickname(),
             postUserVersion, Application.version, postUserDevice,
             SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
@@ -820,7 +820,7 @@ public partial class OnlineData : MonoBehaviour
       }
     }
 
-    yield return StartCoroutine(OnlineRequestCoroutine(urlRelogin, 7000, new string[] { postSecretUserDataByFbIdRelogin, secretDataByFbIdRelogin, "postFbId",
+    yield return StartCoroutine(OnlineRequestCoroutine(urlRelogin, standardTimeOut, new string[] { postSecretUserDataByFbIdRelogin, secretDataByFbIdRelogin, "postFbId",
             "dv" + GetDeviceIdentifier(),
             postUserVersion, Application.version, postUserDevice,
             SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()

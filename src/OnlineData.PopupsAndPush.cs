@@ -728,8 +728,8 @@ public partial class OnlineData : MonoBehaviour
         dataToSend.Add(postUserLanguage);
         dataToSend.Add(Localisation.LanguageToInt().ToString());
 
-        // The 7000 is passed to OnlineRequestCoroutine along with the URL and fields.
-        yield return StartCoroutine(OnlineRequestCoroutine(urlUpdPush, 7000, dataToSend.ToArray()));
+        // standardTimeOut is passed to OnlineRequestCoroutine along with the URL and fields.
+        yield return StartCoroutine(OnlineRequestCoroutine(urlUpdPush, standardTimeOut, dataToSend.ToArray()));
 
         string[] returnedMessages = OnlineHandler.ReturnOnlineRequestReturn().Split(';');
 
@@ -796,7 +796,7 @@ public partial class OnlineData : MonoBehaviour
         dataToSend.Add(postUserLanguage);
         dataToSend.Add(Localisation.LanguageToInt().ToString());
 
-        yield return StartCoroutine(OnlineRequestCoroutine(urlTestPush, 7000, dataToSend.ToArray()));
+        yield return StartCoroutine(OnlineRequestCoroutine(urlTestPush, standardTimeOut, dataToSend.ToArray()));
 
         string[] returnedMessages = OnlineHandler.ReturnOnlineRequestReturn().Split(';');
 

@@ -225,7 +225,7 @@ public partial class OnlineData : MonoBehaviour
 		dataToSend.Add (nick);
 		dataToSend.Add (OnlineData.postFriendRequestStates);
 		dataToSend.Add ("" + requestUpdateState);
-		yield return StartCoroutine (OnlineRequestCoroutine (OnlineData.urlUpdateFriendship, 7000, dataToSend.ToArray()));
+		yield return StartCoroutine (OnlineRequestCoroutine (OnlineData.urlUpdateFriendship, standardTimeOut, dataToSend.ToArray()));
 
 		if(!CheckServerMessages(OnlineHandler.ReturnOnlineRequestReturn().Split(';')))
 		{
@@ -699,7 +699,7 @@ public partial class OnlineData : MonoBehaviour
 		JWT.JsonWebToken.AddJWTData (ref dataToSend);
 		dataToSend.Add (OnlineData.postGlobalUID);
 		dataToSend.Add (globalUID);
-		yield return StartCoroutine (OnlineRequestCoroutine (OnlineData.urlRemoveBroken, 7000, dataToSend.ToArray()));
+		yield return StartCoroutine (OnlineRequestCoroutine (OnlineData.urlRemoveBroken, standardTimeOut, dataToSend.ToArray()));
 
 		switch (OnlineHandler.ReturnOnlineRequestStatusCode ()) 
 		{
@@ -763,7 +763,7 @@ public partial class OnlineData : MonoBehaviour
 		dataToSend.Add (reportUser);
 		dataToSend.Add (OnlineData.postGlobalUID);
 		dataToSend.Add (globalUID);
-		yield return StartCoroutine (OnlineRequestCoroutine (OnlineData.urlReport, 7000, dataToSend.ToArray()));
+		yield return StartCoroutine (OnlineRequestCoroutine (OnlineData.urlReport, standardTimeOut, dataToSend.ToArray()));
 
 		if(!CheckServerMessages(OnlineHandler.ReturnOnlineRequestReturn().Split(';')))
 		{
