@@ -131,9 +131,9 @@ public class OnlineHandler
 
     private static void GetSDKLevel()
     {
-        IntPtr v1 = UnityEngine.AndroidJNI.FindClass("android.os.Build$VERSION");
-        IntPtr v2 = AndroidJNI.GetStaticFieldID(v1, "SDK_INT", "I");
-        int v3 = AndroidJNI.GetStaticIntField(v1, v2);
+        IntPtr versionClass = UnityEngine.AndroidJNI.FindClass("android.os.Build$VERSION");
+        IntPtr sdkIntField = AndroidJNI.GetStaticFieldID(versionClass, "SDK_INT", "I");
+        int sdkLevel = AndroidJNI.GetStaticIntField(versionClass, sdkIntField);
     }
 
     public static void MakeRequest( string url, int timeout, string[] fields )
