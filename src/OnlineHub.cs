@@ -213,17 +213,17 @@ public class OnlineHub : MonoBehaviour {
     }
 
     IEnumerator UpdateHub(bool manualRefresh) {
-        // Despite its name this holds whole seconds since the Unix epoch, so manualRefreshTimer
+        // This holds whole seconds since the Unix epoch, so manualRefreshTimer
         // (10) throttles manual refreshes to one per 10 seconds. Example: last saved 1000, now
         // 1005, 1005 < 1010, so no network update.
-        int elapsedMinutes = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
+        int elapsedSeconds = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
 
         if (manualRefresh) {
             // On first run the key is absent, so HasKey fails the condition and the refresh goes
             // ahead. A throttled call still redraws the global game and coop list from the cached
             // overview.
-            if (elapsedMinutes < PPS.GetInt("l4grb3") + manualRefreshTimer && PPS.HasKey("l4grb3")) {
-                Debug.LogWarning("NOT UPDATING: " + elapsedMinutes + " < " + (PPS.GetInt("l4grb3") + manualRefreshTimer));
+            if (elapsedSeconds < PPS.GetInt("l4grb3") + manualRefreshTimer && PPS.HasKey("l4grb3")) {
+                Debug.LogWarning("NOT UPDATING: " + elapsedSeconds + " < " + (PPS.GetInt("l4grb3") + manualRefreshTimer));
                 // The one-shot skip after a coop upload is used up here too, so the next real update (after a
                 // logout, the next user's) goes ahead.
                 doNotUpdateHubNextTime = false;
@@ -234,8 +234,8 @@ public class OnlineHub : MonoBehaviour {
             }
 
             Debug.Log("Manual refresh Hub!");
-            elapsedMinutes = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
-            PPS.SaveValue("l4grb3", elapsedMinutes);
+            elapsedSeconds = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
+            PPS.SaveValue("l4grb3", elapsedSeconds);
         }
 
         // One-shot flag, cleared on use. It skips the network call once and only redraws cached
