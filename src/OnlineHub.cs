@@ -612,8 +612,8 @@ public class OnlineHub : MonoBehaviour {
         od.GetAllFriends(out facebookFriends, out partnerCircleFriends, out googleFriends);
 
         allFriendsTogether = new List<string[]>();
-        foreach (string s2 in partnerCircleFriends) {
-            allFriendsTogether.Add(new string[] { s2, string.Empty, string.Empty });
+        foreach (string friendNick in partnerCircleFriends) {
+            allFriendsTogether.Add(new string[] { friendNick, string.Empty, string.Empty });
         }
         // Three-element entries are reordered so their third element becomes the id at index 0.
         // Shorter non-empty entries keep only their first element, and empty ones are dropped. The
