@@ -809,7 +809,7 @@ public class OnlineCoop : Game {
                 InteractableElement.SetInteraction(false);
 
                 OnlineHub hub = FindObjectOfType<OnlineHub>();
-                if ((bool)hub)
+                if (hub)
                 {
                     hub.scrollableGames.GetComponent<ScrollableElement>().RemoveOutOfScreenStuff();
                     hub.avatarButton.Calc();
