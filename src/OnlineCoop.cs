@@ -938,7 +938,7 @@ public class OnlineCoop : Game {
 
     IEnumerator SaveOurCoopPic(string dataPath, byte[] convertedTexture)
     {
-        string rr = UnityEngine.Random.Range(0, 99).ToString();
+        string randomPrefix = UnityEngine.Random.Range(0, 99).ToString();
 
         if (!Directory.Exists(dataPath))
         {
@@ -948,7 +948,7 @@ public class OnlineCoop : Game {
         // The file name is a random number from 0 to 98 followed by a random number from 10000 to
         // 99998. If that file already exists, nothing is written and the stored path stays as it
         // was.
-        string coopPicPath = "/" + rr + UnityEngine.Random.Range(10000, 99999) + ".jpeg";
+        string coopPicPath = "/" + randomPrefix + UnityEngine.Random.Range(10000, 99999) + ".jpeg";
         if (!File.Exists(dataPath + coopPicPath))
         {
             File.WriteAllBytes(dataPath + coopPicPath, convertedTexture);
@@ -962,7 +962,7 @@ public class OnlineCoop : Game {
 
     IEnumerator SaveFriendsCoopPic(string dataPath, byte[] convertedTexture)
     {
-        string rr = UnityEngine.Random.Range(0, 99).ToString();
+        string randomPrefix = UnityEngine.Random.Range(0, 99).ToString();
 
         if (!Directory.Exists(dataPath))
         {
@@ -971,7 +971,7 @@ public class OnlineCoop : Game {
 
         // Same naming as our picture. The stored key also contains the friend's name, so the two
         // pictures of one round do not overwrite each other.
-        string coopPicPath = "/" + rr + UnityEngine.Random.Range(10000, 99999) + ".jpeg";
+        string coopPicPath = "/" + randomPrefix + UnityEngine.Random.Range(10000, 99999) + ".jpeg";
         if (!File.Exists(dataPath + coopPicPath))
         {
             File.WriteAllBytes(dataPath + coopPicPath, convertedTexture);
