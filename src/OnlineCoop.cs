@@ -776,7 +776,7 @@ public class OnlineCoop : Game {
                 else
                 {
                     //do not switch to false - 10 - since we may come back a lot
-                    od.AdCount(20);
+                    od.AdCount(UserProfile.AdPlusCoopOnline);
                 }
 
                 yield return StartCoroutine(SaveCoopPics());

@@ -502,7 +502,7 @@ public class OnlineModi : Game
         }
         else
         {
-            od.AdCount(7);//every time we get triple, count ads
+            od.AdCount(UserProfile.AdPlusGlobalRound);//every time we get triple, count ads
         }
         guessedPicIndex = _guessedPicIndex;
         // There is only ever one team, so the point always goes to index 0.
@@ -556,7 +556,7 @@ public class OnlineModi : Game
     {
         Debug.Log("ONLINE WrongIN, guessed nr " + _guessedPicIndex);
         SetReportButton(false);
-        od.AdCount(7);//every time we get triple, count ads
+        od.AdCount(UserProfile.AdPlusGlobalRound);//every time we get triple, count ads
         guessedPicIndex = _guessedPicIndex;
         teamStats[teamsTurnX].Add(false);//color summary screen red or green
         OnlineData.StrangerTripleClass guessedTriple = od.GetGlobalStrangerTriple();
@@ -1221,7 +1221,7 @@ public class OnlineModi : Game
         }
         else
         {
-            od.AdCount(7);//every time we get triple, count ads
+            od.AdCount(UserProfile.AdPlusGlobalRound);//every time we get triple, count ads
         }
 
         StartCoroutine(ShowLoadingAnim(downloadingGameObject));
