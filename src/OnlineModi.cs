@@ -511,7 +511,7 @@ public class OnlineModi : Game
         OnlineData.StrangerTripleClass guessedTriple = od.GetGlobalStrangerTriple();
         od.PushGlobalGuessedTriple(true, guessedPicIndex);
 
-        od.GetUserScript().SetFutureXpIncreasement(5);
+        od.GetUserScript().SetFutureXpIncreasement(UserProfile.xpGlobalGuessed);
 
         yield return StartCoroutine(DoAnimations(correctIN_AnimationOrders));
         if (od.GetUserScript().GlobalGuessedXP())

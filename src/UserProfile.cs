@@ -455,15 +455,15 @@ public class UserProfile : MonoBehaviour {
     }
 
     public bool GlobalGuessedXP() {
-        return IncreaseXP(5);
+        return IncreaseXP(xpGlobalGuessed);
     }
 
     public bool GlobalOurTripleXP() {
-        return IncreaseXP(10);
+        return IncreaseXP(xpGlobalOurGuessed);
     }
 
     public bool CoopLevelXP() {
-        return IncreaseXP(20);
+        return IncreaseXP(xpCoopLevel);
     }
 
     //this is what the user receives per level

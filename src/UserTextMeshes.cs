@@ -55,15 +55,15 @@ public class UserTextMeshes : MonoBehaviour {
 
             switch (tm.tmUpdateType) {
                 case TextMeshUpdateType.ingame_correctGuessPlus:
-                    tm.tm.text = "+" + 5.ToString()+ " XP";
+                    tm.tm.text = "+" + UserProfile.xpGlobalGuessed.ToString()+ " XP";
                     break;
 
                 case TextMeshUpdateType.ingame_correctMimicPlus:
-                    tm.tm.text ="+" + 10.ToString() +" XP";
+                    tm.tm.text ="+" + UserProfile.xpGlobalOurGuessed.ToString() +" XP";
                     break;
 
                 case TextMeshUpdateType.ingame_coopLevelReached:
-                    tm.tm.text = "+" + 20.ToString () + " XP";
+                    tm.tm.text = "+" + UserProfile.xpCoopLevel.ToString () + " XP";
                     break;
 
                 default:
