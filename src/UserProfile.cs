@@ -681,9 +681,9 @@ public class UserProfile : MonoBehaviour {
         }
         int namesCount = names.Count;
         int cachedFriendsFound = 0;
-        foreach(string[] i in fbFriends){
+        foreach(string[] cachedFriend in fbFriends){
             for(int x = 0; x < namesCount; x++) {
-                if(ids[x] == i[1]) {
+                if(ids[x] == cachedFriend[1]) {
                     cachedFriendsFound++;
                     namesCount--;
                     ids.RemoveAt(x);
@@ -847,8 +847,8 @@ public class UserProfile : MonoBehaviour {
                                     } else {
                                         //remove friend from otherNormalFriends in case a new friend is added as facebook friend that was already added as pokolenie friend
                                         //most likely all is good because otherNormalFriends already removes fb-friends and there's a second cross-check before though
-                                        int e = otherNormalFriends.Count;
-                                        for (int y = 0; y < e; y++){ 
+                                        int otherFriendsCount = otherNormalFriends.Count;
+                                        for (int y = 0; y < otherFriendsCount; y++){ 
                                             if(otherNormalFriends[y] == friendNick){
                                                 otherNormalFriends.RemoveAt(y);
                                                 fbName = fbnames[x];
@@ -1627,16 +1627,16 @@ public class UserProfile : MonoBehaviour {
 
         foreach (string fbId in tempIdsFromPps) {
 
-            bool envoke = false;
+            bool alreadyListed = false;
             if (PPS.HasKey("bfffb1dd" + GetCurrentNickname() + fbId)) //fbpps data for friend? if so another layer of difference checks
             {
                 foreach (string[] onListFbIds in fbFriends) { //send duplicated would happen
                     if (onListFbIds[1] == fbId) {
-                        envoke = true;
+                        alreadyListed = true;
                         break;
                     }
                 }
-                if (!envoke) {            //ok, we stripcheck the stuff left over, since fbpps has them saved as facebook friend, but/so we dont use them as coop-friend - or we send it again from server < refunding the other
+                if (!alreadyListed) {            //ok, we stripcheck the stuff left over, since fbpps has them saved as facebook friend, but/so we dont use them as coop-friend - or we send it again from server < refunding the other
                     string[] friendStringTempSplit = PPS.GetString("bfffb1dd" + GetCurrentNickname() + fbId).Split(new string[] { ";" }, StringSplitOptions.None);
                     otherNormalFriends.Remove(friendStringTempSplit[4]);
                     fbFriends.Add(new string[] { friendStringTempSplit[2], fbId, friendStringTempSplit[4] });
