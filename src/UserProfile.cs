@@ -1104,8 +1104,8 @@ public class UserProfile : MonoBehaviour {
         LoadLastGuessedTriples();
     }
 
-    bool IncreaseXP(int i){
-        userXP += i;
+    bool IncreaseXP(int xp){
+        userXP += xp;
         if (userXP >= userLevelCaps[userLevel].xp && userLevel != userLevelCaps.Count - 1) {
             userLevel = Mathf.Clamp(userLevel + 1, userLevel, userLevelCaps.Count - 1);
 
