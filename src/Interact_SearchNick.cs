@@ -530,7 +530,7 @@ public class Interact_SearchNick : InteractionScript
     /// </summary>
     string TakeCareOfNicknameInput(string s)
     {
-        s = s.Substring(0, Mathf.Clamp(s.Length, 0, 20));
+        s = s.Substring(0, Mathf.Clamp(s.Length, 0, UserProfile.NickMaxLength));
 
         for (int i = 0; i < s.Length; i++)
         {
