@@ -240,7 +240,7 @@ public class Interact_RegisterLogin : InteractionScript
                 od.GainFacebookAccessFake();
                 // Random.Range with ints excludes the upper bound, so the suffix is 99999 to
                 // 199998.
-                nicknameToEdit = "F4KE-T3ST" + Random.Range(99999, 199999);
+                nicknameToEdit = OnlineData.FakeUserPrefix + Random.Range(99999, 199999);
                 yield return StartCoroutine(TryToRegister(true));
                 break;
             
