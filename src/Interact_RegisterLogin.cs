@@ -79,7 +79,7 @@ public class Interact_RegisterLogin : InteractionScript
 
     private bool useGuiForKeyboard = false;
     private MeshRenderer onguiNickMr;
-    private float nickNaxSize = 200;
+    private float nickMaxSize = 200;
     private int nickFontSize;
     private bool guiNickLongEnough = false;
 
@@ -297,7 +297,7 @@ public class Interact_RegisterLogin : InteractionScript
         onguiNickMr = nicknameTm.GetComponent<MeshRenderer>();
         // The collider width of the text mesh is the widest the nickname may render. OnGUI shrinks
         // the font to stay inside it.
-        nickNaxSize = GetBoundSize(nicknameTm.GetComponent<BoxCollider>()).x;
+        nickMaxSize = GetBoundSize(nicknameTm.GetComponent<BoxCollider>()).x;
         if (nickFontSize == 0) nickFontSize = nicknameTm.fontSize;
         // Waits until the touch that opened the keyboard is lifted. Otherwise CheckCloseKeyboard
         // would treat that same touch as a close request.
@@ -335,9 +335,9 @@ public class Interact_RegisterLogin : InteractionScript
 
             nicknameTm.text = nicknameToEdit;
             nicknameTm.fontSize = nickFontSize;
-            if (onguiNickMr.bounds.size.x > nickNaxSize)
+            if (onguiNickMr.bounds.size.x > nickMaxSize)
             {
-                while (onguiNickMr.bounds.size.x > nickNaxSize)
+                while (onguiNickMr.bounds.size.x > nickMaxSize)
                 {
                     nicknameTm.fontSize--;
                 }

@@ -42,7 +42,7 @@ public class Interact_SearchNick : InteractionScript
     public GameObject alreadyBefriended;
     MeshRenderer onguiNickMr;
     bool guiNickLongEnough;
-    float nickNaxSize = 200;
+    float nickMaxSize = 200;
     int nickFontSize;
 
 	public override void Do(InteractableElement i)
@@ -398,7 +398,7 @@ public class Interact_SearchNick : InteractionScript
         onguiNickMr = nicknameTm.GetComponent<MeshRenderer>();
         // The collider width is the maximum label width; the font shrinks in OnGUI when the text
         // exceeds it.
-        nickNaxSize = GetBoundSize(nicknameTm.GetComponent<BoxCollider>()).x;
+        nickMaxSize = GetBoundSize(nicknameTm.GetComponent<BoxCollider>()).x;
         if (nickFontSize == 0) nickFontSize = nicknameTm.fontSize;
         // Waits for the opening touch to end; otherwise CheckCloseKeyboard would see it and close
         // the keyboard at once.
@@ -433,11 +433,11 @@ public class Interact_SearchNick : InteractionScript
             nicknameToEdit = keyboard.text;
             nicknameTm.text = nicknameToEdit;
             nicknameTm.fontSize = nickFontSize;
-            if (onguiNickMr.bounds.size.x > nickNaxSize)
+            if (onguiNickMr.bounds.size.x > nickMaxSize)
             {
                 // Shrinks one font step per check; the renderer bounds are read again each pass to
                 // see the new width.
-                while (onguiNickMr.bounds.size.x > nickNaxSize)
+                while (onguiNickMr.bounds.size.x > nickMaxSize)
                 {
                     nicknameTm.fontSize--;
                 }
