@@ -182,7 +182,7 @@ public partial class OnlineData : MonoBehaviour
         yield return new WaitForSeconds(1f);
       }
     }
-    yield return StartCoroutine(OnlineRequestCoroutine(urlRelogin, standardTimeOut, new string[] { postSecretUserDataByFbIdRelogin, secretDataByFbIdRelogin, "postFbId",
+    yield return StartCoroutine(OnlineRequestCoroutine(urlRelogin, standardTimeOut, new string[] { postSecretUserDataByFbIdRelogin, secretDataByFbIdRelogin, postFbId,
             Facebook.Unity.AccessToken.CurrentAccessToken.UserId,
             postUserVersion, Application.version, postUserDevice,
             SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
@@ -820,7 +820,7 @@ public partial class OnlineData : MonoBehaviour
       }
     }
 
-    yield return StartCoroutine(OnlineRequestCoroutine(urlRelogin, standardTimeOut, new string[] { postSecretUserDataByFbIdRelogin, secretDataByFbIdRelogin, "postFbId",
+    yield return StartCoroutine(OnlineRequestCoroutine(urlRelogin, standardTimeOut, new string[] { postSecretUserDataByFbIdRelogin, secretDataByFbIdRelogin, postDvId,
             "dv" + GetDeviceIdentifier(),
             postUserVersion, Application.version, postUserDevice,
             SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
