@@ -1215,10 +1215,10 @@ public class UserProfile : MonoBehaviour {
         List<string> dataToSend = new List<string>();
         JWT.JsonWebToken.AddJWTData( ref dataToSend);
 
-        dataToSend.Add("postUserVersion");
+        dataToSend.Add(OnlineData.postUserVersion);
         dataToSend.Add(Application.version);
 
-        yield return StartCoroutine(od.OnlineRequestCoroutine("CheckUser.php", 7000, dataToSend.ToArray()));
+        yield return StartCoroutine(od.OnlineRequestCoroutine(OnlineData.urlCheckUser, 7000, dataToSend.ToArray()));
 
         onlineCheckSuccess = false;
 
