@@ -266,7 +266,7 @@ public partial class OnlineData : MonoBehaviour
 	// fills the currentGlobalTriple List this class should SHOULD contain an array of triples - those are the one has to choose between when a game opens
 	private void ExtractGlobalTriplesToGuess(ref List<string> data, int idCountShouldBe = 0)
 	{
-		int c = data.Count;
+		int count = data.Count;
 
 		currentStrangerTriples = new List<StrangerTripleClass>();
 		#region Find First idStart Tag
@@ -281,7 +281,7 @@ public partial class OnlineData : MonoBehaviour
 		if (data == null || data.Count == 0)
 			return;
 
-		c = data.Count;
+		count = data.Count;
 		#endregion
 
 
@@ -308,7 +308,7 @@ public partial class OnlineData : MonoBehaviour
 			data.RemoveAt (data.Count - 1);
 		}
 
-		c = data.Count;
+		count = data.Count;
 
 
 		#region Devide all Entries into Sublists to handle them seperatly here
@@ -320,7 +320,7 @@ public partial class OnlineData : MonoBehaviour
 		// Even indices are keys and odd ones values. Each "oid" key opens a new triple block; a
 		// "u" key naming our own nickname drops the block being built, so we are never asked to
 		// guess our own upload. Keys before the first "oid" are never copied.
-		for (int x = 0; x < c; x++)
+		for (int x = 0; x < count; x++)
 		{
 			if(x%2 == 0)
 			{
@@ -632,11 +632,11 @@ public partial class OnlineData : MonoBehaviour
 			user.globalGameState = UserProfile.GlobalStateEnum.mimicUploaded;
 			user.globalGameGuessedPics = 0;
 
-			int d = data.Count;
+			int count = data.Count;
 			int x = 0;
 			// Scans keys only at even indices for "q"; its value is stored together with the
 			// current Unix time in seconds, and the scan stops at the first match.
-			while (x < d)
+			while (x < count)
 			{
 				if(data[x] == "q")
 				{
@@ -644,7 +644,7 @@ public partial class OnlineData : MonoBehaviour
 					// Seconds since 1970-01-01 UTC, cut to an int.
 					int globalTime = (int) (System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds;
 					PPS.SaveValue("asfduiadizu12412", globalTime);
-					x = d;
+					x = count;
 				}
 
 				x+=2;
