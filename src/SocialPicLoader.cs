@@ -307,9 +307,8 @@ public class SocialPicLoader : MonoBehaviour
 
         PPS.SaveValue("asdfjv7" + nickUidToSave, dataPath);
 
-        string str = "932904" + nickUidToSave;
         TimeSpan ts = DateTime.UtcNow - new System.DateTime(1970, 1, 1);
-        PPS.SaveValue(str, (int)ts.TotalSeconds);
+        PPS.SaveValue("932904" + nickUidToSave, (int)ts.TotalSeconds);
 
         try
         {
