@@ -53,7 +53,7 @@ public class Interact_Online_Coop : InteractionScript {
 		
 
 	/// <summary>
-	/// fbData is read as a name at index 0 and a picture link at index 1; any missing, null, empty
+	/// fbData is read as a name at index 0 and a social id at index 1; any missing, null, empty
 	/// or length-below-2 array falls back to showing only the nickname.
 	/// </summary>
 	public bool SetNewCoopGame(UserProfile.CoopGameFriend _thisGame, string[] fbData){
@@ -64,12 +64,12 @@ public class Interact_Online_Coop : InteractionScript {
 			if (fbData.Length > 1) {
 				if (fbData[0] != null) {
 					if (fbData[0] != string.Empty) {
-						string myName = fbData[0];
+						string socialName = fbData[0];
 						// A social name of "FRIEND" in any case is treated as no real name, and
 						// only the nickname is shown.
-						if ("FRIEND" != myName.ToUpper()) {
+						if ("FRIEND" != socialName.ToUpper()) {
 							fbName.gameObject.SetActive (true);
-							fbName.GetComponent<LocalizeThis>().ScriptInsertText(myName.ToUpper(), true);
+							fbName.GetComponent<LocalizeThis>().ScriptInsertText(socialName.ToUpper(), true);
 
 							buttonName.gameObject.SetActive (true);
 							buttonName.GetComponent<LocalizeThis>().ScriptInsertText(thisGame.friend.ToUpper(), true);
@@ -138,8 +138,7 @@ public class Interact_Online_Coop : InteractionScript {
 			if (fbData.Length > 1) {
 				// Unlike the name check, index 1 is not tested for null before use.
 				if (fbData [1] != string.Empty) {
-					string myUrl = fbData [1];
-					GetComponent<SocialPicLoader> ().Load (myUrl, thisGame.friend, false, false);
+					GetComponent<SocialPicLoader> ().Load (fbData [1], thisGame.friend, false, false);
 				} else {
 					GetComponent<SocialPicLoader> ().Load (string.Empty, thisGame.friend, false, false);
 				}
