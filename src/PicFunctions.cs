@@ -38,15 +38,15 @@ public class PicFunctions : MonoBehaviour
         #region "Saving"
         public IEnumerator SavePic_Editor(Texture2D textureToSave, string correctPicPath, int saveAt, byte[] bytes = null)
         {
-            string sampleData = GetUniqueNameForPic();
+            string picName = GetUniqueNameForPic();
 
             if (saveAt == 1 && correctPicPath.Contains(PPS.MimicsTransferPhotosString)) {
 
-                sampleData = "_TRANSFER_" + sampleData;
+                picName = "_TRANSFER_" + picName;
 
             } else if (saveAt != 2) {
                
-                SavePath(Application.dataPath + "/../WebcamShots/Mimic_" + sampleData + ".png", correctPicPath);
+                SavePath(Application.dataPath + "/../WebcamShots/Mimic_" + picName + ".png", correctPicPath);
             }
             if (bytes == null) {
                 if (textureToSave != null) {
@@ -74,9 +74,9 @@ public class PicFunctions : MonoBehaviour
             if (!Directory.Exists (Application.dataPath + "/../WebcamShots")) {
                 Directory.CreateDirectory (Application.dataPath + "/../WebcamShots");
             }
-            File.WriteAllBytes(Application.dataPath + "/../WebcamShots/Mimic_" + sampleData + ".png", bytes);
+            File.WriteAllBytes(Application.dataPath + "/../WebcamShots/Mimic_" + picName + ".png", bytes);
 
-            Debug.Log("Editor save Pictures at " + Application.dataPath + "/../WebcamShots/Mimic_" + sampleData + ".png");
+            Debug.Log("Editor save Pictures at " + Application.dataPath + "/../WebcamShots/Mimic_" + picName + ".png");
 
             float timeAfterSave = Time.realtimeSinceStartup;
             float timeForSaving = timeAfterSave - timeBeforeSave;
@@ -138,20 +138,20 @@ public class PicFunctions : MonoBehaviour
 
         
             yield return null;
-            string sampleData = GetUniqueNameForPic();
+            string picName = GetUniqueNameForPic();
 
             if (saveAt == 1 && correctPicPath.Contains(PPS.MimicsTransferPhotosString)) {
 
-                sampleData = "_TRANSFER_" + sampleData;
+                picName = "_TRANSFER_" + picName;
         
-                File.WriteAllBytes(Application.dataPath + "/../Mimic_" + sampleData + ".jpeg", bytes);
+                File.WriteAllBytes(Application.dataPath + "/../Mimic_" + picName + ".jpeg", bytes);
 
             } else {
 
-                File.WriteAllBytes(Application.dataPath + "/../Mimic_" + sampleData + ".jpeg", bytes);
+                File.WriteAllBytes(Application.dataPath + "/../Mimic_" + picName + ".jpeg", bytes);
                 yield return null;
 
-                SavePath(Application.dataPath + "/../Mimic_" + sampleData + ".jpeg",correctPicPath);
+                SavePath(Application.dataPath + "/../Mimic_" + picName + ".jpeg",correctPicPath);
                 yield return null;
 
             }
@@ -164,12 +164,12 @@ public class PicFunctions : MonoBehaviour
             switch (saveAt) {
 
                 case 0: // ingame
-                    string sampleData = GetUniqueNameForPic();
+                    string picName = GetUniqueNameForPic();
 
                     string dataPath = Application.persistentDataPath;
                     Debug.Log ("SavePic_Android at " + dataPath);
 
-                    SavePath(dataPath + SavePrefix + sampleData + ".jpeg",correctPicPath);
+                    SavePath(dataPath + SavePrefix + picName + ".jpeg",correctPicPath);
 
                     if (bytes == null) {
                         if (textureToSave != null) {
@@ -183,7 +183,7 @@ public class PicFunctions : MonoBehaviour
 
                     float timeBeforeSave = Time.realtimeSinceStartup;
 
-                    File.WriteAllBytes(dataPath + SavePrefix + sampleData + ".jpeg", bytes);
+                    File.WriteAllBytes(dataPath + SavePrefix + picName + ".jpeg", bytes);
                     bytes = null;
 
                     float timeAfterSave = Time.realtimeSinceStartup;
@@ -211,11 +211,11 @@ public class PicFunctions : MonoBehaviour
     
         public static void SecretOption_SaveToDevice(Texture2D textureToSave)
         {
-            string sampleData = "SecretOptions_SaveToDevice_" + UnityEngine.Random.Range(0, 10000);
+            string picName = "SecretOptions_SaveToDevice_" + UnityEngine.Random.Range(0, 10000);
             string dataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             byte[] bytes = textureToSave.EncodeToJPG(40);
             Destroy(textureToSave);
-            File.WriteAllBytes(dataPath + SavePrefix + sampleData + ".jpeg", bytes);
+            File.WriteAllBytes(dataPath + SavePrefix + picName + ".jpeg", bytes);
             bytes = null;
         }
         #endregion
