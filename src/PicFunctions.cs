@@ -26,8 +26,7 @@ public class PicFunctions : MonoBehaviour
             if (!PPS.HasKeyPlain(PPS.WhereToSavePics)) {
                 PPS.SaveValueWithoutPrefix(PPS.WhereToSavePics,0);
             }
-            int mode = PPS.GetIntWithoutPrefix(PPS.WhereToSavePics);
-            return mode;
+            return PPS.GetIntWithoutPrefix(PPS.WhereToSavePics);
         }
 
         public static void SetSaveToGallery(int val) {
@@ -391,8 +390,7 @@ public class PicFunctions : MonoBehaviour
 
     #region "Privates"
     string GetUniqueNameForPic() {
-        string saveFileName = System.DateTime.Now.ToString(PicFunctions.dateFormatString) + "_" + UnityEngine.Random.Range(1000, 9999) + "_" + latestPicNr;
-        return saveFileName;
+        return System.DateTime.Now.ToString(PicFunctions.dateFormatString) + "_" + UnityEngine.Random.Range(1000, 9999) + "_" + latestPicNr;
     }
         #endregion
 
