@@ -102,7 +102,7 @@ public class PicFunctions : MonoBehaviour
     
         public IEnumerator SavePic_Webplayer(Texture2D textureToSave, string correctPicPath, int saveAt, byte[] bytes = null)
         {
-            var _data = System.Convert.ToBase64String(textureToSave.EncodeToPNG());
+            var base64Png = System.Convert.ToBase64String(textureToSave.EncodeToPNG());
 
             Destroy(textureToSave);
 
@@ -114,7 +114,7 @@ public class PicFunctions : MonoBehaviour
                     yield break;
             }
     
-            Application.ExternalEval("document.location.href='data:image/octet-stream;base64," + _data + "'");
+            Application.ExternalEval("document.location.href='data:image/octet-stream;base64," + base64Png + "'");
             yield return null;
         }
 
