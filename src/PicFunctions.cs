@@ -233,9 +233,9 @@ public class PicFunctions : MonoBehaviour
             return File.ReadAllBytes(existentPath);
         }
 
-        public static void DeletePic_Android (int x) {
-            File.Delete (PPS.GetStringWithOutPrefix (PPS.IngameGalleryPicPath + x));
-            PPS.DeleteKeyPlain (PPS.IngameGalleryPicPath + x);
+        public static void DeletePic_Android (int nr) {
+            File.Delete (PPS.GetStringWithOutPrefix (PPS.IngameGalleryPicPath + nr));
+            PPS.DeleteKeyPlain (PPS.IngameGalleryPicPath + nr);
         }
 
         /* PHOTO FUNC */
