@@ -61,16 +61,16 @@ public class GalleryAnimatedPic : MonoBehaviour {
 		byte[] bytes = new byte[0];
 		int nr = Random.Range (0, 9);
 		string path = PPS.GetStringWithOutPrefix (PPS.IngameGalleryPicPath + nr);
-		int doMax = 0;
+		int tries = 0;
 		// At most 11 tries, 0.1 s apart (about 1.1 s), before giving up.
-		while (!File.Exists (path) && doMax<11) {
+		while (!File.Exists (path) && tries<11) {
 			nr = (nr+1)%9;
 			path = PPS.GetStringWithOutPrefix (PPS.IngameGalleryPicPath + nr);
 			Debug.Log ("try loading at " + path);
 			yield return new WaitForSeconds(0.1f);
-			doMax++;
+			tries++;
 		}
-		if (doMax == 11) {
+		if (tries == 11) {
 			yield break;
 		}
 		Debug.Log ("Found Pic (" + nr + ")");
