@@ -25,7 +25,7 @@ public class StartScreenTwoPics : UnityEngine.MonoBehaviour {
         {
             return;
         }
-        GetComponent<UnityEngine.MeshRenderer>().material.mainTexture = (UnityEngine.Texture)LoadRandomPicture();
+        GetComponent<UnityEngine.MeshRenderer>().material.mainTexture = LoadRandomPicture();
     }
     private UnityEngine.Texture2D LoadRandomPicture()
     {
