@@ -454,7 +454,7 @@ public class SessionClass : MonoBehaviour
 			go.GetComponent<Transform>().position += Vector3.right*30;
 		}
 		string textToRender = GetTextFromTextID(textID);			
-		go.GetComponent<TextToRenderTexture>().GetObject(textToRender, picNr);
+		go.GetComponent<TextToRenderTexture>().RenderText(textToRender, picNr);
 	}
 	string GetTextFromTextID(uint textID)
 	{

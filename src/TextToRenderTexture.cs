@@ -49,7 +49,7 @@ public class TextToRenderTexture : MonoBehaviour
         rect = new Rect(0, 0, textureSize.x, textureSize.y);
     }
 
-    public void GetObject(string t, int _picNr)
+    public void RenderText(string text, int _picNr)
     {
         cam.gameObject.SetActive(true);
         camRT = new RenderTexture((int)textureSize.x, (int)textureSize.y, 24, RenderTextureFormat.ARGB32);
@@ -57,7 +57,7 @@ public class TextToRenderTexture : MonoBehaviour
         cam.targetTexture = camRT;
         rect = new Rect(0, 0, textureSize.x, textureSize.y);
         textMeshFile.tm = GetComponentInChildren<TextMesh>(true);
-        textMeshFile.tm.text = t;
+        textMeshFile.tm.text = text;
         textMeshFile.tryWithoutLineBreaks = false;
         PerformTextAdjustments();
         picNr = _picNr;
