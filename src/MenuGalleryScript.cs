@@ -287,7 +287,7 @@ public class MenuGalleryScript : MonoBehaviour
                 firstGallery = true;
                 galleryNr = 0;
                 //spawn first page
-                galleryCurrentTr = ((GameObject)Instantiate(galleryPicsPrefab)).GetComponent<Transform>();
+                galleryCurrentTr = Instantiate(galleryPicsPrefab).GetComponent<Transform>();
                 galleryCurrentTr.parent = galleryParent;
                 galleryCurrentTr.localScale = galleryPicsPrefab.GetComponent<Transform>().localScale;
                 galleryCurrentTr.localEulerAngles = galleryPicsPrefab.GetComponent<Transform>().localEulerAngles;
@@ -541,7 +541,7 @@ public class MenuGalleryScript : MonoBehaviour
 
     IEnumerator LoadNextGallery()
     {
-        galleryNextTr = ((GameObject)Instantiate(galleryPicsPrefab)).GetComponent<Transform>();
+        galleryNextTr = Instantiate(galleryPicsPrefab).GetComponent<Transform>();
         // The next page is placed 20 units right of centre, ready for the next centre clip.
         galleryNextTr.position += Vector3.right * 20;
         galleryNextTr.parent = galleryParent;
@@ -614,7 +614,7 @@ public class MenuGalleryScript : MonoBehaviour
 
     IEnumerator LoadPrevGallery()
     {
-        galleryPrevTr = ((GameObject)Instantiate(galleryPicsPrefab)).GetComponent<Transform>();
+        galleryPrevTr = Instantiate(galleryPicsPrefab).GetComponent<Transform>();
         // The previous page is placed 20 units left of centre, ready for the previous centre clip.
         galleryPrevTr.position -= Vector3.right * 20;
         galleryPrevTr.parent = galleryParent;
@@ -1014,7 +1014,7 @@ public class MenuGalleryScript : MonoBehaviour
         Animation currentPicGoLeft = bigPic.GetComponent<Animation>();
         currentPicGoLeft.Play(picFwdClip.name);
 
-        GameObject nextPic = (GameObject)Instantiate(bigPicPrefab);
+        GameObject nextPic = Instantiate(bigPicPrefab);
         nextPic.GetComponent<Transform>().parent = galleryParent;
         nextPic.GetComponent<Transform>().localScale = bigPicPrefab.GetComponent<Transform>().localScale;
         nextPic.GetComponent<Transform>().localEulerAngles = bigPicPrefab.GetComponent<Transform>().localEulerAngles;
@@ -1056,7 +1056,7 @@ public class MenuGalleryScript : MonoBehaviour
         Animation currentPicGoRight = bigPic.GetComponent<Animation>();
         currentPicGoRight.Play(picBackClip.name);
 
-        GameObject prevPic = (GameObject)Instantiate(bigPicPrefab);
+        GameObject prevPic = Instantiate(bigPicPrefab);
         prevPic.GetComponent<Transform>().parent = galleryParent;
         prevPic.GetComponent<Transform>().localScale = bigPicPrefab.GetComponent<Transform>().localScale;
         prevPic.GetComponent<Transform>().localEulerAngles = bigPicPrefab.GetComponent<Transform>().localEulerAngles;
@@ -1135,7 +1135,7 @@ public class MenuGalleryScript : MonoBehaviour
         }
 
         //Create object and spawn on current 
-        bigPic = (GameObject)Instantiate(bigPicPrefab);
+        bigPic = Instantiate(bigPicPrefab);
         bigPic.GetComponent<Transform>().parent = galleryParent;
         bigPic.GetComponent<Transform>().localPosition = bigPicPrefab.GetComponent<Transform>().localPosition;
         bigPic.GetComponent<Transform>().localScale = bigPicPrefab.GetComponent<Transform>().localScale;
