@@ -328,7 +328,7 @@ public class MenuGalleryScript : MonoBehaviour
                 // A range is start (inclusive) to end (exclusive), with the end clamped to the
                 // picture count. For example, with 14 pictures and start 0 the range is (0,6).
                 // With 3 pictures it is (0,3).
-                currentGalleryFromTo.x = (float)currentPicNr; currentGalleryFromTo.y = (float)Mathf.Clamp(allPicPaths.Count, currentPicNr, currentPicNr + galleryPicsShown);
+                currentGalleryFromTo.x = currentPicNr; currentGalleryFromTo.y = Mathf.Clamp(allPicPaths.Count, currentPicNr, currentPicNr + galleryPicsShown);
 
                 int picsLoaded = 0;
                 if (currentGalleryFromTo.x < allPicPaths.Count)
@@ -567,7 +567,7 @@ public class MenuGalleryScript : MonoBehaviour
 
         // The next page starts where the current one ends. For example, current (6,12) with 14
         // pictures gives next (12,14): 2 slots load and 4 are hidden.
-        nextGalleryFromTo.x = currentGalleryFromTo.y; nextGalleryFromTo.y = (float)Mathf.Clamp(allPicPaths.Count, (int)currentGalleryFromTo.y, (int)currentGalleryFromTo.y + galleryPicsShown);
+        nextGalleryFromTo.x = currentGalleryFromTo.y; nextGalleryFromTo.y = Mathf.Clamp(allPicPaths.Count, (int)currentGalleryFromTo.y, (int)currentGalleryFromTo.y + galleryPicsShown);
 
         int picsLoaded = 0;
         if (nextGalleryFromTo.x < allPicPaths.Count)
@@ -640,7 +640,7 @@ public class MenuGalleryScript : MonoBehaviour
 
         // The previous range ends where the current one starts and goes back at most one page. For
         // example, current start 6 gives (0,6). Current start 0 gives (0,0), an empty page.
-        prevGalleryFromTo.x = (float)Mathf.Clamp((int)currentGalleryFromTo.x - galleryPicsShown, 0, (int)currentGalleryFromTo.x); prevGalleryFromTo.y = (float)(int)currentGalleryFromTo.x;
+        prevGalleryFromTo.x = Mathf.Clamp((int)currentGalleryFromTo.x - galleryPicsShown, 0, (int)currentGalleryFromTo.x); prevGalleryFromTo.y = (int)currentGalleryFromTo.x;
 
         previousGalleryNotFoundPics = 0;
         int picsLoaded = 0;
