@@ -753,17 +753,17 @@ public class MenuGalleryScript : MonoBehaviour
         List<MeshRenderer> original = new List<MeshRenderer>(mrs);
         int currentIndex = 0; //Should {nothing} go wrong = be similar to i in the for loop
         int length = mrs.Count;
-        string[] temp = new string[] { mrToChangePic };
+        string[] separator = new string[] { mrToChangePic };
         for (int i = 0; i < length; i++)
         {
-            string[] name = original[i].gameObject.name.Split(temp, System.StringSplitOptions.None);
-            if (name == null || name.Length != 2)
+            string[] nameParts = original[i].gameObject.name.Split(separator, System.StringSplitOptions.None);
+            if (nameParts == null || nameParts.Length != 2)
             {
                 Debug.Log("SortMrsThroughName: Did not found name to know which picture nr in gallery we need");
             }
             else
             {
-                currentIndex = int.Parse(name[1]);
+                currentIndex = int.Parse(nameParts[1]);
             }
             if (currentIndex != i)
             {
@@ -1099,19 +1099,19 @@ public class MenuGalleryScript : MonoBehaviour
 
         //search for nr which we need to be.
         int useIndex = 0;
-        string[] temp = new string[] { mrToChangePic };
+        string[] separator = new string[] { mrToChangePic };
         foreach(MeshRenderer mr in galleryPics)
         {
             if (mr == maxThis)
             {
-                string[] name = mr.gameObject.name.Split(temp, System.StringSplitOptions.None);
-                if (name == null || name.Length != 2)
+                string[] nameParts = mr.gameObject.name.Split(separator, System.StringSplitOptions.None);
+                if (nameParts == null || nameParts.Length != 2)
                 {
                     Debug.Log("MaximizePicture: Did not found name to know which picture nr in gallery we need");
                 }
                 else
                 {
-                    useIndex = int.Parse(name[1]);
+                    useIndex = int.Parse(nameParts[1]);
                     Debug.Log("Found it. We are at Pic in this screen nr "+useIndex);
                 }
             }
