@@ -218,7 +218,6 @@ public class MenuGalleryScript : MonoBehaviour
                 // stays aligned with allPicPaths.
                 if (uid != -1)
                 {
-                    SessionClass temp = new SessionClass();
                     // The stored index is the picture's slot on screen, which the riddle shuffles: the imitated
                     // picture is the one of the category with the stored path.
                     PicClass found = null;
@@ -714,7 +713,6 @@ public class MenuGalleryScript : MonoBehaviour
 
     IEnumerator LoadThisPicture(MeshRenderer mr, int nr)
     {
-        bool usedMimic = false;
         byte[] bytes = PicFunctions.GetGalleryPic(allPicPaths[nr]);
         mr.GetComponent<Interact_ScriptThing>().EnableMimicSwitch(mimicPath[nr], nr);
 
