@@ -964,11 +964,11 @@ public class MenuGalleryScript : MonoBehaviour
         Vector3 endPos = tr.localPosition;
         Vector3 endScale = tr.localScale;
 
-        Transform animFromParentWas = animTo.parent;
+        Transform animToParentWas = animTo.parent;
         animTo.parent = tr.parent;
         Vector3 startPos = animTo.localPosition;
         Vector3 startScale = animTo.localScale;
-        animTo.parent = animFromParentWas;
+        animTo.parent = animToParentWas;
 
         tr.position = startPos;
         tr.localScale = startScale;
