@@ -396,7 +396,7 @@ public class ShareScreen : MonoBehaviour
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
 
-        string localizedShareText = FindObjectOfType<Localisation>().GetString((uint)withinShareTextLocaID, -1, string.Empty);
+        string localizedShareText = FindObjectOfType<Localisation>().GetString(withinShareTextLocaID, -1, string.Empty);
 
         AndroidSocialGate.StartShareIntent("Mimics", localizedShareText, shareTexture, string.Empty);
 
