@@ -563,11 +563,11 @@ public class ShareScreen : MonoBehaviour
         // SAVE
         yield return StartCoroutine(SaveTakenPictures());
 
-        GameObject cam = Camera.main.gameObject;
+        GameObject mainCam = Camera.main.gameObject;
         // The main camera survives the load, so its listener is disabled to avoid two active
         // listeners.
-        cam.GetComponent<AudioListener>().enabled = false;
-        DontDestroyOnLoad(cam);
+        mainCam.GetComponent<AudioListener>().enabled = false;
+        DontDestroyOnLoad(mainCam);
 
         GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>().ResetCoopGameForRevanche();
 
@@ -603,7 +603,7 @@ public class ShareScreen : MonoBehaviour
         InteractableElement.SetInteraction(false);
 
         // Kept objects are destroyed only after the curtain opens in the new scene.
-        Destroy(cam);
+        Destroy(mainCam);
         Destroy(triumphScript.triumphPrevCurtain);
         Destroy(triumphScript.gameObject);
         Destroy(this.gameObject,0.1f);
