@@ -698,18 +698,18 @@ public class ShareScreen : MonoBehaviour
     {
         bool dontSaveAgain = triumphScript.DontSaveCoopPics();
 
-        int[] l;
+        int[] tripleCounts;
 
         // Revenge / Replay
         if (triumphScript.GetAllTriples() == null)
         {
             // Without triples both counts are 0, so nothing is saved unless the no-save branch
             // runs first.
-            l = new int[2] { 0, 0 };
+            tripleCounts = new int[2] { 0, 0 };
         } 
         else
         {
-            l = new int[2] { triumphScript.GetAllTriples()[0].Count, triumphScript.GetAllTriples()[1].Count };
+            tripleCounts = new int[2] { triumphScript.GetAllTriples()[0].Count, triumphScript.GetAllTriples()[1].Count };
         }
 
         // Clamped to 0..3. Value 2 means no saving: pictures are swapped for 2x2 textures instead.
@@ -721,7 +721,7 @@ public class ShareScreen : MonoBehaviour
         {
             for (int i = 0; i < 2; ++i)
             {
-                for (int j = 0; j < l[i]; ++j)
+                for (int j = 0; j < tripleCounts[i]; ++j)
                 {
                     if (triumphScript.GetAllTriples() != null && triumphScript.GetAllTriples().Length > i && triumphScript.GetAllTriples()[i] != null)
                     {
@@ -741,9 +741,9 @@ public class ShareScreen : MonoBehaviour
         }
 
         // Both teams empty: no animation is shown and no path numbers are touched.
-        if ((l[0] + l[1]) == 0)
+        if ((tripleCounts[0] + tripleCounts[1]) == 0)
         {
-            yield break; // theoretically l[0] could be 0 if solely player one played
+            yield break; // theoretically tripleCounts[0] could be 0 if solely player one played
         }
 
         // as mimics is *fast* we take some time normally for dramatic purposes
@@ -765,7 +765,7 @@ public class ShareScreen : MonoBehaviour
 
         for (int teamIndex = 0; teamIndex < 2; ++teamIndex)
         {
-            for (int i = 0; i < l[teamIndex]; ++i)
+            for (int i = 0; i < tripleCounts[teamIndex]; ++i)
             {
                 if(triumphScript.GetAllTriples()!=null && triumphScript.GetAllTriples().Length>teamIndex && triumphScript.GetAllTriples()[teamIndex] != null)
                 {
