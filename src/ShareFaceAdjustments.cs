@@ -286,7 +286,7 @@ public class ShareFaceAdjustments : MonoBehaviour
 			
 			Vector2 newScale;
 			Vector2 newOffset;
-			float dist = Zoom(out newOffset, out newScale);
+			Zoom(out newOffset, out newScale);
 			
 			faceTrToUse.Rotate(Vector3.forward * angle * RotateSpeed);
 			faceMatToUse.SetTextureOffset("_MainTex", newOffset);
