@@ -49,7 +49,6 @@ public class ShareScreenPhotoConnection : MonoBehaviour
 
     IEnumerator DoWiggle(Transform tr)
     {
-        Vector3 startScale = tr.localScale;
         Vector3 startEuler = tr.eulerAngles;
         yield return new WaitForSeconds(0.5f);
         float strength = 10f;
