@@ -218,7 +218,6 @@ public class MenuGalleryScript : MonoBehaviour
                 // stays aligned with allPicPaths.
                 if (uid != -1)
                 {
-                    SessionClass temp = new SessionClass();
                     // The stored index is the picture's slot on screen, which the riddle shuffles: the imitated
                     // picture is the one of the category with the stored path.
                     PicClass found = null;
@@ -287,7 +286,7 @@ public class MenuGalleryScript : MonoBehaviour
                 firstGallery = true;
                 galleryNr = 0;
                 //spawn first page
-                galleryCurrentTr = ((GameObject)Instantiate(galleryPicsPrefab)).GetComponent<Transform>();
+                galleryCurrentTr = Instantiate(galleryPicsPrefab).GetComponent<Transform>();
                 galleryCurrentTr.parent = galleryParent;
                 galleryCurrentTr.localScale = galleryPicsPrefab.GetComponent<Transform>().localScale;
                 galleryCurrentTr.localEulerAngles = galleryPicsPrefab.GetComponent<Transform>().localEulerAngles;
@@ -328,7 +327,7 @@ public class MenuGalleryScript : MonoBehaviour
                 // A range is start (inclusive) to end (exclusive), with the end clamped to the
                 // picture count. For example, with 14 pictures and start 0 the range is (0,6).
                 // With 3 pictures it is (0,3).
-                currentGalleryFromTo.x = (float)currentPicNr; currentGalleryFromTo.y = (float)Mathf.Clamp(allPicPaths.Count, currentPicNr, currentPicNr + galleryPicsShown);
+                currentGalleryFromTo.x = currentPicNr; currentGalleryFromTo.y = Mathf.Clamp(allPicPaths.Count, currentPicNr, currentPicNr + galleryPicsShown);
 
                 int picsLoaded = 0;
                 if (currentGalleryFromTo.x < allPicPaths.Count)
@@ -541,7 +540,7 @@ public class MenuGalleryScript : MonoBehaviour
 
     IEnumerator LoadNextGallery()
     {
-        galleryNextTr = ((GameObject)Instantiate(galleryPicsPrefab)).GetComponent<Transform>();
+        galleryNextTr = Instantiate(galleryPicsPrefab).GetComponent<Transform>();
         // The next page is placed 20 units right of centre, ready for the next centre clip.
         galleryNextTr.position += Vector3.right * 20;
         galleryNextTr.parent = galleryParent;
@@ -567,7 +566,7 @@ public class MenuGalleryScript : MonoBehaviour
 
         // The next page starts where the current one ends. For example, current (6,12) with 14
         // pictures gives next (12,14): 2 slots load and 4 are hidden.
-        nextGalleryFromTo.x = currentGalleryFromTo.y; nextGalleryFromTo.y = (float)Mathf.Clamp(allPicPaths.Count, (int)currentGalleryFromTo.y, (int)currentGalleryFromTo.y + galleryPicsShown);
+        nextGalleryFromTo.x = currentGalleryFromTo.y; nextGalleryFromTo.y = Mathf.Clamp(allPicPaths.Count, (int)currentGalleryFromTo.y, (int)currentGalleryFromTo.y + galleryPicsShown);
 
         int picsLoaded = 0;
         if (nextGalleryFromTo.x < allPicPaths.Count)
@@ -614,7 +613,7 @@ public class MenuGalleryScript : MonoBehaviour
 
     IEnumerator LoadPrevGallery()
     {
-        galleryPrevTr = ((GameObject)Instantiate(galleryPicsPrefab)).GetComponent<Transform>();
+        galleryPrevTr = Instantiate(galleryPicsPrefab).GetComponent<Transform>();
         // The previous page is placed 20 units left of centre, ready for the previous centre clip.
         galleryPrevTr.position -= Vector3.right * 20;
         galleryPrevTr.parent = galleryParent;
@@ -640,7 +639,7 @@ public class MenuGalleryScript : MonoBehaviour
 
         // The previous range ends where the current one starts and goes back at most one page. For
         // example, current start 6 gives (0,6). Current start 0 gives (0,0), an empty page.
-        prevGalleryFromTo.x = (float)Mathf.Clamp((int)currentGalleryFromTo.x - galleryPicsShown, 0, (int)currentGalleryFromTo.x); prevGalleryFromTo.y = (float)(int)currentGalleryFromTo.x;
+        prevGalleryFromTo.x = Mathf.Clamp((int)currentGalleryFromTo.x - galleryPicsShown, 0, (int)currentGalleryFromTo.x); prevGalleryFromTo.y = (int)currentGalleryFromTo.x;
 
         previousGalleryNotFoundPics = 0;
         int picsLoaded = 0;
@@ -714,7 +713,6 @@ public class MenuGalleryScript : MonoBehaviour
 
     IEnumerator LoadThisPicture(MeshRenderer mr, int nr)
     {
-        bool usedMimic = false;
         byte[] bytes = PicFunctions.GetGalleryPic(allPicPaths[nr]);
         mr.GetComponent<Interact_ScriptThing>().EnableMimicSwitch(mimicPath[nr], nr);
 
@@ -753,17 +751,17 @@ public class MenuGalleryScript : MonoBehaviour
         List<MeshRenderer> original = new List<MeshRenderer>(mrs);
         int currentIndex = 0; //Should {nothing} go wrong = be similar to i in the for loop
         int length = mrs.Count;
-        string[] temp = new string[] { mrToChangePic };
+        string[] separator = new string[] { mrToChangePic };
         for (int i = 0; i < length; i++)
         {
-            string[] name = original[i].gameObject.name.Split(temp, System.StringSplitOptions.None);
-            if (name == null || name.Length != 2)
+            string[] nameParts = original[i].gameObject.name.Split(separator, System.StringSplitOptions.None);
+            if (nameParts == null || nameParts.Length != 2)
             {
                 Debug.Log("SortMrsThroughName: Did not found name to know which picture nr in gallery we need");
             }
             else
             {
-                currentIndex = int.Parse(name[1]);
+                currentIndex = int.Parse(nameParts[1]);
             }
             if (currentIndex != i)
             {
@@ -966,11 +964,11 @@ public class MenuGalleryScript : MonoBehaviour
         Vector3 endPos = tr.localPosition;
         Vector3 endScale = tr.localScale;
 
-        Transform animFromParentWas = animTo.parent;
+        Transform animToParentWas = animTo.parent;
         animTo.parent = tr.parent;
         Vector3 startPos = animTo.localPosition;
         Vector3 startScale = animTo.localScale;
-        animTo.parent = animFromParentWas;
+        animTo.parent = animToParentWas;
 
         tr.position = startPos;
         tr.localScale = startScale;
@@ -1014,7 +1012,7 @@ public class MenuGalleryScript : MonoBehaviour
         Animation currentPicGoLeft = bigPic.GetComponent<Animation>();
         currentPicGoLeft.Play(picFwdClip.name);
 
-        GameObject nextPic = (GameObject)Instantiate(bigPicPrefab);
+        GameObject nextPic = Instantiate(bigPicPrefab);
         nextPic.GetComponent<Transform>().parent = galleryParent;
         nextPic.GetComponent<Transform>().localScale = bigPicPrefab.GetComponent<Transform>().localScale;
         nextPic.GetComponent<Transform>().localEulerAngles = bigPicPrefab.GetComponent<Transform>().localEulerAngles;
@@ -1056,7 +1054,7 @@ public class MenuGalleryScript : MonoBehaviour
         Animation currentPicGoRight = bigPic.GetComponent<Animation>();
         currentPicGoRight.Play(picBackClip.name);
 
-        GameObject prevPic = (GameObject)Instantiate(bigPicPrefab);
+        GameObject prevPic = Instantiate(bigPicPrefab);
         prevPic.GetComponent<Transform>().parent = galleryParent;
         prevPic.GetComponent<Transform>().localScale = bigPicPrefab.GetComponent<Transform>().localScale;
         prevPic.GetComponent<Transform>().localEulerAngles = bigPicPrefab.GetComponent<Transform>().localEulerAngles;
@@ -1099,19 +1097,19 @@ public class MenuGalleryScript : MonoBehaviour
 
         //search for nr which we need to be.
         int useIndex = 0;
-        string[] temp = new string[] { mrToChangePic };
+        string[] separator = new string[] { mrToChangePic };
         foreach(MeshRenderer mr in galleryPics)
         {
             if (mr == maxThis)
             {
-                string[] name = mr.gameObject.name.Split(temp, System.StringSplitOptions.None);
-                if (name == null || name.Length != 2)
+                string[] nameParts = mr.gameObject.name.Split(separator, System.StringSplitOptions.None);
+                if (nameParts == null || nameParts.Length != 2)
                 {
                     Debug.Log("MaximizePicture: Did not found name to know which picture nr in gallery we need");
                 }
                 else
                 {
-                    useIndex = int.Parse(name[1]);
+                    useIndex = int.Parse(nameParts[1]);
                     Debug.Log("Found it. We are at Pic in this screen nr "+useIndex);
                 }
             }
@@ -1135,7 +1133,7 @@ public class MenuGalleryScript : MonoBehaviour
         }
 
         //Create object and spawn on current 
-        bigPic = (GameObject)Instantiate(bigPicPrefab);
+        bigPic = Instantiate(bigPicPrefab);
         bigPic.GetComponent<Transform>().parent = galleryParent;
         bigPic.GetComponent<Transform>().localPosition = bigPicPrefab.GetComponent<Transform>().localPosition;
         bigPic.GetComponent<Transform>().localScale = bigPicPrefab.GetComponent<Transform>().localScale;

@@ -26,8 +26,7 @@ public class PicFunctions : MonoBehaviour
             if (!PPS.HasKeyPlain(PPS.WhereToSavePics)) {
                 PPS.SaveValueWithoutPrefix(PPS.WhereToSavePics,0);
             }
-            int mode = PPS.GetIntWithoutPrefix(PPS.WhereToSavePics);
-            return mode;
+            return PPS.GetIntWithoutPrefix(PPS.WhereToSavePics);
         }
 
         public static void SetSaveToGallery(int val) {
@@ -38,15 +37,15 @@ public class PicFunctions : MonoBehaviour
         #region "Saving"
         public IEnumerator SavePic_Editor(Texture2D textureToSave, string correctPicPath, int saveAt, byte[] bytes = null)
         {
-            string sampleData = GetUniqueNameForPic();
+            string picName = GetUniqueNameForPic();
 
             if (saveAt == 1 && correctPicPath.Contains(PPS.MimicsTransferPhotosString)) {
 
-                sampleData = "_TRANSFER_" + sampleData;
+                picName = "_TRANSFER_" + picName;
 
             } else if (saveAt != 2) {
                
-                SavePath(Application.dataPath + "/../WebcamShots/Mimic_" + sampleData + ".png", correctPicPath);
+                SavePath(Application.dataPath + "/../WebcamShots/Mimic_" + picName + ".png", correctPicPath);
             }
             if (bytes == null) {
                 if (textureToSave != null) {
@@ -74,9 +73,9 @@ public class PicFunctions : MonoBehaviour
             if (!Directory.Exists (Application.dataPath + "/../WebcamShots")) {
                 Directory.CreateDirectory (Application.dataPath + "/../WebcamShots");
             }
-            File.WriteAllBytes(Application.dataPath + "/../WebcamShots/Mimic_" + sampleData + ".png", bytes);
+            File.WriteAllBytes(Application.dataPath + "/../WebcamShots/Mimic_" + picName + ".png", bytes);
 
-            Debug.Log("Editor save Pictures at " + Application.dataPath + "/../WebcamShots/Mimic_" + sampleData + ".png");
+            Debug.Log("Editor save Pictures at " + Application.dataPath + "/../WebcamShots/Mimic_" + picName + ".png");
 
             float timeAfterSave = Time.realtimeSinceStartup;
             float timeForSaving = timeAfterSave - timeBeforeSave;
@@ -103,7 +102,7 @@ public class PicFunctions : MonoBehaviour
     
         public IEnumerator SavePic_Webplayer(Texture2D textureToSave, string correctPicPath, int saveAt, byte[] bytes = null)
         {
-            var _data = System.Convert.ToBase64String(textureToSave.EncodeToPNG());
+            var base64Png = System.Convert.ToBase64String(textureToSave.EncodeToPNG());
 
             Destroy(textureToSave);
 
@@ -115,7 +114,7 @@ public class PicFunctions : MonoBehaviour
                     yield break;
             }
     
-            Application.ExternalEval("document.location.href='data:image/octet-stream;base64," + _data + "'");
+            Application.ExternalEval("document.location.href='data:image/octet-stream;base64," + base64Png + "'");
             yield return null;
         }
 
@@ -138,20 +137,20 @@ public class PicFunctions : MonoBehaviour
 
         
             yield return null;
-            string sampleData = GetUniqueNameForPic();
+            string picName = GetUniqueNameForPic();
 
             if (saveAt == 1 && correctPicPath.Contains(PPS.MimicsTransferPhotosString)) {
 
-                sampleData = "_TRANSFER_" + sampleData;
+                picName = "_TRANSFER_" + picName;
         
-                File.WriteAllBytes(Application.dataPath + "/../Mimic_" + sampleData + ".jpeg", bytes);
+                File.WriteAllBytes(Application.dataPath + "/../Mimic_" + picName + ".jpeg", bytes);
 
             } else {
 
-                File.WriteAllBytes(Application.dataPath + "/../Mimic_" + sampleData + ".jpeg", bytes);
+                File.WriteAllBytes(Application.dataPath + "/../Mimic_" + picName + ".jpeg", bytes);
                 yield return null;
 
-                SavePath(Application.dataPath + "/../Mimic_" + sampleData + ".jpeg",correctPicPath);
+                SavePath(Application.dataPath + "/../Mimic_" + picName + ".jpeg",correctPicPath);
                 yield return null;
 
             }
@@ -164,12 +163,12 @@ public class PicFunctions : MonoBehaviour
             switch (saveAt) {
 
                 case 0: // ingame
-                    string sampleData = GetUniqueNameForPic();
+                    string picName = GetUniqueNameForPic();
 
                     string dataPath = Application.persistentDataPath;
                     Debug.Log ("SavePic_Android at " + dataPath);
 
-                    SavePath(dataPath + SavePrefix + sampleData + ".jpeg",correctPicPath);
+                    SavePath(dataPath + SavePrefix + picName + ".jpeg",correctPicPath);
 
                     if (bytes == null) {
                         if (textureToSave != null) {
@@ -183,7 +182,7 @@ public class PicFunctions : MonoBehaviour
 
                     float timeBeforeSave = Time.realtimeSinceStartup;
 
-                    File.WriteAllBytes(dataPath + SavePrefix + sampleData + ".jpeg", bytes);
+                    File.WriteAllBytes(dataPath + SavePrefix + picName + ".jpeg", bytes);
                     bytes = null;
 
                     float timeAfterSave = Time.realtimeSinceStartup;
@@ -211,11 +210,11 @@ public class PicFunctions : MonoBehaviour
     
         public static void SecretOption_SaveToDevice(Texture2D textureToSave)
         {
-            string sampleData = "SecretOptions_SaveToDevice_" + UnityEngine.Random.Range(0, 10000);
+            string picName = "SecretOptions_SaveToDevice_" + UnityEngine.Random.Range(0, 10000);
             string dataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             byte[] bytes = textureToSave.EncodeToJPG(40);
             Destroy(textureToSave);
-            File.WriteAllBytes(dataPath + SavePrefix + sampleData + ".jpeg", bytes);
+            File.WriteAllBytes(dataPath + SavePrefix + picName + ".jpeg", bytes);
             bytes = null;
         }
         #endregion
@@ -234,9 +233,9 @@ public class PicFunctions : MonoBehaviour
             return File.ReadAllBytes(existentPath);
         }
 
-        public static void DeletePic_Android (int x) {
-            File.Delete (PPS.GetStringWithOutPrefix (PPS.IngameGalleryPicPath + x));
-            PPS.DeleteKeyPlain (PPS.IngameGalleryPicPath + x);
+        public static void DeletePic_Android (int nr) {
+            File.Delete (PPS.GetStringWithOutPrefix (PPS.IngameGalleryPicPath + nr));
+            PPS.DeleteKeyPlain (PPS.IngameGalleryPicPath + nr);
         }
 
         /* PHOTO FUNC */
@@ -391,8 +390,7 @@ public class PicFunctions : MonoBehaviour
 
     #region "Privates"
     string GetUniqueNameForPic() {
-        string saveFileName = System.DateTime.Now.ToString(PicFunctions.dateFormatString) + "_" + UnityEngine.Random.Range(1000, 9999) + "_" + latestPicNr;
-        return saveFileName;
+        return System.DateTime.Now.ToString(PicFunctions.dateFormatString) + "_" + UnityEngine.Random.Range(1000, 9999) + "_" + latestPicNr;
     }
         #endregion
 

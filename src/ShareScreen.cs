@@ -396,7 +396,7 @@ public class ShareScreen : MonoBehaviour
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
 
-        string localizedShareText = FindObjectOfType<Localisation>().GetString((uint)withinShareTextLocaID, -1, string.Empty);
+        string localizedShareText = FindObjectOfType<Localisation>().GetString(withinShareTextLocaID, -1, string.Empty);
 
         AndroidSocialGate.StartShareIntent("Mimics", localizedShareText, shareTexture, string.Empty);
 
@@ -563,11 +563,11 @@ public class ShareScreen : MonoBehaviour
         // SAVE
         yield return StartCoroutine(SaveTakenPictures());
 
-        GameObject cam = Camera.main.gameObject;
+        GameObject mainCam = Camera.main.gameObject;
         // The main camera survives the load, so its listener is disabled to avoid two active
         // listeners.
-        cam.GetComponent<AudioListener>().enabled = false;
-        DontDestroyOnLoad(cam);
+        mainCam.GetComponent<AudioListener>().enabled = false;
+        DontDestroyOnLoad(mainCam);
 
         GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>().ResetCoopGameForRevanche();
 
@@ -603,7 +603,7 @@ public class ShareScreen : MonoBehaviour
         InteractableElement.SetInteraction(false);
 
         // Kept objects are destroyed only after the curtain opens in the new scene.
-        Destroy(cam);
+        Destroy(mainCam);
         Destroy(triumphScript.triumphPrevCurtain);
         Destroy(triumphScript.gameObject);
         Destroy(this.gameObject,0.1f);
@@ -698,18 +698,18 @@ public class ShareScreen : MonoBehaviour
     {
         bool dontSaveAgain = triumphScript.DontSaveCoopPics();
 
-        int[] l;
+        int[] tripleCounts;
 
         // Revenge / Replay
         if (triumphScript.GetAllTriples() == null)
         {
             // Without triples both counts are 0, so nothing is saved unless the no-save branch
             // runs first.
-            l = new int[2] { 0, 0 };
+            tripleCounts = new int[2] { 0, 0 };
         } 
         else
         {
-            l = new int[2] { triumphScript.GetAllTriples()[0].Count, triumphScript.GetAllTriples()[1].Count };
+            tripleCounts = new int[2] { triumphScript.GetAllTriples()[0].Count, triumphScript.GetAllTriples()[1].Count };
         }
 
         // Clamped to 0..3. Value 2 means no saving: pictures are swapped for 2x2 textures instead.
@@ -721,7 +721,7 @@ public class ShareScreen : MonoBehaviour
         {
             for (int i = 0; i < 2; ++i)
             {
-                for (int j = 0; j < l[i]; ++j)
+                for (int j = 0; j < tripleCounts[i]; ++j)
                 {
                     if (triumphScript.GetAllTriples() != null && triumphScript.GetAllTriples().Length > i && triumphScript.GetAllTriples()[i] != null)
                     {
@@ -741,9 +741,9 @@ public class ShareScreen : MonoBehaviour
         }
 
         // Both teams empty: no animation is shown and no path numbers are touched.
-        if ((l[0] + l[1]) == 0)
+        if ((tripleCounts[0] + tripleCounts[1]) == 0)
         {
-            yield break; // theoretically l[0] could be 0 if solely player one played
+            yield break; // theoretically tripleCounts[0] could be 0 if solely player one played
         }
 
         // as mimics is *fast* we take some time normally for dramatic purposes
@@ -765,7 +765,7 @@ public class ShareScreen : MonoBehaviour
 
         for (int teamIndex = 0; teamIndex < 2; ++teamIndex)
         {
-            for (int i = 0; i < l[teamIndex]; ++i)
+            for (int i = 0; i < tripleCounts[teamIndex]; ++i)
             {
                 if(triumphScript.GetAllTriples()!=null && triumphScript.GetAllTriples().Length>teamIndex && triumphScript.GetAllTriples()[teamIndex] != null)
                 {
