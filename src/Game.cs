@@ -316,7 +316,7 @@ public class Game : MonoBehaviour
 		int currentScene = SceneManager.GetActiveScene().buildIndex;
 		// The scene build index makes the counter keys separate for each scene. The update enum
 		// value is appended per session.
-		string baseKey = "2t2t2t2sd8" + currentScene;
+		string baseKey = PPS.SessionsUpdates + currentScene;
 
 		foreach (SessionClass s in sessions)
 		{
@@ -776,7 +776,7 @@ public class Game : MonoBehaviour
 		if (wTex == null)
 		{
 			WebCamDevice[] devices = WebCamTexture.devices;
-			string camToFind = PPS.GetString("sdgkl089");
+			string camToFind = PPS.GetString(PPS.SecretOptions_OtherCam);
 			string frontCamName = string.Empty;
 			for (int i = 0; i < devices.Length; i++)
 			{
@@ -1129,9 +1129,9 @@ public class Game : MonoBehaviour
 
 		// A stored rotation index other than -1 overrides the camera's reported angle. It is
 		// clamped to the four UV layouts.
-		if (PPS.HasKeyPlain("ccda7568") && PPS.GetIntWithoutPrefix("ccda7568") != -1)
+		if (PPS.HasKeyPlain(PPS.SecretOptions_CamRotation) && PPS.GetIntWithoutPrefix(PPS.SecretOptions_CamRotation) != -1)
 		{
-			currentWebcamRotationUsed = Mathf.Clamp(PPS.GetIntWithoutPrefix("ccda7568"), 0, uvRotationHits.Count - 1);
+			currentWebcamRotationUsed = Mathf.Clamp(PPS.GetIntWithoutPrefix(PPS.SecretOptions_CamRotation), 0, uvRotationHits.Count - 1);
 			hadSecretOptionsKey = true;
 		}
 		else
@@ -1769,7 +1769,7 @@ public class Game : MonoBehaviour
 
 		// Saves the triple id before loading it, so it can be found again if loading is
 		// interrupted.
-		PPS.SaveValue("xcybv789978", tripleToLoad);
+		PPS.SaveValue(PPS.GlobalSummarySeenWith, tripleToLoad);
 		yield return StartCoroutine(GetThisTriple(tripleToLoad, correct, ourPic));
 		ourPic = null;
 
@@ -2187,7 +2187,7 @@ public class Game : MonoBehaviour
 	protected void SavePicAsOurSocialPic()
 	{
 		string userName = UserProfile.GetCurrentNickname();
-		string tempStorage = PPS.GetString("asdfjv7" + userName);
+		string tempStorage = PPS.GetString(PPS.FriendSocialPicPath + userName);
 		string fileName = string.Empty;
 		fileName = Application.persistentDataPath;
 		if (!(System.IO.Directory.Exists(fileName)))
@@ -2197,8 +2197,8 @@ public class Game : MonoBehaviour
 		fileName = fileName + "/" + userName + ".png";
 
 		Texture2D inst = (Texture2D)Instantiate(triple.mimicedPic);
-		PPS.SaveValue("asdfjv7" + userName, fileName);
-		PPS.SaveValue("932904" + userName, (int)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds);
+		PPS.SaveValue(PPS.FriendSocialPicPath + userName, fileName);
+		PPS.SaveValue(PPS.FriendSocialPicTime + userName, (int)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds);
 		System.IO.File.WriteAllBytes(fileName, inst.EncodeToPNG());
 	}
 
