@@ -712,7 +712,7 @@ public class TriumphScreen : MonoBehaviour {
         {
             // The friend's photos are keyed by prefix, session UID, friend name and round, and go
             // to team 1. Ours omit the friend name and go to team 0.
-            string key = "lklkjio90" + sID + fN + i;
+            string key = PPS.CoopGameSavedPicPaths + sID + fN + i;
             string path = PPS.GetString(key);
 
             if (path != string.Empty)
@@ -761,7 +761,7 @@ public class TriumphScreen : MonoBehaviour {
         friendsPicks = new List<string>();
         for (int i = 0; i <= maxRounds; i++)
         {
-            string key = "lklkjio90" + sID + i;
+            string key = PPS.CoopGameSavedPicPaths + sID + i;
             string path = PPS.GetString(key);
            
 
@@ -1170,7 +1170,7 @@ public class TriumphScreen : MonoBehaviour {
             //Remove triples too
             int i = 1;
 
-            string path = PPS.GetString("lklkjio90" + sID + fN + i);
+            string path = PPS.GetString(PPS.CoopGameSavedPicPaths + sID + fN + i);
 
             while (path != string.Empty)
             {
@@ -1180,14 +1180,14 @@ public class TriumphScreen : MonoBehaviour {
                 }
 
                 i++;
-                path = PPS.GetString("lklkjio90" + sID + fN + i);
+                path = PPS.GetString(PPS.CoopGameSavedPicPaths + sID + fN + i);
 
                 yield return null;
             }
 
             //remove our storage
             i = 1;
-            path = PPS.GetString("lklkjio90" + sID + i);
+            path = PPS.GetString(PPS.CoopGameSavedPicPaths + sID + i);
 
             while (path != string.Empty)
             {
@@ -1197,7 +1197,7 @@ public class TriumphScreen : MonoBehaviour {
                 }
 
                 i++;
-                path = PPS.GetString("lklkjio90" + sID + i);
+                path = PPS.GetString(PPS.CoopGameSavedPicPaths + sID + i);
                 yield return null;
             }
 
