@@ -46,9 +46,9 @@ public class TeamModi_Burst : Game
 		UnityEngine.Object.DontDestroyOnLoad(this.gameObject);
 		// A stored value of 1 selects co-op for this run only; rewriting it to 2 keeps later loads
 		// in team mode until it is set to 1 again.
-		if (PPS.GetInt("b888rs") == 1)
+		if (PPS.GetInt(PPS.IsBurstCoop) == 1)
 		{
-			PPS.SaveValue("b888rs", 2);
+			PPS.SaveValue(PPS.IsBurstCoop, 2);
 			isTwoPlayerCoop = true;
 		}
 		if (isTwoPlayerCoop)
@@ -398,7 +398,7 @@ public class TeamModi_Burst : Game
       }
     }
     // Stores revengeScreneOverwrite under this key before the next screen loads.
-    PPS.SaveValue("r3r3r3r3", revengeScreneOverwrite);
+    PPS.SaveValue(PPS.RevengeSceneOverwrite, revengeScreneOverwrite);
     StartCoroutine(LoadAndInitTriumphScreen());
 	}
 
@@ -522,7 +522,7 @@ public class TeamModi_Burst : Game
 		// Co-op game over reuses the end animation but loads burstGameOverScene instead of the
 		// triumph screen.
 		yield return StartCoroutine(DoAnimations(endIN_AnimationOrders));
-    PPS.SaveValue("r3r3r3r3", revengeScreneOverwrite);
+    PPS.SaveValue(PPS.RevengeSceneOverwrite, revengeScreneOverwrite);
     StartCoroutine(LoadAndInitGameOverScreen(burstGameOverScene));
 	}
 }
