@@ -455,7 +455,7 @@ public class TeamModi_Burst : Game
         else
         {
           // A result of zero or less falls back to an ad count of 20.
-          od.AdCount(20);
+          od.AdCount(UserProfile.AdPlusBurst);
         }
         OnlineData.UseIngameCurtain = true;
         yield return StartCoroutine(od.WillShowAd(false));

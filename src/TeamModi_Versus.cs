@@ -379,7 +379,7 @@ public class TeamModi_Versus : Game
                 }
                 else
                 {
-                    od.AdCount(14);
+                    od.AdCount(UserProfile.AdPlusTeamVS);
                 }
             }
         }
@@ -394,7 +394,7 @@ public class TeamModi_Versus : Game
             }
             else
             {
-                od.AdCount(10);
+                od.AdCount(UserProfile.AdPlusCoopLokal);
             }
         }
 
@@ -618,7 +618,7 @@ public class TeamModi_Versus : Game
                     }
                     else
                     {
-                        od.AdCount(14);
+                        od.AdCount(UserProfile.AdPlusTeamVS);
                     }
                 }
                 else
@@ -632,7 +632,7 @@ public class TeamModi_Versus : Game
                     }
                     else
                     {
-                        od.AdCount(10);
+                        od.AdCount(UserProfile.AdPlusCoopLokal);
                     }
                 }
 
