@@ -1879,7 +1879,7 @@ public class Game : MonoBehaviour
 
 		if (pickedRight)
 		{
-			if (updateXP) { od.GetUserScript().SetFutureXpIncreasement(10); }
+			if (updateXP) { od.GetUserScript().SetFutureXpIncreasement(UserProfile.xpGlobalOurGuessed); }
 			yield return StartCoroutine(DoAnimations(resultCorrect));
 		}
 		else

@@ -239,7 +239,7 @@ public class TriumphScreen : MonoBehaviour {
         OnlineData ourOnlineData = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
 
         // Fixed award for a won coop match.
-        ourOnlineData.GetUserScript().SetFutureXpIncreasement(20);
+        ourOnlineData.GetUserScript().SetFutureXpIncreasement(UserProfile.xpCoopLevel);
 
         yield return new WaitForSeconds(3.0f);
 
