@@ -682,7 +682,7 @@ public class Game : MonoBehaviour
 			foreach (LocalizeThis loca in textTeamRed)
 			{
 				// textTeamBlue must have at least as many entries as textTeamRed.
-				loca.ScriptLocalisation((uint)textTeamBlue[coutingIter].id);
+				loca.ScriptLocalisation(textTeamBlue[coutingIter].id);
 				coutingIter++;
 			}
 		}
@@ -1964,7 +1964,7 @@ public class Game : MonoBehaviour
 		}
 		else
 		{
-			Transform shareDummy = (Transform)Instantiate(od.GetUserScript().userLevelCaps[rewardNr].isShare.screen).GetComponent<Transform>();
+			Transform shareDummy = Instantiate(od.GetUserScript().userLevelCaps[rewardNr].isShare.screen).GetComponent<Transform>();
 			shareDummy.gameObject.SetActive(true);
 			shareDummy.position = Vector3.left * 50;
 			rewardHolder.material.mainTexture = shareDummy.Find("Photo").GetChild(0).GetComponent<MeshRenderer>().material.mainTexture as Texture2D;
@@ -2196,7 +2196,7 @@ public class Game : MonoBehaviour
 		}
 		fileName = fileName + "/" + userName + ".png";
 
-		Texture2D inst = (Texture2D)Instantiate(triple.mimicedPic);
+		Texture2D inst = Instantiate(triple.mimicedPic);
 		PPS.SaveValue(PPS.FriendSocialPicPath + userName, fileName);
 		PPS.SaveValue(PPS.FriendSocialPicTime + userName, (int)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds);
 		System.IO.File.WriteAllBytes(fileName, inst.EncodeToPNG());

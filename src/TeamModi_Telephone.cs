@@ -313,7 +313,7 @@ public class TeamModi_Telephone : Game
 		{		
 			for(int i = 0; i < triplesCount; i++)
 			{	
-				triumphPics.Add((GameObject)Instantiate(triumphPicPrefab));
+				triumphPics.Add(Instantiate(triumphPicPrefab));
 				triumphPics[triumphPics.Count-1].GetComponent<MeshRenderer>().material.mainTexture = teamTriples[0][i].mimicedPic;
 				triumphPics[triumphPics.Count-1].SetActive(true);
 					

@@ -327,7 +327,7 @@ public class TriumphScreen : MonoBehaviour {
                 // The reward's share screen prefab is instantiated only to copy the texture of
                 // Photo's first child. It is moved aside to x -50, deactivated and destroyed after
                 // 0.2 s. Photo, AvatarPic and innerCircle must exist under the expected parents.
-                Transform rewardShareScreen = (((GameObject)Instantiate(ourOnlineData.GetUserScript().userLevelCaps[rewardNr].isShare.screen))).GetComponent<Transform>();
+                Transform rewardShareScreen = Instantiate(ourOnlineData.GetUserScript().userLevelCaps[rewardNr].isShare.screen).GetComponent<Transform>();
 
                 rewardShareScreen.gameObject.SetActive(true);
                 rewardShareScreen.position = (Vector3.left * 50);
