@@ -2187,9 +2187,7 @@ public class Game : MonoBehaviour
 	protected void SavePicAsOurSocialPic()
 	{
 		string userName = UserProfile.GetCurrentNickname();
-		string tempStorage = PPS.GetString(PPS.FriendSocialPicPath + userName);
-		string fileName = string.Empty;
-		fileName = Application.persistentDataPath;
+		string fileName = Application.persistentDataPath;
 		if (!(System.IO.Directory.Exists(fileName)))
 		{
 			System.IO.Directory.CreateDirectory(fileName);
