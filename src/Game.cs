@@ -723,9 +723,6 @@ public class Game : MonoBehaviour
 	protected IEnumerator DoAnimations(AnimationOrderClass[] animationOrders)
 	{
 		animationIsPlaying = true;
-		if (animationOrders != null && animationOrders.Length == 0)
-		{
-		}
 
 		foreach (AnimationOrderClass aoc in animationOrders)
 		{
