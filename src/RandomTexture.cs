@@ -12,12 +12,7 @@ public class RandomTexture : MonoBehaviour {
     /// </summary>
     void Awake() {
 
-        Material mat;
-
-        if (!useSavedPics)
-            mat = GetComponent<MeshRenderer>().material;
-        else
-            mat = GetComponent<MeshRenderer>().material;
+        Material mat = GetComponent<MeshRenderer>().material;
 
         if (!useSavedPics)
         {
