@@ -696,8 +696,8 @@ public class TriumphScreen : MonoBehaviour {
         Texture2D t;
         byte[] bytes;
 
-        Object[] ALLTE = new Object[] { new Texture2D(2, 2, TextureFormat.RGB24, false) };
-        string[] PAP = new string[] { "playerprefpic-emptypath", "playerprefpic-emptypath", "playerprefpic-emptypath" };
+        Object[] placeholderTextures = new Object[] { new Texture2D(2, 2, TextureFormat.RGB24, false) };
+        string[] placeholderPaths = new string[] { "playerprefpic-emptypath", "playerprefpic-emptypath", "playerprefpic-emptypath" };
         // Keys 0 through maxRounds inclusive are read. With the default of 5 that is six lookups
         // per side. The default applies whenever phpCoopRoundsToWin is not positive.
         int maxRounds = 5;
@@ -744,10 +744,10 @@ public class TriumphScreen : MonoBehaviour {
 
                 tri.mimicedPic = t;
                 tri.correctTexture = 0;
-                // Every triple built here shares the same ALLTE array and PAP paths, so the
+                // Every triple built here shares placeholderTextures and placeholderPaths, so the
                 // destroy loops on the next call hit the same placeholder texture many times.
-                tri.allTextures = ALLTE;
-                tri.picPaths = PAP;
+                tri.allTextures = placeholderTextures;
+                tri.picPaths = placeholderPaths;
 
 
                 triples[1].Add(tri);
@@ -792,8 +792,8 @@ public class TriumphScreen : MonoBehaviour {
 
                 tri.mimicedPic = t;
                 tri.correctTexture = 0;
-                tri.allTextures = ALLTE;
-                tri.picPaths = PAP;
+                tri.allTextures = placeholderTextures;
+                tri.picPaths = placeholderPaths;
 
                 triples[0].Add(tri);
             }
@@ -819,9 +819,9 @@ public class TriumphScreen : MonoBehaviour {
         {
             TripleClass tri = new TripleClass();
 
-            tri.allTextures = ALLTE;
+            tri.allTextures = placeholderTextures;
             tri.correctTexture = 0;
-            tri.picPaths = PAP;
+            tri.picPaths = placeholderPaths;
             tri.mimicedPic = triplePicIfNone;
 
             // When neither side has photos, the same TripleClass sits in both lists and shows our
