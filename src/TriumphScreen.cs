@@ -615,10 +615,10 @@ public class TriumphScreen : MonoBehaviour {
     {
         OnlineData od = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
 
-        string fN = od.GetCurrentCoopFriendName();
-        string sID = od.GetCurrentCoopUID();
+        string friendName = od.GetCurrentCoopFriendName();
+        string coopUid = od.GetCurrentCoopUID();
 
-        if (fN == string.Empty || sID == string.Empty)
+        if (friendName == string.Empty || coopUid == string.Empty)
         {
             Debug.Log("We are not within online coop to locally load pics via PPS");
             return;
@@ -712,7 +712,7 @@ public class TriumphScreen : MonoBehaviour {
         {
             // The friend's photos are keyed by prefix, session UID, friend name and round, and go
             // to team 1. Ours omit the friend name and go to team 0.
-            string key = PPS.CoopGameSavedPicPaths + sID + fN + i;
+            string key = PPS.CoopGameSavedPicPaths + coopUid + friendName + i;
             string path = PPS.GetString(key);
 
             if (path != string.Empty)
@@ -761,7 +761,7 @@ public class TriumphScreen : MonoBehaviour {
         friendsPicks = new List<string>();
         for (int i = 0; i <= maxRounds; i++)
         {
-            string key = PPS.CoopGameSavedPicPaths + sID + i;
+            string key = PPS.CoopGameSavedPicPaths + coopUid + i;
             string path = PPS.GetString(key);
            
 
@@ -1164,13 +1164,13 @@ public class TriumphScreen : MonoBehaviour {
         {
             OnlineData od = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
 
-            string fN = od.GetCurrentCoopFriendName();
-            string sID = od.GetCurrentCoopUID();
+            string friendName = od.GetCurrentCoopFriendName();
+            string coopUid = od.GetCurrentCoopUID();
 
             //Remove triples too
             int i = 1;
 
-            string path = PPS.GetString(PPS.CoopGameSavedPicPaths + sID + fN + i);
+            string path = PPS.GetString(PPS.CoopGameSavedPicPaths + coopUid + friendName + i);
 
             while (path != string.Empty)
             {
@@ -1180,14 +1180,14 @@ public class TriumphScreen : MonoBehaviour {
                 }
 
                 i++;
-                path = PPS.GetString(PPS.CoopGameSavedPicPaths + sID + fN + i);
+                path = PPS.GetString(PPS.CoopGameSavedPicPaths + coopUid + friendName + i);
 
                 yield return null;
             }
 
             //remove our storage
             i = 1;
-            path = PPS.GetString(PPS.CoopGameSavedPicPaths + sID + i);
+            path = PPS.GetString(PPS.CoopGameSavedPicPaths + coopUid + i);
 
             while (path != string.Empty)
             {
@@ -1197,7 +1197,7 @@ public class TriumphScreen : MonoBehaviour {
                 }
 
                 i++;
-                path = PPS.GetString(PPS.CoopGameSavedPicPaths + sID + i);
+                path = PPS.GetString(PPS.CoopGameSavedPicPaths + coopUid + i);
                 yield return null;
             }
 
