@@ -707,7 +707,7 @@ public class TriumphScreen : MonoBehaviour {
             maxRounds = UserProfile.phpCoopRoundsToWin;
         }
 
-        List<string> friendsPicks = new List<string>();
+        List<string> savedPicPaths = new List<string>();
         for (int i = 0; i <= maxRounds; i++)
         {
             // The friend's photos are keyed by prefix, session UID, friend name and round, and go
@@ -717,12 +717,12 @@ public class TriumphScreen : MonoBehaviour {
 
             if (path != string.Empty)
             {
-                friendsPicks.Add(path);
+                savedPicPaths.Add(path);
                 PPS.DeleteKey(key);
             }
         }
 
-        foreach (string path in friendsPicks)
+        foreach (string path in savedPicPaths)
         {
             TripleClass tri = new TripleClass();
 
@@ -758,7 +758,7 @@ public class TriumphScreen : MonoBehaviour {
         }
 
 
-        friendsPicks = new List<string>();
+        savedPicPaths = new List<string>();
         for (int i = 0; i <= maxRounds; i++)
         {
             string key = PPS.CoopGameSavedPicPaths + coopUid + i;
@@ -767,14 +767,14 @@ public class TriumphScreen : MonoBehaviour {
 
             if (path != string.Empty)
             {
-                friendsPicks.Add(path);
+                savedPicPaths.Add(path);
                 PPS.DeleteKey(key);
             }
         }
 
         cnt = 0;
 
-        foreach (string path in friendsPicks)
+        foreach (string path in savedPicPaths)
         {
             TripleClass tri = new TripleClass();
 
