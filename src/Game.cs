@@ -1445,21 +1445,21 @@ public class Game : MonoBehaviour
 			yield return new WaitForEndOfFrame();
 			yield return new WaitForEndOfFrame();
 
-			GameObject lGO = GameObject.Find("GenericPopup");
-			if (lGO != null)
+			GameObject popup = GameObject.Find("GenericPopup");
+			if (popup != null)
 			{
-				MeshRenderer[] renderers = lGO.GetComponentsInChildren<MeshRenderer>();
-				foreach (MeshRenderer go in renderers)
+				MeshRenderer[] renderers = popup.GetComponentsInChildren<MeshRenderer>();
+				foreach (MeshRenderer mr in renderers)
 				{
 					// Raises every popup renderer to queue 3060, above the 3030 used for the lens
 					// and the mimic picture, so the popup draws on top.
-					go.material.renderQueue = 3060;
+					mr.material.renderQueue = 3060;
 				}
 			}
 
-			// lGO is never found again inside this loop, so the wait ends only once the object
+			// popup is never found again inside this loop, so the wait ends only once the object
 			// itself is destroyed.
-			while (lGO != null)
+			while (popup != null)
 			{
 				yield return null;
 			}
@@ -1477,17 +1477,17 @@ public class Game : MonoBehaviour
 					yield return new WaitForEndOfFrame();
 					yield return new WaitForEndOfFrame();
 
-					lGO = GameObject.Find("GenericPopup");
-					if (lGO != null)
+					popup = GameObject.Find("GenericPopup");
+					if (popup != null)
 					{
-						MeshRenderer[] renderers = lGO.GetComponentsInChildren<MeshRenderer>();
-						foreach (MeshRenderer go in renderers)
+						MeshRenderer[] renderers = popup.GetComponentsInChildren<MeshRenderer>();
+						foreach (MeshRenderer mr in renderers)
 						{
-							go.material.renderQueue = 3060;
+							mr.material.renderQueue = 3060;
 						}
 					}
 
-					while (lGO != null)
+					while (popup != null)
 					{
 						yield return null;
 					}
