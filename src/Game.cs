@@ -125,7 +125,7 @@ public class Game : MonoBehaviour
 	protected bool summaryContinue;
 	private bool waitForPhotoInput;
 	private bool hadSecretOptionsKey;
-	private Transform camVec;
+	private Transform webcamTransform;
 	private bool burstMode;
 	private Color32[] webcamTexturePixels32;
 
@@ -1204,7 +1204,7 @@ public class Game : MonoBehaviour
 
 		camMatTile = mat.GetTextureScale("_MainTex");
 		camMatOff = mat.GetTextureOffset("_MainTex");
-		camVec = webcamMeshRenderer.GetComponent<Transform>();
+		webcamTransform = webcamMeshRenderer.GetComponent<Transform>();
 	}
 
 	protected void IsBurst()
