@@ -394,10 +394,10 @@ public class SessionClass : MonoBehaviour
 
 		Debug.Log("extracted " + buf.Length + " bytes");
 
-		Texture2D dds = new Texture2D (2, 2, TextureFormat.RGB24, false);
+		Texture2D tex = new Texture2D (2, 2, TextureFormat.RGB24, false);
 
-		if (dds.LoadImage (buf))
-			return dds;
+		if (tex.LoadImage (buf))
+			return tex;
 
 
 		Debug.Log ("Load image failed. Try again");
@@ -424,10 +424,10 @@ public class SessionClass : MonoBehaviour
 
 		Debug.Log("extracted " + buf.Length + " bytes");
 
-		Texture2D dds = new Texture2D (2, 2, TextureFormat.RGB24, false);
+		Texture2D tex = new Texture2D (2, 2, TextureFormat.RGB24, false);
 
-		if (dds.LoadImage (buf))
-			return dds;
+		if (tex.LoadImage (buf))
+			return tex;
 
 
 		Debug.Log ("Load image failed. Try again");
