@@ -869,7 +869,7 @@ public class SessionClass : MonoBehaviour
 		}
 
 		int returnUdid = 0;
-		float val1 = Random.value;
+		float roll = Random.value;
 		Debug.Log("Made "+(occurenceStandard+1)+" occurence categories");
 		// occurenceStandard + 1 is the number of tiers. With one tier every candidate is drawn
 		// uniformly. With two tiers Random.value above 0.1 picks the least-shown tier, so about
@@ -880,7 +880,7 @@ public class SessionClass : MonoBehaviour
 			Debug.Log("Used Category 0 All");
 			break;
 		case 1:
-			if(val1 > 0.1f)
+			if(roll > 0.1f)
 			{
 				returnUdid = occurenceList2[Random.Range(0, occurenceList2.Count)];
 				Debug.Log("Used Category 1A");
@@ -890,11 +890,11 @@ public class SessionClass : MonoBehaviour
 			}
 			break;
 		case 2:
-			if(val1 > 0.1f)
+			if(roll > 0.1f)
 			{
 				returnUdid = occurenceList2[Random.Range(0, occurenceList2.Count)];
 				Debug.Log("Used Category 2A");
-			} else if(val1 > 0.025f)
+			} else if(roll > 0.025f)
 			{
 				returnUdid = occurenceList3[Random.Range(0, occurenceList3.Count)];
 				Debug.Log("Used Category 2B");
@@ -916,9 +916,9 @@ public class SessionClass : MonoBehaviour
 				}
 			}
 		Debug.LogWarning("Reached Probabilty End");
-		int val2 = Random.Range(0, catsToUseForProbability.Count);
-			StartCoroutine(IncreaseOccurence(catsToUseForProbability[val2].udid));
-			return catsToUseForProbability[val2];
+		int randomIndex = Random.Range(0, catsToUseForProbability.Count);
+			StartCoroutine(IncreaseOccurence(catsToUseForProbability[randomIndex].udid));
+			return catsToUseForProbability[randomIndex];
 	}
 
 	/// <summary>
