@@ -838,11 +838,11 @@ public class SessionClass : MonoBehaviour
 		}
 
 
-		int occurenceStandard = -1;
-		List<int> occurenceList1 = new List<int>();
-		List<int> occurenceList2 = new List<int>();
-		List<int> occurenceList3 = new List<int>();
-		List<int> occurenceList4 = new List<int>();
+		int lastTier = -1;
+		List<int> tierOccurences = new List<int>();
+		List<int> tierAUdids = new List<int>();
+		List<int> tierBUdids = new List<int>();
+		List<int> tierCUdids = new List<int>();
 		// Sorting ascending by show count puts the least-shown sets first. The first three
 		// distinct counts each open a tier, and every later count falls into the third tier.
 		// Example: counts 0,0,1,3,5 give tier A {0,0}, tier B {1} and tier C {3,5}. CompareTo
@@ -850,31 +850,31 @@ public class SessionClass : MonoBehaviour
 		allCatTriples.Sort();
 		foreach(TripleOccurence t in allCatTriples)
 		{
-			if(occurenceStandard < 2 && !occurenceList1.Contains(t.occurence))
+			if(lastTier < 2 && !tierOccurences.Contains(t.occurence))
 			{
-				occurenceStandard++;
-				occurenceList1.Add(t.occurence);
+				lastTier++;
+				tierOccurences.Add(t.occurence);
 			}
-			switch (occurenceStandard) {
+			switch (lastTier) {
 			case 0:
-				occurenceList2.Add(t.tripleUdid);
+				tierAUdids.Add(t.tripleUdid);
 				break;
 			case 1:
-				occurenceList3.Add(t.tripleUdid);
+				tierBUdids.Add(t.tripleUdid);
 				break;
 			case 2:
-				occurenceList4.Add(t.tripleUdid);
+				tierCUdids.Add(t.tripleUdid);
 				break;
 			}
 		}
 
 		int returnUdid = 0;
 		float roll = Random.value;
-		Debug.Log("Made "+(occurenceStandard+1)+" occurence categories");
-		// occurenceStandard + 1 is the number of tiers. With one tier every candidate is drawn
+		Debug.Log("Made "+(lastTier+1)+" occurence categories");
+		// lastTier + 1 is the number of tiers. With one tier every candidate is drawn
 		// uniformly. With two tiers Random.value above 0.1 picks the least-shown tier, so about
 		// 90% A and 10% B. With three tiers it is about 90% A, 7.5% B and 2.5% C.
-		switch (occurenceStandard) {
+		switch (lastTier) {
 		case -1:case 0:
 			returnUdid = catsToUseForProbability[Random.Range(0, catsToUseForProbability.Count)].udid;
 			Debug.Log("Used Category 0 All");
@@ -882,24 +882,24 @@ public class SessionClass : MonoBehaviour
 		case 1:
 			if(roll > 0.1f)
 			{
-				returnUdid = occurenceList2[Random.Range(0, occurenceList2.Count)];
+				returnUdid = tierAUdids[Random.Range(0, tierAUdids.Count)];
 				Debug.Log("Used Category 1A");
 			} else {
-				returnUdid = occurenceList3[Random.Range(0, occurenceList3.Count)];
+				returnUdid = tierBUdids[Random.Range(0, tierBUdids.Count)];
 				Debug.Log("Used Category 1B");
 			}
 			break;
 		case 2:
 			if(roll > 0.1f)
 			{
-				returnUdid = occurenceList2[Random.Range(0, occurenceList2.Count)];
+				returnUdid = tierAUdids[Random.Range(0, tierAUdids.Count)];
 				Debug.Log("Used Category 2A");
 			} else if(roll > 0.025f)
 			{
-				returnUdid = occurenceList3[Random.Range(0, occurenceList3.Count)];
+				returnUdid = tierBUdids[Random.Range(0, tierBUdids.Count)];
 				Debug.Log("Used Category 2B");
 			} else {
-				returnUdid = occurenceList4[Random.Range(0, occurenceList4.Count)];
+				returnUdid = tierCUdids[Random.Range(0, tierCUdids.Count)];
 				Debug.Log("Used Category 2C");
 			}
 			break;
