@@ -369,10 +369,10 @@ public class TeamModi_Telephone : Game
 		interactable = false;
 		// The curtain must outlive the scene load so it can cover the change and then open again.
 		DontDestroyOnLoad(triumphChangeCurtain);
-		var a = triumphChangeCurtain.GetComponent<Animation>();
+		var curtain = triumphChangeCurtain.GetComponent<Animation>();
 		triumphChangeCurtain.SetActive(true);
-		a.Play(lastCurtainIN.name);
-		while(a.isPlaying)
+		curtain.Play(lastCurtainIN.name);
+		while(curtain.isPlaying)
 		{
 			yield return null;
 		}
@@ -381,8 +381,8 @@ public class TeamModi_Telephone : Game
 		gameObject.name = gameObject.name + "toDelete";
 		SceneManager.LoadScene(1);
 		gameObject.GetComponent<AudioListener>().enabled = false;
-		a.Play(lastCurtainOUT.name);
-		while(a.isPlaying)
+		curtain.Play(lastCurtainOUT.name);
+		while(curtain.isPlaying)
 		{
 			yield return null;
 		}
