@@ -307,7 +307,7 @@ public class TeamModi_Burst : Game
 		}
 		// Waits for the slowest picture's out animation, minus the time the correct or wrong
 		// animation already took; e.g. 1.5 s slowest and 1.0 s of animation leaves 0.5 s.
-		float minWait = UnityEngine.Time.realtimeSinceStartup;
+		float animationTime = UnityEngine.Time.realtimeSinceStartup;
 		if (wasRight)
 		{
 			yield return StartCoroutine(DoAnimations(correctOUT_AnimationOrders));
@@ -316,8 +316,8 @@ public class TeamModi_Burst : Game
 		{
 			yield return StartCoroutine(DoAnimations(wrongOUT_AnimationOrders));
 		}
-		minWait = UnityEngine.Time.realtimeSinceStartup - minWait;
-		waitFor -= minWait;
+		animationTime = UnityEngine.Time.realtimeSinceStartup - animationTime;
+		waitFor -= animationTime;
 		if (waitFor > 0)
 		{
 			yield return new UnityEngine.WaitForSeconds(waitFor);
