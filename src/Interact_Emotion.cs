@@ -39,9 +39,9 @@ public class Interact_Emotion : InteractionScript {
 					yield return null;
 				break;
 			case EmotionType.openMore1:
-				Animation animation2 = transform.parent.GetComponent<Animation>();
-				animation2.Play("SendEmotionIncomingOpen2");
-				while(animation2.isPlaying)
+				Animation openMoreAnimation = transform.parent.GetComponent<Animation>();
+				openMoreAnimation.Play("SendEmotionIncomingOpen2");
+				while(openMoreAnimation.isPlaying)
 					yield return null;
 				break;
 			case EmotionType.chooseThis:
@@ -56,9 +56,9 @@ public class Interact_Emotion : InteractionScript {
 				transform.parent.GetComponent<Animation>().Play("SendEmotionOutgoingCloseAll");
 				break;
 			case EmotionType.closeAgain:
-				Animation animation3 = transform.parent.GetComponent<Animation>();
-				animation3.Play("SendEmotionOutgoingCloseAll");
-				while(animation3.isPlaying)
+				Animation closeAnimation = transform.parent.GetComponent<Animation>();
+				closeAnimation.Play("SendEmotionOutgoingCloseAll");
+				while(closeAnimation.isPlaying)
 					yield return null;
 				break;
 		}
