@@ -1326,8 +1326,7 @@ public class Game : MonoBehaviour
 
 	protected IEnumerator StartWebcam()
 	{
-		Material mat = picToFaceItMr.material;
-		mat.renderQueue = 3030;
+		picToFaceItMr.material.renderQueue = 3030;
 		SetWebcamTransformToAspect();
 		if (webCamInitFailed) { yield break; }
 		webcamMeshRenderer.material = webcamMaterial;
@@ -1354,8 +1353,7 @@ public class Game : MonoBehaviour
 		secondAperture.SetActive(false);
 		picToFaceItMr.gameObject.SetActive(false);
 		RotateWebcamUV();
-		Material mat = picToFaceItMr.material;
-		mat.renderQueue = 3030;
+		picToFaceItMr.material.renderQueue = 3030;
 		SetWebcamTransformToAspect();
 		webcamMeshRenderer.material = webcamMaterial;
 		yield return StartCoroutine(CloseLenseOverPicToMimic());
@@ -1893,8 +1891,7 @@ public class Game : MonoBehaviour
 				Random.Range(-2f, 2f),
 				Random.Range(2.5f, 3.5f), 0);
 				g.SetActive(true);
-				Animation incomingAnim = g.GetComponent<Animation>();
-				incomingAnim.Play("ShowEmotionIncoming");
+				g.GetComponent<Animation>().Play("ShowEmotionIncoming");
 			}
 		}
 
