@@ -969,8 +969,8 @@ public class TriumphScreen : MonoBehaviour {
 
                 if (tempMaName.Contains(" (Instance)"))
                 {
-                    int a = tempMaName.IndexOf(" (Instance)");
-                    tempMaName = tempMaName.Substring(0, a);
+                    int suffixStart = tempMaName.IndexOf(" (Instance)");
+                    tempMaName = tempMaName.Substring(0, suffixStart);
                 }
 
 
@@ -996,16 +996,16 @@ public class TriumphScreen : MonoBehaviour {
 
             if (maName.Contains(" (Instance)"))
             {
-                int a = maName.IndexOf(" (Instance)");
-                maName = maName.Substring(0, a);
+                int suffixStart = maName.IndexOf(" (Instance)");
+                maName = maName.Substring(0, suffixStart);
             }
 
 
 
             if (ListOfPlayerMaterials.Contains(maName))
             {
-                int a = ListOfPlayerMaterials.IndexOf(maName);
-                mr.material = playerBlue[a];
+                int index = ListOfPlayerMaterials.IndexOf(maName);
+                mr.material = playerBlue[index];
             }
 
 
