@@ -125,7 +125,7 @@ public class Game : MonoBehaviour
 	protected bool summaryContinue;
 	private bool waitForPhotoInput;
 	private bool hadSecretOptionsKey;
-	private Transform camVec;
+	private Transform webcamTransform;
 	private bool burstMode;
 	private Color32[] webcamTexturePixels32;
 
@@ -316,7 +316,7 @@ public class Game : MonoBehaviour
 		int currentScene = SceneManager.GetActiveScene().buildIndex;
 		// The scene build index makes the counter keys separate for each scene. The update enum
 		// value is appended per session.
-		string baseKey = "2t2t2t2sd8" + currentScene;
+		string baseKey = PPS.SessionsUpdates + currentScene;
 
 		foreach (SessionClass s in sessions)
 		{
@@ -682,7 +682,7 @@ public class Game : MonoBehaviour
 			foreach (LocalizeThis loca in textTeamRed)
 			{
 				// textTeamBlue must have at least as many entries as textTeamRed.
-				loca.ScriptLocalisation((uint)textTeamBlue[coutingIter].id);
+				loca.ScriptLocalisation(textTeamBlue[coutingIter].id);
 				coutingIter++;
 			}
 		}
@@ -723,9 +723,6 @@ public class Game : MonoBehaviour
 	protected IEnumerator DoAnimations(AnimationOrderClass[] animationOrders)
 	{
 		animationIsPlaying = true;
-		if (animationOrders != null && animationOrders.Length == 0)
-		{
-		}
 
 		foreach (AnimationOrderClass aoc in animationOrders)
 		{
@@ -776,7 +773,7 @@ public class Game : MonoBehaviour
 		if (wTex == null)
 		{
 			WebCamDevice[] devices = WebCamTexture.devices;
-			string camToFind = PPS.GetString("sdgkl089");
+			string camToFind = PPS.GetString(PPS.SecretOptions_OtherCam);
 			string frontCamName = string.Empty;
 			for (int i = 0; i < devices.Length; i++)
 			{
@@ -1129,9 +1126,9 @@ public class Game : MonoBehaviour
 
 		// A stored rotation index other than -1 overrides the camera's reported angle. It is
 		// clamped to the four UV layouts.
-		if (PPS.HasKeyPlain("ccda7568") && PPS.GetIntWithoutPrefix("ccda7568") != -1)
+		if (PPS.HasKeyPlain(PPS.SecretOptions_CamRotation) && PPS.GetIntWithoutPrefix(PPS.SecretOptions_CamRotation) != -1)
 		{
-			currentWebcamRotationUsed = Mathf.Clamp(PPS.GetIntWithoutPrefix("ccda7568"), 0, uvRotationHits.Count - 1);
+			currentWebcamRotationUsed = Mathf.Clamp(PPS.GetIntWithoutPrefix(PPS.SecretOptions_CamRotation), 0, uvRotationHits.Count - 1);
 			hadSecretOptionsKey = true;
 		}
 		else
@@ -1207,7 +1204,7 @@ public class Game : MonoBehaviour
 
 		camMatTile = mat.GetTextureScale("_MainTex");
 		camMatOff = mat.GetTextureOffset("_MainTex");
-		camVec = webcamMeshRenderer.GetComponent<Transform>();
+		webcamTransform = webcamMeshRenderer.GetComponent<Transform>();
 	}
 
 	protected void IsBurst()
@@ -1329,8 +1326,7 @@ public class Game : MonoBehaviour
 
 	protected IEnumerator StartWebcam()
 	{
-		Material mat = picToFaceItMr.material;
-		mat.renderQueue = 3030;
+		picToFaceItMr.material.renderQueue = 3030;
 		SetWebcamTransformToAspect();
 		if (webCamInitFailed) { yield break; }
 		webcamMeshRenderer.material = webcamMaterial;
@@ -1357,8 +1353,7 @@ public class Game : MonoBehaviour
 		secondAperture.SetActive(false);
 		picToFaceItMr.gameObject.SetActive(false);
 		RotateWebcamUV();
-		Material mat = picToFaceItMr.material;
-		mat.renderQueue = 3030;
+		picToFaceItMr.material.renderQueue = 3030;
 		SetWebcamTransformToAspect();
 		webcamMeshRenderer.material = webcamMaterial;
 		yield return StartCoroutine(CloseLenseOverPicToMimic());
@@ -1448,21 +1443,21 @@ public class Game : MonoBehaviour
 			yield return new WaitForEndOfFrame();
 			yield return new WaitForEndOfFrame();
 
-			GameObject lGO = GameObject.Find("GenericPopup");
-			if (lGO != null)
+			GameObject popup = GameObject.Find("GenericPopup");
+			if (popup != null)
 			{
-				MeshRenderer[] renderers = lGO.GetComponentsInChildren<MeshRenderer>();
-				foreach (MeshRenderer go in renderers)
+				MeshRenderer[] renderers = popup.GetComponentsInChildren<MeshRenderer>();
+				foreach (MeshRenderer mr in renderers)
 				{
 					// Raises every popup renderer to queue 3060, above the 3030 used for the lens
 					// and the mimic picture, so the popup draws on top.
-					go.material.renderQueue = 3060;
+					mr.material.renderQueue = 3060;
 				}
 			}
 
-			// lGO is never found again inside this loop, so the wait ends only once the object
+			// popup is never found again inside this loop, so the wait ends only once the object
 			// itself is destroyed.
-			while (lGO != null)
+			while (popup != null)
 			{
 				yield return null;
 			}
@@ -1480,17 +1475,17 @@ public class Game : MonoBehaviour
 					yield return new WaitForEndOfFrame();
 					yield return new WaitForEndOfFrame();
 
-					lGO = GameObject.Find("GenericPopup");
-					if (lGO != null)
+					popup = GameObject.Find("GenericPopup");
+					if (popup != null)
 					{
-						MeshRenderer[] renderers = lGO.GetComponentsInChildren<MeshRenderer>();
-						foreach (MeshRenderer go in renderers)
+						MeshRenderer[] renderers = popup.GetComponentsInChildren<MeshRenderer>();
+						foreach (MeshRenderer mr in renderers)
 						{
-							go.material.renderQueue = 3060;
+							mr.material.renderQueue = 3060;
 						}
 					}
 
-					while (lGO != null)
+					while (popup != null)
 					{
 						yield return null;
 					}
@@ -1769,7 +1764,7 @@ public class Game : MonoBehaviour
 
 		// Saves the triple id before loading it, so it can be found again if loading is
 		// interrupted.
-		PPS.SaveValue("xcybv789978", tripleToLoad);
+		PPS.SaveValue(PPS.GlobalSummarySeenWith, tripleToLoad);
 		yield return StartCoroutine(GetThisTriple(tripleToLoad, correct, ourPic));
 		ourPic = null;
 
@@ -1879,7 +1874,7 @@ public class Game : MonoBehaviour
 
 		if (pickedRight)
 		{
-			if (updateXP) { od.GetUserScript().SetFutureXpIncreasement(10); }
+			if (updateXP) { od.GetUserScript().SetFutureXpIncreasement(UserProfile.xpGlobalOurGuessed); }
 			yield return StartCoroutine(DoAnimations(resultCorrect));
 		}
 		else
@@ -1896,8 +1891,7 @@ public class Game : MonoBehaviour
 				Random.Range(-2f, 2f),
 				Random.Range(2.5f, 3.5f), 0);
 				g.SetActive(true);
-				Animation incomingAnim = g.GetComponent<Animation>();
-				incomingAnim.Play("ShowEmotionIncoming");
+				g.GetComponent<Animation>().Play("ShowEmotionIncoming");
 			}
 		}
 
@@ -1964,7 +1958,7 @@ public class Game : MonoBehaviour
 		}
 		else
 		{
-			Transform shareDummy = (Transform)Instantiate(od.GetUserScript().userLevelCaps[rewardNr].isShare.screen).GetComponent<Transform>();
+			Transform shareDummy = Instantiate(od.GetUserScript().userLevelCaps[rewardNr].isShare.screen).GetComponent<Transform>();
 			shareDummy.gameObject.SetActive(true);
 			shareDummy.position = Vector3.left * 50;
 			rewardHolder.material.mainTexture = shareDummy.Find("Photo").GetChild(0).GetComponent<MeshRenderer>().material.mainTexture as Texture2D;
@@ -2187,18 +2181,16 @@ public class Game : MonoBehaviour
 	protected void SavePicAsOurSocialPic()
 	{
 		string userName = UserProfile.GetCurrentNickname();
-		string tempStorage = PPS.GetString("asdfjv7" + userName);
-		string fileName = string.Empty;
-		fileName = Application.persistentDataPath;
+		string fileName = Application.persistentDataPath;
 		if (!(System.IO.Directory.Exists(fileName)))
 		{
 			System.IO.Directory.CreateDirectory(fileName);
 		}
 		fileName = fileName + "/" + userName + ".png";
 
-		Texture2D inst = (Texture2D)Instantiate(triple.mimicedPic);
-		PPS.SaveValue("asdfjv7" + userName, fileName);
-		PPS.SaveValue("932904" + userName, (int)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds);
+		Texture2D inst = Instantiate(triple.mimicedPic);
+		PPS.SaveValue(PPS.FriendSocialPicPath + userName, fileName);
+		PPS.SaveValue(PPS.FriendSocialPicTime + userName, (int)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds);
 		System.IO.File.WriteAllBytes(fileName, inst.EncodeToPNG());
 	}
 

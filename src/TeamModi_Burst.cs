@@ -46,9 +46,9 @@ public class TeamModi_Burst : Game
 		UnityEngine.Object.DontDestroyOnLoad(this.gameObject);
 		// A stored value of 1 selects co-op for this run only; rewriting it to 2 keeps later loads
 		// in team mode until it is set to 1 again.
-		if (PPS.GetInt("b888rs") == 1)
+		if (PPS.GetInt(PPS.IsBurstCoop) == 1)
 		{
-			PPS.SaveValue("b888rs", 2);
+			PPS.SaveValue(PPS.IsBurstCoop, 2);
 			isTwoPlayerCoop = true;
 		}
 		if (isTwoPlayerCoop)
@@ -307,7 +307,7 @@ public class TeamModi_Burst : Game
 		}
 		// Waits for the slowest picture's out animation, minus the time the correct or wrong
 		// animation already took; e.g. 1.5 s slowest and 1.0 s of animation leaves 0.5 s.
-		float minWait = UnityEngine.Time.realtimeSinceStartup;
+		float animationTime = UnityEngine.Time.realtimeSinceStartup;
 		if (wasRight)
 		{
 			yield return StartCoroutine(DoAnimations(correctOUT_AnimationOrders));
@@ -316,8 +316,8 @@ public class TeamModi_Burst : Game
 		{
 			yield return StartCoroutine(DoAnimations(wrongOUT_AnimationOrders));
 		}
-		minWait = UnityEngine.Time.realtimeSinceStartup - minWait;
-		waitFor -= minWait;
+		animationTime = UnityEngine.Time.realtimeSinceStartup - animationTime;
+		waitFor -= animationTime;
 		if (waitFor > 0)
 		{
 			yield return new UnityEngine.WaitForSeconds(waitFor);
@@ -398,7 +398,7 @@ public class TeamModi_Burst : Game
       }
     }
     // Stores revengeScreneOverwrite under this key before the next screen loads.
-    PPS.SaveValue("r3r3r3r3", revengeScreneOverwrite);
+    PPS.SaveValue(PPS.RevengeSceneOverwrite, revengeScreneOverwrite);
     StartCoroutine(LoadAndInitTriumphScreen());
 	}
 
@@ -455,7 +455,7 @@ public class TeamModi_Burst : Game
         else
         {
           // A result of zero or less falls back to an ad count of 20.
-          od.AdCount(20);
+          od.AdCount(UserProfile.AdPlusBurst);
         }
         OnlineData.UseIngameCurtain = true;
         yield return StartCoroutine(od.WillShowAd(false));
@@ -522,7 +522,7 @@ public class TeamModi_Burst : Game
 		// Co-op game over reuses the end animation but loads burstGameOverScene instead of the
 		// triumph screen.
 		yield return StartCoroutine(DoAnimations(endIN_AnimationOrders));
-    PPS.SaveValue("r3r3r3r3", revengeScreneOverwrite);
+    PPS.SaveValue(PPS.RevengeSceneOverwrite, revengeScreneOverwrite);
     StartCoroutine(LoadAndInitGameOverScreen(burstGameOverScene));
 	}
 }

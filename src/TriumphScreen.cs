@@ -239,7 +239,7 @@ public class TriumphScreen : MonoBehaviour {
         OnlineData ourOnlineData = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
 
         // Fixed award for a won coop match.
-        ourOnlineData.GetUserScript().SetFutureXpIncreasement(20);
+        ourOnlineData.GetUserScript().SetFutureXpIncreasement(UserProfile.xpCoopLevel);
 
         yield return new WaitForSeconds(3.0f);
 
@@ -327,7 +327,7 @@ public class TriumphScreen : MonoBehaviour {
                 // The reward's share screen prefab is instantiated only to copy the texture of
                 // Photo's first child. It is moved aside to x -50, deactivated and destroyed after
                 // 0.2 s. Photo, AvatarPic and innerCircle must exist under the expected parents.
-                Transform rewardShareScreen = (((GameObject)Instantiate(ourOnlineData.GetUserScript().userLevelCaps[rewardNr].isShare.screen))).GetComponent<Transform>();
+                Transform rewardShareScreen = Instantiate(ourOnlineData.GetUserScript().userLevelCaps[rewardNr].isShare.screen).GetComponent<Transform>();
 
                 rewardShareScreen.gameObject.SetActive(true);
                 rewardShareScreen.position = (Vector3.left * 50);
@@ -615,10 +615,10 @@ public class TriumphScreen : MonoBehaviour {
     {
         OnlineData od = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
 
-        string fN = od.GetCurrentCoopFriendName();
-        string sID = od.GetCurrentCoopUID();
+        string friendName = od.GetCurrentCoopFriendName();
+        string coopUid = od.GetCurrentCoopUID();
 
-        if (fN == string.Empty || sID == string.Empty)
+        if (friendName == string.Empty || coopUid == string.Empty)
         {
             Debug.Log("We are not within online coop to locally load pics via PPS");
             return;
@@ -696,8 +696,8 @@ public class TriumphScreen : MonoBehaviour {
         Texture2D t;
         byte[] bytes;
 
-        Object[] ALLTE = new Object[] { new Texture2D(2, 2, TextureFormat.RGB24, false) };
-        string[] PAP = new string[] { "playerprefpic-emptypath", "playerprefpic-emptypath", "playerprefpic-emptypath" };
+        Object[] placeholderTextures = new Object[] { new Texture2D(2, 2, TextureFormat.RGB24, false) };
+        string[] placeholderPaths = new string[] { "playerprefpic-emptypath", "playerprefpic-emptypath", "playerprefpic-emptypath" };
         // Keys 0 through maxRounds inclusive are read. With the default of 5 that is six lookups
         // per side. The default applies whenever phpCoopRoundsToWin is not positive.
         int maxRounds = 5;
@@ -707,22 +707,22 @@ public class TriumphScreen : MonoBehaviour {
             maxRounds = UserProfile.phpCoopRoundsToWin;
         }
 
-        List<string> friendsPicks = new List<string>();
+        List<string> savedPicPaths = new List<string>();
         for (int i = 0; i <= maxRounds; i++)
         {
             // The friend's photos are keyed by prefix, session UID, friend name and round, and go
             // to team 1. Ours omit the friend name and go to team 0.
-            string key = "lklkjio90" + sID + fN + i;
+            string key = PPS.CoopGameSavedPicPaths + coopUid + friendName + i;
             string path = PPS.GetString(key);
 
             if (path != string.Empty)
             {
-                friendsPicks.Add(path);
+                savedPicPaths.Add(path);
                 PPS.DeleteKey(key);
             }
         }
 
-        foreach (string path in friendsPicks)
+        foreach (string path in savedPicPaths)
         {
             TripleClass tri = new TripleClass();
 
@@ -744,10 +744,10 @@ public class TriumphScreen : MonoBehaviour {
 
                 tri.mimicedPic = t;
                 tri.correctTexture = 0;
-                // Every triple built here shares the same ALLTE array and PAP paths, so the
+                // Every triple built here shares placeholderTextures and placeholderPaths, so the
                 // destroy loops on the next call hit the same placeholder texture many times.
-                tri.allTextures = ALLTE;
-                tri.picPaths = PAP;
+                tri.allTextures = placeholderTextures;
+                tri.picPaths = placeholderPaths;
 
 
                 triples[1].Add(tri);
@@ -758,23 +758,23 @@ public class TriumphScreen : MonoBehaviour {
         }
 
 
-        friendsPicks = new List<string>();
+        savedPicPaths = new List<string>();
         for (int i = 0; i <= maxRounds; i++)
         {
-            string key = "lklkjio90" + sID + i;
+            string key = PPS.CoopGameSavedPicPaths + coopUid + i;
             string path = PPS.GetString(key);
            
 
             if (path != string.Empty)
             {
-                friendsPicks.Add(path);
+                savedPicPaths.Add(path);
                 PPS.DeleteKey(key);
             }
         }
 
         cnt = 0;
 
-        foreach (string path in friendsPicks)
+        foreach (string path in savedPicPaths)
         {
             TripleClass tri = new TripleClass();
 
@@ -792,8 +792,8 @@ public class TriumphScreen : MonoBehaviour {
 
                 tri.mimicedPic = t;
                 tri.correctTexture = 0;
-                tri.allTextures = ALLTE;
-                tri.picPaths = PAP;
+                tri.allTextures = placeholderTextures;
+                tri.picPaths = placeholderPaths;
 
                 triples[0].Add(tri);
             }
@@ -819,9 +819,9 @@ public class TriumphScreen : MonoBehaviour {
         {
             TripleClass tri = new TripleClass();
 
-            tri.allTextures = ALLTE;
+            tri.allTextures = placeholderTextures;
             tri.correctTexture = 0;
-            tri.picPaths = PAP;
+            tri.picPaths = placeholderPaths;
             tri.mimicedPic = triplePicIfNone;
 
             // When neither side has photos, the same TripleClass sits in both lists and shows our
@@ -969,8 +969,8 @@ public class TriumphScreen : MonoBehaviour {
 
                 if (tempMaName.Contains(" (Instance)"))
                 {
-                    int a = tempMaName.IndexOf(" (Instance)");
-                    tempMaName = tempMaName.Substring(0, a);
+                    int suffixStart = tempMaName.IndexOf(" (Instance)");
+                    tempMaName = tempMaName.Substring(0, suffixStart);
                 }
 
 
@@ -996,16 +996,16 @@ public class TriumphScreen : MonoBehaviour {
 
             if (maName.Contains(" (Instance)"))
             {
-                int a = maName.IndexOf(" (Instance)");
-                maName = maName.Substring(0, a);
+                int suffixStart = maName.IndexOf(" (Instance)");
+                maName = maName.Substring(0, suffixStart);
             }
 
 
 
             if (ListOfPlayerMaterials.Contains(maName))
             {
-                int a = ListOfPlayerMaterials.IndexOf(maName);
-                mr.material = playerBlue[a];
+                int index = ListOfPlayerMaterials.IndexOf(maName);
+                mr.material = playerBlue[index];
             }
 
 
@@ -1164,13 +1164,13 @@ public class TriumphScreen : MonoBehaviour {
         {
             OnlineData od = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
 
-            string fN = od.GetCurrentCoopFriendName();
-            string sID = od.GetCurrentCoopUID();
+            string friendName = od.GetCurrentCoopFriendName();
+            string coopUid = od.GetCurrentCoopUID();
 
             //Remove triples too
             int i = 1;
 
-            string path = PPS.GetString("lklkjio90" + sID + fN + i);
+            string path = PPS.GetString(PPS.CoopGameSavedPicPaths + coopUid + friendName + i);
 
             while (path != string.Empty)
             {
@@ -1180,14 +1180,14 @@ public class TriumphScreen : MonoBehaviour {
                 }
 
                 i++;
-                path = PPS.GetString("lklkjio90" + sID + fN + i);
+                path = PPS.GetString(PPS.CoopGameSavedPicPaths + coopUid + friendName + i);
 
                 yield return null;
             }
 
             //remove our storage
             i = 1;
-            path = PPS.GetString("lklkjio90" + sID + i);
+            path = PPS.GetString(PPS.CoopGameSavedPicPaths + coopUid + i);
 
             while (path != string.Empty)
             {
@@ -1197,7 +1197,7 @@ public class TriumphScreen : MonoBehaviour {
                 }
 
                 i++;
-                path = PPS.GetString("lklkjio90" + sID + i);
+                path = PPS.GetString(PPS.CoopGameSavedPicPaths + coopUid + i);
                 yield return null;
             }
 
