@@ -411,7 +411,7 @@ public class InteractableElement : MonoBehaviour
             case ButtonState.passive:
 
                 // Only the first finger slot is read; other touches never press a button.
-                for (int i = 0; i < 1; i++) //if change needed: TouchArray size
+                for (int i = 0; i < InputManagerScript.fingerStateStructCount; i++)
                 {
                     if (fingers[i].fingerId > -1)
                     {
@@ -430,7 +430,7 @@ public class InteractableElement : MonoBehaviour
                 break;
             case ButtonState.pressed:
 
-                for (int i = 0; i < 1; i++) //if change needed: TouchArray size
+                for (int i = 0; i < InputManagerScript.fingerStateStructCount; i++)
                 {
                     if (fingers[i].fingerId == pressedID)
                     {
@@ -452,7 +452,7 @@ public class InteractableElement : MonoBehaviour
                 break;
             case ButtonState.notPressed:
 
-                for (int i = 0; i < 1; i++) //if change needed: TouchArray size
+                for (int i = 0; i < InputManagerScript.fingerStateStructCount; i++)
                 {
                     if (fingers[i].fingerId == pressedID)
                     {
