@@ -78,8 +78,8 @@ public class InputManagerScript : MonoBehaviour {
 			// A finger stays locked while its id is in lockedIDs, so one touch cannot trigger a
 			// second button.
 			fingerStates[nr].locked = false;
-			foreach(int o in lockedIDs) {
-				if(o == fingerStates[nr].fingerId)
+			foreach(int lockedId in lockedIDs) {
+				if(lockedId == fingerStates[nr].fingerId)
 					fingerStates[nr].locked = true;
 			}
 
