@@ -59,15 +59,15 @@ public class InteractionScript : MonoBehaviour {
 
         if (otherActions.Length > 1)
         {
-            InteractionScript[] tmp = otherActions;
+            InteractionScript[] allActions = otherActions;
             // Collects every other script on the object; this script itself is left out.
-            otherActions = new InteractionScript[tmp.Length - 1];
+            otherActions = new InteractionScript[allActions.Length - 1];
             int nr = 0;
-            for (int i = 0; i < tmp.Length; i++)
+            for (int i = 0; i < allActions.Length; i++)
             {
-                if (this != tmp[i])
+                if (this != allActions[i])
                 {
-                    otherActions[nr] = tmp[i];
+                    otherActions[nr] = allActions[i];
                     nr++;
                 }
             }
