@@ -6,17 +6,17 @@ public class Interact_CallFunction : InteractionScript {
   public string whatToCall;
 	
 	public override void Do (InteractableElement i) {
-		StartCoroutine(EnableObject());
+		StartCoroutine(SendToTarget());
 	}
 
 	public override IEnumerator RunYield (InteractableElement i) {
-    yield return StartCoroutine(EnableObject());
+    yield return StartCoroutine(SendToTarget());
 	}
 
 	/// <summary>
 	/// Missing target or method name counts as done without calling anything.
 	/// </summary>
-	private IEnumerator EnableObject () {
+	private IEnumerator SendToTarget () {
     if(whereToCall == null || whatToCall == string.Empty) {
 			ActionFinished();
 			yield break;
