@@ -6,18 +6,18 @@ public class Interact_FakeInteraction : InteractionScript {
   public InteractableElement callAfterWards;
 
 	public override void Do (InteractableElement i) {
-		StartCoroutine(DoDo());
+		StartCoroutine(InteractAfterwards());
 	}
 
 	public override IEnumerator RunYield (InteractableElement i) {
-    yield return StartCoroutine(DoDo());
+    yield return StartCoroutine(InteractAfterwards());
 	}
 
 	/// <summary>
 	/// callAfterWards must be assigned; the chained element is triggered before this action reports
 	/// finished.
 	/// </summary>
-	private IEnumerator DoDo () {
+	private IEnumerator InteractAfterwards () {
 		if(waitForOthersToFinish)
 			yield return StartCoroutine(WaitForOthers());
 
