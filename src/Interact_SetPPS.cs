@@ -11,15 +11,15 @@ public class Interact_SetPPS : InteractionScript
 
 	public override void Do(InteractableElement i)
     {
-        StartCoroutine(DoDo());
+        StartCoroutine(StoreValue());
     }
 
 	public override IEnumerator RunYield (InteractableElement i)
 	{
-		yield return StartCoroutine(DoDo ());
+		yield return StartCoroutine(StoreValue ());
 	}
 
-    IEnumerator DoDo()
+    IEnumerator StoreValue()
     {
         PPS.SaveValue(ppsString, ppsValue);
         // Waits one frame before signaling completion, so the action never finishes in the same
