@@ -238,13 +238,13 @@ public class Interact_ScriptThing : InteractionScript {
 
 
 	public override void Do(InteractableElement i){
-		StartCoroutine(EnableObject());
+		StartCoroutine(RunButtonAction());
 	}
 	public override System.Collections.IEnumerator RunYield(InteractableElement i){
-		yield return StartCoroutine(EnableObject());
+		yield return StartCoroutine(RunButtonAction());
 	}
 
-	IEnumerator EnableObject(){
+	IEnumerator RunButtonAction(){
 		// Needs an object tagged OnlineTag with OnlineData in the scene for every button type,
 		// even those that don't use it.
 		OnlineData od = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
