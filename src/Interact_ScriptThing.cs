@@ -265,10 +265,10 @@ public class Interact_ScriptThing : InteractionScript {
 				GameObject.FindObjectOfType<RateAppStuff>().ClickedRateLater();
 				break;
 			case InteractScriptThing.changeAudio:
-				MusicObserver pbscc = GameObject.FindObjectOfType<MusicObserver>();
+				MusicObserver musicObserver = GameObject.FindObjectOfType<MusicObserver>();
 				foreach(MeshRenderer mr in GetComponentsInChildren<MeshRenderer>(true)){
-					if (mr.material.mainTexture == pbscc.musicOffOn[0] || mr.material.mainTexture == pbscc.musicOffOn[1]){
-						mr.material.mainTexture = pbscc.ChangeAudio(true);
+					if (mr.material.mainTexture == musicObserver.musicOffOn[0] || mr.material.mainTexture == musicObserver.musicOffOn[1]){
+						mr.material.mainTexture = musicObserver.ChangeAudio(true);
 						break;
 					}
 				}
