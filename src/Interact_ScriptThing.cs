@@ -315,8 +315,7 @@ public class Interact_ScriptThing : InteractionScript {
 				StartCoroutine(od.ShowGenericDebugPopup("Beta", "This function is not implemented yet. Sorry for that", "Continue"));
 				break;
 			case InteractScriptThing.gallerySwipeFwd:
-				MenuGalleryScript mgs = GameObject.FindObjectOfType<MenuGalleryScript>();
-				mgs.SwipedFwd();
+				GameObject.FindObjectOfType<MenuGalleryScript>().SwipedFwd();
 				break;
 			case InteractScriptThing.gallerySwipeBack:
 				GameObject.FindObjectOfType<MenuGalleryScript>().SwipedBack();
@@ -553,12 +552,10 @@ public class Interact_ScriptThing : InteractionScript {
 				Destroy(gameObject, 0.15f);
 				break;
 			case InteractScriptThing.globalSummaryContinue:
-				Game gf = GameObject.FindObjectOfType<Game>();
-				gf.SummaryInteractionToContinue();
+				GameObject.FindObjectOfType<Game>().SummaryInteractionToContinue();
 				break;
 			case InteractScriptThing.globalSummaryShare:
-				ShareScreen scs = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(scs.DoShare());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().DoShare());
 				break;
 
 			case InteractScriptThing.globalReport:
@@ -593,8 +590,7 @@ public class Interact_ScriptThing : InteractionScript {
 				break;
 
 			case InteractScriptThing.randomizeShareScreen:
-				ShareScreen scss = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(scss.Randomize());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().Randomize());
 				break;
 			case InteractScriptThing.randomizeSharePic:
 				if (GameObject.FindObjectOfType<OnlineModi>() != null){
@@ -606,24 +602,19 @@ public class Interact_ScriptThing : InteractionScript {
 				yield return new WaitForSeconds(0.25f);
 				break;
 			case InteractScriptThing.share:
-				ShareScreen sssa = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(sssa.DoShare());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().DoShare());
 				break;
 			case InteractScriptThing.revenge:
-				ShareScreen ssr = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(ssr.Revenge());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().Revenge());
 				break;
 			case InteractScriptThing.onlineRevenge:
-				ShareScreen see = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(see.OnlineRevenge());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().OnlineRevenge());
 				break;
 			case InteractScriptThing.shareScreenToMenu:
-				ShareScreen sset = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(sset.BackToMenu());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().BackToMenu());
 				break;
 			case InteractScriptThing.onlineNoRevengeBackToHub:
-				ShareScreen stesssss = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(stesssss.NoRevengeToHub());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().NoRevengeToHub());
 				break;
 			
 			case InteractScriptThing.transferPhotos:
@@ -755,12 +746,10 @@ public class Interact_ScriptThing : InteractionScript {
 				break;
 			
 			case InteractScriptThing.startNewCoopGame:
-				OnlineHub hu = GameObject.FindObjectOfType<OnlineHub>();
-				hu.StartNewCoopGame();
+				GameObject.FindObjectOfType<OnlineHub>().StartNewCoopGame();
 				break;
 			case InteractScriptThing.fromCoopBackToHub:
-				OnlineHub hu2 = GameObject.FindObjectOfType<OnlineHub>();
-				hu2.FromCoopViewBackToHub();
+				GameObject.FindObjectOfType<OnlineHub>().FromCoopViewBackToHub();
 				break;
 			case InteractScriptThing.openOnlineProfile:
 				// leftOrRightArrow is reused here as the popup state: 1 means closed and about to
