@@ -214,14 +214,14 @@ public class Interact_ScriptThing : InteractionScript {
 				break;
 			
 			case InteractScriptThing.changePushNotif:
-				bool defaultValue = true;
+				bool pushOn = true;
 				int prevSaveVal = PPS.GetInt("sdiofu");
 				// A stored 2 or -1 means push notices are off, and any other value counts as on.
 				// The click handler reads the same rule and flips it.
 				if (prevSaveVal == 2 || prevSaveVal == -1){
-					defaultValue = false;
+					pushOn = false;
 				}
-				if (defaultValue){
+				if (pushOn){
 					inputWrong.SetActive(false);
 					GetComponentInChildren<LocalizeThis>().ScriptLocalisation(252, replaceWith:-1);
 				}
