@@ -363,27 +363,27 @@ public class Interact_ScriptThing : InteractionScript {
 				// Otherwise only the version text is shown.
 				if (UserProfile.GetCurrentNickname() != string.Empty && UserProfile.GetCurrentNickname() != null && UserProfile.GetCurrentNickname().Length > 0){
 					inputCorrect.SetActive(true);
-					string nowString =  string.Empty + UserProfile.GetCurrentNickname().Length;
-					string nowString_2 = string.Empty;
-					double num = 0;
+					string lengthPart =  string.Empty + UserProfile.GetCurrentNickname().Length;
+					string sumPart = string.Empty;
+					double alternatingSum = 0;
 					for (int n = 0; n < UserProfile.GetCurrentNickname().Length; n++){
 						// The characters are summed with alternating sign. For "AB": 65 - 66 = -1.
 						if (n%2==0){
-							num += char.ConvertToUtf32(UserProfile.GetCurrentNickname(), n);
+							alternatingSum += char.ConvertToUtf32(UserProfile.GetCurrentNickname(), n);
 						}else{
-							num -= char.ConvertToUtf32(UserProfile.GetCurrentNickname(), n);
+							alternatingSum -= char.ConvertToUtf32(UserProfile.GetCurrentNickname(), n);
 						}
 					}
-					nowString_2 = string.Empty + num;
-					string nowString_3 = string.Empty;
+					sumPart = string.Empty + alternatingSum;
+					string charPart = string.Empty;
 					// This is the first char code times the last, plus the middle char. For "AB":
 					// 65*66 + 66 = 4356.
-					nowString_3 += (string.Empty + (char.ConvertToUtf32(UserProfile.GetCurrentNickname(), 0) * char.ConvertToUtf32(UserProfile.GetCurrentNickname(), UserProfile.GetCurrentNickname().Length-1) +
+					charPart += (string.Empty + (char.ConvertToUtf32(UserProfile.GetCurrentNickname(), 0) * char.ConvertToUtf32(UserProfile.GetCurrentNickname(), UserProfile.GetCurrentNickname().Length-1) +
 					                                char.ConvertToUtf32(UserProfile.GetCurrentNickname(), Mathf.FloorToInt(UserProfile.GetCurrentNickname().Length/2f))));
-					nowString_3 += "-" + SystemInfo.deviceType.ToString()[0] + SystemInfo.deviceType.ToString().Length;
+					charPart += "-" + SystemInfo.deviceType.ToString()[0] + SystemInfo.deviceType.ToString().Length;
 					// Substring(0,4) needs a device identifier of at least four characters.
-					string bs = Random.Range(10,99) + "X7" + nowString + "-" + nowString_2  + SystemInfo.deviceUniqueIdentifier.Substring(0,4) + nowString_3;
-					inputCorrect.GetComponent<TextMesh>().text = bs.ToUpper();
+					string codeLine = Random.Range(10,99) + "X7" + lengthPart + "-" + sumPart  + SystemInfo.deviceUniqueIdentifier.Substring(0,4) + charPart;
+					inputCorrect.GetComponent<TextMesh>().text = codeLine.ToUpper();
 				}
 				break;
 
