@@ -626,19 +626,19 @@ public class Interact_ScriptThing : InteractionScript {
 				saveTo = 1;
 				for (int i = 0; i < savedPicsOverall_Android; ++i){
 					buttonTextOfAndPics.text = i+"/"+savedPicsOverall_Android;
-					byte[] newTexturePath = PicFunctions.GetGalleryPic(i);
+					byte[] picBytes = PicFunctions.GetGalleryPic(i);
 					// An empty byte array is skipped, but the counter still advances, so the shown
 					// progress counts every slot.
-					if (newTexturePath.Length>0){
-						Texture2D sp = new Texture2D(2, 2, TextureFormat.RGB24, false);
-						sp.LoadImage(newTexturePath);
+					if (picBytes.Length>0){
+						Texture2D pic = new Texture2D(2, 2, TextureFormat.RGB24, false);
+						pic.LoadImage(picBytes);
 						yield return null;
 						GameObject go = new GameObject("SavePic");
 						// The holder object survives scene loads so the save coroutine it runs
 						// isn't cut off, and it is destroyed right after.
 						DontDestroyOnLoad(go);
 						PicFunctions savePics = go.AddComponent<PicFunctions>();
-						yield return StartCoroutine(savePics.SavePic_Android(sp, "ViaTransferFotosNr_"+i,saveTo));
+						yield return StartCoroutine(savePics.SavePic_Android(pic, "ViaTransferFotosNr_"+i,saveTo));
 						Destroy(go, 0.1f);
 					}
 					yield return null;
@@ -655,10 +655,10 @@ public class Interact_ScriptThing : InteractionScript {
 				buttonTextOfDelete.text = "0/"+savedPicsOverall_Android;
 				for (int i = 0; i < savedPicsOverall_Android; ++i){
 					buttonTextOfDelete.text = i+"/"+savedPicsOverall_Android;
-					byte[] newTexturePath = PicFunctions.GetGalleryPic(i);
+					byte[] picBytes = PicFunctions.GetGalleryPic(i);
 					
-					if (newTexturePath.Length>0){
-						newTexturePath = null;
+					if (picBytes.Length>0){
+						picBytes = null;
 						PicFunctions.DeletePic_Android(i);
 					}
 					yield return null;
