@@ -930,7 +930,7 @@ public class Interact_ScriptThing : InteractionScript {
 		}
 		Debug.Log("OpenUserProfilePopup");
 		InteractableElement.SetInteraction(deny:true);
-		openedRegPopup = (GameObject)Instantiate(userProfilePopupPrefab);
+		openedRegPopup = Instantiate(userProfilePopupPrefab);
 		if (!openedRegPopup.activeSelf){
 			openedRegPopup.SetActive(true);
 		}
