@@ -88,9 +88,9 @@ public class Interact_SwitchElement : InteractionScript
 
         // Resets every interaction script on this object, including this one, so the next press
         // starts all of them fresh.
-        foreach (InteractionScript eve in GetComponents<InteractionScript>())
+        foreach (InteractionScript interaction in GetComponents<InteractionScript>())
         {
-            eve.Reset();
+            interaction.Reset();
         }
     }
 }

@@ -83,9 +83,9 @@ public class Interact_SwitchGameObject : InteractionScript
 
         // Resets all interaction scripts on this object so the sequence can run again once it is
         // reactivated.
-        foreach (InteractionScript eve in GetComponents<InteractionScript>())
+        foreach (InteractionScript interaction in GetComponents<InteractionScript>())
         {
-            eve.Reset();
+            interaction.Reset();
         }
     }
 }
