@@ -180,10 +180,10 @@ public class Interact_IAP : InteractionScript {
 
 		yield return StartCoroutine(od.ShowGenericCurtainHor(false));
 
-		// This local p hides the Purchy field; it is the button's parent, shifted down by 50 units
-		// while the curtain is closed so the panel is hidden when it reopens.
-		Transform p = this.GetComponent<Transform>().parent;
-		p.position = p.position + Vector3.down * 50f;
+		// The panel is the button's parent, shifted down by 50 units while the curtain is closed
+		// so the panel is hidden when it reopens.
+		Transform panel = this.GetComponent<Transform>().parent;
+		panel.position = panel.position + Vector3.down * 50f;
 
 		yield return StartCoroutine(od.ShowGenericCurtainHor(true));
 
