@@ -202,13 +202,13 @@ public class MusicObserver : MonoBehaviour
     public void PlayMusicWrongRightNr(int wrongRightMusicListNr)
     {
         // Throws if no Game object is in the scene.
-        bool boolean = FindObjectOfType<Game>().DoWePlayCorrectSound();
+        bool playCorrect = FindObjectOfType<Game>().DoWePlayCorrectSound();
 
         if (currentMusicList == null || currentMusicList.Count < 1)
         {
             currentMusicList = new List<AudioSource>();
             currentMusicReference = new List<int>();
-            if (boolean)
+            if (playCorrect)
             {
                 SetMyMusic(wrongRightMusicListNr, GetReferenceByRound(wrongRightMusicListNr).clip);
                 Debug.Log("PlayRightClip");
@@ -227,7 +227,7 @@ public class MusicObserver : MonoBehaviour
             {
                 AudioClip lastPlayedClip = currentMusicList[currentMusicList.Count - 1].clip;
 
-                if (boolean)
+                if (playCorrect)
                 {
                     if (lastPlayedClip == GetReferenceByRound(wrongRightMusicListNr).clip)
                     {
@@ -243,7 +243,7 @@ public class MusicObserver : MonoBehaviour
                 }
             }
             StartCoroutine(StopMyMusic());
-            if (boolean)
+            if (playCorrect)
             {
                 SetMyMusic(wrongRightMusicListNr, GetReferenceByRound(wrongRightMusicListNr).clip);
                 Debug.Log("PlayRightClip");
@@ -262,16 +262,16 @@ public class MusicObserver : MonoBehaviour
     /// <param name="nr">Index from referece</param>
     PlayMusicClass GetReferenceByRound(int nr)
     {
-        bool item1_Picked = true;
+        bool team1Picked = true;
 
         // Even rounds, including 0, use team 1's list. Odd rounds use team 2's list. Indexes must
         // be valid for both lists.
         if (Game.recentRound % 2 != 0)
         {
-            item1_Picked = false;
+            team1Picked = false;
         }
 
-        if (item1_Picked)
+        if (team1Picked)
         {
             return musicPlaylistTeam1[nr];
         }
