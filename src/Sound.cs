@@ -15,11 +15,8 @@ public class Sound : MonoBehaviour
             GameObject.DontDestroyOnLoad(g);
         }
 
-        // Needs an object tagged MainCamera; without one, ttemp is null and the next line throws.
-        var ttemp = GameObject.FindGameObjectWithTag("MainCamera");
-        var temp = ttemp.GetComponent<Transform>();
-        var gg = g.GetComponent<Transform>();
-        gg.position = temp.position;
+        // Needs an object tagged MainCamera; without one, the next line throws.
+        g.GetComponent<Transform>().position = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Transform>().position;
 
         AudioSource audio = g.AddComponent<AudioSource>();
         audio.clip = ac;
@@ -36,10 +33,7 @@ public class Sound : MonoBehaviour
         yield return new WaitForSeconds(delay);
         GameObject g = new GameObject(ac.name);
 
-        var ttemp = GameObject.FindGameObjectWithTag("MainCamera");
-        var temp = ttemp.GetComponent<Transform>();
-        var gg = g.GetComponent<Transform>();
-        gg.position = temp.position;
+        g.GetComponent<Transform>().position = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Transform>().position;
 
         AudioSource audio = g.AddComponent<AudioSource>();
         audio.clip = ac;
@@ -60,10 +54,7 @@ public class Sound : MonoBehaviour
             GameObject.DontDestroyOnLoad(g);
         }
 
-        var ttemp = GameObject.FindGameObjectWithTag("MainCamera");
-        var temp = ttemp.GetComponent<Transform>();
-        var gg = g.GetComponent<Transform>();
-        gg.position = temp.position;
+        g.GetComponent<Transform>().position = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Transform>().position;
 
        AudioSource audio = g.AddComponent<AudioSource>();
         audio.clip = ac;
