@@ -86,14 +86,14 @@ public class Localisation : MonoBehaviour
 		// Translates the table id into a position in allTextIdToStructNr, and that position is
 		// used as the row index into allTexts. Id 0 finds the -1 placeholder only if passed as -1,
 		// so real ids must be nonzero.
-		int _id = allTextIdToStructNr.IndexOf(id);
-		if(_id == -1)
+		int row = allTextIdToStructNr.IndexOf(id);
+		if(row == -1)
 		{
 			Debug.LogWarning("allTextIdToStructNr of id " + id + " not found!");
 			return "ID NOT FOUND (" + txtWas + ")";
 		}
 		else{
-			id = _id;
+			id = row;
 		}
 
 
