@@ -422,7 +422,7 @@ public class Localisation : MonoBehaviour
 		// Step size is a fifth of fontSize/100 per try. For example, fontSize 200 gives
 		// round(200/100/4*20) = 10, and fontSize 30 gives round(1.5) = 2. Below fontSize 10 the
 		// step is 0 and shrinking has no effect.
-		int steps = (int)Mathf.RoundToInt(locaFiles.tm.fontSize / 100f / maxTries * 20);
+		int steps = Mathf.RoundToInt(locaFiles.tm.fontSize / 100f / maxTries * 20);
 
 		bool objectWasDisabled = false;
 		bool objectWasEnabled = true;
