@@ -354,7 +354,7 @@ public class Localisation : MonoBehaviour
 	static int DetectCulturalLanguage(int currentLang)
 	{
 		bool isSpanishSpainCulture = false;
-		bool isPortugueseSouthAmericaCulture = false;
+		bool isPortuguesePortugalCulture = false;
 
 		switch(CultureInfo.CurrentCulture.LCID)
 		{
@@ -365,7 +365,7 @@ public class Localisation : MonoBehaviour
 			break;
 		case 22:	//portuguese
 		case 2070:	//portugal
-			isPortugueseSouthAmericaCulture = true;
+			isPortuguesePortugalCulture = true;
 			break;
 		}
 
@@ -374,7 +374,7 @@ public class Localisation : MonoBehaviour
 			currentLang = (int)Game.LANGUAGE.SPANISHSA;
 			Debug.Log("detected SA Spanish");
 		}
-		else if(currentLang == (int)Game.LANGUAGE.PORTUGUESE && !isPortugueseSouthAmericaCulture)
+		else if(currentLang == (int)Game.LANGUAGE.PORTUGUESE && !isPortuguesePortugalCulture)
 		{
 			currentLang = (int)Game.LANGUAGE.PORTUGUESESA;
 			Debug.Log("detected SA Portuguese");
