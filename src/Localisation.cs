@@ -617,7 +617,7 @@ public class Localisation : MonoBehaviour
 	}
 
     /// <summary>
-    /// Returns raw numbers that must match the Game.LANGUAGE values. It skips the switch in
+    /// Returns the Game.LANGUAGE values as numbers. It skips the switch in
     /// CreateLanguages that maps Russian, Chinese, Japanese and Korean to English.
     /// </summary>
     public static int LanguageToInt()
@@ -625,32 +625,32 @@ public class Localisation : MonoBehaviour
         switch (Application.systemLanguage)
         {
             case SystemLanguage.English:
-                return 0;
+                return (int)Game.LANGUAGE.ENGLISH;
             case SystemLanguage.German:
-                return 1;
+                return (int)Game.LANGUAGE.GERMAN;
             case SystemLanguage.Spanish:
-                return DetectCulturalLanguage(2);
+                return DetectCulturalLanguage((int)Game.LANGUAGE.SPANISH);
             case SystemLanguage.Italian:
-                return 3;
+                return (int)Game.LANGUAGE.ITALIAN;
             case SystemLanguage.French:
-                return 4;
+                return (int)Game.LANGUAGE.FRANCE;
             case SystemLanguage.Russian:
-                return 6;
+                return (int)Game.LANGUAGE.RUSSIAN;
             case SystemLanguage.Portuguese:
-                return DetectCulturalLanguage(7);
+                return DetectCulturalLanguage((int)Game.LANGUAGE.PORTUGUESE);
             case SystemLanguage.Turkish:
-                return 8;
+                return (int)Game.LANGUAGE.TURKISH;
             case SystemLanguage.Chinese:
-                return 9;
+                return (int)Game.LANGUAGE.CHINESE;
             case SystemLanguage.ChineseSimplified:
-                return 10;
+                return (int)Game.LANGUAGE.CHINESE_SIMPLIFIED;
             case SystemLanguage.Japanese:
-                return 11;
+                return (int)Game.LANGUAGE.JAPANESE;
             case SystemLanguage.Korean:
-                return 12;
+                return (int)Game.LANGUAGE.KOREAN;
 
             default:
-                return 0;
+                return (int)Game.LANGUAGE.ENGLISH;
         }
     }
 }
