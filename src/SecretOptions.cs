@@ -45,7 +45,7 @@ public class SecretOptions : MonoBehaviour
 	
 	void OnEnable()
 	{	
-		secondSecretOptionsType = 0;
+		secondSecretTapCount = 0;
 		// Clears the tap counter every 5 seconds, so the 21 taps of the second trigger must land
 		// within one window.
 		InvokeRepeating("ResetSecondSecret",5f,5f);
@@ -94,7 +94,7 @@ public class SecretOptions : MonoBehaviour
 	
 	void ResetSecondSecret()
 	{
-		secondSecretOptionsType = 0;
+		secondSecretTapCount = 0;
 	}
 	
 	int showOptionsType;
@@ -103,7 +103,7 @@ public class SecretOptions : MonoBehaviour
 	float showTimer;
 	public bool zkmOption_standardStoreInGallery;
 	bool changingSettings;
-	int secondSecretOptionsType;
+	int secondSecretTapCount;
 
 	void Update () 
 	{
@@ -124,10 +124,10 @@ public class SecretOptions : MonoBehaviour
 			{
 				// Counts only frames where the first touch begins, so one tap adds 1 however long
 				// it is held.
-				secondSecretOptionsType += 1;
-				if(secondSecretOptionsType>20)
+				secondSecretTapCount += 1;
+				if(secondSecretTapCount>20)
 				{
-					secondSecretOptionsType = 0;
+					secondSecretTapCount = 0;
 					showSecretOptions = true;
 				}
 			}
