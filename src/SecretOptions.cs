@@ -364,13 +364,13 @@ public class SecretOptions : MonoBehaviour
 				{				
 					var all = WebCamTexture.devices;
 					var devices = String.Empty;
-					for(int yX=0; yX<all.Length; yX++)
+					for(int deviceNr=0; deviceNr<all.Length; deviceNr++)
 					{
 						// Picks the first device whose name differs from the current one, so with
 						// two cameras each press toggles between them.
-						if(all[yX].name != currentCamera)
+						if(all[deviceNr].name != currentCamera)
 						{
-							currentCamera = all[yX].name;
+							currentCamera = all[deviceNr].name;
 							break;
 						}
 					}
