@@ -18,31 +18,31 @@ public class RateAppStuff : MonoBehaviour {
     /// </summary>
     public bool DoWeRateNow()
     {
-        string rateAppCount = rateAppPrefs + Application.version;
-        if (!PlayerPrefs.HasKey(rateAppCount))
+        string rateAppKey = rateAppPrefs + Application.version;
+        if (!PlayerPrefs.HasKey(rateAppKey))
         {
-            PlayerPrefs.SetInt(rateAppCount, 0);
+            PlayerPrefs.SetInt(rateAppKey, 0);
             return false;
         }
 
-        int thisTimeCount = PlayerPrefs.GetInt(rateAppCount) + 1;
+        int thisTimeCount = PlayerPrefs.GetInt(rateAppKey) + 1;
 
         if (thisTimeCount >= ShowRateApp)
         {
-            PlayerPrefs.SetInt(rateAppCount, 0);
+            PlayerPrefs.SetInt(rateAppKey, 0);
             return true;
         }
 
-        PlayerPrefs.SetInt(rateAppCount, thisTimeCount);
+        PlayerPrefs.SetInt(rateAppKey, thisTimeCount);
         return false;
 
     }
 
     public void SetToRateNextTime()
     {
-        string rateAppCount = rateAppPrefs + Application.version;
+        string rateAppKey = rateAppPrefs + Application.version;
         // Storing ShowRateApp makes the next DoWeRateNow call return true.
-        PlayerPrefs.SetInt(rateAppCount, ShowRateApp);
+        PlayerPrefs.SetInt(rateAppKey, ShowRateApp);
     }
 
     public void OpenRateApp()
@@ -53,24 +53,24 @@ public class RateAppStuff : MonoBehaviour {
     public void ClickedRateApp()
     {
         OnlineData.LogSumAvg("RateApp", "rated");
-        string rateAppCount = rateAppPrefs + Application.version;
+        string rateAppKey = rateAppPrefs + Application.version;
         // A large negative count delays the prompt for about 15000 calls in this version.
-        PlayerPrefs.SetInt(rateAppCount, -15000);
+        PlayerPrefs.SetInt(rateAppKey, -15000);
     }
 
     public void DismissedRateApp()
     {
         OnlineData.LogSumAvg("RateApp", "dismissed");
-        string rateAppCount = rateAppPrefs + Application.version;
-        PlayerPrefs.SetInt(rateAppCount, -15000);
+        string rateAppKey = rateAppPrefs + Application.version;
+        PlayerPrefs.SetInt(rateAppKey, -15000);
     }
 
     public void ClickedRateLater()
     {
         OnlineData.LogSumAvg("RateApp", "later");
-        string rateAppCount = rateAppPrefs + Application.version;
+        string rateAppKey = rateAppPrefs + Application.version;
         // Restarts the count, so "later" brings the prompt back after another 8 calls.
-        PlayerPrefs.SetInt(rateAppCount, 0);
+        PlayerPrefs.SetInt(rateAppKey, 0);
     }
 
     void OnApplicationFocus(bool focusStatus)
