@@ -299,20 +299,20 @@ public class ScrollableElement : MonoBehaviour
 
         float t = 0;
 
-        Transform t1 = hubRefreshIcon.GetComponent<Transform>();
-        Transform t2 = hubDragDownIcon.GetComponent<Transform>();
+        Transform refreshIconTr = hubRefreshIcon.GetComponent<Transform>();
+        Transform dragDownIconTr = hubDragDownIcon.GetComponent<Transform>();
 
         // Must match the refresh icon scale restored in RevertIcons.
         Vector3 endScale = new Vector3(28.5f, 26.41f, 1);
-        Vector3 start = t2.localScale;
+        Vector3 start = dragDownIconTr.localScale;
 
         // Stops early when the icon is hidden partway through, e.g. by RevertIcons.
         while(t < 1 && hubRefreshIcon.activeInHierarchy)
         {
             t += Time.deltaTime * 8;
 
-            t1.localScale = Vector3.Lerp(Vector3.zero, endScale, t);
-            t2.localScale = Vector3.Lerp(start, Vector3.zero, t);
+            refreshIconTr.localScale = Vector3.Lerp(Vector3.zero, endScale, t);
+            dragDownIconTr.localScale = Vector3.Lerp(start, Vector3.zero, t);
 
             yield return null;
         }
