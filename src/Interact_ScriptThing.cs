@@ -214,14 +214,14 @@ public class Interact_ScriptThing : InteractionScript {
 				break;
 			
 			case InteractScriptThing.changePushNotif:
-				bool defaultValue = true;
+				bool pushOn = true;
 				int prevSaveVal = PPS.GetInt("sdiofu");
 				// A stored 2 or -1 means push notices are off, and any other value counts as on.
 				// The click handler reads the same rule and flips it.
 				if (prevSaveVal == 2 || prevSaveVal == -1){
-					defaultValue = false;
+					pushOn = false;
 				}
-				if (defaultValue){
+				if (pushOn){
 					inputWrong.SetActive(false);
 					GetComponentInChildren<LocalizeThis>().ScriptLocalisation(252, replaceWith:-1);
 				}
@@ -238,13 +238,13 @@ public class Interact_ScriptThing : InteractionScript {
 
 
 	public override void Do(InteractableElement i){
-		StartCoroutine(EnableObject());
+		StartCoroutine(RunButtonAction());
 	}
 	public override System.Collections.IEnumerator RunYield(InteractableElement i){
-		yield return StartCoroutine(EnableObject());
+		yield return StartCoroutine(RunButtonAction());
 	}
 
-	IEnumerator EnableObject(){
+	IEnumerator RunButtonAction(){
 		// Needs an object tagged OnlineTag with OnlineData in the scene for every button type,
 		// even those that don't use it.
 		OnlineData od = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
@@ -265,10 +265,10 @@ public class Interact_ScriptThing : InteractionScript {
 				GameObject.FindObjectOfType<RateAppStuff>().ClickedRateLater();
 				break;
 			case InteractScriptThing.changeAudio:
-				MusicObserver pbscc = GameObject.FindObjectOfType<MusicObserver>();
+				MusicObserver musicObserver = GameObject.FindObjectOfType<MusicObserver>();
 				foreach(MeshRenderer mr in GetComponentsInChildren<MeshRenderer>(true)){
-					if (mr.material.mainTexture == pbscc.musicOffOn[0] || mr.material.mainTexture == pbscc.musicOffOn[1]){
-						mr.material.mainTexture = pbscc.ChangeAudio(true);
+					if (mr.material.mainTexture == musicObserver.musicOffOn[0] || mr.material.mainTexture == musicObserver.musicOffOn[1]){
+						mr.material.mainTexture = musicObserver.ChangeAudio(true);
 						break;
 					}
 				}
@@ -315,8 +315,7 @@ public class Interact_ScriptThing : InteractionScript {
 				StartCoroutine(od.ShowGenericDebugPopup("Beta", "This function is not implemented yet. Sorry for that", "Continue"));
 				break;
 			case InteractScriptThing.gallerySwipeFwd:
-				MenuGalleryScript mgs = GameObject.FindObjectOfType<MenuGalleryScript>();
-				mgs.SwipedFwd();
+				GameObject.FindObjectOfType<MenuGalleryScript>().SwipedFwd();
 				break;
 			case InteractScriptThing.gallerySwipeBack:
 				GameObject.FindObjectOfType<MenuGalleryScript>().SwipedBack();
@@ -364,27 +363,27 @@ public class Interact_ScriptThing : InteractionScript {
 				// Otherwise only the version text is shown.
 				if (UserProfile.GetCurrentNickname() != string.Empty && UserProfile.GetCurrentNickname() != null && UserProfile.GetCurrentNickname().Length > 0){
 					inputCorrect.SetActive(true);
-					string nowString =  string.Empty + UserProfile.GetCurrentNickname().Length;
-					string nowString_2 = string.Empty;
-					double num = 0;
+					string lengthPart =  string.Empty + UserProfile.GetCurrentNickname().Length;
+					string sumPart = string.Empty;
+					double alternatingSum = 0;
 					for (int n = 0; n < UserProfile.GetCurrentNickname().Length; n++){
 						// The characters are summed with alternating sign. For "AB": 65 - 66 = -1.
 						if (n%2==0){
-							num += char.ConvertToUtf32(UserProfile.GetCurrentNickname(), n);
+							alternatingSum += char.ConvertToUtf32(UserProfile.GetCurrentNickname(), n);
 						}else{
-							num -= char.ConvertToUtf32(UserProfile.GetCurrentNickname(), n);
+							alternatingSum -= char.ConvertToUtf32(UserProfile.GetCurrentNickname(), n);
 						}
 					}
-					nowString_2 = string.Empty + num;
-					string nowString_3 = string.Empty;
+					sumPart = string.Empty + alternatingSum;
+					string charPart = string.Empty;
 					// This is the first char code times the last, plus the middle char. For "AB":
 					// 65*66 + 66 = 4356.
-					nowString_3 += (string.Empty + (char.ConvertToUtf32(UserProfile.GetCurrentNickname(), 0) * char.ConvertToUtf32(UserProfile.GetCurrentNickname(), UserProfile.GetCurrentNickname().Length-1) +
+					charPart += (string.Empty + (char.ConvertToUtf32(UserProfile.GetCurrentNickname(), 0) * char.ConvertToUtf32(UserProfile.GetCurrentNickname(), UserProfile.GetCurrentNickname().Length-1) +
 					                                char.ConvertToUtf32(UserProfile.GetCurrentNickname(), Mathf.FloorToInt(UserProfile.GetCurrentNickname().Length/2f))));
-					nowString_3 += "-" + SystemInfo.deviceType.ToString()[0] + SystemInfo.deviceType.ToString().Length;
+					charPart += "-" + SystemInfo.deviceType.ToString()[0] + SystemInfo.deviceType.ToString().Length;
 					// Substring(0,4) needs a device identifier of at least four characters.
-					string bs = Random.Range(10,99) + "X7" + nowString + "-" + nowString_2  + SystemInfo.deviceUniqueIdentifier.Substring(0,4) + nowString_3;
-					inputCorrect.GetComponent<TextMesh>().text = bs.ToUpper();
+					string codeLine = Random.Range(10,99) + "X7" + lengthPart + "-" + sumPart  + SystemInfo.deviceUniqueIdentifier.Substring(0,4) + charPart;
+					inputCorrect.GetComponent<TextMesh>().text = codeLine.ToUpper();
 				}
 				break;
 
@@ -553,12 +552,10 @@ public class Interact_ScriptThing : InteractionScript {
 				Destroy(gameObject, 0.15f);
 				break;
 			case InteractScriptThing.globalSummaryContinue:
-				Game gf = GameObject.FindObjectOfType<Game>();
-				gf.SummaryInteractionToContinue();
+				GameObject.FindObjectOfType<Game>().SummaryInteractionToContinue();
 				break;
 			case InteractScriptThing.globalSummaryShare:
-				ShareScreen scs = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(scs.DoShare());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().DoShare());
 				break;
 
 			case InteractScriptThing.globalReport:
@@ -593,8 +590,7 @@ public class Interact_ScriptThing : InteractionScript {
 				break;
 
 			case InteractScriptThing.randomizeShareScreen:
-				ShareScreen scss = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(scss.Randomize());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().Randomize());
 				break;
 			case InteractScriptThing.randomizeSharePic:
 				if (GameObject.FindObjectOfType<OnlineModi>() != null){
@@ -606,24 +602,19 @@ public class Interact_ScriptThing : InteractionScript {
 				yield return new WaitForSeconds(0.25f);
 				break;
 			case InteractScriptThing.share:
-				ShareScreen sssa = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(sssa.DoShare());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().DoShare());
 				break;
 			case InteractScriptThing.revenge:
-				ShareScreen ssr = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(ssr.Revenge());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().Revenge());
 				break;
 			case InteractScriptThing.onlineRevenge:
-				ShareScreen see = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(see.OnlineRevenge());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().OnlineRevenge());
 				break;
 			case InteractScriptThing.shareScreenToMenu:
-				ShareScreen sset = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(sset.BackToMenu());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().BackToMenu());
 				break;
 			case InteractScriptThing.onlineNoRevengeBackToHub:
-				ShareScreen stesssss = GameObject.FindObjectOfType<ShareScreen>();
-				yield return StartCoroutine(stesssss.NoRevengeToHub());
+				yield return StartCoroutine(GameObject.FindObjectOfType<ShareScreen>().NoRevengeToHub());
 				break;
 			
 			case InteractScriptThing.transferPhotos:
@@ -635,19 +626,19 @@ public class Interact_ScriptThing : InteractionScript {
 				saveTo = 1;
 				for (int i = 0; i < savedPicsOverall_Android; ++i){
 					buttonTextOfAndPics.text = i+"/"+savedPicsOverall_Android;
-					byte[] newTexturePath = PicFunctions.GetGalleryPic(i);
+					byte[] picBytes = PicFunctions.GetGalleryPic(i);
 					// An empty byte array is skipped, but the counter still advances, so the shown
 					// progress counts every slot.
-					if (newTexturePath.Length>0){
-						Texture2D sp = new Texture2D(2, 2, TextureFormat.RGB24, false);
-						sp.LoadImage(newTexturePath);
+					if (picBytes.Length>0){
+						Texture2D pic = new Texture2D(2, 2, TextureFormat.RGB24, false);
+						pic.LoadImage(picBytes);
 						yield return null;
 						GameObject go = new GameObject("SavePic");
 						// The holder object survives scene loads so the save coroutine it runs
 						// isn't cut off, and it is destroyed right after.
 						DontDestroyOnLoad(go);
 						PicFunctions savePics = go.AddComponent<PicFunctions>();
-						yield return StartCoroutine(savePics.SavePic_Android(sp, "ViaTransferFotosNr_"+i,saveTo));
+						yield return StartCoroutine(savePics.SavePic_Android(pic, "ViaTransferFotosNr_"+i,saveTo));
 						Destroy(go, 0.1f);
 					}
 					yield return null;
@@ -664,10 +655,10 @@ public class Interact_ScriptThing : InteractionScript {
 				buttonTextOfDelete.text = "0/"+savedPicsOverall_Android;
 				for (int i = 0; i < savedPicsOverall_Android; ++i){
 					buttonTextOfDelete.text = i+"/"+savedPicsOverall_Android;
-					byte[] newTexturePath = PicFunctions.GetGalleryPic(i);
+					byte[] picBytes = PicFunctions.GetGalleryPic(i);
 					
-					if (newTexturePath.Length>0){
-						newTexturePath = null;
+					if (picBytes.Length>0){
+						picBytes = null;
 						PicFunctions.DeletePic_Android(i);
 					}
 					yield return null;
@@ -755,12 +746,10 @@ public class Interact_ScriptThing : InteractionScript {
 				break;
 			
 			case InteractScriptThing.startNewCoopGame:
-				OnlineHub hu = GameObject.FindObjectOfType<OnlineHub>();
-				hu.StartNewCoopGame();
+				GameObject.FindObjectOfType<OnlineHub>().StartNewCoopGame();
 				break;
 			case InteractScriptThing.fromCoopBackToHub:
-				OnlineHub hu2 = GameObject.FindObjectOfType<OnlineHub>();
-				hu2.FromCoopViewBackToHub();
+				GameObject.FindObjectOfType<OnlineHub>().FromCoopViewBackToHub();
 				break;
 			case InteractScriptThing.openOnlineProfile:
 				// leftOrRightArrow is reused here as the popup state: 1 means closed and about to
@@ -941,7 +930,7 @@ public class Interact_ScriptThing : InteractionScript {
 		}
 		Debug.Log("OpenUserProfilePopup");
 		InteractableElement.SetInteraction(deny:true);
-		openedRegPopup = (GameObject)Instantiate(userProfilePopupPrefab);
+		openedRegPopup = Instantiate(userProfilePopupPrefab);
 		if (!openedRegPopup.activeSelf){
 			openedRegPopup.SetActive(true);
 		}

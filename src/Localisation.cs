@@ -86,14 +86,14 @@ public class Localisation : MonoBehaviour
 		// Translates the table id into a position in allTextIdToStructNr, and that position is
 		// used as the row index into allTexts. Id 0 finds the -1 placeholder only if passed as -1,
 		// so real ids must be nonzero.
-		int _id = allTextIdToStructNr.IndexOf(id);
-		if(_id == -1)
+		int row = allTextIdToStructNr.IndexOf(id);
+		if(row == -1)
 		{
 			Debug.LogWarning("allTextIdToStructNr of id " + id + " not found!");
 			return "ID NOT FOUND (" + txtWas + ")";
 		}
 		else{
-			id = _id;
+			id = row;
 		}
 
 
@@ -354,7 +354,7 @@ public class Localisation : MonoBehaviour
 	static int DetectCulturalLanguage(int currentLang)
 	{
 		bool isSpanishSpainCulture = false;
-		bool isPortugueseSouthAmericaCulture = false;
+		bool isPortuguesePortugalCulture = false;
 
 		switch(CultureInfo.CurrentCulture.LCID)
 		{
@@ -365,7 +365,7 @@ public class Localisation : MonoBehaviour
 			break;
 		case 22:	//portuguese
 		case 2070:	//portugal
-			isPortugueseSouthAmericaCulture = true;
+			isPortuguesePortugalCulture = true;
 			break;
 		}
 
@@ -374,7 +374,7 @@ public class Localisation : MonoBehaviour
 			currentLang = (int)Game.LANGUAGE.SPANISHSA;
 			Debug.Log("detected SA Spanish");
 		}
-		else if(currentLang == (int)Game.LANGUAGE.PORTUGUESE && !isPortugueseSouthAmericaCulture)
+		else if(currentLang == (int)Game.LANGUAGE.PORTUGUESE && !isPortuguesePortugalCulture)
 		{
 			currentLang = (int)Game.LANGUAGE.PORTUGUESESA;
 			Debug.Log("detected SA Portuguese");
@@ -422,7 +422,7 @@ public class Localisation : MonoBehaviour
 		// Step size is a fifth of fontSize/100 per try. For example, fontSize 200 gives
 		// round(200/100/4*20) = 10, and fontSize 30 gives round(1.5) = 2. Below fontSize 10 the
 		// step is 0 and shrinking has no effect.
-		int steps = (int)Mathf.RoundToInt(locaFiles.tm.fontSize / 100f / maxTries * 20);
+		int steps = Mathf.RoundToInt(locaFiles.tm.fontSize / 100f / maxTries * 20);
 
 		bool objectWasDisabled = false;
 		bool objectWasEnabled = true;
@@ -617,7 +617,7 @@ public class Localisation : MonoBehaviour
 	}
 
     /// <summary>
-    /// Returns raw numbers that must match the Game.LANGUAGE values. It skips the switch in
+    /// Returns the Game.LANGUAGE values as numbers. It skips the switch in
     /// CreateLanguages that maps Russian, Chinese, Japanese and Korean to English.
     /// </summary>
     public static int LanguageToInt()
@@ -625,32 +625,32 @@ public class Localisation : MonoBehaviour
         switch (Application.systemLanguage)
         {
             case SystemLanguage.English:
-                return 0;
+                return (int)Game.LANGUAGE.ENGLISH;
             case SystemLanguage.German:
-                return 1;
+                return (int)Game.LANGUAGE.GERMAN;
             case SystemLanguage.Spanish:
-                return DetectCulturalLanguage(2);
+                return DetectCulturalLanguage((int)Game.LANGUAGE.SPANISH);
             case SystemLanguage.Italian:
-                return 3;
+                return (int)Game.LANGUAGE.ITALIAN;
             case SystemLanguage.French:
-                return 4;
+                return (int)Game.LANGUAGE.FRANCE;
             case SystemLanguage.Russian:
-                return 6;
+                return (int)Game.LANGUAGE.RUSSIAN;
             case SystemLanguage.Portuguese:
-                return DetectCulturalLanguage(7);
+                return DetectCulturalLanguage((int)Game.LANGUAGE.PORTUGUESE);
             case SystemLanguage.Turkish:
-                return 8;
+                return (int)Game.LANGUAGE.TURKISH;
             case SystemLanguage.Chinese:
-                return 9;
+                return (int)Game.LANGUAGE.CHINESE;
             case SystemLanguage.ChineseSimplified:
-                return 10;
+                return (int)Game.LANGUAGE.CHINESE_SIMPLIFIED;
             case SystemLanguage.Japanese:
-                return 11;
+                return (int)Game.LANGUAGE.JAPANESE;
             case SystemLanguage.Korean:
-                return 12;
+                return (int)Game.LANGUAGE.KOREAN;
 
             default:
-                return 0;
+                return (int)Game.LANGUAGE.ENGLISH;
         }
     }
 }
