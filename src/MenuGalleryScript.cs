@@ -205,7 +205,7 @@ public class MenuGalleryScript : MonoBehaviour
         List<int> addedFrom = new List<int>();
         for (int i = 0; i < all; i++)
         {
-            string path = PPS.GetStringWithOutPrefix("asdg8azjk2_" + i);
+            string path = PPS.GetStringWithOutPrefix(PPS.IngameGalleryPicPath + i);
             // An entry with an empty path or a missing file is dropped, and its key is deleted
             // below.
             if (path != string.Empty && File.Exists(path) == true)
@@ -213,7 +213,7 @@ public class MenuGalleryScript : MonoBehaviour
                 allPicPaths.Add(path);
                 addedFrom.Add(i);
 
-                int uid = PPS.GetIntWithoutPrefix("asfasfxx" + i);
+                int uid = PPS.GetIntWithoutPrefix(PPS.MimicedSavedPicTripleID + i);
                 // -1 marks an entry without a UID. mimicPath still gets null at that index so it
                 // stays aligned with allPicPaths.
                 if (uid != -1)
@@ -242,7 +242,7 @@ public class MenuGalleryScript : MonoBehaviour
             }
             else
             {
-                PPS.DeleteKeyPlain("asdg8azjk2_" + i); //Does not have prefix - is plain key
+                PPS.DeleteKeyPlain(PPS.IngameGalleryPicPath + i); //Does not have prefix - is plain key
             }
         }
 
@@ -253,12 +253,12 @@ public class MenuGalleryScript : MonoBehaviour
         {
             for (int i = 0; i < added; i++)
             {
-                PPS.SaveValueWithoutPrefix("asdg8azjk2_" + i, allPicPaths[i]);
-                PPS.SaveValueWithoutPrefix("asfasfxx" + i, PPS.GetIntWithoutPrefix("asfasfxx" + addedFrom[i]));
-                PPS.SaveValueWithoutPrefix("asfa232534sfxx" + i, PPS.GetIntWithoutPrefix("asfa232534sfxx" + addedFrom[i]));
-                PPS.SaveValueWithoutPrefix("309ds908089" + i, PPS.GetStringWithOutPrefix("309ds908089" + addedFrom[i]));
+                PPS.SaveValueWithoutPrefix(PPS.IngameGalleryPicPath + i, allPicPaths[i]);
+                PPS.SaveValueWithoutPrefix(PPS.MimicedSavedPicTripleID + i, PPS.GetIntWithoutPrefix(PPS.MimicedSavedPicTripleID + addedFrom[i]));
+                PPS.SaveValueWithoutPrefix(PPS.MimicedSavedPicTripleCorrect + i, PPS.GetIntWithoutPrefix(PPS.MimicedSavedPicTripleCorrect + addedFrom[i]));
+                PPS.SaveValueWithoutPrefix(PPS.MimicedSavedPicPath + i, PPS.GetStringWithOutPrefix(PPS.MimicedSavedPicPath + addedFrom[i]));
             }
-            PPS.SaveValueWithoutPrefix("ascvihadj64kgfs", added - 1);
+            PPS.SaveValueWithoutPrefix(PPS.IngameGalleryPicsSavedNr, added - 1);
 
             Debug.Log("Deleted "+(all-added)+" not found gallery pics from "+all);
         }

@@ -58,7 +58,7 @@ public class ShareScreen : MonoBehaviour
         triumphScript = FindObjectOfType<TriumphScreen>();
 
         // we transfer the ad_number to the next mod here
-        PPS.SaveValueWithoutPrefix("809szb", GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>().GetAdNumber());
+        PPS.SaveValueWithoutPrefix(PPS.AdPoints, GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>().GetAdNumber());
         // This builds a new list of unlocked layouts. The loop below appends the prefab list after
         // them, so unlocked layouts keep the lowest indices.
         ConnectUnlockedShareScreens();
@@ -73,12 +73,12 @@ public class ShareScreen : MonoBehaviour
             shareScreenList.Add(tempClass);
         }
 
-        if (PPS.GetInt("r3r3r3r3")>0)
+        if (PPS.GetInt(PPS.RevengeSceneOverwrite)>0)
         {
             // The stored scene is used once. It is reset to -1 so a later Init keeps the inspector
             // value; 0 or below is ignored.
-            revengeSceneToLoad = PPS.GetInt("r3r3r3r3");
-            PPS.SaveValue("r3r3r3r3",-1);
+            revengeSceneToLoad = PPS.GetInt(PPS.RevengeSceneOverwrite);
+            PPS.SaveValue(PPS.RevengeSceneOverwrite,-1);
         }
 
         StartCoroutine(Randomize());
@@ -433,7 +433,7 @@ public class ShareScreen : MonoBehaviour
         if (!PicFunctions.ChoosenWhereToSave())
         {
             Debug.Log("ChoosenWhereToSave not set!");
-            PPS.SaveValueWithoutPrefix("foawk34jnafbad", 0);
+            PPS.SaveValueWithoutPrefix(PPS.WhereToSavePics, 0);
             popupClosed = true;
             while (!popupClosed)
             {
@@ -450,9 +450,9 @@ public class ShareScreen : MonoBehaviour
         InteractableElement.RecalcWithoutInteraction();
 
         // Revenge Variables Reset!
-        if(PPS.GetInt("b888rs") == 2) // we were playing online revenge
+        if(PPS.GetInt(PPS.IsBurstCoop) == 2) // we were playing online revenge
         {
-            PPS.SaveValue("b888rs", 0);
+            PPS.SaveValue(PPS.IsBurstCoop, 0);
         }
 
         // Keeps this object, and so this coroutine, alive across the scene load below; it is
@@ -590,10 +590,10 @@ public class ShareScreen : MonoBehaviour
         }
 
         // online revenge is starting now
-        if (PPS.GetInt("b888rs") == 2)
+        if (PPS.GetInt(PPS.IsBurstCoop) == 2)
         {
             // Value 2 becomes 1 as the online revenge starts; BackToMenu resets 2 to 0.
-            PPS.SaveValue("b888rs", 1);
+            PPS.SaveValue(PPS.IsBurstCoop, 1);
         }
 
         SceneManager.LoadScene(revengeSceneToLoad);
@@ -613,7 +613,7 @@ public class ShareScreen : MonoBehaviour
     {
         OnlineData od = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
 
-        if (PPS.GetInt("crop022") == 1) // IS PLAYER ONE - 1v1
+        if (PPS.GetInt(PPS.CurrentCoopGameRevenge) == 1) // IS PLAYER ONE - 1v1
         {
             od.AskForCoopRevenge();
             // Polls every frame until the upload state leaves uploading.
@@ -677,7 +677,7 @@ public class ShareScreen : MonoBehaviour
     {
         // The coop triple is finalised and deleted only when the value is 0; otherwise the game
         // goes straight to the menu.
-        if (PPS.GetInt("crop022") == 0) // NO REVENGE - 1v1
+        if (PPS.GetInt(PPS.CurrentCoopGameRevenge) == 0) // NO REVENGE - 1v1
         {
             OnlineData od = GameObject.FindGameObjectWithTag("OnlineTag").GetComponent<OnlineData>();
             od.UpdateGuessedCoopTriple_GameFinishedAndDelete();
@@ -794,13 +794,13 @@ public class ShareScreen : MonoBehaviour
 
                                 // adding the same pathname to the save state triples for the mode in-depth
                                 instance.SaveCurrentPathNrs();
-                                int latestPicNr = PPS.GetIntWithoutPrefix("ascvihadj64kgfs");
+                                int latestPicNr = PPS.GetIntWithoutPrefix(PPS.IngameGalleryPicsSavedNr);
 
                                 // The ids go with an in-game file (0) only: a device-gallery save (1) adds no
                                 // path, so its ids would land on the last in-game photo.
-                                if (saveTo == 0) PPS.SaveValueWithoutPrefix("asfasfxx" + latestPicNr, (int)triumphScript.GetAllTriples()[teamIndex][i].uid);
+                                if (saveTo == 0) PPS.SaveValueWithoutPrefix(PPS.MimicedSavedPicTripleID + latestPicNr, (int)triumphScript.GetAllTriples()[teamIndex][i].uid);
 
-                                if (saveTo == 0) PPS.SaveValueWithoutPrefix("asfa232534sfxx" + latestPicNr, triumphScript.GetAllTriples()[teamIndex][i].correctTexture);
+                                if (saveTo == 0) PPS.SaveValueWithoutPrefix(PPS.MimicedSavedPicTripleCorrect + latestPicNr, triumphScript.GetAllTriples()[teamIndex][i].correctTexture);
                             }
                             else
                             {
