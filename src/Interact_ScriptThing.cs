@@ -215,7 +215,7 @@ public class Interact_ScriptThing : InteractionScript {
 			
 			case InteractScriptThing.changePushNotif:
 				bool pushOn = true;
-				int prevSaveVal = PPS.GetInt("sdiofu");
+				int prevSaveVal = PPS.GetInt(PPS.PushState);
 				// A stored 2 or -1 means push notices are off, and any other value counts as on.
 				// The click handler reads the same rule and flips it.
 				if (prevSaveVal == 2 || prevSaveVal == -1){
@@ -468,7 +468,7 @@ public class Interact_ScriptThing : InteractionScript {
 				break;
 			case InteractScriptThing.exitPause:
 				// -1 marks an early exit, so no summary screen follows.
-				PPS.SaveValue("r3r3r3r3", -1);// early exit - no summaryScreen
+				PPS.SaveValue(PPS.RevengeSceneOverwrite, -1);// early exit - no summaryScreen
 				Game g = GameObject.FindObjectOfType<Game>();
 				g.EndWebcam();
 				GameObject cam = Camera.main.gameObject;
@@ -638,7 +638,7 @@ public class Interact_ScriptThing : InteractionScript {
 						// isn't cut off, and it is destroyed right after.
 						DontDestroyOnLoad(go);
 						PicFunctions savePics = go.AddComponent<PicFunctions>();
-						yield return StartCoroutine(savePics.SavePic_Android(pic, "ViaTransferFotosNr_"+i,saveTo));
+						yield return StartCoroutine(savePics.SavePic_Android(pic, PPS.MimicsTransferPhotosString+i,saveTo));
 						Destroy(go, 0.1f);
 					}
 					yield return null;
@@ -663,7 +663,7 @@ public class Interact_ScriptThing : InteractionScript {
 					}
 					yield return null;
 				}
-				PPS.SaveValueWithoutPrefix("ascvihadj64kgfs", -1);
+				PPS.SaveValueWithoutPrefix(PPS.IngameGalleryPicsSavedNr, -1);
 				buttonTextOfDelete.text = buttonTextBefore;
 				// With nothing to delete, the loading overlay stays up for a short moment instead
 				// of flashing.
@@ -686,7 +686,7 @@ public class Interact_ScriptThing : InteractionScript {
 					InteractableElement.SetInteraction(deny:false);
 					// The device login is tried first, then the Facebook login. With neither key
 					// present, a popup is shown and the hub isn't loaded.
-					if (PPS.HasKey("dvdv86sdgudv")){
+					if (PPS.HasKey(PPS.DvId)){
 						yield return StartCoroutine(od.GainDeviceAccess(true));
 						if (!od.DeviceLoginAccessGained()){
 							yield return StartCoroutine(od.ShowLocalizedPopup(330, 331, 227));
@@ -697,7 +697,7 @@ public class Interact_ScriptThing : InteractionScript {
 							yield break;
 						}
 					}
-					else if(PPS.HasKey("ggol")){
+					else if(PPS.HasKey(PPS.FbId)){
 						yield return StartCoroutine(od.GainFacebookAccess(true));
 						if (!od.FacebookAccessGained()){
 							yield return StartCoroutine(od.ShowLocalizedPopup(330, 331, 227));
@@ -804,7 +804,7 @@ public class Interact_ScriptThing : InteractionScript {
 			
 			case InteractScriptThing.changePushNotif:
 				bool wasOn = true;
-				int state = PPS.GetInt("sdiofu");
+				int state = PPS.GetInt(PPS.PushState);
 				// This uses the same on/off rule as OnEnable. The label and the inputWrong object
 				// are switched to the new state before the server call.
 				if (state == 2 || state == -1){

@@ -57,7 +57,7 @@ public class MusicObserver : MonoBehaviour
         DontDestroyOnLoad(gameObject);
         // The stored value 1 means muted. Any other value, including an unset key, leaves isMute
         // as it was.
-        if (PPS.GetIntWithoutPrefix("sdvioe") == 1)
+        if (PPS.GetIntWithoutPrefix(PPS.MusicIsMute) == 1)
         {
             isMute = true;
         }
@@ -100,13 +100,13 @@ public class MusicObserver : MonoBehaviour
         {
             isMute = false;
             AudioListener.volume = 1;
-            PPS.SaveValueWithoutPrefix("sdvioe", 0);
+            PPS.SaveValueWithoutPrefix(PPS.MusicIsMute, 0);
         }
         else
         {
             isMute = true;
             AudioListener.volume = 0;
-            PPS.SaveValueWithoutPrefix("sdvioe", 1);
+            PPS.SaveValueWithoutPrefix(PPS.MusicIsMute, 1);
         }
         if (isMusic)
         {
@@ -140,7 +140,7 @@ public class MusicObserver : MonoBehaviour
     {
 
         // Can only switch mute on. A stored 0 does not clear a mute already set.
-        if (PPS.GetIntWithoutPrefix("sdvioe") == 1)
+        if (PPS.GetIntWithoutPrefix(PPS.MusicIsMute) == 1)
         {
             isMute = true;
         }

@@ -50,9 +50,9 @@ public class SecretOptions : MonoBehaviour
 		// within one window.
 		InvokeRepeating("ResetSecondSecret",5f,5f);
 		
-		if(PPS.HasKey("sdgkl089"))
+		if(PPS.HasKey(PPS.SecretOptions_OtherCam))
 		{
-			currentCamera = PPS.GetString("sdgkl089");
+			currentCamera = PPS.GetString(PPS.SecretOptions_OtherCam);
 		}
 		else
 		{
@@ -70,18 +70,18 @@ public class SecretOptions : MonoBehaviour
 			
 			// Stored so the camera choice persists; later enables read it back instead of scanning
 			// devices again.
-			PPS.SaveValue("sdgkl089",currentCamera);
+			PPS.SaveValue(PPS.SecretOptions_OtherCam,currentCamera);
 		}
 		
-		if(PPS.HasKeyPlain("ccda7568"))
+		if(PPS.HasKeyPlain(PPS.SecretOptions_CamRotation))
 		{
 			// Rotation is kept in quarter turns, 0 to 3; -1 means the camera's own angle is used.
-			cameraExtraRotation = PPS.GetIntWithoutPrefix("ccda7568");
+			cameraExtraRotation = PPS.GetIntWithoutPrefix(PPS.SecretOptions_CamRotation);
 		}
 		else
 		{
 			cameraExtraRotation = -1;
-			PPS.SaveValueWithoutPrefix("ccda7568",cameraExtraRotation);
+			PPS.SaveValueWithoutPrefix(PPS.SecretOptions_CamRotation,cameraExtraRotation);
 		}
 	}
 	
@@ -354,7 +354,7 @@ public class SecretOptions : MonoBehaviour
 					cameraExtraRotation += 1;
 					// Wraps 3 back to 0, for example 3 + 1 = 4, 4 % 4 = 0.
 					cameraExtraRotation = cameraExtraRotation % 4;
-					PPS.SaveValueWithoutPrefix("ccda7568",cameraExtraRotation);
+					PPS.SaveValueWithoutPrefix(PPS.SecretOptions_CamRotation,cameraExtraRotation);
 				}
 				break;
 			case 2:
@@ -377,7 +377,7 @@ public class SecretOptions : MonoBehaviour
 					if(currentCamera == String.Empty)
 						currentCamera = "No cam found";
 					
-					PPS.SaveValue("sdgkl089",currentCamera);
+					PPS.SaveValue(PPS.SecretOptions_OtherCam,currentCamera);
 				}
 				break;
 			}
@@ -495,8 +495,8 @@ public class SecretOptions : MonoBehaviour
 		// Positioned after the last push label row, using the push label count as the row index.
 		if(GUI.Button(new Rect(0,startY+boxHeightAndSpacer*itemNr,Screen.width, boxHeight),"Delete User PushToken"))
 		{
-			PPS.DeleteKey("pas7");
-			PPS.DeleteKeyPlain("pas7");
+			PPS.DeleteKey(PPS.PushToken);
+			PPS.DeleteKeyPlain(PPS.PushToken);
 		}
 		
 		// The send button appears only after a token has arrived through OnTokenReceived.
@@ -613,7 +613,7 @@ public class SecretOptions : MonoBehaviour
 				
 				PicFunctions instance = instanceGo.AddComponent<PicFunctions>();
 				
-				yield return StartCoroutine(instance.SavePic_Android(tex,"ViaTransferFotosNr_"+i, saveTo));
+				yield return StartCoroutine(instance.SavePic_Android(tex,PPS.MimicsTransferPhotosString+i, saveTo));
 				
 				// Destroyed with a short delay after the save coroutine returns.
 				Destroy(instanceGo,0.1f);
@@ -639,7 +639,7 @@ public class SecretOptions : MonoBehaviour
 		}
 		
 		// Reset after all pictures are deleted.
-		PPS.SaveValueWithoutPrefix("ascvihadj64kgfs",-1);
+		PPS.SaveValueWithoutPrefix(PPS.IngameGalleryPicsSavedNr,-1);
 		
 		otherSettings[arrayNr] = wasInThisArray;
 		savingAndDeletingReady = true;
