@@ -56,22 +56,22 @@ public class FriendRequest : MonoBehaviour {
 
 			// The per-friend key marks a request as already seen, so the new-request marker shows
 			// only the first time an incoming request is listed; states 2 and 3 delete the key.
-			if (!PPS.HasKey ("frw896sdf" + friendNick)) {
+			if (!PPS.HasKey (PPS.NewFriendRequest + friendNick)) {
 				newRequestIndicator.SetActive (true);
-				PPS.SaveValue ("frw896sdf" + friendNick, 4);
+				PPS.SaveValue (PPS.NewFriendRequest + friendNick, 4);
 			}
 			break;
 		case 2:
-			PPS.DeleteKey ("frw896sdf" + friendNick);
+			PPS.DeleteKey (PPS.NewFriendRequest + friendNick);
 			break;
 		case 3:
-			PPS.DeleteKey ("frw896sdf" + friendNick);
+			PPS.DeleteKey (PPS.NewFriendRequest + friendNick);
 			break;
 		case 4:
 			acceptedIndicator.SetActive (true);
 			playButton.SetActive (true);
 
-			PPS.SaveValue ("frw896sdf" + friendNick, 4);
+			PPS.SaveValue (PPS.NewFriendRequest + friendNick, 4);
 			break;
 		}
 
@@ -120,7 +120,7 @@ public class FriendRequest : MonoBehaviour {
 			break;
 		case Interact_FriendRequest.RequestEnum.justRemove:
 			yield return StartCoroutine (RemoveButton ());
-			PPS.SaveValue("rm896adfeq"+friendNick,1);
+			PPS.SaveValue(PPS.WaitingFriendRequestRemoved+friendNick,1);
 			oh.RemoveFriendRequest (this.gameObject);
 			StartCoroutine (oh.RepositionFriendRequests ());
 			break;
@@ -131,7 +131,7 @@ public class FriendRequest : MonoBehaviour {
 			// shown instead.
 			if (od.GetUserScript ().NewOnlineGameAllowed ()) {
 				yield return StartCoroutine (RemoveButton ());
-				PPS.SaveValue ("rm896adfeq" + friendNick, 1);
+				PPS.SaveValue (PPS.WaitingFriendRequestRemoved + friendNick, 1);
 				oh.RemoveFriendRequest (this.gameObject);
 				oh.ChoosenCoopFriend (friendNick, false);
 			} else {

@@ -69,9 +69,9 @@ public class Interact_Online_Friend : InteractionScript {
 
         // The first time a nickname appears on this device it is marked new and a flag is saved so
         // later lists show no marker.
-        if(!PPS.HasKey("popiopoi" + _friendNick)) {
+        if(!PPS.HasKey(PPS.NewCoopFriends + _friendNick)) {
             newFriendIndicator.SetActive(true);
-            PPS.SaveValue("popiopoi" + _friendNick, 1);
+            PPS.SaveValue(PPS.NewCoopFriends + _friendNick, 1);
         }
 
     }

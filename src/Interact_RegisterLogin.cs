@@ -429,7 +429,7 @@ public class Interact_RegisterLogin : InteractionScript
 
             case HttpStatusCode.OK://200:
                 // call successfull
-                PPS.SaveValuePlainWithoutPrefix("bnviop", nicknameToEdit);
+                PPS.SaveValuePlainWithoutPrefix(PPS.Nickname, nicknameToEdit);
                 this.inputCorrect.SetActive(true);
                 this.inputWrong.SetActive(false);
                 yield return StartCoroutine(od.LoadFriendsAfterRegistration()); 
@@ -534,12 +534,12 @@ public class Interact_RegisterLogin : InteractionScript
         else
         {
             // pop init login process
-            if (PPS.HasKey("dvdv86sdgudv"))
+            if (PPS.HasKey(PPS.DvId))
             {
                 foundAndCheckedViaPP = true;
                 yield return StartCoroutine(od.ReloginDeviceUser(this));
             }
-            if(!foundAndCheckedViaPP && PPS.HasKey("ggol"))
+            if(!foundAndCheckedViaPP && PPS.HasKey(PPS.FbId))
             {
                 foundAndCheckedViaPP = true;
                 yield return StartCoroutine(od.ReloginFacebookUser(this));

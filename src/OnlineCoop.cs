@@ -179,11 +179,11 @@ public class OnlineCoop : Game {
 	}
 
     void SavePicAsSocialFriendPic() {
-        string ourPicFriend = PPS.GetString("asdfjv7" + friendUid);
+        string ourPicFriend = PPS.GetString(PPS.FriendSocialPicPath + friendUid);
         bool picTooOld = false;
-        if (PPS.HasKey("asdfjv7" + friendUid))
+        if (PPS.HasKey(PPS.FriendSocialPicPath + friendUid))
         {
-            int savedTime = PPS.GetInt("932904" + friendUid);
+            int savedTime = PPS.GetInt(PPS.FriendSocialPicTime + friendUid);
             // Compares whole seconds since the Unix epoch with the stored save time. 259200 is 3 ×
             // 86400, so a friend picture older than three days is saved again.
             if ((int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds - savedTime > 259200) //3 tage = 259200s
@@ -210,8 +210,8 @@ public class OnlineCoop : Game {
             PicFunctions.Rescale(ref tToSave, 128);
 
             //set the new and overwrite
-            PPS.SaveValue("asdfjv7" + friendUid, toSavePath);
-            PPS.SaveValue("932904" + friendUid, (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds);
+            PPS.SaveValue(PPS.FriendSocialPicPath + friendUid, toSavePath);
+            PPS.SaveValue(PPS.FriendSocialPicTime + friendUid, (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds);
 
             if (!File.Exists(toSavePath) || picTooOld)
             {
@@ -244,8 +244,8 @@ public class OnlineCoop : Game {
         // Saved before any animation runs, so a game that is quit now can be resumed by
         // ResumedAfterGuessing with the point counted. Random.Range excludes its upper bound here,
         // so the value is 600 to 899, always above the 550 threshold.
-        PPS.SaveValue("asd-s_dcp" + od.GetCurrentCoopUID(), UnityEngine.Random.Range(600, 900));
-        PPS.SaveValue("asg897" + od.GetCurrentCoopUID(), guessedPicIndex);
+        PPS.SaveValue(PPS.CoopTripleId + od.GetCurrentCoopUID(), UnityEngine.Random.Range(600, 900));
+        PPS.SaveValue(PPS.CoopTripleGuessed + od.GetCurrentCoopUID(), guessedPicIndex);
 
         yield return StartCoroutine(DoAnimations(correctIN_AnimationOrders));
         // Waits until riddleMode is cleared before the incoming emotion plays. Input is unlocked
@@ -293,8 +293,8 @@ public class OnlineCoop : Game {
 
         // Random.Range gives 100 to 499 here, always below the 550 threshold that
         // ResumedAfterGuessing reads as a wrong guess.
-        PPS.SaveValue("asd-s_dcp" + od.GetCurrentCoopUID(), UnityEngine.Random.Range(100, 500));
-        PPS.SaveValue("asg897" + od.GetCurrentCoopUID(), guessedPicIndex);
+        PPS.SaveValue(PPS.CoopTripleId + od.GetCurrentCoopUID(), UnityEngine.Random.Range(100, 500));
+        PPS.SaveValue(PPS.CoopTripleGuessed + od.GetCurrentCoopUID(), guessedPicIndex);
 
         yield return StartCoroutine(DoAnimations(wrongIN_AnimationOrders));
         while (riddleMode)
@@ -339,7 +339,7 @@ public class OnlineCoop : Game {
         // and can stop on failure.
         if (fromSummary)
         {
-            PPS.SaveValue("crop022", 0);
+            PPS.SaveValue(PPS.CurrentCoopGameRevenge, 0);
         }
         else
         {
@@ -365,11 +365,11 @@ public class OnlineCoop : Game {
 
             OnlineHub.doNotUpdateHubNextTime = true;
             //fulltutorial
-            PPS.SaveValue("crop022", 1);
+            PPS.SaveValue(PPS.CurrentCoopGameRevenge, 1);
         }
         //delete saved disconnect stuff
-        PPS.DeleteKey("asd-s_dcp" + od.GetCurrentCoopUID());
-        PPS.DeleteKey("asg897" + od.GetCurrentCoopUID());
+        PPS.DeleteKey(PPS.CoopTripleId + od.GetCurrentCoopUID());
+        PPS.DeleteKey(PPS.CoopTripleGuessed + od.GetCurrentCoopUID());
 
         yield return StartCoroutine(CloseCurtain());
         yield return StartCoroutine(SaveCoopPics());
@@ -390,24 +390,24 @@ public class OnlineCoop : Game {
     /// repeated by restarting.
     /// </summary>
     bool ResumedAfterGuessing() {
-        if (!PPS.HasKey("asd-s_dcp" + od.GetCurrentCoopUID()))
+        if (!PPS.HasKey(PPS.CoopTripleId + od.GetCurrentCoopUID()))
         {
             return false;
         }
-        Debug.Log("ResumedAfterGuessing: " + PPS.GetInt("asd-s_dcp" + od.GetCurrentCoopUID()));
+        Debug.Log("ResumedAfterGuessing: " + PPS.GetInt(PPS.CoopTripleId + od.GetCurrentCoopUID()));
         // The saved value is drawn from 600 to 899 after a correct guess and from 100 to 499 after
         // a wrong one, so 550 falls in the gap between the two ranges. Below it the guess counts
         // as wrong and above it as correct.
-        if (PPS.GetInt("asd-s_dcp" + od.GetCurrentCoopUID()) < 550)
+        if (PPS.GetInt(PPS.CoopTripleId + od.GetCurrentCoopUID()) < 550)
         {
             teamStats[teamsTurnX].Add(false);
-            guessedPicIndex = PPS.GetInt("asg897" + od.GetCurrentCoopUID());
+            guessedPicIndex = PPS.GetInt(PPS.CoopTripleGuessed + od.GetCurrentCoopUID());
         }
         else
         {
             teamPoints[teamsTurnX]++;
             teamStats[teamsTurnX].Add(true);
-            guessedPicIndex = PPS.GetInt("asg897" + od.GetCurrentCoopUID());
+            guessedPicIndex = PPS.GetInt(PPS.CoopTripleGuessed + od.GetCurrentCoopUID());
         }
 
         return true;
@@ -747,8 +747,8 @@ public class OnlineCoop : Game {
                 }
 
                 //delete saved disconnect stuff
-                PPS.DeleteKey("asd-s_dcp" + od.GetCurrentCoopUID());
-                PPS.DeleteKey("asg897" + od.GetCurrentCoopUID());
+                PPS.DeleteKey(PPS.CoopTripleId + od.GetCurrentCoopUID());
+                PPS.DeleteKey(PPS.CoopTripleGuessed + od.GetCurrentCoopUID());
 
                 OnlineHub.doNotUpdateHubNextTime = true;
                 currentStep++;
@@ -912,7 +912,7 @@ public class OnlineCoop : Game {
 	}
 
 	IEnumerator SaveCoopPics() {
-		string coopsPpsString = PPS.GetString("asdcv56");
+		string coopsPpsString = PPS.GetString(PPS.RunningCoopGames);
 		List<string> coops;
 		// The stored list is a string of IDs, each followed by ';'. The current coop ID is added
 		// only once.
@@ -926,7 +926,7 @@ public class OnlineCoop : Game {
 		string id = od.GetCurrentCoopUID();
 		if(coops.Count == 0 || !coops.Contains(id)) {
 			coopsPpsString += id + ";";
-			PPS.SaveValue("asdcv56", coopsPpsString);
+			PPS.SaveValue(PPS.RunningCoopGames, coopsPpsString);
 		}
 		
 		yield return null;
@@ -952,7 +952,7 @@ public class OnlineCoop : Game {
         if (!File.Exists(dataPath + coopPicPath))
         {
             File.WriteAllBytes(dataPath + coopPicPath, convertedTexture);
-            PPS.SaveValue("lklkjio90" + od.GetCurrentCoopUID() + od.GetCurrentCoopRound(), dataPath + coopPicPath);
+            PPS.SaveValue(PPS.CoopGameSavedPicPaths + od.GetCurrentCoopUID() + od.GetCurrentCoopRound(), dataPath + coopPicPath);
         }
 
         convertedTexture = null;
@@ -975,7 +975,7 @@ public class OnlineCoop : Game {
         if (!File.Exists(dataPath + coopPicPath))
         {
             File.WriteAllBytes(dataPath + coopPicPath, convertedTexture);
-            PPS.SaveValue("lklkjio90" + od.GetCurrentCoopUID() + od.GetCurrentCoopFriendName() + od.GetCurrentCoopRound(), dataPath + coopPicPath);
+            PPS.SaveValue(PPS.CoopGameSavedPicPaths + od.GetCurrentCoopUID() + od.GetCurrentCoopFriendName() + od.GetCurrentCoopRound(), dataPath + coopPicPath);
         }
 
         convertedTexture = null;

@@ -230,10 +230,10 @@ public partial class OnlineData : MonoBehaviour {
         currentStrangerTriples = new List<StrangerTripleClass>();
         CurrentCoopGameReset();
 
-        Debug.Log("Push State is: "+PPS.GetInt("sdiofu"));
+        Debug.Log("Push State is: "+PPS.GetInt(PPS.PushState));
 
 #if UNITY_ANDROID
-        if (PPS.GetInt("sdiofu") == 1) {	//PushApproval was accepted
+        if (PPS.GetInt(PPS.PushState) == 1) {	//PushApproval was accepted
             DependencyStatus dependencyStatus = FirebaseApp.CheckDependencies();
             if (dependencyStatus != DependencyStatus.Available) {
                 FirebaseApp.FixDependenciesAsync().ContinueWith(task =>

@@ -18,7 +18,7 @@ public partial class OnlineData : MonoBehaviour
 	public void Logout(bool doFbLogout = true, bool doGoogleLogout = true)
 	{
 		// Some private informations to delete in all cases
-		PPS.DeleteKey ("asdfjv7" + GetOurSocialId());
+		PPS.DeleteKey (PPS.FriendSocialPicPath + GetOurSocialId());
 
 		List<string[]> fbFriends, ggFriends; List<string> otherFriends;
 		GetAllFriends(out fbFriends, out otherFriends, out ggFriends);
@@ -30,26 +30,26 @@ public partial class OnlineData : MonoBehaviour
 		{
 			if (s.Length > 1)
 			{
-				PPS.DeleteKey("asdfjv7" + s[1]);
+				PPS.DeleteKey(PPS.FriendSocialPicPath + s[1]);
 			}
 		}
 		foreach (string[] s in ggFriends)
 		{
 			if (s.Length > 1)
 			{
-				PPS.DeleteKey ("asdfjv7" + s[1]);
+				PPS.DeleteKey (PPS.FriendSocialPicPath + s[1]);
 			}
 		}
 		foreach(string s in otherFriends)
 		{
-			PPS.DeleteKey ("asdfjv7" + s);
+			PPS.DeleteKey (PPS.FriendSocialPicPath + s);
 		}
 
 		// The profile is deleted after the friend keys, because the friend lists come from it.
 		user.DeleteExisting(); // delete profile
 		if(doFbLogout)  
 		{
-		    PPS.DeleteKey("56sd4gasdg4_as5"); //delete this global id!!
+		    PPS.DeleteKey(PPS.SecToken); //delete this global id!!
 		    if (FB.IsInitialized)
 		        FB.LogOut();
 		}
@@ -128,12 +128,12 @@ public partial class OnlineData : MonoBehaviour
             List<string> dataToSend = new List<string>();
             JWT.JsonWebToken.AddJWTData(ref dataToSend);
 			// Sent only when a value is stored, so the server can leave out pictures already seen.
-			string readUidFromFile = PPS.GetString("56sd4gasdg4_as5t"); // used, to prevent duplicate images
+			string readUidFromFile = PPS.GetString(PPS.ourGlobalTripleUidPP); // used, to prevent duplicate images
 
 			if(readUidFromFile != string.Empty && readUidFromFile != string.Empty)
 			{
 				dataToSend.Add(postGlobalUID);
-				dataToSend.Add(PPS.GetString ("56sd4gasdg4_as5t"));
+				dataToSend.Add(PPS.GetString (PPS.ourGlobalTripleUidPP));
 			}
 
 			dataToSend.Add (postGlobalTriplesWeWant);
@@ -505,9 +505,9 @@ public partial class OnlineData : MonoBehaviour
 			#region Save Triple locally
 
 			// The upload is stored locally before sending, so it survives a failed request.
-			PPS.SaveValuePlain("sdvo", textureToString);
-			PPS.SaveValue("asd-s_d", (int)triple2upload.uid);
-			PPS.SaveValue("ggccs1", triple2upload.correctTexture);
+			PPS.SaveValuePlain(PPS.GlobalPic, textureToString);
+			PPS.SaveValue(PPS.GlobalTripleId, (int)triple2upload.uid);
+			PPS.SaveValue(PPS.GlobalTripleCorrect, triple2upload.correctTexture);
 
 			#endregion
 		}
@@ -640,10 +640,10 @@ public partial class OnlineData : MonoBehaviour
 			{
 				if(data[x] == "q")
 				{
-					PPS.SaveValue("56sd4gasdg4_as5t", data[x+1]);
+					PPS.SaveValue(PPS.ourGlobalTripleUidPP, data[x+1]);
 					// Seconds since 1970-01-01 UTC, cut to an int.
 					int globalTime = (int) (System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds;
-					PPS.SaveValue("asfduiadizu12412", globalTime);
+					PPS.SaveValue(PPS.ourGlobalTripleUidPPTime, globalTime);
 					x = count;
 				}
 

@@ -31,7 +31,7 @@ public partial class OnlineData : MonoBehaviour
         yield return StartCoroutine(OnlineRequestCoroutine(urlRegisterUser, timeOutRegister, new string[] { postSecretRegister, secretRegisterUser, postNickname, name, postFbId,
             Facebook.Unity.AccessToken.CurrentAccessToken.UserId, postFbToken, Facebook.Unity.AccessToken.CurrentAccessToken.ToJson(),
             postUserVersion, Application.version, postUserDevice,
-            SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
+            SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix(PPS.serverMsgVersion).ToString()
             }));
       }
       else if (DeviceLoginAccessGained() == true)
@@ -40,16 +40,16 @@ public partial class OnlineData : MonoBehaviour
         yield return StartCoroutine(OnlineRequestCoroutine(urlRegisterUser, timeOutRegister, new string[] { postSecretRegister, secretRegisterUser, postNickname, name, postFbId,
             "dv" + GetDeviceIdentifier(), postFbToken, "12346579abcdefg" + UnityEngine.Random.Range(1000,9999),
             postUserDevice, SystemInfo.deviceUniqueIdentifier,
-            postUserVersion, Application.version, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
+            postUserVersion, Application.version, postClientServerMsgVersion, PPS.GetIntWithoutPrefix(PPS.serverMsgVersion).ToString()
             }));
       }
     }
     else
     {
       yield return StartCoroutine(OnlineRequestCoroutine(urlRegisterFakeUser, timeOutRegisterFake, new string[] { postSecretRegister, secretRegisterUser, postNickname, name, postFbId,
-            PPS.GetString("ggol"),
+            PPS.GetString(PPS.FbId),
             postUserVersion, Application.version, postUserDevice,
-            SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
+            SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix(PPS.serverMsgVersion).ToString()
             }));
     }
 
@@ -86,7 +86,7 @@ public partial class OnlineData : MonoBehaviour
             }
             else
             {
-                user.CreateUser(name, PPS.GetString("ggol"), new List<string>(fbLoginPermissionsWeWant), "fb");
+                user.CreateUser(name, PPS.GetString(PPS.FbId), new List<string>(fbLoginPermissionsWeWant), "fb");
             }
 
             yield return new WaitForEndOfFrame();
@@ -185,7 +185,7 @@ public partial class OnlineData : MonoBehaviour
     yield return StartCoroutine(OnlineRequestCoroutine(urlRelogin, standardTimeOut, new string[] { postSecretUserDataByFbIdRelogin, secretDataByFbIdRelogin, postFbId,
             Facebook.Unity.AccessToken.CurrentAccessToken.UserId,
             postUserVersion, Application.version, postUserDevice,
-            SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
+            SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix(PPS.serverMsgVersion).ToString()
             }));
 
     if (script)
@@ -301,9 +301,9 @@ public partial class OnlineData : MonoBehaviour
     //if successful, get friendslist and update, if not, do nothing
     if (FacebookAccessGained() == true && DoWeHaveFbFriendsPermission())
     {
-      if (PPS.HasKey("fb1fb1once2") == false)
+      if (PPS.HasKey(PPS.AllowedFacebookOnce) == false)
       {
-        PPS.SaveValue("fb1fb1once2", 1);
+        PPS.SaveValue(PPS.AllowedFacebookOnce, 1);
         yield return StartCoroutine(UpdateFacebookAccess());
 
         user.UpdateUsersSocialAccess("fb", Facebook.Unity.AccessToken.CurrentAccessToken.UserId);
@@ -422,12 +422,12 @@ public partial class OnlineData : MonoBehaviour
 
     if (Facebook.Unity.FB.IsInitialized == false || Facebook.Unity.FB.IsLoggedIn == false)
     {
-      if (PPS.HasKey("ggol"))
+      if (PPS.HasKey(PPS.FbId))
       {
         getAccessCalled = true;
         yield return StartCoroutine(GainFacebookAccess(false));
       }
-      else if (PPS.HasKey("dvdv86sdgudv"))
+      else if (PPS.HasKey(PPS.DvId))
       {
         getAccessCalled = true;
       }
@@ -444,7 +444,7 @@ public partial class OnlineData : MonoBehaviour
       yield return StartCoroutine(OnlineRequestCoroutine(urlRequestNewJWT, standardTimeOut, new string[] { postSecretRefreshJWT, secretRefreshJWT, postFbId,
             Facebook.Unity.AccessToken.CurrentAccessToken.UserId, postFbToken, Facebook.Unity.AccessToken.CurrentAccessToken.ToJson(), postNickname, UserProfile.GetCurrentNickname(),
             postUserVersion, Application.version, postUserDevice,
-            SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
+            SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix(PPS.serverMsgVersion).ToString()
             }));
     }
     else
@@ -452,7 +452,7 @@ public partial class OnlineData : MonoBehaviour
       yield return StartCoroutine(OnlineRequestCoroutine(urlRequestNewJWT, standardTimeOut, new string[] { postSecretRefreshJWT, secretRefreshJWT, postFbId,
             "dv" + GetDeviceIdentifier(), postFbToken, "12346579abcdefg" + UnityEngine.Random.Range(1000,9999), postNickname, UserProfile.GetCurrentNickname(),
             postUserVersion, Application.version, postUserDevice,
-            SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
+            SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix(PPS.serverMsgVersion).ToString()
             }));
     }
 
@@ -571,12 +571,12 @@ public partial class OnlineData : MonoBehaviour
     {
       //CHECK 90 SECONDS COOLDOWN
       var elapsedSeconds = (Int32) (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
-      if (elapsedSeconds < PPS.GetInt("fbfbfb") + 90 && PPS.HasKey("fbfbfb"))
+      if (elapsedSeconds < PPS.GetInt(PPS.LastSocialRefresh) + 90 && PPS.HasKey(PPS.LastSocialRefresh))
       {
         yield break;
       }
       elapsedSeconds = (Int32) (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
-      PPS.SaveValue("fbfbfb", elapsedSeconds);
+      PPS.SaveValue(PPS.LastSocialRefresh, elapsedSeconds);
       //->PERMISSION GRANTED, PROCEED
       fbFriendsCallbackCalled = false;
       Facebook.Unity.FB.API("/me/friends", Facebook.Unity.HttpMethod.GET, FBFriendsCallback);
@@ -596,8 +596,8 @@ public partial class OnlineData : MonoBehaviour
   //---------------------------------------------------------------------------------
   public void GainFacebookAccessFake()
   {
-    PPS.SaveValue("ggol", SystemInfo.deviceUniqueIdentifier + UnityEngine.Random.Range(10000,99999) + UnityEngine.Random.Range(100,999));
-    PPS.SaveValue("kllkkl", Facebook.Unity.Utilities.ToCommaSeparateList(fbLoginPermissionsWeWant));
+    PPS.SaveValue(PPS.FbId, SystemInfo.deviceUniqueIdentifier + UnityEngine.Random.Range(10000,99999) + UnityEngine.Random.Range(100,999));
+    PPS.SaveValue(PPS.FbPermissions, Facebook.Unity.Utilities.ToCommaSeparateList(fbLoginPermissionsWeWant));
     FbLoginCallbackShouldCall_CheckUser = true;
     facebookAccessGained = true;
     fbCallbackExecuted = true;
@@ -612,12 +612,12 @@ public partial class OnlineData : MonoBehaviour
     {
       //CHECK 90 SECONDS COOLDOWN
       var elapsedSeconds = (Int32) (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
-      if (elapsedSeconds < PPS.GetInt("fbfbfb") + 90 && PPS.HasKey("fbfbfb"))
+      if (elapsedSeconds < PPS.GetInt(PPS.LastSocialRefresh) + 90 && PPS.HasKey(PPS.LastSocialRefresh))
       {
         yield break;
       }
       elapsedSeconds = (Int32) (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
-      PPS.SaveValue("fbfbfb", elapsedSeconds);
+      PPS.SaveValue(PPS.LastSocialRefresh, elapsedSeconds);
       fbFriendsCallbackCalled = false;
       Facebook.Unity.FB.API("/me/friends", Facebook.Unity.HttpMethod.GET, FBFriendsCallback);
       var t = 7f;
@@ -723,8 +723,8 @@ public partial class OnlineData : MonoBehaviour
     else
     {
       Debug.Log("Permissions we asked for were granted");
-      PPS.SaveValue("314341", accessToken.TokenString);
-      PPS.SaveValue("kllkkl", Facebook.Unity.Utilities.ToCommaSeparateList(accessToken.Permissions));
+      PPS.SaveValue(PPS.FbAccessToken, accessToken.TokenString);
+      PPS.SaveValue(PPS.FbPermissions, Facebook.Unity.Utilities.ToCommaSeparateList(accessToken.Permissions));
       facebookAccessGained = true;
     }
 
@@ -797,7 +797,7 @@ public partial class OnlineData : MonoBehaviour
   //---------------------------------------------------------------------------------
   public IEnumerator GainDeviceAccess(bool callCheckUserOnline = true)
   {
-    PPS.SaveValue("dvdv86sdgudv", SystemInfo.deviceUniqueIdentifier);
+    PPS.SaveValue(PPS.DvId, SystemInfo.deviceUniqueIdentifier);
     deviceLoginCallbackSuccess = true;
     yield return null;
   }
@@ -823,7 +823,7 @@ public partial class OnlineData : MonoBehaviour
     yield return StartCoroutine(OnlineRequestCoroutine(urlRelogin, standardTimeOut, new string[] { postSecretUserDataByFbIdRelogin, secretDataByFbIdRelogin, postDvId,
             "dv" + GetDeviceIdentifier(),
             postUserVersion, Application.version, postUserDevice,
-            SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix("svrmsg2").ToString()
+            SystemInfo.deviceUniqueIdentifier, postClientServerMsgVersion, PPS.GetIntWithoutPrefix(PPS.serverMsgVersion).ToString()
           }));
 
     if (script)
@@ -835,7 +835,7 @@ public partial class OnlineData : MonoBehaviour
       OnlineHandler.CleanRequest();
       // The device key that GainDeviceAccess stored goes too, so that a later login tries Facebook again.
       deviceLoginCallbackSuccess = false;
-      PPS.DeleteKey("dvdv86sdgudv");
+      PPS.DeleteKey(PPS.DvId);
       yield break;
     }
 

@@ -370,7 +370,7 @@ public partial class OnlineData : MonoBehaviour
 
         activePopups += 1;
 
-        int pushState = PPS.GetInt("sdiofu");
+        int pushState = PPS.GetInt(PPS.PushState);
         if (pushState < 1)
         {
             DependencyStatus dependencyStatus = FirebaseApp.CheckDependencies();
@@ -482,7 +482,7 @@ public partial class OnlineData : MonoBehaviour
         StartCoroutine(GetPushToken());
         // State 1 means push was allowed. On later asks ShowAskForPushPopup then skips the prompt
         // and only runs CheckPushToken.
-        PPS.SaveValue("sdiofu", 1);
+        PPS.SaveValue(PPS.PushState, 1);
         if (!androidPushNotifAdded)
         {
             calledViaHubInit = false;
@@ -510,7 +510,7 @@ public partial class OnlineData : MonoBehaviour
         // Uploading an empty token clears the server-side token for this user. State 2 then
         // suppresses any future prompt.
         StartCoroutine(UploadPushToken(string.Empty));
-        PPS.SaveValue("sdiofu", 2);
+        PPS.SaveValue(PPS.PushState, 2);
     }
 
     public void OnTokenReceived(object sender, TokenReceivedEventArgs token)
@@ -649,7 +649,7 @@ public partial class OnlineData : MonoBehaviour
 
         if (!tokenSent)
         {
-            pushToken = PPS.GetString("pas7");
+            pushToken = PPS.GetString(PPS.PushToken);
             if (pushToken != string.Empty)
             {
                 tokenSent = true;
@@ -661,7 +661,7 @@ public partial class OnlineData : MonoBehaviour
         if (!tokenSent)
         {
             StartCoroutine(UploadPushToken(string.Empty));
-            PPS.SaveValue("sdiofu", 2);
+            PPS.SaveValue(PPS.PushState, 2);
             Debug.LogWarning("We did not received the Push Token.");
             GameObject avatar = GameObject.Find("OnlineHUB_Avatar");
             if (avatar)

@@ -381,7 +381,7 @@ public partial class OnlineData : MonoBehaviour
 				int gotValidMsgNr = 0;
 				if (int.TryParse (data [c + 1], out gotValidMsgNr))
 				{
-					PPS.SaveValueWithoutPrefix ("svrmsg2", gotValidMsgNr);
+					PPS.SaveValueWithoutPrefix (PPS.serverMsgVersion, gotValidMsgNr);
 				}
 				break;
 			case "uuu":

@@ -317,33 +317,33 @@ public partial class OnlineData : MonoBehaviour {
 		if (sslCertificateObj != null) {
 			OnlineHandler.Init(sslCertificateObj.bytes);
 		}
-		if (!PPS.HasKeyPlain("809szb")) {
+		if (!PPS.HasKeyPlain(PPS.AdPoints)) {
 			adCount1 = 35;
 			adCountSecurity = Mathf.CeilToInt(Mathf.Sqrt(adCount1 * adCount1));
 		} else {
-			adCount1 = PPS.GetIntWithoutPrefix("809szb");
+			adCount1 = PPS.GetIntWithoutPrefix(PPS.AdPoints);
 			adCountSecurity = Mathf.CeilToInt(Mathf.Sqrt(adCount1 * adCount1));
 
 		}
 		if (adCount1 != adCountSecurity) {
 			adCountSecurity = adCount1;
 		}
-		adOccurences = PPS.GetIntWithoutPrefix("poidsf");
+		adOccurences = PPS.GetIntWithoutPrefix(PPS.AdOccurence);
 		user = GetComponent<UserProfile>();
 		premiumPopupActive = false;
-		if (PPS.HasKeyPlain("sdlkvfasdfadsfgs")) {
+		if (PPS.HasKeyPlain(PPS.NewVersionDelete)) {
 			Version storedVersion, appVersion;
-			if (Version.TryParse(PPS.GetStringWithOutPrefix("sdlkvfasdfadsfgs"), out storedVersion) && Version.TryParse(Application.version, out appVersion))
+			if (Version.TryParse(PPS.GetStringWithOutPrefix(PPS.NewVersionDelete), out storedVersion) && Version.TryParse(Application.version, out appVersion))
 			{
 				if (storedVersion != appVersion) {
 					//update
-					PPS.DeleteKey("56sd4gasdg4_as5");
-					PPS.SaveValueWithoutPrefix("sdlkvfasdfadsfgs", Application.version);
+					PPS.DeleteKey(PPS.SecToken);
+					PPS.SaveValueWithoutPrefix(PPS.NewVersionDelete, Application.version);
 				}
 			}
 		} else {
 			user.DeleteExisting();
-			PPS.SaveValueWithoutPrefix("sdlkvfasdfadsfgs", Application.version);
+			PPS.SaveValueWithoutPrefix(PPS.NewVersionDelete, Application.version);
 		}
 
 		user.InitUser(this);
@@ -351,7 +351,7 @@ public partial class OnlineData : MonoBehaviour {
 	}
 
 	void Start() {
-		adCycle = PPS.GetIntWithoutPrefix("234uuhfw");
+		adCycle = PPS.GetIntWithoutPrefix(PPS.AdCycleNumber);
 		SceneManager.sceneLoaded += OnSceneLoaded;
 	}
 
@@ -380,13 +380,13 @@ public partial class OnlineData : MonoBehaviour {
 		if (cur.buildIndex == 1 && FindObjectOfType<SplashScreen>() != null) {
 			Debug.Log("From Splash!");
 			Analytics.CustomEvent("GameStart", new Dictionary<string, object>{{"fromSplash",1}});
-			if (PPS.GetInt("sdiofu") == 1) {
+			if (PPS.GetInt(PPS.PushState) == 1) {
 				StartCoroutine(CheckPushNotifSetup());
 			}
 
-			if (PPS.GetIntWithoutPrefix("a-sdf78") == 1) {
+			if (PPS.GetIntWithoutPrefix(PPS.TrackAppClosing) == 1) {
 				Debug.Log("AppClose during background detected");
-				PPS.SaveValueWithoutPrefix("a-sdf78", 0);
+				PPS.SaveValueWithoutPrefix(PPS.TrackAppClosing, 0);
 				Caching.CleanCache();
 			}
 			GetComponent<Purchy>().Init();
@@ -403,7 +403,7 @@ public partial class OnlineData : MonoBehaviour {
 				}
 			}
 			if (cur.buildIndex == 1) {
-				PPS.SaveValue("r3r3r3r3", -1); //-1: normal default, 1:default once random generated-can be repeated anyways, 2:restart occured. 3:load this triple!
+				PPS.SaveValue(PPS.RevengeSceneOverwrite, -1); //-1: normal default, 1:default once random generated-can be repeated anyways, 2:restart occured. 3:load this triple!
 			}
 		}
 		Debug.Log("On SceneLoaded ready");
@@ -445,7 +445,7 @@ public partial class OnlineData : MonoBehaviour {
 		} else {
 			adCycle = (adCycle + 1) % adNetworksToUse;
 		}
-		PPS.SaveValueWithoutPrefix("234uuhfw", adCycle);
+		PPS.SaveValueWithoutPrefix(PPS.AdCycleNumber, adCycle);
 		switch (adCycle) {
 		case 0:
 			if (Advertisements.Advertisement.isSupported) {
@@ -490,7 +490,7 @@ public partial class OnlineData : MonoBehaviour {
 				AdCount(-adCount1);
 				StartCoroutine(ShowPremiumPopup(UsePremiumCurtain));
 				adOccurences++;
-				PPS.SaveValueWithoutPrefix("poidsf", adOccurences);
+				PPS.SaveValueWithoutPrefix(PPS.AdOccurence, adOccurences);
 				return false;
 			} else {
 				return false;
@@ -505,7 +505,7 @@ public partial class OnlineData : MonoBehaviour {
 					AdCount(-50);
 				}
 				adOccurences++;
-				PPS.SaveValueWithoutPrefix("poidsf", adOccurences);
+				PPS.SaveValueWithoutPrefix(PPS.AdOccurence, adOccurences);
 				if (adOccurences == 3 || adOccurences == 16 || adOccurences == 50 || adOccurences == 200) {
 					LogSumAvg("Ads", "regularIap");
 					StartCoroutine(ShowPremiumPopup(UsePremiumCurtain));
@@ -661,14 +661,14 @@ public partial class OnlineData : MonoBehaviour {
 			appResumed = true;
 			OnlineHandler.refreshJWT = false;
 			int triggerBackTime = (int)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds;
-			PPS.SaveValueWithoutPrefix("p4sdT", triggerBackTime );
-			PPS.SaveValueWithoutPrefix("a-sdf78", 1);
+			PPS.SaveValueWithoutPrefix(PPS.AppPausedTime, triggerBackTime );
+			PPS.SaveValueWithoutPrefix(PPS.TrackAppClosing, 1);
 		} else {
 			if (appResumed == false) {
 				Debug.Log("App started. Not resumed!");
 				return;
 			}
-			PPS.SaveValueWithoutPrefix("a-sdf78", 0);
+			PPS.SaveValueWithoutPrefix(PPS.TrackAppClosing, 0);
 			switch (UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex) {
 			case 1:
 			case 9:
@@ -708,11 +708,11 @@ public partial class OnlineData : MonoBehaviour {
 		freshAppStart = false;
 		if (fbFriendsPermission == true) {
 			int elapsedSeconds = (int)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds;
-			if (elapsedSeconds < PPS.GetInt("fbfbfb") + 90 && PPS.HasKey("fbfbfb")) {
+			if (elapsedSeconds < PPS.GetInt(PPS.LastSocialRefresh) + 90 && PPS.HasKey(PPS.LastSocialRefresh)) {
 				//already 1min 30secs fbcall have been made
 			} else {
 				elapsedSeconds = (int)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds;
-				PPS.SaveValue("fbfbfb", elapsedSeconds);
+				PPS.SaveValue(PPS.LastSocialRefresh, elapsedSeconds);
 			}
 			fbFriendsCallbackCalled = false;
 			FB.API("/me/friends", HttpMethod.GET, FBFriendsCallback);

@@ -130,7 +130,7 @@ public class OnlineHub : MonoBehaviour {
                 return false;
             } else {
                 socialAccessAlreadyGot = true;
-                PPS.SaveValue("s000c44", 1);
+                PPS.SaveValue(PPS.SocialAccess, 1);
                 return true;
             }
 
@@ -222,8 +222,8 @@ public class OnlineHub : MonoBehaviour {
             // On first run the key is absent, so HasKey fails the condition and the refresh goes
             // ahead. A throttled call still redraws the global game and coop list from the cached
             // overview.
-            if (elapsedSeconds < PPS.GetInt("l4grb3") + manualRefreshTimer && PPS.HasKey("l4grb3")) {
-                Debug.LogWarning("NOT UPDATING: " + elapsedSeconds + " < " + (PPS.GetInt("l4grb3") + manualRefreshTimer));
+            if (elapsedSeconds < PPS.GetInt(PPS.LastHubRefresh) + manualRefreshTimer && PPS.HasKey(PPS.LastHubRefresh)) {
+                Debug.LogWarning("NOT UPDATING: " + elapsedSeconds + " < " + (PPS.GetInt(PPS.LastHubRefresh) + manualRefreshTimer));
                 // The one-shot skip after a coop upload is used up here too, so the next real update (after a
                 // logout, the next user's) goes ahead.
                 doNotUpdateHubNextTime = false;
@@ -235,7 +235,7 @@ public class OnlineHub : MonoBehaviour {
 
             Debug.Log("Manual refresh Hub!");
             elapsedSeconds = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
-            PPS.SaveValue("l4grb3", elapsedSeconds);
+            PPS.SaveValue(PPS.LastHubRefresh, elapsedSeconds);
         }
 
         // One-shot flag, cleared on use. It skips the network call once and only redraws cached
@@ -715,7 +715,7 @@ public class OnlineHub : MonoBehaviour {
                 // State 0 is skipped when a local key for that id exists. AddMadeFriendRequest
                 // checks the same key. States 2 and 3 are never drawn.
                 case 0: // => we made the request, it's still in process
-                    if (!PPS.HasKey("rm896adfeq" + r.id)) {
+                    if (!PPS.HasKey(PPS.WaitingFriendRequestRemoved + r.id)) {
                         ourWaitingRequests.Add(Instantiate(friendRequestPrefab));
                         ourWaitingRequests[ourWaitingRequests.Count - 1].GetComponent<FriendRequest>().SetNewRequest(r.id, r.state);
                     }
@@ -866,7 +866,7 @@ public class OnlineHub : MonoBehaviour {
         UserProfile.FriendRequest r = new UserProfile.FriendRequest();
         r.id = nick;
         r.state = 0;
-        if (!PPS.HasKey("rm896adfeq" + r.id)) {
+        if (!PPS.HasKey(PPS.WaitingFriendRequestRemoved + r.id)) {
             ourWaitingRequests.Add(Instantiate(friendRequestPrefab));
             ourWaitingRequests[ourWaitingRequests.Count - 1].GetComponent<FriendRequest>().SetNewRequest(r.id, r.state);
         }

@@ -285,9 +285,9 @@ public class OnlineModi : Game
     /// </summary>
     public void PlayerPrefsAddLastGuessed(int id)
     {
-        if (PPS.HasKey("qwqw"))
+        if (PPS.HasKey(PPS.LastGuessedOnlineTriples))
         {
-            string listString = PPS.GetString("qwqw");
+            string listString = PPS.GetString(PPS.LastGuessedOnlineTriples);
             // The stored list is "id;id;...;" with a trailing separator, so Split yields one empty
             // tail and Length - 1 is the id count. For example, "4;9;" splits into three parts,
             // which means 2 ids.
@@ -298,19 +298,19 @@ public class OnlineModi : Game
             if (triplesWeHave < 100)
             {
                 Debug.Log("LastGuessedTriples triplesWeHave < 100: " + listString);
-                PPS.SaveValue("qwqw", listString + id + ';');
+                PPS.SaveValue(PPS.LastGuessedOnlineTriples, listString + id + ';');
             }
             else
             {
                 listString = listString.Substring(listString.IndexOf(';') + 1);
                 Debug.Log("LastGuessedTriples triplesWeHave was 100: " + listString);
-                PPS.SaveValue("qwqw", listString + id + ';');
+                PPS.SaveValue(PPS.LastGuessedOnlineTriples, listString + id + ';');
             }
         }
         else
         {
             Debug.Log("LastGuessedTriples first PlayerPrefs initialisation");
-            PPS.SaveValue("qwqw", id + ";");
+            PPS.SaveValue(PPS.LastGuessedOnlineTriples, id + ";");
         }
     }
 
@@ -1206,7 +1206,7 @@ public class OnlineModi : Game
     {
         // Without the "sdvo" key there is no summary data to show. The flow goes straight to
         // making a new photo.
-        if (!PPS.HasKey("sdvo"))
+        if (!PPS.HasKey(PPS.GlobalPic))
         {//this means we just registered, so just ignore this, because we just won a match and so on... (we're been able to do this somehow)
             currentStep = 3;
             StartCoroutine(DoNext());
@@ -1235,7 +1235,7 @@ public class OnlineModi : Game
         int guessedPic = userDataScript.globalGameLatestResult;
         od.GetUserScript().globalGameLatestResult = -1;
 
-        yield return StartCoroutine(InitGuessedSummary("sdvo", "ggccs1", "asd-s_d", guessedPic, null, -1, 1000)); //triple not needed
+        yield return StartCoroutine(InitGuessedSummary(PPS.GlobalPic, PPS.GlobalTripleCorrect, PPS.GlobalTripleId, guessedPic, null, -1, 1000)); //triple not needed
         SaveSummaryObjectStates(guessedSummaryCorrectPic1.animation.gameObject);
 
         int putCorrecPictureTo;
@@ -1352,9 +1352,9 @@ public class OnlineModi : Game
         yield return StartCoroutine(instance.SavePic_Android(null, triple.picPaths[triple.correctTexture], saveTo, bytes));
         // Stores the triple id and correct index under keys suffixed with the latest picture
         // number, linking the saved file to its triple.
-        int latestPicNr = PPS.GetIntWithoutPrefix("ascvihadj64kgfs");
-        PPS.SaveValueWithoutPrefix("asfasfxx" + latestPicNr, (int)triple.uid);
-        PPS.SaveValueWithoutPrefix("asfa232534sfxx" + latestPicNr, triple.correctTexture);
+        int latestPicNr = PPS.GetIntWithoutPrefix(PPS.IngameGalleryPicsSavedNr);
+        PPS.SaveValueWithoutPrefix(PPS.MimicedSavedPicTripleID + latestPicNr, (int)triple.uid);
+        PPS.SaveValueWithoutPrefix(PPS.MimicedSavedPicTripleCorrect + latestPicNr, triple.correctTexture);
         instance.SaveCurrentPathNrs();
 
         Destroy(instance);

@@ -36,14 +36,14 @@ public class SocialPicLoader : MonoBehaviour
         // Copies the cached path and timestamp from the socialId keys to the nickUidToSave keys,
         // because LoadLocal looks up only nickUidToSave. This only happens if the cached file
         // still exists.
-        if (socialId != string.Empty && PPS.HasKey("asdfjv7" + socialId))
+        if (socialId != string.Empty && PPS.HasKey(PPS.FriendSocialPicPath + socialId))
         {
             try
             {
-                if (File.Exists(PPS.GetString("asdfjv7" + socialId)))
+                if (File.Exists(PPS.GetString(PPS.FriendSocialPicPath + socialId)))
                 {
-                    PPS.SaveValue("asdfjv7" + _nickUidToSave, PPS.GetString("asdfjv7" + socialId));
-                    PPS.SaveValue("932904" + _nickUidToSave, PPS.GetInt("932904" + socialId));
+                    PPS.SaveValue(PPS.FriendSocialPicPath + _nickUidToSave, PPS.GetString(PPS.FriendSocialPicPath + socialId));
+                    PPS.SaveValue(PPS.FriendSocialPicTime + _nickUidToSave, PPS.GetInt(PPS.FriendSocialPicTime + socialId));
                 }
             }
             catch (Exception ex)
@@ -53,9 +53,9 @@ public class SocialPicLoader : MonoBehaviour
         }
 
         // For our own picture, the id stored under "ggol" replaces socialId when that key exists.
-        if (PPS.HasKey("ggol") && isOurOwnPic)
+        if (PPS.HasKey(PPS.FbId) && isOurOwnPic)
         {
-            StartCoroutine(LoadLocal(PPS.GetString("ggol"), isOurOwnPic));
+            StartCoroutine(LoadLocal(PPS.GetString(PPS.FbId), isOurOwnPic));
         }
         else
         {
@@ -70,7 +70,7 @@ public class SocialPicLoader : MonoBehaviour
     /// </summary>
     IEnumerator LoadLocal(string socialId, bool isOurOwnPic)
     {
-        if (!PPS.HasKey("asdfjv7" + nickUidToSave))
+        if (!PPS.HasKey(PPS.FriendSocialPicPath + nickUidToSave))
         {
             if (!isOurOwnPic)
             {
@@ -81,7 +81,7 @@ public class SocialPicLoader : MonoBehaviour
             yield break;
         }
 
-        int savedTime = PPS.GetInt("932904" + nickUidToSave);
+        int savedTime = PPS.GetInt(PPS.FriendSocialPicTime + nickUidToSave);
 
         if (!isOurOwnPic)
         {
@@ -99,7 +99,7 @@ public class SocialPicLoader : MonoBehaviour
         }
 
         byte[] bytes = new byte[0];
-        string path = PPS.GetString("asdfjv7" + nickUidToSave);
+        string path = PPS.GetString(PPS.FriendSocialPicPath + nickUidToSave);
 
         bool picDoesNotExist = false;
 
@@ -169,7 +169,7 @@ public class SocialPicLoader : MonoBehaviour
     {
         // Shows no picture for an empty id, an id starting with dv/DV/gg/GG, the id stored under
         // "dvdv86sdgudv", or an id with any non-digit.
-        if (socialID == string.Empty || socialID[0] == 'd' && socialID[1] == 'v' || socialID[0] == 'D' && socialID[1] == 'V' || socialID[0] == 'g' && socialID[1] == 'g' || socialID[0] == 'G' && socialID[1] == 'G' || socialID == PPS.GetString("dvdv86sdgudv") || !IsDigitsOnly(socialID))
+        if (socialID == string.Empty || socialID[0] == 'd' && socialID[1] == 'v' || socialID[0] == 'D' && socialID[1] == 'V' || socialID[0] == 'g' && socialID[1] == 'g' || socialID[0] == 'G' && socialID[1] == 'G' || socialID == PPS.GetString(PPS.DvId) || !IsDigitsOnly(socialID))
         {
             friendSocialPic.GetComponent<Transform>().localScale = new Vector3(scaleWas, scaleWas, scaleWas);
             yield break;
@@ -305,10 +305,10 @@ public class SocialPicLoader : MonoBehaviour
 
         dataPath = dataPath + "/" + nickUidToSave + ".jpeg";
 
-        PPS.SaveValue("asdfjv7" + nickUidToSave, dataPath);
+        PPS.SaveValue(PPS.FriendSocialPicPath + nickUidToSave, dataPath);
 
         TimeSpan ts = DateTime.UtcNow - new System.DateTime(1970, 1, 1);
-        PPS.SaveValue("932904" + nickUidToSave, (int)ts.TotalSeconds);
+        PPS.SaveValue(PPS.FriendSocialPicTime + nickUidToSave, (int)ts.TotalSeconds);
 
         try
         {

@@ -362,7 +362,7 @@ public class UserProfile : MonoBehaviour {
 
     //get the nick name for the user
     public static string GetCurrentNickname() {
-        return (userNickname == string.Empty ? PPS.GetStringPlainWithOutPrefix("bnviop") : userNickname);
+        return (userNickname == string.Empty ? PPS.GetStringPlainWithOutPrefix(PPS.Nickname) : userNickname);
     }
 
     public bool IsInitialized() {
@@ -408,7 +408,7 @@ public class UserProfile : MonoBehaviour {
 
     //get the users mail address
     public string GetMail() {
-        return PPS.PublicDecrypt("zuuz", userMailCaesared);
+        return PPS.PublicDecrypt(PPS.Email, userMailCaesared);
     }
 
     public List<string> GetFbPermissions() {
@@ -422,7 +422,7 @@ public class UserProfile : MonoBehaviour {
     //set the push token is only for administrative purposes
     public void SetPushToken(string p){
         pushToken = p;
-        PPS.SaveValue("pas7", pushToken);
+        PPS.SaveValue(PPS.PushToken, pushToken);
     }
 
     public int GetPushDeviceType() {
@@ -488,8 +488,8 @@ public class UserProfile : MonoBehaviour {
     }
 
     public void SaveXpLocal() {
-        PPS.SaveValue("afjk99", userXP);
-        PPS.SaveValue("rtztr", userLevel);
+        PPS.SaveValue(PPS.UserXP, userXP);
+        PPS.SaveValue(PPS.UserLevel, userLevel);
     }
 
     //lastGuessedTriples used for global only
@@ -562,22 +562,22 @@ public class UserProfile : MonoBehaviour {
     }
 
     public void DeleteExisting() {
-        PPS.DeleteKey("fb1fb1once2");
-        PPS.DeleteKey("sdiofu");
+        PPS.DeleteKey(PPS.AllowedFacebookOnce);
+        PPS.DeleteKey(PPS.PushState);
 
-        PPS.DeleteKey("ok2131");
-        PPS.DeleteKey("ggol");
-        PPS.DeleteKey("kllkkl");
-        PPS.DeleteKey("314341");
-        PPS.DeleteKey("zuuz");
-        PPS.DeleteKey("8989asfd");
+        PPS.DeleteKey(PPS.PathToAvatar);
+        PPS.DeleteKey(PPS.FbId);
+        PPS.DeleteKey(PPS.FbPermissions);
+        PPS.DeleteKey(PPS.FbAccessToken);
+        PPS.DeleteKey(PPS.Email);
+        PPS.DeleteKey(PPS.UserDbUID);
 
-        PPS.DeleteKey("afjk99");
-        PPS.DeleteKey("rtztr");
-        PPS.DeleteKey("sadg89");
-        PPS.DeleteKey("56sd4gasdg4_as5");
-        PPS.DeleteKey("56sd4gasdg4_as5t");
-        PPS.DeleteKeyPlain("bnviop");
+        PPS.DeleteKey(PPS.UserXP);
+        PPS.DeleteKey(PPS.UserLevel);
+        PPS.DeleteKey(PPS.UserPwd);
+        PPS.DeleteKey(PPS.SecToken);
+        PPS.DeleteKey(PPS.ourGlobalTripleUidPP);
+        PPS.DeleteKeyPlain(PPS.Nickname);
 
         userInitialized = false;
         userExists = false;
@@ -599,34 +599,34 @@ public class UserProfile : MonoBehaviour {
         userUID = userNickname;
         userSocialUID = _userSocialUID;
 
-        PPS.SaveValuePlainWithoutPrefix("bnviop", userNickname);
+        PPS.SaveValuePlainWithoutPrefix(PPS.Nickname, userNickname);
 
         switch(socialPlatform) {
             case "fb":
-                PPS.SaveValue("ggol", userSocialUID);
+                PPS.SaveValue(PPS.FbId, userSocialUID);
                 fbPermissions = _fbPermissions;
                 break;
             case "gg":
-                PPS.SaveValue("g87g78gg3", userSocialUID);
+                PPS.SaveValue(PPS.GgId, userSocialUID);
                 break;
             case "dv":
-                PPS.SaveValue("dvdv86sdgudv", userSocialUID);
+                PPS.SaveValue(PPS.DvId, userSocialUID);
                 break;
         }
 
         globalGameUID = string.Empty;
-        PPS.DeleteKey("56sd4gasdg4_as5t"); //overwriting just in case
+        PPS.DeleteKey(PPS.ourGlobalTripleUidPP); //overwriting just in case
 
         //we have to set game stats to null - so there's no obsolete data uploaded 
         globalGameState = GlobalStateEnum.notSet; 
         globalGameLatestResult = 0;
 
-        PPS.SaveValue("908sdf", 1);     //update counter
+        PPS.SaveValue(PPS.EulerAccepted, 1);     //update counter
 
         #if UNITY_ANDROID
-        PPS.SaveValue("sdazu", SystemInfo.deviceUniqueIdentifier);
+        PPS.SaveValue(PPS.DeviceUid, SystemInfo.deviceUniqueIdentifier);
         #else
-        PPS.SaveValue("sdazu", SystemInfo.deviceUniqueIdentifier);
+        PPS.SaveValue(PPS.DeviceUid, SystemInfo.deviceUniqueIdentifier);
         #endif
 
         userInitialized = true;
@@ -639,13 +639,13 @@ public class UserProfile : MonoBehaviour {
         userSocialUID = id;
         switch(socialPlatform) {
             case "fb":
-                PPS.SaveValue("ggol", userSocialUID);
+                PPS.SaveValue(PPS.FbId, userSocialUID);
                 break;
             case "gg":
-                PPS.SaveValue("g87g78gg3", userSocialUID);
+                PPS.SaveValue(PPS.GgId, userSocialUID);
                 break;
             case "dv":
-                PPS.SaveValue("dvdv86sdgudv", userSocialUID);
+                PPS.SaveValue(PPS.DvId, userSocialUID);
                 break;
         }
     }
@@ -699,7 +699,7 @@ public class UserProfile : MonoBehaviour {
         List<string> sendMeFbIds = new List<string>();
 
         for (int x = 0; x < namesCount; x++) {
-            string tempPpString = PPS.GetString("bfffb1dd" + GetCurrentNickname() + ids[x]);
+            string tempPpString = PPS.GetString(PPS.FbFriendsByID + GetCurrentNickname() + ids[x]);
             if (tempPpString.Length > 7)
             {
                 string[] tempPpList = tempPpString.Split(new string[] { ";" }, StringSplitOptions.None);
@@ -820,7 +820,7 @@ public class UserProfile : MonoBehaviour {
                         fbFriends = new List<string[]>();
                     }
 
-                    string fbIdPpsString = PPS.GetString("f6f6f87s6d8f");
+                    string fbIdPpsString = PPS.GetString(PPS.AllFbFriendIds);
                     List<string> fbIdPpsList = new List<string>(fbIdPpsString.Split(new string[] { ";" }, StringSplitOptions.None));
 
                     for (int i = 0; i < idCount; i += 2) {
@@ -831,7 +831,7 @@ public class UserProfile : MonoBehaviour {
 
                             string friendNick = data[i];
                             string fbID = data[i + 1];
-                            PPS.SaveValue("popiopoi"+fbID, 1);
+                            PPS.SaveValue(PPS.NewCoopFriends+fbID, 1);
                             string fbName = "FRIEND";
 
                             for (int x = 0; x < fbIds.Count; x++) {
@@ -868,13 +868,13 @@ public class UserProfile : MonoBehaviour {
                                     break;
                                 }
                             }
-                            PPS.SaveValue("bfffb1dd" + GetCurrentNickname() + fbID, ";;" + fbName + ";;" + friendNick);
+                            PPS.SaveValue(PPS.FbFriendsByID + GetCurrentNickname() + fbID, ";;" + fbName + ";;" + friendNick);
                         } else {
                             alreadyBefriendedIncoming = true;
                         } 
                     }
 
-                    PPS.SaveValue("f6f6f87s6d8f", fbIdPpsString);
+                    PPS.SaveValue(PPS.AllFbFriendIds, fbIdPpsString);
 
                     OnlineHub oh = FindObjectOfType<OnlineHub>();
                     if (newFriendsFound) {
@@ -918,7 +918,7 @@ public class UserProfile : MonoBehaviour {
 
         for (int x = 0; x < namesCount; x++)
         {
-            string tempPpString = PPS.GetString("bfggggb1dd" + GetCurrentNickname() + ids[x]);
+            string tempPpString = PPS.GetString(PPS.GgFriendsByID + GetCurrentNickname() + ids[x]);
             if (tempPpString.Length > 7)
             {
                 string[] tempPpList = tempPpString.Split(new string[] { ";" }, StringSplitOptions.None);
@@ -1019,7 +1019,7 @@ public class UserProfile : MonoBehaviour {
                     {
                         string friendNick = data[i];
                         string ggID = data[i + 1];
-                        PPS.SaveValue("popiopoi" + ggID, 1);
+                        PPS.SaveValue(PPS.NewCoopFriends + ggID, 1);
                         string ggName = "FRIEND";
 
                         for (int x = 0; x < ggIds.Count; x++)
@@ -1032,7 +1032,7 @@ public class UserProfile : MonoBehaviour {
                                 break;
                             }
                         }
-                        PPS.SaveValue("bfggggb1dd" + GetCurrentNickname() + ggID, ";;" + ggName + ";;" + friendNick);
+                        PPS.SaveValue(PPS.GgFriendsByID + GetCurrentNickname() + ggID, ";;" + ggName + ";;" + friendNick);
                         Debug.Log("Save FB-Friend >> " + ggID + ";;" + ggName + ";;" + friendNick);
                     }
                     if (newFriendsFound)
@@ -1068,7 +1068,7 @@ public class UserProfile : MonoBehaviour {
             lastGuessedTriples.RemoveAt(0);
         }
         lastGuessedTriples.Add(tripleNr);
-        PPS.SaveValue("qwqw", string.Join(";", lastGuessedTriples) + ";");
+        PPS.SaveValue(PPS.LastGuessedOnlineTriples, string.Join(";", lastGuessedTriples) + ";");
     }
 
     //for logins only
@@ -1077,23 +1077,23 @@ public class UserProfile : MonoBehaviour {
 
         userNickname = GetCurrentNickname();
         userUID = userNickname;
-        if (PPS.HasKey("ggol")) {
-            userSocialUID = PPS.GetString("ggol");
-        } else if( PPS.HasKey("g87g78gg3")) {
-            userSocialUID = PPS.GetString("g87g78gg3");
+        if (PPS.HasKey(PPS.FbId)) {
+            userSocialUID = PPS.GetString(PPS.FbId);
+        } else if( PPS.HasKey(PPS.GgId)) {
+            userSocialUID = PPS.GetString(PPS.GgId);
         } else {
-            userSocialUID = PPS.GetString("dvdv86sdgudv");
+            userSocialUID = PPS.GetString(PPS.DvId);
         }
-        fbAccessTokenString = PPS.GetString("314341");
-        fbPermissions = new List<string>(PPS.GetString("kllkkl").Split(','));
+        fbAccessTokenString = PPS.GetString(PPS.FbAccessToken);
+        fbPermissions = new List<string>(PPS.GetString(PPS.FbPermissions).Split(','));
 
-        userMailCaesared = PPS.GetStringEncrypted("zuuz");
-        pushToken = PPS.GetString("pas7");
+        userMailCaesared = PPS.GetStringEncrypted(PPS.Email);
+        pushToken = PPS.GetString(PPS.PushToken);
 
         LoadAvatar();
 
-        userLevel = PPS.GetInt("rtztr");
-        userXP = PPS.GetInt("afjk99");
+        userLevel = PPS.GetInt(PPS.UserLevel);
+        userXP = PPS.GetInt(PPS.UserXP);
 
         if (userXP < 0) userXP = 0;
         if (userLevel < 0) userLevel = 0;
@@ -1115,7 +1115,7 @@ public class UserProfile : MonoBehaviour {
     }
 
     void LoadAvatar() {
-        string path = PPS.GetString("ok2131");
+        string path = PPS.GetString(PPS.PathToAvatar);
 
         if (!System.IO.File.Exists(path)) {
             avatar = new Texture2D(2, 2, TextureFormat.RGB24, false);
@@ -1134,9 +1134,9 @@ public class UserProfile : MonoBehaviour {
         lastGuessedLocalTriples = new List<int>();
         lastMimicedLocalTriples = new List<int>();
 
-        if (PPS.HasKey("qwqw"))
+        if (PPS.HasKey(PPS.LastGuessedOnlineTriples))
         {
-            string[] array = PPS.GetString("qwqw").Split(';');
+            string[] array = PPS.GetString(PPS.LastGuessedOnlineTriples).Split(';');
             foreach (string s in array)
             {
                 int result;
@@ -1146,9 +1146,9 @@ public class UserProfile : MonoBehaviour {
                 }
             }
         }
-        if (PPS.HasKey("sdf87asasd"))
+        if (PPS.HasKey(PPS.LastMimicedOnlineTriples))
         {
-            string[] array = PPS.GetString("sdf87asasd").Split(';');
+            string[] array = PPS.GetString(PPS.LastMimicedOnlineTriples).Split(';');
             foreach (string s in array)
             {
                 int result;
@@ -1158,9 +1158,9 @@ public class UserProfile : MonoBehaviour {
                 }
             }
         }
-        if (PPS.HasKey("34545"))
+        if (PPS.HasKey(PPS.LastGuessedLocalTriples))
         {
-            string[] array = PPS.GetString("34545").Split(';');
+            string[] array = PPS.GetString(PPS.LastGuessedLocalTriples).Split(';');
             foreach (string s in array)
             {
                 int result;
@@ -1170,9 +1170,9 @@ public class UserProfile : MonoBehaviour {
                 }
             }
         }
-        if (PPS.HasKey("erreree"))
+        if (PPS.HasKey(PPS.LastMimicedLocalTriples))
         {
-            string[] array = PPS.GetString("erreree").Split(';');
+            string[] array = PPS.GetString(PPS.LastMimicedLocalTriples).Split(';');
             foreach (string s in array)
             {
                 int result;
@@ -1353,7 +1353,7 @@ public class UserProfile : MonoBehaviour {
                     userNickname = stringData[i + 1];
                     userUID = stringData[i + 1];
                     userUID = userNickname;
-                    PPS.SaveValuePlainWithoutPrefix("bnviop", userNickname);
+                    PPS.SaveValuePlainWithoutPrefix(PPS.Nickname, userNickname);
                     break;
                 case mongoProfile:
                     Debug.Log("Incoming mongoProfile");
@@ -1370,8 +1370,8 @@ public class UserProfile : MonoBehaviour {
                 case mongoNewFbID:
                     userSocialUID = stringData[i + 1];
                     od.SocialAccessSetOnline();
-                    if (!PPS.HasKey("ggol")) {
-                        PPS.SaveValue("ggol", userSocialUID);
+                    if (!PPS.HasKey(PPS.FbId)) {
+                        PPS.SaveValue(PPS.FbId, userSocialUID);
                         if(FindObjectOfType<OnlineHub>()){
                             FindObjectOfType<OnlineHub>().UpdateOurSocialIcon();
                         }
@@ -1406,9 +1406,9 @@ public class UserProfile : MonoBehaviour {
                 case mongoGamePushToken:
                     if (stringData[i + 1] != string.Empty){
                         SetPushToken(stringData[i + 1]);
-                        PPS.SaveValue("sdiofu", 1);
+                        PPS.SaveValue(PPS.PushState, 1);
                     } else {
-                        PPS.SaveValue("sdiofu", 2);
+                        PPS.SaveValue(PPS.PushState, 2);
                     }
                     break;
                 case mongoGamePushLang:
@@ -1470,12 +1470,12 @@ public class UserProfile : MonoBehaviour {
                 case mongoGlobalId:
                     if (!string.IsNullOrEmpty(stringData[i + 1]) && stringData[i + 1].Length > 5){
                         globalGameUID = stringData[i + 1];
-                        PPS.SaveValue("56sd4gasdg4_as5t", globalGameUID);
+                        PPS.SaveValue(PPS.ourGlobalTripleUidPP, globalGameUID);
                     }
                     break;
                 case mongoGlobalState:
                     if (int.Parse(stringData[i + 1]) == 0) {                          //3 = finished
-                        if (PPS.GetInt("xcybv789978") == PPS.GetInt("asd-s_d")) {    //3 and seen == 4
+                        if (PPS.GetInt(PPS.GlobalSummarySeenWith) == PPS.GetInt(PPS.GlobalTripleId)) {    //3 and seen == 4
                             globalGameState = GlobalStateEnum.seenResult;
                         } else {                                                     //3 but result not seen
                             globalGameState = GlobalStateEnum.guessedAll;
@@ -1492,7 +1492,7 @@ public class UserProfile : MonoBehaviour {
                         globalGameLatestResult = int.Parse(stringData[i + 1]);
                     } else {
                         globalGameLatestResult = -1;
-                        int sanityCheckLastTimestamp = PPS.GetInt("asfduiadizu12412");
+                        int sanityCheckLastTimestamp = PPS.GetInt(PPS.ourGlobalTripleUidPPTime);
                         int timestampNow = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
                         //sanity check in waiting needed but still afternoon - if still afternoon not userLevel > 10 also old results are being accepted
                         if (timestampNow - sanityCheckLastTimestamp > 3600 + UnityEngine.Random.Range(-100, 100)) {
@@ -1517,7 +1517,7 @@ public class UserProfile : MonoBehaviour {
                 case mongoFriendRequestState:
                     friendRequests[friendRequests.Count - 1].state = int.Parse(stringData[i + 1]);
                     if (int.Parse(stringData[i + 1]) == 4 || int.Parse(stringData[i + 1]) == 1) {
-                        if (PPS.GetInt("frw896sdf" + friendRequests[friendRequests.Count - 1].id) != 4) {
+                        if (PPS.GetInt(PPS.NewFriendRequest + friendRequests[friendRequests.Count - 1].id) != 4) {
                             NewCoopFriendsAvailable = true;
                         }
                     }
@@ -1534,8 +1534,8 @@ public class UserProfile : MonoBehaviour {
                             } else if (setGlobalGame && stringData[i+1].Length > 5){
                                 //only ids are passed, so we have to make sure we (potentially) assign the corect one (no multiple assignment)
                                 globalGameUID = stringData[i + 1];
-                                if (globalGameUID != PPS.GetString("56sd4gasdg4_as5t")){
-                                    PPS.SaveValue("56sd4gasdg4_as5t", globalGameUID);
+                                if (globalGameUID != PPS.GetString(PPS.ourGlobalTripleUidPP)){
+                                    PPS.SaveValue(PPS.ourGlobalTripleUidPP, globalGameUID);
                                 }
                             }
                             break;
@@ -1608,12 +1608,12 @@ public class UserProfile : MonoBehaviour {
             userLevel++;
         }
 
-        PPS.SaveValue("l4grb3", (int)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds);
+        PPS.SaveValue(PPS.LastHubRefresh, (int)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds);
 
         int totalFriends = coopFriends.Count + otherNormalFriends.Count + fbFriends.Count;
-        if (totalFriends > 0 && totalFriends > PPS.GetInt("popiopoi")) {
+        if (totalFriends > 0 && totalFriends > PPS.GetInt(PPS.NewCoopFriends)) {
             NewCoopFriendsAvailable = true;
-            PPS.SaveValue("popiopoi", totalFriends);
+            PPS.SaveValue(PPS.NewCoopFriends, totalFriends);
         }
 
         foreach (UserTextMeshes u in FindObjectsOfType<UserTextMeshes>()) {
@@ -1623,12 +1623,12 @@ public class UserProfile : MonoBehaviour {
     }
 
     private void AddAndRemoveFbPpsFriends() {
-        string[] tempIdsFromPps = PPS.GetString("f6f6f87s6d8f").Split(new string[] { ";" }, StringSplitOptions.None);
+        string[] tempIdsFromPps = PPS.GetString(PPS.AllFbFriendIds).Split(new string[] { ";" }, StringSplitOptions.None);
 
         foreach (string fbId in tempIdsFromPps) {
 
             bool alreadyListed = false;
-            if (PPS.HasKey("bfffb1dd" + GetCurrentNickname() + fbId)) //fbpps data for friend? if so another layer of difference checks
+            if (PPS.HasKey(PPS.FbFriendsByID + GetCurrentNickname() + fbId)) //fbpps data for friend? if so another layer of difference checks
             {
                 foreach (string[] onListFbIds in fbFriends) { //send duplicated would happen
                     if (onListFbIds[1] == fbId) {
@@ -1637,7 +1637,7 @@ public class UserProfile : MonoBehaviour {
                     }
                 }
                 if (!alreadyListed) {            //ok, we stripcheck the stuff left over, since fbpps has them saved as facebook friend, but/so we dont use them as coop-friend - or we send it again from server < refunding the other
-                    string[] friendStringTempSplit = PPS.GetString("bfffb1dd" + GetCurrentNickname() + fbId).Split(new string[] { ";" }, StringSplitOptions.None);
+                    string[] friendStringTempSplit = PPS.GetString(PPS.FbFriendsByID + GetCurrentNickname() + fbId).Split(new string[] { ";" }, StringSplitOptions.None);
                     otherNormalFriends.Remove(friendStringTempSplit[4]);
                     fbFriends.Add(new string[] { friendStringTempSplit[2], fbId, friendStringTempSplit[4] });
                 }
