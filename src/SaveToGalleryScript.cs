@@ -34,7 +34,7 @@ public class SaveToGalleryScript : MonoBehaviour
         float t = 10;
 
         // The random 100-998 suffix keeps names apart when two saves fall within the same second.
-        string uniqueName = "Mimics_" + System.DateTime.Now.ToString("yyyy-MM-dd_H-mm-ss") + UnityEngine.Random.Range(100, 999);
+        string uniqueName = "Mimics_" + System.DateTime.Now.ToString(PicFunctions.dateFormatString) + UnityEngine.Random.Range(100, 999);
         Singleton<AndroidCamera>.instance.OnImageSaved += OnAndroidImageSaved;
         Singleton<AndroidCamera>.instance.SaveImageToGallery(texToUse, uniqueName);
 
