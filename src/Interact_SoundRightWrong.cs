@@ -34,7 +34,7 @@ public class Interact_SoundRightWrong : InteractionScript
         AudioSource audioSource = g.AddComponent<AudioSource>();
         // Only an object named exactly CORRECT_PIC plays the correct sound; every other name plays
         // the incorrect one.
-        if (gameObject.name == "CORRECT_PIC")
+        if (gameObject.name == Game.correctPicGameObjectName)
         {
             audioSource.clip = correctSound;
         }
