@@ -414,17 +414,17 @@ public class Interact_RegisterLogin : InteractionScript
         {
             case HttpStatusCode.Unauthorized://401:
                 StartCoroutine(DismissLoadingAnim(loadingViz, true));
-                yield return StartCoroutine(od.ShowLocalizedPopup(368, 321, 227, 0, string.Empty, string.Empty, "0R1"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(368, 321, 227, 0, string.Empty, string.Empty, ErrorCodes.REGISTERsecret));
                 break;
 
             case HttpStatusCode.MethodNotAllowed://405:
                 StartCoroutine(DismissLoadingAnim(loadingViz, true));
-                yield return StartCoroutine(od.ShowLocalizedPopup(351, 350, 227, 0, string.Empty, string.Empty, "0R3"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(351, 350, 227, 0, string.Empty, string.Empty, ErrorCodes.REGISTERdbError));
                 break;
 
             case HttpStatusCode.PreconditionFailed://412:
                 StartCoroutine(DismissLoadingAnim(loadingViz, true));
-                yield return StartCoroutine(od.ShowLocalizedPopup(351, 350, 227, 0, string.Empty, string.Empty, "0R2"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(351, 350, 227, 0, string.Empty, string.Empty, ErrorCodes.REGISTERprecon));
                 break;
 
             case HttpStatusCode.OK://200:
@@ -598,12 +598,12 @@ public class Interact_RegisterLogin : InteractionScript
 
             case HttpStatusCode.Unauthorized://401:
                 StartCoroutine(DismissLoadingAnim(loadingViz, true));
-                yield return StartCoroutine(od.ShowLocalizedPopup(368, 321, 227, 0, string.Empty, string.Empty, "0L1"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(368, 321, 227, 0, string.Empty, string.Empty, ErrorCodes.RELOGINsecret));
                 break;
 
             case HttpStatusCode.MethodNotAllowed://405:
                 StartCoroutine(DismissLoadingAnim(loadingViz, true));
-                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0L2"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.RELOGINdberror));
                 break;
 
             case HttpStatusCode.Conflict://409:
@@ -664,7 +664,7 @@ public class Interact_RegisterLogin : InteractionScript
 
             default:
                 StartCoroutine(DismissLoadingAnim(loadingViz, true));
-                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0L3"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.RELOGINdefault));
                 break;
 
         }

@@ -77,7 +77,7 @@ public partial class OnlineData : MonoBehaviour {
                     SceneManager.LoadScene(11);
 				}
 				else {
-                    yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, "0C2"));
+                    yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, ErrorCodes.COOPnouid));
                     FindObjectOfType<OnlineHub>().SetCallOutcome(HttpStatusCode.OK);
                 }
                 break;
@@ -349,7 +349,7 @@ public partial class OnlineData : MonoBehaviour {
 
         switch (OnlineHandler.ReturnOnlineRequestStatusCode()) {
             case HttpStatusCode.Unauthorized: //Handle like nothing happend until next server call
-                yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, "0C7"));
+                yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, ErrorCodes.COOPfinish));
                 coopTripleUpload = UploadState.failed;
                 break;
 			case HttpStatusCode.MethodNotAllowed: //Coop does not exist OR user is not part of it (anymore) OR we should have finished this coop 
@@ -362,7 +362,7 @@ public partial class OnlineData : MonoBehaviour {
                 coopTripleUpload = UploadState.success;
                 break;
             default: //Error
-                yield return StartCoroutine(ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0C8"));
+                yield return StartCoroutine(ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.COOPfinish2));
                 coopTripleUpload = UploadState.failed;
                 break;
         }
@@ -399,11 +399,11 @@ public partial class OnlineData : MonoBehaviour {
 
         switch (OnlineHandler.ReturnOnlineRequestStatusCode()) {
             case HttpStatusCode.Unauthorized: //Handle like nothing happend until next server call
-                yield return StartCoroutine(ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0C4"));
+                yield return StartCoroutine(ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.COOPdelete));
                 coopTripleUpload = UploadState.failed;
                 break;
 			case HttpStatusCode.MethodNotAllowed: //Coop does not exist OR user is not part of it (anymore)
-				yield return StartCoroutine(ShowLocalizedPopup(340, 352, 227, 0, string.Empty, string.Empty, "0C1"));
+				yield return StartCoroutine(ShowLocalizedPopup(340, 352, 227, 0, string.Empty, string.Empty, ErrorCodes.COOPdbError));
 				coopTripleUpload = UploadState.failed;
 				break;
 			case HttpStatusCode.OK: //Success
@@ -494,15 +494,15 @@ public partial class OnlineData : MonoBehaviour {
                 coopTripleUpload = UploadState.failed;
                 break;
 			case HttpStatusCode.MethodNotAllowed: //Coop does not exist OR user is not part of it (anymore)
-				yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, "0C1"));
+				yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, ErrorCodes.COOPdbError));
 				coopTripleUpload = UploadState.failed;
 				break;
 			case HttpStatusCode.NotAcceptable: //Should already be finished OR is able to get finished
-				yield return StartCoroutine(ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0C9"));
+				yield return StartCoroutine(ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.COOPinsertError));
 				coopTripleUpload = UploadState.failed;
                 break;
 			case HttpStatusCode.ExpectationFailed: //Can't find any coop-game to update
-                yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, "0C5"));
+                yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, ErrorCodes.COOPpicnotsend));
                 coopTripleUpload = UploadState.failed;
                 break;
             case HttpStatusCode.OK: //Success
@@ -512,7 +512,7 @@ public partial class OnlineData : MonoBehaviour {
                 break;
             default: //Error
                 coopTripleUpload = UploadState.failed;
-                yield return StartCoroutine(ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0C6"));
+                yield return StartCoroutine(ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.COOPuploaddefault));
                 break;
         }
         OnlineHandler.CleanRequest();
@@ -569,7 +569,7 @@ public partial class OnlineData : MonoBehaviour {
                 coopTripleUpload = UploadState.failed;
                 break;
 			case HttpStatusCode.MethodNotAllowed: //Coop does not exist OR user is not part of it (anymore)
-				yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, "0CG1"));
+				yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, ErrorCodes.COOPGAMEdbError));
 				coopTripleUpload = UploadState.failed;
 				break;
 			case HttpStatusCode.OK: //Success
@@ -578,7 +578,7 @@ public partial class OnlineData : MonoBehaviour {
 				RemoveServerMsg(ref stringData);
 				int listLength = stringData.Count - 1;
 				if (listLength < 2){
-					yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, "0CG2"));
+					yield return StartCoroutine(ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, ErrorCodes.COOPGAMEempty));
 					coopTripleUpload = UploadState.failed;
 					OnlineHandler.CleanRequest();
 					yield break;

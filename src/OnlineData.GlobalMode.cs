@@ -194,14 +194,14 @@ public partial class OnlineData : MonoBehaviour
 				// The popup is shown but parsing still runs, and its own empty check may show a
 				// second popup.
 				if (data.Count < 2) //not enough pictures on data base found
-					yield return StartCoroutine (ShowLocalizedPopup(348, 349, 350, 0, string.Empty,  string.Empty, "0G6"));
+					yield return StartCoroutine (ShowLocalizedPopup(348, 349, 350, 0, string.Empty,  string.Empty, ErrorCodes.GLOBALgetnotdata));
 
 
 
 				ExtractGlobalTriplesToGuess (ref data, triplesWeNeed);
 
 				if (currentStrangerTriples.Count <= 0)
-					yield return StartCoroutine (ShowLocalizedPopup(348, 349, 350, 0, string.Empty,  string.Empty, "0G7"));
+					yield return StartCoroutine (ShowLocalizedPopup(348, 349, 350, 0, string.Empty,  string.Empty, ErrorCodes.GLOBALgetnopicdata));
 				else if  (currentStrangerTriples[0].usedArchive == true 
 				          && currentStrangerTriples[currentStrangerTriples.Count-1].usedArchive == false ) // danger to be archived! .. is that danger? mess with other indices
 					currentStrangerTriples.Reverse();
@@ -212,7 +212,7 @@ public partial class OnlineData : MonoBehaviour
 
 			case HttpStatusCode.ExpectationFailed:
 				// something went wrong - but we cant do anyhting therfore reset
-				yield return StartCoroutine (ShowLocalizedPopup(340, 341, 227, 0, string.Empty,  string.Empty, "0G5"));
+				yield return StartCoroutine (ShowLocalizedPopup(340, 341, 227, 0, string.Empty,  string.Empty, ErrorCodes.GLOBALgetdberror));
 
 				break;
 
@@ -585,14 +585,14 @@ public partial class OnlineData : MonoBehaviour
 
         case HttpStatusCode.MethodNotAllowed: // we uploaded way to often within a certian time
 			globalTripleUpload = UploadState.failed;
-			yield return StartCoroutine (ShowLocalizedPopup(340, 341, 227, 0, string.Empty,  string.Empty, "0G1"));
+			yield return StartCoroutine (ShowLocalizedPopup(340, 341, 227, 0, string.Empty,  string.Empty, ErrorCodes.GLOBALdbError));
 
 			break;
 
 
 		case HttpStatusCode.ExpectationFailed:
 			//expectation failer. i expectend allright
-			yield return StartCoroutine (ShowLocalizedPopup(351, 352, 350, 0, string.Empty,  string.Empty, "0G2"));
+			yield return StartCoroutine (ShowLocalizedPopup(351, 352, 350, 0, string.Empty,  string.Empty, ErrorCodes.GLOBALpicnotset));
 			globalTripleUpload = UploadState.failed;
 			break;
 
@@ -613,7 +613,7 @@ public partial class OnlineData : MonoBehaviour
 			// object is destroyed and scene 9 is loaded.
 			if (data.Count < 2) 
 			{
-				yield return StartCoroutine (ShowLocalizedPopup (348, 349, 350, 0, string.Empty, string.Empty, "0G3"));
+				yield return StartCoroutine (ShowLocalizedPopup (348, 349, 350, 0, string.Empty, string.Empty, ErrorCodes.GLOBALnopicsdownload));
 				List<GameObject> allObjects = new List<GameObject>(FindObjectsOfType<GameObject>());
 				foreach (GameObject g in allObjects)
 				{
@@ -655,7 +655,7 @@ public partial class OnlineData : MonoBehaviour
 
 			if (currentStrangerTriples.Count <= 0)
 			{
-				yield return StartCoroutine (ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, "0G4"));
+				yield return StartCoroutine (ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, ErrorCodes.GLOBALnopicsextract));
 				globalTripleUpload = UploadState.failed;
 			} 
 			else if  (currentStrangerTriples[0].usedArchive == true && currentStrangerTriples[currentStrangerTriples.Count-1].usedArchive == false ) // danger to be archived! .. is that danger? mess with other indices

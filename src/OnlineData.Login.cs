@@ -97,7 +97,7 @@ public partial class OnlineData : MonoBehaviour
             {
                 switch (data[i])
                 {
-                    case "jwtoken":
+                    case UserProfile.jwtReturn:
                         JWT.JsonWebToken.SaveJWT(data[i + 1]);
                         i = listLength; //break out
                         break;
@@ -214,7 +214,7 @@ public partial class OnlineData : MonoBehaviour
     {
       switch (data[i])
       {
-        case "jwtoken":
+        case UserProfile.jwtReturn:
           receivedJWT = data[i + 1];
           break;
 
@@ -461,11 +461,11 @@ public partial class OnlineData : MonoBehaviour
       switch (OnlineHandler.ReturnOnlineRequestStatusCode())
       {
         case HttpStatusCode.Conflict: //409 nick is in use by someone else
-          yield return StartCoroutine(ShowLocalizedPopup(351, 350, 227, 0, "ReturnToStartMenuCallback", string.Empty, "0J2"));
+          yield return StartCoroutine(ShowLocalizedPopup(351, 350, 227, 0, "ReturnToStartMenuCallback", string.Empty, ErrorCodes.JWTnick));
           break;
 
         case HttpStatusCode.PreconditionFailed: //412 FB not registered
-          yield return StartCoroutine(ShowLocalizedPopup(351, 350, 227, 0, "ReturnToStartMenuCallback", string.Empty, "0J1"));
+          yield return StartCoroutine(ShowLocalizedPopup(351, 350, 227, 0, "ReturnToStartMenuCallback", string.Empty, ErrorCodes.JWTprec));
           break;
 
         default:
@@ -483,7 +483,7 @@ public partial class OnlineData : MonoBehaviour
       {
         switch (data[i])
         {
-          case "jwtoken":
+          case UserProfile.jwtReturn:
             JWT.JsonWebToken.SaveJWT(data[i + 1]);
             break;
         }
@@ -855,7 +855,7 @@ public partial class OnlineData : MonoBehaviour
     {
       switch (data[i])
       {
-        case "jwtoken":
+        case UserProfile.jwtReturn:
           receivedJWT = data[i + 1];
           break;
 

@@ -373,18 +373,18 @@ public partial class OnlineData : MonoBehaviour
 		{
 			switch (data[c])
 			{
-			case "svrmsg":
+			case UserProfile.serverMsgReturn:
 				if (!msgs.Contains (data [c + 1]))
 					msgs.Add (data [c + 1]);
 				break;
-			case "svrmsgv":
+			case UserProfile.serverMsgVersionReturn:
 				int gotValidMsgNr = 0;
 				if (int.TryParse (data [c + 1], out gotValidMsgNr))
 				{
 					PPS.SaveValueWithoutPrefix (PPS.serverMsgVersion, gotValidMsgNr);
 				}
 				break;
-			case "uuu":
+			case UserProfile.updateClientReturnValue:
 				StartCoroutine(ShowLocalizedPopup(368, 321, 227, 0, "ReturnToStartMenuCallback"));
 				return false;
 			}
@@ -405,9 +405,9 @@ public partial class OnlineData : MonoBehaviour
 		{
 			switch (data[c])
 			{
-			case "svrmsg":
-			case "svrmsgv":
-			case "uuu":
+			case UserProfile.serverMsgReturn:
+			case UserProfile.serverMsgVersionReturn:
+			case UserProfile.updateClientReturnValue:
 				data.RemoveAt (c + 1);
 				data.RemoveAt (c);
 				c -= 2;

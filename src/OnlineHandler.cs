@@ -346,11 +346,11 @@ public class OnlineHandler
             ourResponse = ex.Response as HttpWebResponse;
 
             // can not reach server, no internet, server temporarily down for maintenance
-            Debug.Log("<color=cyan>WebException at FinishWebRequest: " + ex.Message + "</color>");
+            Debug.Log(OnlineData.DebugHttpColor + "WebException at FinishWebRequest: " + ex.Message + OnlineData.DebugColorEnd);
         }
         catch (Exception ex2)
         {
-            Debug.Log("<color=cyan>Main Exception raised!, Message:" + ex2.Message + "</color>");
+            Debug.Log(OnlineData.DebugHttpColor + "Main Exception raised!, Message:" + ex2.Message + OnlineData.DebugColorEnd);
 
             // can not reach server, no internet, server temporarily down for maintenance
             OnlineHandler.AbortRequest();
@@ -425,11 +425,11 @@ public class OnlineHandler
             catch (WebException ex)
             {
                 //normal webexception -> Unable to reach server , no internet, server temporarily down for maintenance
-                Debug.Log("<color=cyan>WebException. " + ex.Message + "</color>");
+                Debug.Log(OnlineData.DebugHttpColor + "WebException. " + ex.Message + OnlineData.DebugColorEnd);
             }
             catch (Exception ex)
             {
-                Debug.Log("<color=cyan>System.Exception. " + ex.Message + "</color>");
+                Debug.Log(OnlineData.DebugHttpColor + "System.Exception. " + ex.Message + OnlineData.DebugColorEnd);
             }
             finally
             {

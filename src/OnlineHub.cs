@@ -907,17 +907,17 @@ public class OnlineHub : MonoBehaviour {
 
         switch (callOutcome) {
             case HttpStatusCode.MethodNotAllowed: // 405
-                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, "", "", "0C3"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, "", "", ErrorCodes.COOPalreadyexist));
                 break;
             case HttpStatusCode.NotAcceptable: // 406
-                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, "", "", "0C9"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, "", "", ErrorCodes.COOPinsertError));
                 break;
             case HttpStatusCode.ExpectationFailed: // 417
-                yield return StartCoroutine(od.ShowLocalizedPopup(374, 375, 227, 0, "", "", "0C1"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(374, 375, 227, 0, "", "", ErrorCodes.COOPdbError));
                 break;
             // Every code other than 405, 406 and 417 shows the generic popup.
             default:
-                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, "", "", "0CX"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, "", "", ErrorCodes.COOPnotCatched));
                 break;
         }
 

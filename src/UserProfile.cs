@@ -785,15 +785,15 @@ public class UserProfile : MonoBehaviour {
                         StartCoroutine(SendFacebookFriends(fbnames, fbIds, calls+1));
                         yield break;
                     } else {
-                        yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0S1"));
+                        yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.FBauth1));
                     }
                 } else {
-                    yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0S2"));
+                    yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.FBauth2));
                 }
                 break;
             case HttpStatusCode.MethodNotAllowed:
                 //snap out of it and tell the user something happened
-                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0S3"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.FBdberror));
                 break;
             case HttpStatusCode.OK:
                 string responseText = OnlineHandler.ReturnOnlineRequestReturn();
@@ -902,7 +902,7 @@ public class UserProfile : MonoBehaviour {
                 }
                 break;
             default:
-                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0SX"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.FBdefault));
                 break;
         }
         od.DismissLoadingOverlay();
@@ -981,15 +981,15 @@ public class UserProfile : MonoBehaviour {
                         StartCoroutine(SendGoogleFriends(ggnames, ggIds, calls + 1));
                         yield break;
                     } else {
-                        yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0S1"));
+                        yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.FBauth1));
                     }
                 } else {
-                    yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0S2"));
+                    yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.FBauth2));
                 }
                 break;
             case HttpStatusCode.MethodNotAllowed:
                 //snap out of it and tell the user something happened
-                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0S3"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.FBdberror));
                 break;
             case HttpStatusCode.OK:
                 string responseText = OnlineHandler.ReturnOnlineRequestReturn();
@@ -1053,7 +1053,7 @@ public class UserProfile : MonoBehaviour {
                 }
                 break;
             default:
-                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0SX"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.FBdefault));
                 break;
         }
 
@@ -1244,7 +1244,7 @@ public class UserProfile : MonoBehaviour {
                 break;
             case HttpStatusCode.MethodNotAllowed:
                 //snap out of it and tell the user something happened
-                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0U1"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.USERdbError));
                 break;
             case HttpStatusCode.NotAcceptable:
                 //snap out of it and tell the user something happened
@@ -1279,7 +1279,7 @@ public class UserProfile : MonoBehaviour {
                 yield break;
             case HttpStatusCode.NoContent:
                 DeleteExisting();
-                yield return StartCoroutine(od.ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, "0U2"));   //SESSION HAS EXPIRED
+                yield return StartCoroutine(od.ShowLocalizedPopup(351, 352, 350, 0, string.Empty, string.Empty, ErrorCodes.USERnickError));   //SESSION HAS EXPIRED
                 OnlineHandler.CleanRequest();
                 SceneManager.LoadScene(0);
                 break;
@@ -1294,7 +1294,7 @@ public class UserProfile : MonoBehaviour {
                 }
                 break;
             default:
-                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, "0UX"));
+                yield return StartCoroutine(od.ShowLocalizedPopup(340, 341, 227, 0, string.Empty, string.Empty, ErrorCodes.USERnotCatched));
                 break;
         }
         OnlineHandler.CleanRequest();
