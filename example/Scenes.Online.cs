@@ -176,14 +176,14 @@ namespace Example
 			return g;
 		}
 
-		/// <summary>Pulls the hub's list down from a free point for <c>seconds</c> of game time and lets go (pull to refresh);
-		/// true when the refresh icon showed before the finger lifted.</summary>
-		public static bool PullDown(Host host, float seconds = 2f)
+		/// <summary>Pulls the hub's list down from a free point until the refresh icon shows (at most <c>seconds</c> of game
+		/// time) and lets go (pull to refresh); true when the refresh icon showed before the finger lifted.</summary>
+		public static bool PullDown(Host host, float seconds = 10f)
 		{
 			Vector2 at = new Vector2(Screen.width * 0.9f, Screen.height * 0.6f);
 			Input.QueueTouches(new Touch { fingerId = 0, position = at, phase = TouchPhase.Began });
 			float end = Time.time + seconds;
-			while (Time.time < end)
+			while (Time.time < end && GameObject.Find("RefreshIcon") == null)
 			{
 				at.y = Mathf.Max(10f, at.y - 12f);
 				Input.QueueTouches(new Touch { fingerId = 0, position = at, deltaPosition = new Vector2(0, -12f), phase = TouchPhase.Moved });
