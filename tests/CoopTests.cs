@@ -121,11 +121,17 @@ public class CoopTests : OnlineTestEnv
 
 	static bool Taps(OnlineCoop m) { return (bool)interactableField.GetValue(m) || (bool)photoField.GetValue(m); }
 
-	/// <summary>Opens our coop game with this friend from its row in the hub.</summary>
+	/// <summary>Opens our coop game with this friend from its row in the hub (the tap again while no curtain came: a hub
+	/// refresh that rebuilt the rows, or a row whose game had not loaded yet, took the tap).</summary>
 	void OpenRow(Example.Host host, string friend)
 	{
-		Assert.True(Engine.RunUntil(() => Ready() && UnityEngine.Object.FindObjectsOfType<Interact_Online_Coop>().Any(c => c.ourTurnText.activeSelf), 10f, 2), "no coop row of our turn" + Why());	// (no CoopOf here: its login over HTTP would end the app's token)
-		host.Tap("CoopRow(Clone)@" + friend);
+		OnlineData od = UnityEngine.Object.FindObjectOfType<OnlineData>();
+		for (int i = 0; i < 3 && od.activeCodedCurtain == null && SceneManagerIndex() == 9; i++)
+		{
+			Assert.True(Engine.RunUntil(() => Ready() && UnityEngine.Object.FindObjectsOfType<Interact_Online_Coop>().Any(c => c.ourTurnText.activeSelf), 10f, 2), "no coop row of our turn" + Why());	// (no CoopOf here: its login over HTTP would end the app's token)
+			host.Tap("CoopRow(Clone)@" + friend);
+			Engine.RunUntil(() => od.activeCodedCurtain != null || SceneManagerIndex() != 9, 5f, 2);
+		}
 	}
 
 	/// <summary>The triumph / game over screen of scene 12: a tap opens the share screen, then one of its buttons.</summary>
