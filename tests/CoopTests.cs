@@ -63,7 +63,7 @@ public class CoopTests : OnlineTestEnv
 	static void Login(Example.Host host, string nick)
 	{
 		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", nick.ToLowerInvariant());
-		PPS.DeleteKeyPlain(nick + "l4grb3");	// the user's last hub refresh: its 10 s throttle counts real seconds
+		PPS.DeleteKeyPlain(nick + PPS.LastHubRefresh);	// the user's last hub refresh: its 10 s throttle counts real seconds
 		host.Tap("Online");
 		Assert.True(Engine.RunUntil(() => Shown("Relogin") && Ready(), 5f, 2), "no register popup");
 		host.Tap("Relogin");
@@ -258,7 +258,7 @@ public class CoopTests : OnlineTestEnv
 		Example.Host host = AnnAtBobsRiddle(out id);
 		GameObject wrong = Mode().picturesToChoose.First(p => !p.GetComponent<GuessPics>().IsCorrect());
 		host.Tap(wrong.name);
-		int wrongNr = PPS.GetInt("asg897" + id);	// the guess kept on the device for a resume
+		int wrongNr = PPS.GetInt(PPS.CoopTripleGuessed + id);	// the guess kept on the device for a resume
 		Assert.NotEqual(0, wrongNr);	// picture 0 is the right one
 
 		// closed before the result went up: opened again, the stored wrong guess ends the game without a new guess

@@ -241,7 +241,7 @@ public class FriendsTests : OnlineTestEnv
 		Assert.True(Engine.RunUntil(() => Calls().Contains("UpdatePush.php -> 200") && !Shown("AskForPushPopup(Clone)") && Ready(), 10f, 2), "no token sent: " + string.Join(", ", Calls()));
 		string token = Value(Post("CheckUser", "postJWT=" + JWT.JsonWebToken.GetAuth()).Item2, "y");
 		Assert.StartsWith("token-", token);
-		Assert.Equal(1, PPS.GetInt("sdiofu"));
+		Assert.Equal(1, PPS.GetInt(PPS.PushState));
 
 		int checks = Calls().Count(c => c.StartsWith("CheckUser.php"));
 		HubAskedLongAgo();	// (its auto refresh may have asked just now)
@@ -259,7 +259,7 @@ public class FriendsTests : OnlineTestEnv
 		host.Tap("Button - No thanks");
 		Assert.True(Engine.RunUntil(() => Calls().Contains("UpdatePush.php -> 200") && !Shown("AskForPushPopup(Clone)") && Ready(), 10f, 2), "no answer sent");
 		Assert.Equal("", Value(Post("CheckUser", "postJWT=" + JWT.JsonWebToken.GetAuth()).Item2, "y"));
-		Assert.Equal(2, PPS.GetInt("sdiofu"));
+		Assert.Equal(2, PPS.GetInt(PPS.PushState));
 
 		int checks = Calls().Count(c => c.StartsWith("CheckUser.php"));
 		host.Command("push cp=1 f=BOB");

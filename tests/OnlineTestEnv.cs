@@ -58,7 +58,7 @@ public abstract class OnlineTestEnv : TestEnv
 	/// refresh): both become long ago, so that its next refresh asks.</summary>
 	protected static void HubAskedLongAgo()
 	{
-		PPS.DeleteKey("l4grb3");
+		PPS.DeleteKey(PPS.LastHubRefresh);
 		typeof(UserProfile).GetField("onlineCheckedSecondsAgo", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(UnityEngine.Object.FindObjectOfType<UserProfile>(), 0);
 	}
 
